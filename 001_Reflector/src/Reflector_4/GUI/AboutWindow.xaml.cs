@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using mshtml;
+using SquirrelsWPFControls;
+using SquirrelsWPFObjects;
+
+namespace Reflector
+{
+    public partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            this.InitializeComponent();
+            
+            this.Icon = App.GetIcon();
+            this.Title = "About Reflector 4";
+            this.IconImage.Source = App.GetIcon();
+            this.VersionProductText.Text = "Reflector 4";
+        }
+
+        private void AboutWindow_Closed(object sender, EventArgs e)
+        {
+        }
+
+        private void AboutWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.SetVersionNumber();
+            this.InitializeAcknowledgements();
+        }
+
+        private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
+        {
+            this.CheckForUpdates();
+        }
+
+        private void LocateLogFileButton_Click(System.Object sender, System.Windows.RoutedEventArgs e)
+        {
+            OpenLogFileAndFolder();
+        }
+
+        private void CheckForUpdates()
+        {
+            bool result = App.CheckForUpdates(true);
+            if (!result) {
+                MessageWindow messageWindow = new MessageWindow("No updates available at this time.");
+                if (this.IsVisible) {
+                    messageWindow.Owner = this;
+                }
+                messageWindow.ShowDialog();
+            }
+        }
+
+        private void InitializeAcknowledgements()
+        {
+            string resourceName = "Reflector.Resources.Product_Variants." + "Reflector 4".Replace(" ", "_") + ".Acknowledgments.html";
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+            this.AcknowledgementsWebBrowser.NavigateToStream(stream);
+        }
+
+        private void OpenLogFileAndFolder()
+        {
+            try {
+                Process.Start(SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(ReflectorRegistrySettings.UseRoamingFolder));
+                Process.Start(Path.Combine(SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(ReflectorRegistrySettings.UseRoamingFolder), "Reflector 4.log"));
+            } catch {
+            }
+        }
+
+        private void SetVersionNumber()
+        {
+            string appVersion = App.GetAppVersion();
+            this.VersionText.Text = appVersion;
+        }
+    }
+}

@@ -1,0 +1,782 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using RFServerWrapper;
+
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// OnVideoPlaybackSetRate
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="rate"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnVideoPlaybackSetRate(_RFServer* server, double rate, int clientIndex, void* context)
+    {
+        Debug.WriteLine("RFServerVideoPlaybackSetRate");
+    }
+
+    /// <summary>
+    /// OnVideoPlaybackSetVolume
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="volume"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnVideoPlaybackSetVolume(_RFServer* server, double volume, int clientIndex, void* context)
+    {
+        Debug.WriteLine("RFServerVideoPlaybackSetVolume");
+    }
+
+    /// <summary>
+    /// GetVideoPlaybackVolume
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static double GetVideoPlaybackVolume(_RFServer* server, int clientIndex, void* context)
+    {
+        Debug.WriteLine("RFServerVideoPlaybackVolume");
+        return 0;
+    }
+
+    /// <summary>
+    /// OnVideoPlaybackWantsToPlay
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="url"></param>
+    /// <param name="initialPosition"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnVideoPlaybackWantsToPlay(_RFServer* server, _SQString* url, double initialPosition, int clientIndex, void* context)
+    {
+        Debug.WriteLine("RFServerVideoPlaybackWantsToPlay");
+    }
+
+    /// <summary>
+    /// OnVideoPlaybackWantsToStop
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnVideoPlaybackWantsToStop(_RFServer* server, int clientIndex, void* context)
+    {
+        Debug.WriteLine("RFServerVideoPlaybackWantsToStop");
+    }
+
+    /// <summary>
+    /// OnVideoProgress
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="duration"></param>
+    /// <param name="position"></param>
+    /// <param name="audioLoaded"></param>
+    /// <param name="videoLoaded"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnVideoProgress(_RFServer* server, double duration, double position, double audioLoaded, double videoLoaded, int clientIndex, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperVideoProgress(clientIndex, duration, position, audioLoaded, videoLoaded);
+    }
+    /// <summary>
+    /// OnServerWillStart
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnServerWillStart(_RFServer* server, void* context)
+    {
+        Debug.WriteLine("RFServerWillStart");
+    }
+    /// <summary>
+    /// OnServerWillStop
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnServerWillStop(_RFServer* server, void* context)
+    {
+        Debug.WriteLine("RFServerWillStop");
+    }
+
+    /// <summary>
+    /// OnBackBufferRefresh
+    /// </summary>
+    /// <param name="renderManager"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="isVideoBackBuffer"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnBackBufferRefresh(_RFD3DRenderManager* renderManager, int clientIndex, [MarshalAs(UnmanagedType.U1)] bool isVideoBackBuffer, void* context)
+    {
+        Debug.WriteLine("RFD3DRenderManagerRefreshBackBuffer " + clientIndex + " " + isVideoBackBuffer);
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        if (isVideoBackBuffer == true)
+        {
+            callback.RFServerWrapperRefreshVideoBackBuffer(clientIndex);
+        }
+        else
+        {
+            callback.RFServerWrapperRefreshMirroringBackBuffer(clientIndex);
+        }
+    }
+
+    /// <summary>
+    /// OnRendererHasRendered
+    /// </summary>
+    /// <param name="renderManager"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRendererHasRendered(_RFD3DRenderManager* renderManager, int clientIndex, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRendererHasRendered(clientIndex);
+    }
+    /// <summary>
+    /// OnAlertsEnabledChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="areAlertsEnabled"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnAlertsEnabledChanged(_DTReceiverAPI* controller, [MarshalAs(UnmanagedType.U1)] bool areAlertsEnabled, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAlertsEnabledChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+        
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAlertsEnabledChanged(areAlertsEnabled);
+        }
+    }
+
+    /// <summary>
+    /// OnAlertStarted
+    /// </summary>
+    internal unsafe static void OnAlertStarted(_DTReceiverAPI* controller, _SQString* id, _SQString* language, _SQString* identifier, DTAlertStatus status, DTAlertMessageType messageType, _SQString* scope, _SQString* note, _SQString* @event, _SQString* title, _SQString* responseType, _SQString* affectedArea, DTAlertCategory category, DTAlertUrgency urgency, DTAlertSeverity severity, _SQString* description, _SQString* instruction, _SQString* updatedAtString, _SQString* expirationTimeString, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAlertStarted");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAlertStarted(exb(id), exb(language), exb(identifier), (WinDTAlertStatus)status, (WinDTAlertMessageType)messageType, exb(scope), exb(note), exb(@event), exb(title), exb(responseType), exb(affectedArea), (WinDTAlertCategory)category, (WinDTAlertUrgency)urgency, (WinDTAlertSeverity)severity, exb(description), exb(instruction), exb(updatedAtString), exb(expirationTimeString));
+        }
+    }
+
+    /// <summary>
+    /// OnAlertStopped
+    /// </summary>
+    internal unsafe static void OnAlertStopped(_DTReceiverAPI* controller, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAlertStopped");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAlertStopped();
+        }
+    }
+
+    /// <summary>
+    /// OnApiDeviceIdChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="apiDeviceID"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnApiDeviceIdChanged(_DTReceiverAPI* controller, _SQString* apiDeviceID, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAPIDeviceIDChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAPIDeviceIDChanged(exb(apiDeviceID));
+        }
+    }
+
+    /// <summary>
+    /// OnApiTokenPrivateChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="apiTokenPrivate"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnApiTokenPrivateChanged(_DTReceiverAPI* controller, _SQString* apiTokenPrivate, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAPITokenPrivateChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAPITokenPrivateChanged(exb(apiTokenPrivate));
+        }
+    }
+
+    /// <summary>
+    /// OnApiTokenPublicChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="apiTokenPublic"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnApiTokenPublicChanged(_DTReceiverAPI* controller, _SQString* apiTokenPublic, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIAPITokenPublicChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoAPITokenPublicChanged(exb(apiTokenPublic));
+        }
+    }
+
+    /// <summary>
+    /// OnMirroringEnabledChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="isMirroringEnabled"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnMirroringEnabledChanged(_DTReceiverAPI* controller, [MarshalAs(UnmanagedType.U1)] bool isMirroringEnabled, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIMirroringEnabledChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoMirroringEnabledChanged(isMirroringEnabled);
+        }
+    }
+
+    /// <summary>
+    /// OnOnscreenCodePositionChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="position"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnOnscreenCodePositionChanged(_DTReceiverAPI* controller, DTReceiverOnscreenCodePosition position, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIOnscreenCodePositionChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoOnscreenCodePositionChanged((WinDTReceiverOnscreenCodePosition)position);
+        }
+    }
+
+    /// <summary>
+    /// OnPairingCodeChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="pairingCode"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnPairingCodeChanged(_DTReceiverAPI* controller, _SQString* pairingCode, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIPairingCodeChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoPairingCodeChanged(exb(pairingCode));
+        }
+    }
+    /// <summary>
+    /// OnLowProfileModeChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="mode"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnLowProfileModeChanged(_DTReceiverAPI* controller, DTReceiverLowProfileMode mode, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoSettingsMiniRoomCodeWindowEnabledChanged((WinDTReceiverLowProfileMode)mode);
+        }
+    }
+
+
+    /// <summary>
+    /// OnShowConnectionInfoChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="showConnectionInfo"></param>
+    /// <param name="connectionInfoPosition"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnShowConnectionInfoChanged(_DTReceiverAPI* controller, [MarshalAs(UnmanagedType.U1)] bool showConnectionInfo, DTReceiverSignageConnectionInfoPosition connectionInfoPosition, void* context)
+    {
+        Debug.WriteLine("DTReceiverAPIShowConnectionInfoChanged");
+
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoShowConnectionInfoChanged(showConnectionInfo, (WinDTReceiverConnectionInfoPosition)connectionInfoPosition);
+        }
+    }
+
+    /// <summary>
+    /// OnSignageDownloadProgress
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="percent"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnSignageDownloadProgress(_DTReceiverAPI* controller, float percent, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        callback.RFServerWrapperDittoSiginageDownloadProgress(percent);
+    }
+
+    /// <summary>
+    /// OnCertificatesUpdated
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="certificate"></param>
+    /// <param name="certificateEtag"></param>
+    /// <param name="key"></param>
+    /// <param name="keyEtag"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnCertificatesUpdated(_DTReceiverAPI* controller, _SQString* certificate, _SQString* certificateEtag, _SQString* key, _SQString* keyEtag, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerSetWebSocketCertificates(wrapper.server, certificate, key);
+    }
+    /// <summary>
+    /// OnDisplayAd
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="imageURL"></param>
+    /// <param name="imageHeight"></param>
+    /// <param name="imageWidth"></param>
+    /// <param name="actionURL"></param>
+    /// <param name="title"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnDisplayAd(_SQInAppAdController* controller, _SQString* imageURL, int imageHeight, int imageWidth, _SQString* actionURL, _SQString* title, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+        callback.RFServerWrapperDisplayAd(exb(imageURL), imageHeight, imageWidth, exb(actionURL), exb(title));
+    }
+
+    /// <summary>
+    /// OnHideOnScreenCodeFromManager
+    /// </summary>
+    internal unsafe static void OnHideOnScreenCodeFromManager(_DTRemoteManager* manager, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        callback.RFServerWrapperHideOnScreenCode();
+    }
+
+    /// <summary>
+    /// OnHideCodeAndResetVisibility
+    /// </summary>
+    /// <param name="context"></param>
+    internal unsafe static void OnHideCodeAndResetVisibility(_DTRemoteManager* manager, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        callback.RFServerWrapperHideOnScreenCode();
+        RFServerSetDeviceStartupVisibilityMode(wrapper.server, _RFDeviceStartupVisibility.RFDeviceStartupVisibilityConnectAndShow);
+    }
+
+    /// <summary>
+    /// OnHideOnScreenCode
+    /// </summary>
+    /// <param name="context"></param>
+    internal unsafe static void OnHideOnScreenCode(_DTRemoteManager* manager, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        callback.RFServerWrapperHideOnScreenCode();
+    }
+
+    /// <summary>
+    /// OnShowOnScreenCode
+    /// </summary>
+    internal unsafe static void OnShowOnScreenCode(_DTRemoteManager* manager, _SQString* pin, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        String imageStr = new string(SQStringCString(pin));
+
+        callback.RFServerWrapperShowOnScreenCode(imageStr, true);
+    }
+
+    /// <summary>
+    /// OnRemoveAllConnectionsForClient
+    /// </summary>
+    /// <param name="manager"></param>
+    /// <param name="clientIdx"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRemoveAllConnectionsForClient(_DTRemoteManager* manager, int clientIdx, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.RemoveAllConnectionsForClient(clientIdx);
+    }
+
+    /// <summary>
+    /// OnApproveConnection
+    /// </summary>
+    /// <param name="manager"></param>
+    /// <param name="clientIdx"></param>
+    /// <param name="approve"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnApproveConnection(_DTRemoteManager* manager, int clientIdx, [MarshalAs(UnmanagedType.U1)] bool approve, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+        if (approve == true)
+        {
+            wrapper.SetDeviceStartupVisibility(clientIdx, RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow); // Approve
+            wrapper.UpdateDTRemote();
+
+            RFWinClientConnection connection = wrapper.GetClientWithIndex(clientIdx);
+
+            if (connection != null)
+            {
+                connection.ClientDeviceStartupVisibility = (uint)RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
+                connection.IsVisible = true;
+
+                callback.RFServerWrapperDittoRemoteUpdateVisibility(connection);
+            }
+        }
+        else
+        {
+            wrapper.SetDeviceStartupVisibility(clientIdx, RFServerWrapper.RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt); // Deny
+        }
+    }
+
+    /// <summary>
+    /// OnApproveDenyModeChanged
+    /// </summary>
+    /// <param name="manager"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnApproveDenyModeChanged(_DTRemoteManager* manager, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (DTRemoteManagerGetEnableApproveDenyConnections(manager) == true)
+        {
+            RFServerSetDeviceStartupVisibilityMode(wrapper.server, _RFDeviceStartupVisibility.RFDeviceStartupVisibilityPrompt);
+        }
+        else
+        {
+            RFServerSetDeviceStartupVisibilityMode(wrapper.server, _RFDeviceStartupVisibility.RFDeviceStartupVisibilityConnectAndShow);
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool IsEqualGuid(_GUID* guidOne, _GUID* guidOther)
+    {
+        return IsEqualGUID(guidOne, guidOther) != 0;
+    }
+
+    internal unsafe static int OnDefaultDeviceChanged(RFWinAudioInputNotificationClient* c, __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0001 flow, __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0002 role, char* pwstrDeviceId)
+    {
+        return 0;
+    }
+
+    internal unsafe static int OnPropertyValueChanged(RFWinAudioInputNotificationClient* c, char* pwstrDeviceId, _tagpropertykey key)
+    {
+        return 0;
+    }
+
+    internal unsafe static IMMNotificationClient* ToNotificationClient(IMMNotificationClient* c)
+    {
+        return c;
+    }
+
+    internal unsafe static IUnknown* ToUnknown(IUnknown* c)
+    {
+        return c;
+    }
+
+    /// <summary>
+    /// RFWinAudioInputPopulateTheDevices
+    /// </summary>
+    internal unsafe static void RFWinAudioInputPopulateTheDevices()
+    {
+        if (_globalAudioDeviceController == null)
+        {
+            RFWinAudioInputControllerCreate();
+        }
+    }
+
+    internal static int HRESULT_FROM_WIN32(uint x)
+    {
+        return unchecked((int)((int)x <= 0 ? x : ((x & 0x0000FFFF) | (7 /*FACILITY_WIN32*/ << 16) | 0x80000000)));
+    }
+
+    internal static uint HI32(UInt64 unPacked)
+    {
+        return (UInt32)(unPacked >> 32);
+    }
+
+    internal static uint LO32(UInt64 unPacked)
+    {
+        return (UInt32)(unPacked);
+    }
+    internal unsafe static void Unpack2UINT32AsUINT64(UInt64 unPacked, UInt32* punHigh, UInt32* punLow)
+    {
+        *punHigh = (UInt32)(unPacked >> 32);
+        *punLow = (UInt32)(unPacked);
+    }
+
+    internal unsafe static int OnCaptureEvent(RFCameraCaptureSourceReader* c, uint A_0, IMFMediaEvent* A_1)
+    {
+        return 0;
+    }
+
+    internal unsafe static int OnCaptureFlush(RFCameraCaptureSourceReader* c, uint A_0)
+    {
+        return 0;
+    }
+
+    internal unsafe static IMFSourceReaderCallback* ToSourceReaderCallback(IMFSourceReaderCallback* c)
+    {
+        return c;
+    }
+
+    /// <summary>
+    /// RFWindowsCameraCaptureGetLocalConnection
+    /// </summary>
+    /// <param name="self"></param>
+    /// <returns></returns>
+    internal unsafe static _RFLocalCameraConnection* RFWindowsCameraCaptureGetLocalConnection(_RFWindowsCameraCapture* self)
+    {
+        return *(_RFLocalCameraConnection**)self;
+    }
+
+    internal unsafe static void StartLocalCameraConnection(_RFLocalCameraConnection* self, void* context)
+    {
+        RFWindowsCameraCaptureStart((_RFWindowsCameraCapture*)context);
+    }
+
+    internal unsafe static void StopLocalCameraConnection(_RFLocalCameraConnection* self, void* context)
+    {
+        RFWindowsCameraCaptureStop((_RFWindowsCameraCapture*)context);
+    }
+
+    internal unsafe static void ResetPixelBuffer(_SQPixelBuffer* pixelBuffer, SQPixelBufferType pbType, uint width, uint height, uint numPlanes)
+    {
+        // We need to ensure pixel buffer matches the required size (free existing buffer if not)
+        if (width != SQPixelBufferGetWidth(pixelBuffer) ||
+            height != SQPixelBufferGetHeight(pixelBuffer) ||
+            numPlanes != SQPixelBufferGetNumberOfPlanes(pixelBuffer) ||
+            pbType != SQPixelBufferGetType(pixelBuffer))
+        {
+            for (int i = 0; (ulong)(i) < SQPixelBufferGetNumberOfPlanes(pixelBuffer); ++i)
+            {
+                void* plane = SQPixelBufferGetPlane(pixelBuffer, (uint)(i));
+                if (plane != null)
+                {
+                    free(plane);
+                    SQPixelBufferSetPlane(pixelBuffer, null, (uint)(i));
+                }
+            }
+        }
+
+        // Set up the new data
+        SQPixelBufferSetType(pixelBuffer, pbType);
+        SQPixelBufferSetPreservePlanes(pixelBuffer, false);
+        SQPixelBufferSetNumberOfPlanes(pixelBuffer, numPlanes);
+        SQPixelBufferSetWidth(pixelBuffer, width);
+        SQPixelBufferSetHeight(pixelBuffer, height);
+    }
+
+    /// <summary>
+    /// RFWindowsMicrophoneCaptureDestroy
+    /// </summary>
+    /// <param name="self"></param>
+    internal unsafe static void RFWindowsMicrophoneCaptureDestroy(_RFWindowsMicrophoneCapture* self)
+    {
+        if ((self) != null)
+            free((self));
+    }
+
+    /// <summary>
+    /// RFWindowsMicrophoneCaptureGetLocalConnection
+    /// </summary>
+    /// <param name="self"></param>
+    /// <returns></returns>
+    internal unsafe static _RFLocalAudioConnection* RFWindowsMicrophoneCaptureGetLocalConnection(_RFWindowsMicrophoneCapture* self)
+    {
+        return *(_RFLocalAudioConnection**)self;
+    }
+
+    /// <summary>
+    /// RFWindowsLocalAudioConnectionStart
+    /// </summary>
+    /// <param name="self"></param>
+    /// <param name="context"></param>
+    internal unsafe static void RFWindowsLocalAudioConnectionStart(_RFLocalAudioConnection* self, void* context)
+    {
+        RFWindowsMicrophoneCaptureStart((_RFWindowsMicrophoneCapture*)context);
+    }
+
+    /// <summary>
+    /// RFWindowsLocalAudioConnectionStop
+    /// </summary>
+    /// <param name="self"></param>
+    /// <param name="context"></param>
+    internal unsafe static void RFWindowsLocalAudioConnectionStop(_RFLocalAudioConnection* self, void* context)
+    {
+        RFWindowsMicrophoneCaptureStop((_RFWindowsMicrophoneCapture*)context);
+    }
+
+    /// <summary>
+    /// Log2f
+    /// </summary>
+    /// <param name="n"></param>
+    /// <returns></returns>
+    internal static float Log2f(float n)
+    {
+        // log(n)/log(2) is log2.
+        return (float)((double)logf(n) / (double)logf(2f));
+    }
+
+    /// <summary>
+    /// MagnitudeSquared
+    /// </summary>
+    /// <param name="x"></param>
+    /// <param name="y"></param>
+    /// <returns></returns>
+    internal static float MagnitudeSquared(float x, float y)
+    {
+        return (float)((double)y * (double)y + (double)x * (double)x);
+    }
+
+    /// <summary>
+    /// Amplitude
+    /// </summary>
+    /// <param name="x"></param>
+    /// <param name="y"></param>
+    /// <param name="len"></param>
+    /// <returns></returns>
+    internal static float Amplitude(float x, float y, float len)
+    {
+        return (float)((double)(float)((double)y * (double)y + (double)x * (double)x) / (double)len);
+    }
+}
