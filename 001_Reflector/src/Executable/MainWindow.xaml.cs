@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 
-using Xceed.Wpf.Toolkit;
 
 using RFServerWrapper;
 

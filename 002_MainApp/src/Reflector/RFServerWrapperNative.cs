@@ -553,7 +553,7 @@ internal unsafe partial class Module1
 
             if (connection != null)
             {
-                connection.ClientDeviceStartupVisibility = (uint)RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
+                connection.ClientDeviceStartupVisibility = (int)RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
                 connection.IsVisible = true;
 
                 callback.RFServerWrapperDittoRemoteUpdateVisibility(connection);
@@ -778,5 +778,715 @@ internal unsafe partial class Module1
     internal static float Amplitude(float x, float y, float len)
     {
         return (float)((double)(float)((double)y * (double)y + (double)x * (double)x) / (double)len);
+    }
+
+    /// <summary>
+    /// OnMirroringSetClientFrame
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="width"></param>
+    /// <param name="height"></param>
+    /// <param name="rotation"></param>
+    /// <param name="name"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnMirroringSetClientFrame(_RFServer* server, int width, int height, int rotation, _SQString* name, int clientIndex, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.RFWinClientConnection connection = wrapper.GetClientWithIndex(clientIndex);
+        if (connection == null)
+        {
+            connection = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
+            wrapper.clients.Add(connection);
+            wrapper.UpdateDTRemote();
+        }
+        else if (exb(name) != null)
+        {
+            connection.Name = exb(name);
+        }
+
+        bool isPortrait = rotation == -90 || rotation == 90 || rotation == 270;
+        connection.InitialWidth = width;
+        connection.InitialHeight = height;
+        connection.Width = isPortrait ? height : width;
+        connection.Height = isPortrait ? width : height;
+        connection.Rotation = rotation;
+        connection.Orientation = (int)(isPortrait ? RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom : RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft);
+        connection.IsMirroringSetup = true;
+        wrapper.GetNativeCallback().RFServerWrapperMirroringDidSetClientFrame(connection);
+
+        if (connection.IsVideoSetup == false && connection.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
+        {
+            connection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring;
+            wrapper.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring);
+        }
+    }
+
+    /// <summary>
+    /// OnClientNameChanged
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnClientNameChanged(_RFServer* server, int clientIndex, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.RFWinClientConnection connection = wrapper.GetClientWithIndex(clientIndex);
+        if (connection != null)
+        {
+            connection.UpdateClientName();
+        }
+
+        wrapper.GetNativeCallback().RFServerWrapperClientNameChanged(clientIndex);
+    }
+
+    /// <summary>
+    /// OnClientWantsVisibilityPermission
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnClientWantsVisibilityPermission(_RFServer* server, int clientIndex, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.RFWinClientConnection connection = wrapper.GetClientWithIndex(clientIndex);
+        if (connection != null)
+        {
+            connection.ClientDeviceStartupVisibility = (int)RFServerGetClientStartupVisibility(server, clientIndex);
+            wrapper.GetNativeCallback().RFServerWrapperClientWantsVisibilityPermission(connection);
+        }
+    }
+
+    /// <summary>
+    /// OnAudioHasAlbumArtwork
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="bytes"></param>
+    /// <param name="length"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnAudioHasAlbumArtwork(_RFServer* server, int clientIndex, byte* bytes, ulong length, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        byte[] artwork = new byte[length];
+        Marshal.Copy((IntPtr)bytes, artwork, 0, (int)length);
+        wrapper.GetNativeCallback().RFServerWrapperAudioHasAlbumArtwork(clientIndex, artwork);
+    }
+
+    /// <summary>
+    /// OnHasThumbnailPreview
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="bytes"></param>
+    /// <param name="length"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnHasThumbnailPreview(_RFServer* server, int clientIndex, byte* bytes, ulong length, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        byte[] imageData = new byte[length];
+        Marshal.Copy((IntPtr)bytes, imageData, 0, (int)length);
+        wrapper.GetNativeCallback().RFServerWrapperHasThumbnailPreview(clientIndex, imageData);
+    }
+
+    /// <summary>
+    /// OnHasVoiceRating
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="voiceRating"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnHasVoiceRating(_RFServer* server, int voiceRating, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperHasVoiceRating(voiceRating);
+    }
+
+    /// <summary>
+    /// OnUpdatedNetworkList
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnUpdatedNetworkList(_RFServer* server, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperUpdatedNetworkList();
+    }
+
+    /// <summary>
+    /// OnShowQuickConnect
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="show"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnShowQuickConnect(_RFServer* server, [MarshalAs(UnmanagedType.U1)] bool show, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (show == true)
+        {
+            wrapper.GetNativeCallback().RFServerWrapperShowQuickConnect();
+        }
+        else
+        {
+            wrapper.GetNativeCallback().RFServerWrapperHideQuickConnect();
+        }
+    }
+
+    /// <summary>
+    /// OnFullscreen
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="enable"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnFullscreen(_RFServer* server, [MarshalAs(UnmanagedType.U1)] bool enable, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (enable == true)
+        {
+            wrapper.GetNativeCallback().RFServerWrapperEnableFullscreen();
+        }
+        else
+        {
+            wrapper.GetNativeCallback().RFServerWrapperDisableFullscreen();
+        }
+    }
+
+    /// <summary>
+    /// OnRecorderChangedState
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="previousState"></param>
+    /// <param name="nextState"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRecorderChangedState(_RFServer* server, int previousState, int nextState, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRecorderChangedState((RFServerWrapperRecorderState)previousState, (RFServerWrapperRecorderState)nextState);
+    }
+
+    /// <summary>
+    /// OnRecorderProgress
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="writtenPackets"></param>
+    /// <param name="totalPackets"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRecorderProgress(_RFServer* server, ulong writtenPackets, ulong totalPackets, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRecorderProgress(writtenPackets, totalPackets);
+    }
+
+    /// <summary>
+    /// OnRecorderHasFile
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="path"></param>
+    /// <param name="extension"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRecorderHasFile(_RFServer* server, _SQString* path, _SQString* extension, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRecorderHasFile(exb(path), exb(extension));
+    }
+
+    /// <summary>
+    /// OnRemoteAuthorization
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="remoteName"></param>
+    /// <param name="remoteId"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRemoteAuthorization(_RFServer* server, _SQString* remoteName, int remoteId, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRemoteAuthorization(exb(remoteName), remoteId);
+    }
+
+    /// <summary>
+    /// OnRemoteDidConnect
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="remoteName"></param>
+    /// <param name="remoteId"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRemoteDidConnect(_RFServer* server, _SQString* remoteName, int remoteId, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRemoteDidConnect(exb(remoteName), remoteId);
+    }
+
+    /// <summary>
+    /// OnRemoteDidDisconnect
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="remoteId"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRemoteDidDisconnect(_RFServer* server, int remoteId, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        wrapper.GetNativeCallback().RFServerWrapperRemoteDidDisconnect(remoteId);
+    }
+
+    /// <summary>
+    /// OnRemoteUpdatedClient
+    /// </summary>
+    /// <param name="server"></param>
+    /// <param name="clientIndex"></param>
+    /// <param name="update"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRemoteUpdatedClient(_RFServer* server, int clientIndex, _RFRemoteUpdate update, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+        RFServerWrapper.RFWinClientConnection connection = wrapper.GetClientWithIndex(clientIndex);
+        if (connection == null)
+        {
+            return;
+        }
+
+        connection.UpdateFromRemote(update);
+        switch (update)
+        {
+            case _RFRemoteUpdate.RFRemoteUpdateVisibility:
+                callback.RFServerWrapperDittoRemoteUpdateVisibility(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateEmphasize:
+                callback.RFServerWrapperRemoteUpdateEmphasize(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateFrame:
+                callback.RFServerWrapperRemoteUpdateFrame(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateOrientation:
+                callback.RFServerWrapperRemoteUpdateOrientation(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateScale:
+                callback.RFServerWrapperRemoteUpdateScale(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateRecording:
+                callback.RFServerWrapperRemoteUpdateRecording(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateStartupVisibility:
+                callback.RFServerWrapperRemoteUpdateStartupVisibility(connection);
+                break;
+            case _RFRemoteUpdate.RFRemoteUpdateClientName:
+                callback.RFServerWrapperRemoteUpdateClientName(connection);
+                break;
+        }
+
+        wrapper.UpdateDTRemote();
+        callback.RFServerWrapperRemoteLayoutUpdate();
+    }
+
+    /// <summary>
+    /// OnStatusChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="status"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnStatusChanged(_DTReceiverAPI* controller, DTReceiverStatus status, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoStatusChanged((WinDTReceiverStatus)status);
+        }
+    }
+
+    /// <summary>
+    /// OnRoomCodeChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="roomCode"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRoomCodeChanged(_DTReceiverAPI* controller, _SQString* roomCode, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoRoomCodeChanged(exb(roomCode));
+        }
+    }
+
+    /// <summary>
+    /// OnRoomNameChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="roomName"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnRoomNameChanged(_DTReceiverAPI* controller, _SQString* roomName, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoRoomNameChanged(exb(roomName));
+        }
+    }
+
+    /// <summary>
+    /// OnOrganizationNameChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="organizationName"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnOrganizationNameChanged(_DTReceiverAPI* controller, _SQString* organizationName, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoOrganizationNameChanged(exb(organizationName));
+        }
+    }
+
+    /// <summary>
+    /// OnReceiverNameChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="receiverName"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnReceiverNameChanged(_DTReceiverAPI* controller, _SQString* receiverName, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoReceiverNameChanged(exb(receiverName));
+        }
+    }
+
+    /// <summary>
+    /// OnBrandingChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="branding"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnBrandingChanged(_DTReceiverAPI* controller, _SQDictionary* branding, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            if (SQDictionaryHasKey(branding, "BackgroundColor"))
+            {
+                callback.RFServerWrapperDittoBrandingBackgroundColorChanged(SQDictionaryGetString(branding, "BackgroundColor"));
+            }
+
+            if (SQDictionaryHasKey(branding, "BackgroundImageUrl"))
+            {
+                callback.RFServerWrapperDittoBrandingBackgroundImageChanged(SQDictionaryGetString(branding, "BackgroundImageUrl"), SQDictionaryGetData(branding, "BackgroundImage"), SQDictionaryGetString(branding, "BackgroundImageType"));
+            }
+
+            if (SQDictionaryHasKey(branding, "CustomURL"))
+            {
+                callback.RFServerWrapperDittoBrandingCustomURLChanged(SQDictionaryGetString(branding, "CustomURL"));
+            }
+
+            if (SQDictionaryHasKey(branding, "LogoImageUrl"))
+            {
+                callback.RFServerWrapperDittoBrandingLogoImageChanged(SQDictionaryGetString(branding, "LogoImageUrl"), SQDictionaryGetData(branding, "LogoImage"), SQDictionaryGetString(branding, "LogoImageType"));
+            }
+
+            if (SQDictionaryHasKey(branding, "TextColor"))
+            {
+                callback.RFServerWrapperDittoTextColorChanged(SQDictionaryGetString(branding, "TextColor"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// OnSettingsChanged
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="settings"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnSettingsChanged(_DTReceiverAPI* controller, _SQDictionary* settings, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoSettingsChangedBeginTransaction();
+
+            if (SQDictionaryHasKey(settings, "GeneralBroadcastUseSystemName"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralBroadcastUseSystemNameChanged(bool.Parse(SQDictionaryGetString(settings, "GeneralBroadcastUseSystemName")));
+            }
+
+            if (SQDictionaryHasKey(settings, "GeneralBroadcastName"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralBroadcastNameChanged(SQDictionaryGetString(settings, "GeneralBroadcastName"));
+            }
+
+            if (SQDictionaryHasKey(settings, "GeneralScreenDimPercent"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralScreenDimPercentChanged(int.Parse(SQDictionaryGetString(settings, "GeneralScreenDimPercent")));
+            }
+
+            if (SQDictionaryHasKey(settings, "GeneralShowClientName"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralShowClientNameChanged(SQDictionaryGetString(settings, "GeneralShowClientName"));
+            }
+
+            if (SQDictionaryHasKey(settings, "GeneralAlwaysOnTop"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralAlwaysOnTopChanged(bool.Parse(SQDictionaryGetString(settings, "GeneralAlwaysOnTop")));
+            }
+
+            if (SQDictionaryHasKey(settings, "GeneralDisableScreensaver"))
+            {
+                callback.RFServerWrapperDittoSettingsGeneralDisableScreensaverChanged(bool.Parse(SQDictionaryGetString(settings, "GeneralDisableScreensaver")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionAirPlayResolution"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionAirPlayResolutionChanged((RFServerWrapperOptimizeMode)int.Parse(SQDictionaryGetString(settings, "ConnectionAirPlayResolution")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionDefaultScale"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionDefaultScaleChanged((RFWinLayoutScaleMode)int.Parse(SQDictionaryGetString(settings, "ConnectionDefaultScale")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionAirPlaySecurity"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionAirPlaySecurityChanged((RFServerWrapperAirPlaySecurityMode)int.Parse(SQDictionaryGetString(settings, "ConnectionAirPlaySecurity")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionAirPlayPassword"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionAirPlayPasswordChanged(SQDictionaryGetString(settings, "ConnectionAirPlayPassword"));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionSSPSecurityMode"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionSSPSecurityModeChanged((RFServerWrapperSSPSecurityMode)int.Parse(SQDictionaryGetString(settings, "ConnectionSSPSecurityMode")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionShowFrame"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionShowFrameChanged(bool.Parse(SQDictionaryGetString(settings, "ConnectionShowFrame")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionDisplayFullscreen"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionDisplayFullscreenChanged(bool.Parse(SQDictionaryGetString(settings, "ConnectionDisplayFullscreen")));
+            }
+
+            if (SQDictionaryHasKey(settings, "ConnectionFullscreenBackground"))
+            {
+                callback.RFServerWrapperDittoSettingsConnectionFullscreenBackgroundChanged(SQDictionaryGetString(settings, "ConnectionFullscreenBackground"));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedLoggingLevel"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedLoggingLevelChanged(SQDictionaryGetString(settings, "AdvancedLoggingLevel"));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedAirPlayEnabled"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedAirPlayEnabledChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedAirPlayEnabled")));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedCastEnabled"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedCastEnabledChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedCastEnabled")));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedMiracastEnabled"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedMiracastEnabledChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedMiracastEnabled")));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedSSPEnabled"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedSSPEnabledChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedSSPEnabled")));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedLaunchAtLogin"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedLaunchAtLoginChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedLaunchAtLogin")));
+            }
+
+            if (SQDictionaryHasKey(settings, "AdvancedUseClassicRenderer"))
+            {
+                callback.RFServerWrapperDittoSettingsAdvancedUseClassicRendererChanged(bool.Parse(SQDictionaryGetString(settings, "AdvancedUseClassicRenderer")));
+            }
+
+            callback.RFServerWrapperDittoSettingsChangedEndTransaction();
+        }
+    }
+
+    /// <summary>
+    /// OnSignageChangedWithFile
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="signageEnabled"></param>
+    /// <param name="position"></param>
+    /// <param name="id"></param>
+    /// <param name="path"></param>
+    /// <param name="type"></param>
+    /// <param name="playSound"></param>
+    /// <param name="loopCount"></param>
+    /// <param name="playUntilEnd"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnSignageChangedWithFile(_DTReceiverAPI* controller, [MarshalAs(UnmanagedType.U1)] bool signageEnabled, DTReceiverSignageConnectionInfoPosition position, _SQString* id, _SQString* path, DTSignageContentType type, [MarshalAs(UnmanagedType.U1)] bool playSound, int loopCount, [MarshalAs(UnmanagedType.U1)] bool playUntilEnd, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoSignageChangedWithFile(signageEnabled, (WinDTReceiverConnectionInfoPosition)position, exb(id), exb(path), (WinDTSignageContentType)type, playSound, loopCount, playUntilEnd);
+        }
+    }
+
+    /// <summary>
+    /// OnSignagePrecacheFile
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="id"></param>
+    /// <param name="path"></param>
+    /// <param name="type"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnSignagePrecacheFile(_DTReceiverAPI* controller, _SQString* id, _SQString* path, DTSignageContentType type, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoSignagePrecacheFile(exb(id), exb(path), (WinDTSignageContentType)type);
+        }
+    }
+
+    /// <summary>
+    /// OnSignageCacheMiss
+    /// </summary>
+    /// <param name="controller"></param>
+    /// <param name="id"></param>
+    /// <param name="context"></param>
+    internal unsafe static void OnSignageCacheMiss(_DTReceiverAPI* controller, _SQString* id, void* context)
+    {
+        IntPtr intPtrContext = (System.IntPtr)context;
+        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
+
+        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
+
+        if (wrapper.IsClosing == false)
+        {
+            RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
+
+            callback.RFServerWrapperDittoSignageCacheMiss(exb(id));
+        }
     }
 }

@@ -62,7 +62,7 @@ namespace RFServerWrapper {
 
         void RFServerWrapperDittoAlertsEnabledChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool areAlertsEnabled);
         
-        void RFServerWrapperDittoAlertStarted(string id, string language, string identifier, RFServerWrapper.WinDTAlertStatus status, RFServerWrapper.WinDTAlertMessageType messageType, string scope, string note, string @event, string title, string responseType, string affectedArea, RFServerWrapper.WinDTAlertCategory category, RFServerWrapper.WinDTAlertUrgency urgency, RFServerWrapper.WinDTAlertSeverity severity, string description, string instruction, string updatedAtString, string expirationTimeString);
+        void RFServerWrapperDittoAlertStarted(string id, string language, string identifier, WinDTAlertStatus status, WinDTAlertMessageType messageType, string scope, string note, string @event, string title, string responseType, string affectedArea, WinDTAlertCategory category, WinDTAlertUrgency urgency, WinDTAlertSeverity severity, string description, string instruction, string updatedAtString, string expirationTimeString);
         
         void RFServerWrapperDittoAlertStopped();
         
@@ -82,14 +82,14 @@ namespace RFServerWrapper {
 
         void RFServerWrapperDittoMirroringEnabledChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool isMirroringEnabled);
 
-        void RFServerWrapperDittoOnscreenCodePositionChanged(RFServerWrapper.WinDTReceiverOnscreenCodePosition position);
+        void RFServerWrapperDittoOnscreenCodePositionChanged(WinDTReceiverOnscreenCodePosition position);
 
         void RFServerWrapperDittoOrganizationNameChanged(string organizationName);
 
         void RFServerWrapperDittoReceiverNameChanged(string receiverName);
         
         void RFServerWrapperDittoPairingCodeChanged(string pairingCode);
-        void RFServerWrapperDittoStatusChanged(RFServerWrapper.WinDTReceiverStatus status);
+        void RFServerWrapperDittoStatusChanged(WinDTReceiverStatus status);
         
         void RFServerWrapperDittoRoomCodeChanged(string roomCode);
 
@@ -113,15 +113,15 @@ namespace RFServerWrapper {
 
         void RFServerWrapperDittoSettingsGeneralDisableScreensaverChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool settingsGeneralDisableScreensaver);
 
-        void RFServerWrapperDittoSettingsConnectionAirPlayResolutionChanged(RFServerWrapper.RFServerWrapperOptimizeMode settingsConnectionAirPlayResolution);
+        void RFServerWrapperDittoSettingsConnectionAirPlayResolutionChanged(RFServerWrapperOptimizeMode settingsConnectionAirPlayResolution);
 
-        void RFServerWrapperDittoSettingsConnectionDefaultScaleChanged(RFServerWrapper.RFWinLayoutScaleMode settingsConnectionDefaultScale);
+        void RFServerWrapperDittoSettingsConnectionDefaultScaleChanged(RFWinLayoutScaleMode settingsConnectionDefaultScale);
 
-        void RFServerWrapperDittoSettingsConnectionAirPlaySecurityChanged(RFServerWrapper.RFServerWrapperAirPlaySecurityMode settingsConnectionAirPlaySecurity);
+        void RFServerWrapperDittoSettingsConnectionAirPlaySecurityChanged(RFServerWrapperAirPlaySecurityMode settingsConnectionAirPlaySecurity);
 
         void RFServerWrapperDittoSettingsConnectionAirPlayPasswordChanged(string settingsConnectionPassword);
 
-        void RFServerWrapperDittoSettingsConnectionSSPSecurityModeChanged(RFServerWrapper.RFServerWrapperSSPSecurityMode settingsConnectionSSPSecurity);
+        void RFServerWrapperDittoSettingsConnectionSSPSecurityModeChanged(RFServerWrapperSSPSecurityMode settingsConnectionSSPSecurity);
 
         void RFServerWrapperDittoSettingsConnectionShowFrameChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool settingsConnectionShowFrame);
 
@@ -143,21 +143,53 @@ namespace RFServerWrapper {
 
         void RFServerWrapperDittoSettingsAdvancedUseClassicRendererChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool settingsAdvancedUseClassicRenderer);
 
-        void RFServerWrapperDittoSettingsMiniRoomCodeWindowEnabledChanged(RFServerWrapper.WinDTReceiverLowProfileMode mode);
+        void RFServerWrapperDittoSettingsMiniRoomCodeWindowEnabledChanged(WinDTReceiverLowProfileMode mode);
 
-        void RFServerWrapperDittoShowConnectionInfoChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool showConnectionInfo, RFServerWrapper.WinDTReceiverConnectionInfoPosition connectionInfoPosition);
+        void RFServerWrapperDittoShowConnectionInfoChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool showConnectionInfo, WinDTReceiverConnectionInfoPosition connectionInfoPosition);
 
         void RFServerWrapperDittoSignageCacheMiss(string id);
         
         void RFServerWrapperDittoSignageCacheStall(string id);
         
-        void RFServerWrapperDittoSignageChangedWithFile([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool signageEnabled, RFServerWrapper.WinDTReceiverConnectionInfoPosition position, string id, string path, RFServerWrapper.WinDTSignageContentType type, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool playSound, int loopCount, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool playUntilEnd);
+        void RFServerWrapperDittoSignageChangedWithFile([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool signageEnabled, WinDTReceiverConnectionInfoPosition position, string id, string path, WinDTSignageContentType type, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool playSound, int loopCount, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool playUntilEnd);
         
-        void RFServerWrapperDittoSignagePrecacheFile(string id, string path, RFServerWrapper.WinDTSignageContentType type);
+        void RFServerWrapperDittoSignagePrecacheFile(string id, string path, WinDTSignageContentType type);
         
         void RFServerWrapperDittoSiginageDownloadProgress(float percent);
 
         void RFServerWrapperDittoRemoteUpdateVisibility(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperClientWantsVisibilityPermission(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperHasVoiceRating(int voiceRating);
+
+        void RFServerWrapperRecorderChangedState(RFServerWrapperRecorderState previousState, RFServerWrapperRecorderState nextState);
+
+        void RFServerWrapperRecorderHasFile(string path, string extension);
+
+        void RFServerWrapperRecorderProgress(ulong writtenPackets, ulong totalPackets);
+
+        void RFServerWrapperRemoteAuthorization(string remoteName, int remoteId);
+
+        void RFServerWrapperRemoteDidConnect(string remoteName, int remoteIndex);
+
+        void RFServerWrapperRemoteDidDisconnect(int remoteIndex);
+
+        void RFServerWrapperRemoteUpdateEmphasize(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateFrame(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateOrientation(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateScale(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateRecording(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateStartupVisibility(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteUpdateClientName(RFWinClientConnection clientConnection);
+
+        void RFServerWrapperRemoteLayoutUpdate();
         
     }
 
@@ -200,6 +232,17 @@ namespace RFServerWrapper {
         RFServerWrapperCurrentlyStreamingMirroring = 2,
         
         RFServerWrapperCurrentlyStreamingVideo = 3,
+    }
+    
+    public static class RFWinClientStreaming {
+
+        public const int RFWinClientStreamingNothing = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingNothing;
+
+        public const int RFWinClientStreamingAudio = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingAudio;
+
+        public const int RFWinClientStreamingMirroring = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingMirroring;
+
+        public const int RFWinClientStreamingVideo = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo;
     }
     
     public enum RFServerWrapperDeviceOrientation {
@@ -454,6 +497,71 @@ namespace RFServerWrapper {
         public double width;
 
         public double height;
+    }
+    
+    public class RFWinLayoutDevice {
+
+        public int context;
+
+        public RFWinLayoutRect currentRect;
+
+        public RFWinLayoutRect desiredRect;
+
+        public RFWinLayoutRect bestRect;
+
+        public int emphasizeFactor { get; set; }
+
+        public RFWinLayoutScaleMode scaleMode;
+
+        public int fixedScale { get; set; }
+
+        public RFWinLayoutScreen screen { get; set; }
+    }
+
+    public class RFWinLayoutScreen {
+
+        public RFWinLayoutRect rect;
+    }
+
+    public class RFWinAudioInputDevice {
+
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Bus { get; set; }
+
+        public bool IsSelected { get; set; }
+
+        public System.DateTime LastUpdated { get; set; }
+    }
+
+    public class RFWinWebcamDevice {
+
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Bus { get; set; }
+
+        public bool IsSelected { get; set; }
+
+        public System.DateTime LastUpdated { get; set; }
+    }
+
+    public class RFWinNetworkInterface {
+
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public bool IsIncluded { get; set; }
+
+        public bool IsPriority { get; set; }
+
+        public override string ToString() {
+            return this.Name + " (" + this.Id + ")";
+        }
     }
     
     public enum RFWinLayoutScaleMode {

@@ -18,9 +18,8 @@ using System.Windows.Threading;
 using Reflector;
 using RFServerWrapper;
 using Zaltefen;
-using ZaltefenWPFObjects;
-using ZaltefenWPFControls;
-using ZaltefenWPFUpdater;
+using SquirrelsWPFObjects;
+using SquirrelsWPFControls;
 
 namespace Reflector
 {
@@ -57,7 +56,7 @@ namespace Reflector
         internal Device PreviouslySelectedDevice;
 
         internal static double PrimaryScreenTaskbarSize;
-        internal static ZaltefenWindowsEnvironment.TaskbarPosition PrimaryScreenTaskbarPosition;
+        internal static SquirrelsWindowsEnvironment.TaskbarPosition PrimaryScreenTaskbarPosition;
         internal static Rectangle PrimaryScreenWorkingArea;
 
         private bool hasHEVCVideoExtension;
@@ -117,7 +116,7 @@ namespace Reflector
 
         private DispatcherTimer RestartBroadcastTimer;
 
-        private ZaltefenMouse.ResizeDirection ResizeLastDirection;
+        private SquirrelsMouse.ResizeDirection ResizeLastDirection;
 
         private Thread ServerThread;
 
@@ -182,7 +181,7 @@ namespace Reflector
 
             // Parse any command-line parameters
 
-            CmdlnArgs = ZaltefenWindowsEnvironment.ParseCommandlineArguments(Environment.GetCommandLineArgs(), "?");
+            CmdlnArgs = SquirrelsWindowsEnvironment.ParseCommandlineArguments(Environment.GetCommandLineArgs(), "?");
 
             // Get renderer setting
 
@@ -197,7 +196,7 @@ namespace Reflector
 
             // Load settings
 
-            if (!ZaltefenSettings.SettingsLoaded) {
+            if (!SquirrelsSettings.SettingsLoaded) {
                 ReflectorSettings.LoadSettings();
             }
 
@@ -212,12 +211,12 @@ namespace Reflector
             Zaltefen.Logger.I(TAG, "[UX] [Startup] Reflector 4 startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
 
             Zaltefen.Logger.I(TAG, "[UX] [Startup]  Environment settings");
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    OsVersion:          " + ZaltefenWindowsEnvironment.OsVersion.ToString()
-                                                    + " (" + ZaltefenWindowsEnvironment.OsVersionDescription + ")");
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Service Pack:       " + ZaltefenWindowsEnvironment.OsVersion.ServicePack);
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit OS:       " + ZaltefenWindowsEnvironment.Is64BitOs.ToString());
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit Process:  " + ZaltefenWindowsEnvironment.Is64BitProcess.ToString());
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentDirectory:   " + ZaltefenWindowsEnvironment.CurrentDirectory.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    OsVersion:          " + SquirrelsWindowsEnvironment.OsVersion.ToString()
+                                                    + " (" + SquirrelsWindowsEnvironment.OsVersionDescription + ")");
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Service Pack:       " + SquirrelsWindowsEnvironment.OsVersion.ServicePack);
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit OS:       " + SquirrelsWindowsEnvironment.Is64BitOs.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit Process:  " + SquirrelsWindowsEnvironment.Is64BitProcess.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentDirectory:   " + SquirrelsWindowsEnvironment.CurrentDirectory.ToString());
             Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentCulture:     " + CultureInfo.CurrentCulture.ToString());
 
             LogMachineSpecs();
@@ -231,7 +230,7 @@ namespace Reflector
 
             // Check that the computer is at least Windows Vista
 
-            if (!ZaltefenWindowsEnvironment.CheckOsVersionMeetsMinimum(ZaltefenWindowsEnvironment.WindowsVersions.WindowsVista)) {
+            if (!SquirrelsWindowsEnvironment.CheckOsVersionMeetsMinimum(SquirrelsWindowsEnvironment.WindowsVersions.WindowsVista)) {
 
                 Window windowErrorPromptMessage =
                     new MessageWindow("This version of Windows is not supported.");
@@ -243,7 +242,7 @@ namespace Reflector
                 return;
             }
 
-            if (!ZaltefenWindowsEnvironment.CheckOsVersionMeetsMinimum(ZaltefenWindowsEnvironment.WindowsVersions.Windows7)) {
+            if (!SquirrelsWindowsEnvironment.CheckOsVersionMeetsMinimum(SquirrelsWindowsEnvironment.WindowsVersions.Windows7)) {
 
                 MessageWindow.ShowDialog("Reflector 4 is supported on Windows 10 and later. However, it may run on older versions. Update to Windows 10 for the best experience.", null);
             }
@@ -256,7 +255,7 @@ namespace Reflector
 
                 string keyToStore = null;
 
-                string keyInStore = ZaltefenProgramData.GetStoredKey();
+                string keyInStore = SquirrelsProgramData.GetStoredKey();
 
                 if (!String.IsNullOrEmpty(keyInStore)) {
 
@@ -274,7 +273,7 @@ namespace Reflector
                     Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided via registry");
                 }
                 else {
-                    string keyInInstallFile = ZaltefenProgramData.GetSilentInstallKey();
+                    string keyInInstallFile = SquirrelsProgramData.GetSilentInstallKey();
 
                     if (!String.IsNullOrEmpty(keyInInstallFile)) {
 
@@ -290,8 +289,8 @@ namespace Reflector
 
                     if (String.IsNullOrEmpty(keyInStore)) {
 
-                        ZaltefenProgramData.StoreKey(keyToStore);
-                        SetValueInKVStore("RegistrationDate", ZaltefenConversion.ConvertDateTimeToString(DateTime.Now), true, false);
+                        SquirrelsProgramData.StoreKey(keyToStore);
+                        SetValueInKVStore("RegistrationDate", SquirrelsConversion.ConvertDateTimeToString(DateTime.Now), true, false);
                     }
                 }
             }
@@ -317,7 +316,7 @@ namespace Reflector
                 string appName = assembly.GetName().Name;
                 RegistryRootKeys rootKey = RegistryRootKeys.HKEY_CLASSES_ROOT;
                 string regPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-                string sTemp = ZaltefenWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, out rootKey);
+                string sTemp = SquirrelsWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, out rootKey);
                 bool launchAtLogin = false;
 
                 if (!String.IsNullOrEmpty(sTemp) && (sTemp.ToUpper() == assembly.Location.ToUpper())) {
@@ -325,14 +324,14 @@ namespace Reflector
                 }
 
                 if (launchAtLogin) {
-                    ZaltefenWindowsRegistry.Write(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, String.Empty);
+                    SquirrelsWindowsRegistry.Write(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, String.Empty);
                     ReflectorRegistrySettings.LaunchAtLogin = true;
                 }
             }
 
             // Save settings file in case we deleted it earlier
 
-            if (ZaltefenSettings.DidDeleteSettingsFile) {
+            if (SquirrelsSettings.DidDeleteSettingsFile) {
 
                 ReflectorSettings.SaveSettings();
             }
@@ -346,7 +345,7 @@ namespace Reflector
 
                 Zaltefen.Logger.I(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
 
-                if (ZaltefenWindowsEnvironment.CheckIsUserAdmin()) {
+                if (SquirrelsWindowsEnvironment.CheckIsUserAdmin()) {
 
                     App.CheckForUpdatesAsync(Dispatcher, false);
                 }
@@ -709,7 +708,7 @@ namespace Reflector
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             Zaltefen.Logger.V(TAG, "[UX] [MNWND] Main window loaded");
-            UserSessionChangedHandlerRegistered = ZaltefenWindowsSystemFunctions.RegisterSessionChangeHandler(this, UserSession_Changed);
+            UserSessionChangedHandlerRegistered = SquirrelsWindowsSystemFunctions.RegisterSessionChangeHandler(this, UserSession_Changed);
         }
 
         private void MicrophoneButton_Click(object sender, RoutedEventArgs e)

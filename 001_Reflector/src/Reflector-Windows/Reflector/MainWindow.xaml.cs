@@ -14,7 +14,6 @@ using SquirrelsWPFObjects;
 using System.Drawing;
 using System.Security.Cryptography;
 using SquirrelsWPFUpdater;
-using Xceed.Wpf.Toolkit;
 using SquirrelsWPFControls;
 using System.Windows.Media.TextFormatting;
 

@@ -1,7 +1,5 @@
 using RFServerWrapper;
 using Zaltefen;
-using Squirrels.SplitButton;
-using Squirrels.Updater;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -17,7 +15,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit;
 using Color = System.Windows.Media.Color;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using Vector = System.Windows.Vector;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using mshtml;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 

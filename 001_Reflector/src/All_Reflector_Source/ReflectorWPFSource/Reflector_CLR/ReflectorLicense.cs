@@ -1,10 +1,10 @@
 using System;
 using System.Reflection;
-using ZaltefenWPFObjects;
+using SquirrelsWPFObjects;
 
 namespace Reflector
 {
-    public class ReflectorLicense : ZaltefenProgramData
+    public class ReflectorLicense : SquirrelsProgramData
     {
         const string TAG = "RFLicense";
 
@@ -66,14 +66,14 @@ namespace Reflector
             {
                 Zaltefen.Logger.I(TAG, "[UX] [License] Trial not yet started");
                 TrialStartDate = DateTime.Now;
-                StoreTrialStart(ZaltefenConversion.ConvertDateTimeToString(TrialStartDate));
+                StoreTrialStart(SquirrelsConversion.ConvertDateTimeToString(TrialStartDate));
                 return false;
             }
             else
             {
                 // if the date is wildly incorrect or null, consider the trial expired.
                 DateTime? trialStart;
-                if (!ZaltefenWPFExtendedFunctionality.TryParseDateTime(trialstart, out trialStart) || !trialStart.HasValue || trialStart < new DateTime(2015, 2, 1) || trialStart > DateTime.Now.AddDays(1))
+                if (!SquirrelsWPFExtendedFunctionality.TryParseDateTime(trialstart, out trialStart) || !trialStart.HasValue || trialStart < new DateTime(2015, 2, 1) || trialStart > DateTime.Now.AddDays(1))
                 {
                     Zaltefen.Logger.I(TAG, "[UX] [License] Invalid trial date");
                     ReflectorRegistrySettings.ForceExpireLicense();

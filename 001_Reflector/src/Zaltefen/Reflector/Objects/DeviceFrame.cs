@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Reflection;
-using ZaltefenWPFObjects;
+using SquirrelsWPFObjects;
 using Reflector;
 using RFServerWrapper;
 using static RFServerWrapper.RFServers;
@@ -13,7 +13,7 @@ using ReflectorNative;
 
 namespace Reflector
 {
-    public partial class DeviceFrame : ZaltefenBaseClass
+    public partial class DeviceFrame : SquirrelsBaseClass
     {
         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
         #region Constructors

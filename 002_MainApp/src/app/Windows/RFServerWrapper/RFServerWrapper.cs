@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -60,6 +62,89 @@ namespace RFServerWrapper
 		private IRFServerWrapperCallback callback;
 
 		private unsafe _DTRemoteManager* dtRemoteManager;
+
+		private string dataFolder;
+
+		public RFServerWrapper()
+		{
+			this.clients = new List<RFWinClientConnection>();
+		}
+		public void Setup(bool useRoamingFolder, bool useClassicRenderer, bool enableStatsLogging, bool useQAEndpoints)
+		{
+			this.useClassicRenderer = useClassicRenderer;
+			this.enableStatsTrackingLogging = enableStatsLogging;
+			this.useQAEndpoint = useQAEndpoints;
+			Module1.APRFSetUseQAEndpoints(useQAEndpoints);
+			this.dataFolder = Path.Combine(Environment.GetFolderPath(useRoamingFolder ? Environment.SpecialFolder.ApplicationData : Environment.SpecialFolder.LocalApplicationData), "Squirrels", "Reflector 4");
+			Zaltefen.CLRLogger.SetLogFolder(this.dataFolder);
+		}
+		public unsafe void RegisterInstance()
+		{
+			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Register instance");
+			if (this.voidContextHandle.IsAllocated)
+			{
+				return;
+			}
+			this.voidContextHandle = GCHandle.Alloc(this);
+			void* context = (void*)GCHandle.ToIntPtr(this.voidContextHandle);
+			this.server = Module1.RFServerCreate(Module1.exd(this.dataFolder), context);
+			if (this.useClassicRenderer)
+			{
+				this.classicRenderManager = Module1.RFD3DRenderManagerCreate(context);
+			}
+			else
+			{
+				this.renderManager = Module1.RFDX11RenderManagerCreate(context);
+			}
+			this.cameraCaptureMethod = Module1.RFWindowsCameraCaptureCreate(this.server);
+			this.microphoneRecorder = Module1.RFWindowsMicrophoneCaptureCreate(this.server);
+			this.dittoAPI = Module1.DTReceiverAPICreate(this.server, context);
+			this.adController = Module1.SQInAppAdControllerCreate(this.server, context);
+			this.dtRemoteManager = Module1.DTRemoteManagerCreate(this.server, context);
+			GC.KeepAlive(this);
+		}
+		public unsafe void NativeRun(string broadcastName, string airPlayPassword, RFServerWrapperOptimizeMode optimizeMode)
+		{
+			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native run");
+			this.broadcastName = broadcastName;
+			this.broadcastPassword = airPlayPassword;
+			Module1.RFServerRun(this.server, Module1.exd(broadcastName), Module1.exd(airPlayPassword), (int)optimizeMode);
+			GC.KeepAlive(this);
+		}
+		public unsafe void NativeDestroy()
+		{
+			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native destroy");
+			if (this.server == null)
+			{
+				return;
+			}
+			Module1.RFWindowsCameraCaptureDestroy(this.cameraCaptureMethod);
+			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
+			Module1.DTReceiverAPIDestroy(this.dittoAPI);
+			Module1.SQInAppAdControllerDestroy(this.adController);
+			Module1.DTRemoteManagerDestroy(this.dtRemoteManager);
+			Module1.RFServerDestroy(this.server);
+			this.cameraCaptureMethod = null;
+			this.microphoneRecorder = null;
+			this.dittoAPI = null;
+			this.adController = null;
+			this.dtRemoteManager = null;
+			this.server = null;
+			Module1.RFRenderManagerDestroy(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager);
+			this.classicRenderManager = null;
+			this.renderManager = null;
+			this.clients.Clear();
+			this.voidContextHandle.Free();
+			GC.KeepAlive(this);
+		}
+		public unsafe bool ValidateLicenseKey(string key)
+		{
+			_SQString* key2 = Module1.exd(key);
+			bool result = Module1.APRFValidateLicenseKey(key2);
+			Module1.SQObjectRelease(key2);
+			GC.KeepAlive(this);
+			return result;
+		}
         public unsafe void BeginTransaction()
         {
             Module1.RFServerBeginTransaction(this.server);
@@ -130,7 +215,7 @@ namespace RFServerWrapper
 		{
 			Debug.WriteLine("GetCompensationWithClientAndForcedOrientation");
 			int result = 0;
-			bool flag = clientConnection.ForcedOrientation != RFServerWrapperDeviceOrientation.device_orientation_unknown;
+			bool flag = clientConnection.ForcedOrientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown;
 			if (flag)
 			{
 				int orientation = clientConnection.Orientation;
@@ -143,15 +228,15 @@ namespace RFServerWrapper
 							if (orientation == 4)
 							{
 								Debug.WriteLine("\tcurrent orientation: top");
-								switch (clientConnection.ForcedOrientation)
+								switch ((RFServerWrapperDeviceOrientation)clientConnection.ForcedOrientation)
 								{
-								case RFServerWrapperDeviceOrientation.device_orientation_left:
+								case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft:
 									result = 270;
 									break;
-								case RFServerWrapperDeviceOrientation.device_orientation_right:
+								case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeRight:
 									result = 90;
 									break;
-								case RFServerWrapperDeviceOrientation.device_orientation_bottom:
+								case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom:
 									result = 180;
 									break;
 								}
@@ -160,15 +245,15 @@ namespace RFServerWrapper
 						else
 						{
 							Debug.WriteLine("\tcurrent orientation: bottom");
-							switch (clientConnection.ForcedOrientation)
+							switch ((RFServerWrapperDeviceOrientation)clientConnection.ForcedOrientation)
 							{
-							case RFServerWrapperDeviceOrientation.device_orientation_left:
+							case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft:
 								result = 90;
 								break;
-							case RFServerWrapperDeviceOrientation.device_orientation_right:
+							case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeRight:
 								result = 270;
 								break;
-							case RFServerWrapperDeviceOrientation.device_orientation_top:
+							case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop:
 								result = 180;
 								break;
 							}
@@ -177,15 +262,15 @@ namespace RFServerWrapper
 					else
 					{
 						Debug.WriteLine("\tcurrent orientation: right");
-						switch (clientConnection.ForcedOrientation)
+						switch ((RFServerWrapperDeviceOrientation)clientConnection.ForcedOrientation)
 						{
-						case RFServerWrapperDeviceOrientation.device_orientation_left:
+						case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft:
 							result = 180;
 							break;
-						case RFServerWrapperDeviceOrientation.device_orientation_top:
+						case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop:
 							result = 270;
 							break;
-						case RFServerWrapperDeviceOrientation.device_orientation_bottom:
+						case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom:
 							result = 90;
 							break;
 						}
@@ -194,15 +279,15 @@ namespace RFServerWrapper
 				else
 				{
 					Debug.WriteLine("\tcurrent orientation: left");
-					switch (clientConnection.ForcedOrientation)
+					switch ((RFServerWrapperDeviceOrientation)clientConnection.ForcedOrientation)
 					{
-					case RFServerWrapperDeviceOrientation.device_orientation_right:
+					case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeRight:
 						result = 180;
 						break;
-					case RFServerWrapperDeviceOrientation.device_orientation_top:
+					case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop:
 						result = 90;
 						break;
-					case RFServerWrapperDeviceOrientation.device_orientation_bottom:
+					case RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom:
 						result = 270;
 						break;
 					}
@@ -424,9 +509,9 @@ namespace RFServerWrapper
 		}
 		public unsafe void SetCameraCaptureDevice(RFWinWebcamDevice device)
 		{
-			IntPtr intPtr = Marshal.StringToHGlobalAnsi(device.Id);
+			IntPtr intPtr = device == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(device.Id);
 			System.SByte* ptr = (System.SByte*)(void*)intPtr;
-			IntPtr intPtr2 = Marshal.StringToHGlobalAnsi(device.Name);
+			IntPtr intPtr2 = device == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(device.Name);
 			System.SByte* ptr2 = (System.SByte*)(void*)intPtr2;
 			Module1.RFWindowsCameraCaptureSetDevice(this.cameraCaptureMethod, ptr, ptr2);
 			GC.KeepAlive(this);
@@ -1044,5 +1129,448 @@ namespace RFServerWrapper
 
         }
 
+		public unsafe void SetAirPlaySecurityMode(RFServerWrapperAirPlaySecurityMode mode)
+		{
+			Module1.RFServerSetAirPlaySecurityMode(this.server, (int)mode);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetSSPSecurityMode(RFServerWrapperSSPSecurityMode mode)
+		{
+			Module1.RFServerSetSSPSecurityMode(this.server, (int)mode);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetOptimizeMode(RFServerWrapperOptimizeMode mode)
+		{
+			Module1.RFServerSetOptimizeMode(this.server, (int)mode);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDeviceStartupVisibilityMode(RFServerWrapperDeviceStartupVisibility visibility)
+		{
+			Module1.RFServerSetDeviceStartupVisibilityMode(this.server, (_RFDeviceStartupVisibility)visibility);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDisableAirPlay(bool disable)
+		{
+			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.AirPlayMirroring, disable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDisableChromecast(bool disable)
+		{
+			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.CastMirroring, disable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDisableMiracast(bool disable)
+		{
+			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.MircastSink, disable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDisableSSP(bool disable)
+		{
+			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.SquirrelsStreamingProtocol, disable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetEnableReflectorRemoteBroadcast(bool enable)
+		{
+			Module1.RFServerSetEnableRemoteBroadcast(this.server, true, enable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetEnableReflectorStudentBroadcast(bool enable)
+		{
+			Module1.RFServerSetEnableRemoteBroadcast(this.server, false, enable);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetAlwaysOnTop(bool alwaysOnTop)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceAlwaysOnTop, alwaysOnTop ? 1 : 0);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDefaultIsFullscreen(bool isFullscreen)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultIsFullscreen, isFullscreen ? 1 : 0);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetShowClientName(int showClientName)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowClientName, showClientName);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetDefaultScaling(RFWinLayoutScaleMode scaleMode)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultScaling, (int)scaleMode);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetShowFrame(bool showFrame)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowFrame, showFrame ? 1 : 0);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetUseDesktopForFullscreenBackground(bool useDesktop)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceUseDesktopForFullscreenBackground, useDesktop ? 1 : 0);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetLaunchAtLogin(bool launchAtLogin)
+		{
+			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceLaunchAtLogin, launchAtLogin ? 1 : 0);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetVoiceOverVolume(double volume)
+		{
+			Module1.RFWindowsMicrophoneCaptureSetVolume(this.microphoneRecorder, volume);
+			GC.KeepAlive(this);
+		}
+		public unsafe List<RFWinNetworkInterface> GetNetworkInterfaces()
+		{
+			List<RFWinNetworkInterface> result = new List<RFWinNetworkInterface>();
+			foreach (object[] networkInterface in Module1.RFServerGetNetworkInterfaces(this.server))
+			{
+				result.Add(new RFWinNetworkInterface { Id = (string)networkInterface[0], Name = (string)networkInterface[1], IsIncluded = (bool)networkInterface[2], IsPriority = (bool)networkInterface[3] });
+			}
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe void SetNetworkInterfaces(List<RFWinNetworkInterface> includedInterfaces, List<RFWinNetworkInterface> prioritizedInterfaces)
+		{
+			Module1.RFServerSetNetworkInterfaces(this.server, includedInterfaces?.ConvertAll(i => i.Id), prioritizedInterfaces?.ConvertAll(i => i.Id));
+			GC.KeepAlive(this);
+		}
+		public List<RFWinAudioInputDevice> GetAudioInputDevices()
+		{
+			List<RFWinAudioInputDevice> result = new List<RFWinAudioInputDevice>();
+			foreach (KeyValuePair<string, string> device in Module1.RFWinAudioInputControllerGetDevices())
+			{
+				result.Add(new RFWinAudioInputDevice { Id = device.Key, Name = device.Value, Bus = "", LastUpdated = DateTime.Now });
+			}
+			return result;
+		}
+		public unsafe List<RFWinWebcamDevice> GetWebcamDevices()
+		{
+			List<RFWinWebcamDevice> result = new List<RFWinWebcamDevice>();
+			foreach (KeyValuePair<string, string> device in Module1.RFWindowsCameraCaptureGetDevices(this.cameraCaptureMethod))
+			{
+				result.Add(new RFWinWebcamDevice { Id = device.Key, Name = device.Value, Bus = "", LastUpdated = DateTime.Now });
+			}
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe void ToggleCameraRecording(bool isOn)
+		{
+			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsCameraCaptureGetLocalConnection(this.cameraCaptureMethod), isOn);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetRecordingProperties(int recordingMode, int recordingQuality, int width, int height, float framesPerSecond, int recordingResolution, int mode, int quality)
+		{
+			Module1.RFServerSetRecordingProperties(this.server, mode, quality, width, height, framesPerSecond, recordingResolution);
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetRecordingBackgroundColor(byte red, byte green, byte blue)
+		{
+			Module1.RFServerSetRecordingBackgroundColor(this.server, red, green, blue);
+			GC.KeepAlive(this);
+		}
+		public unsafe void StartRecordingClient(int clientIndex, bool notBestForAppStore)
+		{
+			Module1.RFServerStartRecordingClient(this.server, clientIndex, notBestForAppStore);
+			GC.KeepAlive(this);
+		}
+		public unsafe void StopRecordingClient(int clientIndex)
+		{
+			Module1.RFServerStopRecordingClient(this.server, clientIndex);
+			GC.KeepAlive(this);
+		}
+		public unsafe void StartRecordingVoiceOver(string audioDeviceId)
+		{
+			Module1.RFWindowsMicrophoneCaptureSetDevice(this.microphoneRecorder, Module1.exd(audioDeviceId));
+			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), true);
+			GC.KeepAlive(this);
+		}
+		public unsafe void StopRecordingVoiceOver()
+		{
+			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
+			GC.KeepAlive(this);
+		}
+		public unsafe byte[] TakeScreenshot(int clientIndex)
+		{
+			_SQPixelBuffer* frame = Module1.RFRenderManagerCopyLastFrame(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex);
+			if (frame == null)
+			{
+				GC.KeepAlive(this);
+				return null;
+			}
+			int width = (int)Module1.SQPixelBufferGetWidth(frame);
+			int height = (int)Module1.SQPixelBufferGetHeight(frame);
+			byte[] bitmap = new byte[54 + width * height * 4];
+			using (BinaryWriter writer = new BinaryWriter(new MemoryStream(bitmap)))
+			{
+				writer.Write((byte)'B');
+				writer.Write((byte)'M');
+				writer.Write(bitmap.Length);
+				writer.Write(0);
+				writer.Write(54);
+				writer.Write(40);
+				writer.Write(width);
+				writer.Write(-height);
+				writer.Write((short)1);
+				writer.Write((short)32);
+				writer.Write(0);
+				writer.Write(width * height * 4);
+			}
+			Marshal.Copy((IntPtr)Module1.SQPixelBufferGetPlane(frame, 0u), bitmap, 54, width * height * 4);
+			Module1.SQObjectRelease(frame);
+			GC.KeepAlive(this);
+			return bitmap;
+		}
+		public void ComputeLayouts(List<RFWinLayoutDevice> windows, List<RFWinLayoutScreen> screens, bool forceArrange)
+		{
+			if (windows == null || screens == null || screens.Count == 0)
+			{
+				return;
+			}
+			foreach (RFWinLayoutScreen screen in screens)
+			{
+				List<RFWinLayoutDevice> onScreen = windows.FindAll(w => (w.screen ?? screens[0]) == screen);
+				if (onScreen.Count == 0 || (forceArrange == false && IsLayoutArranged(onScreen, screen.rect)))
+				{
+					continue;
+				}
+				TileLayout(onScreen, screen.rect);
+			}
+		}
+		private static double LayoutAspect(RFWinLayoutDevice window)
+		{
+			if (window.desiredRect.width > 0 && window.desiredRect.height > 0)
+			{
+				return window.desiredRect.width / window.desiredRect.height;
+			}
+			return window.currentRect.width > 0 && window.currentRect.height > 0 ? window.currentRect.width / window.currentRect.height : 1;
+		}
+		private static bool IsLayoutArranged(List<RFWinLayoutDevice> windows, RFWinLayoutRect area)
+		{
+			for (int i = 0; i < windows.Count; i++)
+			{
+				RFWinLayoutRect rect = windows[i].currentRect;
+				if (!(rect.width > 0 && rect.height > 0) || rect.x < area.x || rect.y < area.y || rect.x + rect.width > area.x + area.width || rect.y + rect.height > area.y + area.height || Math.Abs(rect.width / rect.height - LayoutAspect(windows[i])) > 0.01 * LayoutAspect(windows[i]))
+				{
+					return false;
+				}
+				for (int j = 0; j < i; j++)
+				{
+					RFWinLayoutRect other = windows[j].currentRect;
+					if (rect.x < other.x + other.width && other.x < rect.x + rect.width && rect.y < other.y + other.height && other.y < rect.y + rect.height)
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+		private static List<List<RFWinLayoutDevice>> LayoutRows(List<RFWinLayoutDevice> windows, int rowCount)
+		{
+			int perRow = (int)Math.Ceiling((double)windows.Count / rowCount);
+			List<List<RFWinLayoutDevice>> rows = new List<List<RFWinLayoutDevice>>();
+			for (int i = 0; i < windows.Count; i += perRow)
+			{
+				rows.Add(windows.GetRange(i, Math.Min(perRow, windows.Count - i)));
+			}
+			return rows;
+		}
+		private static double LayoutUnit(List<List<RFWinLayoutDevice>> rows, RFWinLayoutRect area)
+		{
+			double widthUnits = 0, heightUnits = 0;
+			foreach (List<RFWinLayoutDevice> row in rows)
+			{
+				double rowUnits = 0;
+				int rowFactor = 1;
+				foreach (RFWinLayoutDevice window in row)
+				{
+					rowUnits += LayoutAspect(window) * Math.Max(window.emphasizeFactor, 1);
+					rowFactor = Math.Max(rowFactor, window.emphasizeFactor);
+				}
+				widthUnits = Math.Max(widthUnits, rowUnits);
+				heightUnits += rowFactor;
+			}
+			return Math.Min(area.width / widthUnits, area.height / heightUnits);
+		}
+		/// <summary>
+		/// Tiles the windows of a screen in rows, each keeping its aspect ratio, an emphasized one its factor
+		/// larger, in the rows that give the largest windows; actual and half size never grow past the content.
+		/// </summary>
+		private static void TileLayout(List<RFWinLayoutDevice> windows, RFWinLayoutRect area)
+		{
+			List<List<RFWinLayoutDevice>> bestRows = null;
+			double unit = 0;
+			for (int rowCount = 1; rowCount <= windows.Count; rowCount++)
+			{
+				List<List<RFWinLayoutDevice>> rows = LayoutRows(windows, rowCount);
+				double rowUnit = LayoutUnit(rows, area);
+				if (rowUnit > unit)
+				{
+					unit = rowUnit;
+					bestRows = rows;
+				}
+			}
+			if (bestRows == null)
+			{
+				return;
+			}
+			double totalHeight = 0;
+			foreach (List<RFWinLayoutDevice> row in bestRows)
+			{
+				totalHeight += unit * row.Max(w => Math.Max(w.emphasizeFactor, 1));
+			}
+			double y = area.y + (area.height - totalHeight) / 2;
+			foreach (List<RFWinLayoutDevice> row in bestRows)
+			{
+				double rowHeight = unit * row.Max(w => Math.Max(w.emphasizeFactor, 1));
+				double x = area.x + (area.width - row.Sum(w => LayoutAspect(w) * unit * Math.Max(w.emphasizeFactor, 1))) / 2;
+				foreach (RFWinLayoutDevice window in row)
+				{
+					double cellHeight = unit * Math.Max(window.emphasizeFactor, 1);
+					double cellWidth = LayoutAspect(window) * cellHeight;
+					double scale = window.scaleMode == RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf ? 0.5 : 1.0;
+					double width = cellWidth, height = cellHeight;
+					if (window.scaleMode != RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch && window.desiredRect.height > 0 && window.desiredRect.height * scale * Math.Max(window.fixedScale, 1) < cellHeight)
+					{
+						height = window.desiredRect.height * scale * Math.Max(window.fixedScale, 1);
+						width = LayoutAspect(window) * height;
+					}
+					window.bestRect.x = x + (cellWidth - width) / 2;
+					window.bestRect.y = y + (rowHeight - height) / 2;
+					window.bestRect.width = width;
+					window.bestRect.height = height;
+					x += cellWidth;
+				}
+				y += rowHeight;
+			}
+		}
+		public void GetQuickConnectQRPixels(ref byte[] pixelBuffer, ref int bitmapWidth, ref int bitmapHeight)
+		{
+			const int pixelsPerModule = 8;
+			using (QRCoder.QRCodeGenerator generator = new QRCoder.QRCodeGenerator())
+			using (QRCoder.QRCodeData code = generator.CreateQrCode(this.GetQuickConnectCode(), QRCoder.QRCodeGenerator.ECCLevel.M))
+			{
+				int modules = code.ModuleMatrix.Count;
+				bitmapWidth = modules * pixelsPerModule;
+				bitmapHeight = modules * pixelsPerModule;
+				pixelBuffer = new byte[bitmapWidth * bitmapHeight * 4];
+				for (int y = 0; y < bitmapHeight; y++)
+				{
+					for (int x = 0; x < bitmapWidth; x++)
+					{
+						byte value = code.ModuleMatrix[y / pixelsPerModule][x / pixelsPerModule] ? (byte)0 : (byte)255;
+						int offset = (y * bitmapWidth + x) * 4;
+						pixelBuffer[offset] = value;
+						pixelBuffer[offset + 1] = value;
+						pixelBuffer[offset + 2] = value;
+						pixelBuffer[offset + 3] = 255;
+					}
+				}
+			}
+		}
+		public unsafe void UpdateRemoteDisplayQuickConnectCode(string quickConnectCode)
+		{
+			Module1.RFServerSetRemoteDisplayQuickConnectCode(this.server, Module1.exd(quickConnectCode));
+			GC.KeepAlive(this);
+		}
+		public unsafe void SetShowQuickConnectWindow(bool isShown)
+		{
+			Module1.RFServerSetShowQuickConnectWindow(this.server, isShown);
+			GC.KeepAlive(this);
+		}
+		public unsafe bool IsDirectorConnected()
+		{
+			bool result = this.server != null && Module1.RFServerIsDirectorConnected(this.server);
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe string GetConnectedDirectorName()
+		{
+			string result = Module1.exb(Module1.RFServerGetConnectedDirectorName(this.server));
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe int NumberOfStudentsConnected()
+		{
+			int result = this.server == null ? 0 : Module1.RFServerNumberOfStudentsConnected(this.server);
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe void DenyRemotePairing(int remoteId)
+		{
+			Module1.RFServerDenyRemotePairing(this.server, remoteId);
+			GC.KeepAlive(this);
+		}
+		public unsafe void RendererMirroringGetBackBuffer(int clientIndex, ref IntPtr backBuffer)
+		{
+			backBuffer = Module1.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, null, null);
+			GC.KeepAlive(this);
+		}
+		public unsafe void RendererVideoGetBackBuffer(int clientIndex, ref IntPtr backBuffer)
+		{
+			backBuffer = Module1.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, null, null);
+			GC.KeepAlive(this);
+		}
+		public unsafe bool RendererMirroringSetAdapterPoint(int clientIndex, int x, int y)
+		{
+			bool result = Module1.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, x, y) >= 0;
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe bool RendererVideoSetAdapterPoint(int clientIndex, int x, int y)
+		{
+			bool result = Module1.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, x, y) >= 0;
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe void SetClientForcedOrientation(RFWinClientConnection clientConnection, RFServerWrapperDeviceOrientation forcedOrientation, RFServerWrapperCurrentlyStreaming currentlyStreaming)
+		{
+			if (clientConnection == null)
+			{
+				return;
+			}
+			int previousRotation = clientConnection.ForcedRotation;
+			clientConnection.ForcedOrientation = (int)forcedOrientation;
+			clientConnection.ForcedRotation = this.GetCompensationWithClientAndForcedOrientation(clientConnection, forcedOrientation);
+			if ((previousRotation - clientConnection.ForcedRotation) % 180 != 0)
+			{
+				int width = clientConnection.Width;
+				clientConnection.Width = clientConnection.Height;
+				clientConnection.Height = width;
+			}
+			Module1.RFServerSetClientForcedOrientation(this.server, clientConnection.Index, (int)forcedOrientation);
+			bool isVideo = currentlyStreaming == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo;
+			Module1.RFRenderManagerSetRotation(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientConnection.Index, isVideo, clientConnection.Rotation + clientConnection.ForcedRotation);
+			GC.KeepAlive(this);
+		}
+		public unsafe bool CanMigrateFromRF3()
+		{
+			bool result = this.server != null && Module1.RFServerCanMigrateFromFolder(this.server, Module1.exd(this.RF3DataFolder()));
+			GC.KeepAlive(this);
+			return result;
+		}
+		public unsafe void MigrateFromRF3()
+		{
+			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Importing settings of an older Reflector");
+			Module1.RFServerMigrateFromFolder(this.server, Module1.exd(this.RF3DataFolder()));
+			GC.KeepAlive(this);
+		}
+		private string RF3DataFolder()
+		{
+			return Path.Combine(Path.GetDirectoryName(this.dataFolder), "Reflector 3");
+		}
+		public unsafe List<Dictionary<string, int>> GetPreCacheStatus()
+		{
+			List<Dictionary<string, int>> result = new List<Dictionary<string, int>>();
+			foreach (string id in Module1.DTReceiverAPIGetPreCacheStatus(this.dittoAPI))
+			{
+				int signageId;
+				if (int.TryParse(id, out signageId))
+				{
+					result.Add(new Dictionary<string, int> { { "id", signageId }, { "cached", 1 } });
+				}
+			}
+			GC.KeepAlive(this);
+			return result;
+		}
 	}
 }

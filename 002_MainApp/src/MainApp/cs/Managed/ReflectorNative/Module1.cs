@@ -363,7 +363,7 @@ internal partial class Module1 {
     if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
       return;
     target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, _RFWinClientStreaming.RFWinClientStreamingAudio);
+    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
   }
 
   internal static unsafe void OnAudioTeardownClient(_RFServer* server, int clientIndex, void* context) {
@@ -483,7 +483,7 @@ internal partial class Module1 {
       if (target2 != null && target2.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
       {
         target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-        target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, _RFWinClientStreaming.RFWinClientStreamingAudio);
+        target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
       }
     }
     if (clientWithIndex1.connectionType != RFServerWrapper.RFWinClientConnectionType.SquirrelsStreamingProtocol)
@@ -539,7 +539,7 @@ internal partial class Module1 {
       if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
         return;
       target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring;
-      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, _RFWinClientStreaming.RFWinClientStreamingMirroring);
+      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring);
     }
     else
     {
@@ -549,7 +549,7 @@ internal partial class Module1 {
       if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
         return;
       target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, _RFWinClientStreaming.RFWinClientStreamingAudio);
+      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
     }
   }
 
@@ -627,7 +627,7 @@ internal partial class Module1 {
     if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo)
       return;
     target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo;
-    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, _RFWinClientStreaming.RFWinClientStreamingVideo);
+    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo);
   }
 
   internal static unsafe void OnVideoHasPixelBuffer(_RFServer* server, _SQPixelBuffer* pixelBuffer, int clientIndex, void* context) {

@@ -1,0 +1,43 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Zaltefen
+{
+    /// <summary>
+    /// One request to the licence server (register a key, or check it against the blacklist); the answer
+    /// comes back through the License* thunks to the given callback.
+    /// </summary>
+    public class SQLicenseValidation
+    {
+        private readonly ISQLicenseValidationCallback callback;
+
+        private bool useQAEndpoints;
+
+        public SQLicenseValidation(ISQLicenseValidationCallback callback)
+        {
+            this.callback = callback;
+        }
+
+        public ISQLicenseValidationCallback GetNativeCallback()
+        {
+            return this.callback;
+        }
+
+        public void SetUseQAEndpoints(bool useQAEndpoints)
+        {
+            this.useQAEndpoints = useQAEndpoints;
+        }
+
+        public unsafe void PhoneHome(string key, string version)
+        {
+            void* context = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(this));
+            Module1.SQLicenseServerPhoneHome(Module1.exd(key), Module1.exd(version), this.useQAEndpoints, context);
+        }
+
+        public unsafe void ValidateBL(string key, string version)
+        {
+            void* context = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(this));
+            Module1.SQLicenseServerValidate(Module1.exd(key), Module1.exd(version), this.useQAEndpoints, context);
+        }
+    }
+}
