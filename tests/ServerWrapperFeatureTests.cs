@@ -1,0 +1,320 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using RFServerWrapper;
+using RFServerWrapper.StandIn;
+using Xunit;
+
+namespace Reflector.Tests
+{
+    /// <summary>
+    /// The members MainWindow calls on RFServerWrapper beyond start and senders, and the callbacks they raise.
+    /// </summary>
+    public class ServerWrapperFeatureTests
+    {
+        [Fact]
+        public void SecuritySettingsDecideWhoConnects()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                running.Wrapper.BeginTransaction();
+                running.Wrapper.SetAirPlaySecurityMode(RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeOnscreen);
+                running.Wrapper.SetDisableChromecast(true);
+                running.Wrapper.EndTransaction();
+
+                Assert.Equal(0, StandInSender.Connect(running.Wrapper, "iPad", RFWinClientDeviceType.RFWinClientDeviceiPad, RFWinClientConnectionType.AirPlayMirroring));
+                object[] shown = running.Recorder.WaitFor("ShowOnScreenCode");
+                Assert.Matches("^[0-9]{4}$", (string)shown[0]);
+                Assert.Equal(false, shown[1]);
+                Assert.Empty(running.Recorder.Calls("ClientDidConnect"));
+
+                Assert.Equal(-1, StandInSender.EnterOnScreenCode(running.Wrapper, "x" + shown[0]));
+                Assert.True(StandInSender.EnterOnScreenCode(running.Wrapper, (string)shown[0]) > 0);
+                running.Recorder.WaitFor("HideOnScreenCode");
+                running.Recorder.WaitFor("ClientDidConnect");
+
+                Assert.Equal(-1, StandInSender.Connect(running.Wrapper, "Pixel", RFWinClientDeviceType.RFWinClientDeviceCast16_9, RFWinClientConnectionType.CastMirroring));
+            }
+        }
+
+        [Fact]
+        public void NetworkInterfacesAreListedFromTheMachineAndChosen()
+        {
+            using (RunningWrapper running = new RunningWrapper(run: false))
+            {
+                List<RFWinNetworkInterface> interfaces = running.Wrapper.GetNetworkInterfaces();
+                string[] machine = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback).Select(n => n.Id).ToArray();
+                Assert.Equal(machine.OrderBy(i => i), interfaces.Select(i => i.Id).OrderBy(i => i));
+                Assert.All(interfaces, i => Assert.True(i.IsIncluded && !i.IsPriority));
+
+                running.Wrapper.SetNetworkInterfaces(new List<RFWinNetworkInterface>(), interfaces.Take(1).ToList());
+                Assert.Equal(interfaces.Take(1).Select(i => i.Id), running.Wrapper.GetNetworkInterfaces().Where(i => i.IsPriority).Select(i => i.Id));
+
+                running.Wrapper.SetNetworkInterfaces(null, null);
+                Assert.DoesNotContain(running.Wrapper.GetNetworkInterfaces(), i => i.IsPriority);
+            }
+        }
+
+        [Fact]
+        public void WebcamBecomesALocalCameraClientWithFrames()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                RFWinWebcamDevice webcam = running.Wrapper.GetWebcamDevices().Single();
+                running.Wrapper.SetCameraCaptureDevice(webcam);
+                running.Wrapper.ToggleCameraRecording(true);
+
+                RFWinClientConnection camera = (RFWinClientConnection)running.Recorder.WaitFor("ClientDidConnect")[0];
+                Assert.Equal(RFWinClientConnectionType.LocalCamera, camera.connectionType);
+                Assert.Equal(webcam.Id, camera.Id);
+                running.Recorder.WaitFor("MirroringDidSetClientFrame");
+                running.Recorder.WaitFor("HasMirroringPixelBuffer");
+
+                running.Wrapper.ToggleCameraRecording(false);
+                Assert.Equal(camera.Index, running.Recorder.WaitFor("ClientDidDisconnect")[0]);
+
+                running.Wrapper.SetCameraCaptureDevice(null);
+                running.Wrapper.ToggleCameraRecording(true);
+                Assert.Single(running.Recorder.Calls("ClientDidConnect"));
+            }
+        }
+
+        [Fact]
+        public void RecordingAClientWritesItsFramesToAFile()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int client = StandInSender.Connect(running.Wrapper, "iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayMirroring);
+                StandInSender.StartMirroring(running.Wrapper, client, 8, 4, 0);
+                running.Wrapper.SetRecordingProperties(0, 0, 8, 4, 30, 0, 0, 0);
+                running.Wrapper.StartRecordingClient(client, true);
+                running.Recorder.WaitFor("RecorderChangedState", a => (RFServerWrapperRecorderState)a[1] == RFServerWrapperRecorderState.RFServerWrapperRecorderStateRecording);
+
+                StandInSender.SendFrame(running.Wrapper, client, RunningWrapper.Frame(8, 4, 0xFF112233), 8, 4, false);
+                StandInSender.SendFrame(running.Wrapper, client, RunningWrapper.Frame(8, 4, 0xFF445566), 8, 4, false);
+                running.Recorder.WaitFor("RecorderProgress", a => (ulong)a[0] == 2);
+                running.Wrapper.StopRecordingClient(client);
+
+                object[] file = running.Recorder.WaitFor("RecorderHasFile");
+                Assert.Equal("avi", file[1]);
+                byte[] avi = File.ReadAllBytes((string)file[0]);
+                Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
+                Assert.Equal(2, BitConverter.ToInt32(avi, 48));
+                Assert.Equal(new byte[] { 0x33, 0x22, 0x11, 0xFF }, avi.Skip(232).Take(4));
+                Assert.Equal(new byte[] { 0x66, 0x55, 0x44, 0xFF }, avi.Skip(232 + 8 * 4 * 4 + 8).Take(4));
+                running.Recorder.WaitFor("RecorderChangedState", a => (RFServerWrapperRecorderState)a[1] == RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial);
+            }
+        }
+
+        [Fact]
+        public void ScreenshotIsTheLastFrameAsABitmap()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int client = StandInSender.Connect(running.Wrapper, "iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayMirroring);
+                StandInSender.StartMirroring(running.Wrapper, client, 6, 3, 0);
+                Assert.Null(running.Wrapper.TakeScreenshot(client));
+
+                StandInSender.SendFrame(running.Wrapper, client, RunningWrapper.Frame(6, 3, 0xFF0000FF), 6, 3, false);
+                byte[] bitmap = running.Wrapper.TakeScreenshot(client);
+
+                Assert.Equal("BM", Encoding.ASCII.GetString(bitmap, 0, 2));
+                Assert.Equal(6, BitConverter.ToInt32(bitmap, 18));
+                Assert.Equal(3, Math.Abs(BitConverter.ToInt32(bitmap, 22)));
+                Assert.Equal(new byte[] { 0xFF, 0, 0, 0xFF }, bitmap.Skip(54).Take(4));
+            }
+        }
+
+        [Fact]
+        public void LayoutTilesDevicesInsideTheScreenKeepingTheirShape()
+        {
+            RFWinLayoutScreen screen = new RFWinLayoutScreen { rect = new RFWinLayoutRect { x = 0, y = 0, width = 1920, height = 1080 } };
+            RFWinLayoutDevice phone = new RFWinLayoutDevice { context = 1, desiredRect = new RFWinLayoutRect { width = 390, height = 844 }, emphasizeFactor = 1, fixedScale = 1, screen = screen };
+            RFWinLayoutDevice tablet = new RFWinLayoutDevice { context = 2, desiredRect = new RFWinLayoutRect { width = 1024, height = 768 }, emphasizeFactor = 2, fixedScale = 1, screen = screen };
+
+            new RFServerWrapper.RFServerWrapper().ComputeLayouts(new List<RFWinLayoutDevice> { phone, tablet }, new List<RFWinLayoutScreen> { screen }, true);
+
+            foreach (RFWinLayoutDevice device in new[] { phone, tablet })
+            {
+                RFWinLayoutRect r = device.bestRect;
+                Assert.True(r.x >= 0 && r.y >= 0 && r.x + r.width <= 1920.001 && r.y + r.height <= 1080.001);
+                Assert.Equal(device.desiredRect.width / device.desiredRect.height, r.width / r.height, 3);
+            }
+
+            Assert.True(phone.bestRect.x + phone.bestRect.width <= tablet.bestRect.x || tablet.bestRect.x + tablet.bestRect.width <= phone.bestRect.x);
+            Assert.True(tablet.bestRect.height > phone.bestRect.height);
+        }
+
+        [Fact]
+        public void LayoutKeepsAnArrangedScreenUnlessForced()
+        {
+            RFWinLayoutScreen screen = new RFWinLayoutScreen { rect = new RFWinLayoutRect { width = 1000, height = 1000 } };
+            RFWinLayoutDevice placed = new RFWinLayoutDevice { currentRect = new RFWinLayoutRect { x = 10, y = 10, width = 200, height = 100 }, desiredRect = new RFWinLayoutRect { width = 2000, height = 1000 }, emphasizeFactor = 1, screen = screen, scaleMode = RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf };
+            placed.bestRect = placed.currentRect;
+            RFServerWrapper.RFServerWrapper wrapper = new RFServerWrapper.RFServerWrapper();
+
+            wrapper.ComputeLayouts(new List<RFWinLayoutDevice> { placed }, new List<RFWinLayoutScreen> { screen }, false);
+            Assert.Equal(200, placed.bestRect.width);
+
+            wrapper.ComputeLayouts(new List<RFWinLayoutDevice> { placed }, new List<RFWinLayoutScreen> { screen }, true);
+            Assert.Equal(1000, placed.bestRect.width, 3);
+            Assert.Equal(250, placed.bestRect.y, 3);
+        }
+
+        [Fact]
+        public void QuickConnectCodeAndQRPixels()
+        {
+            using (RunningWrapper running = new RunningWrapper(run: false))
+            {
+                byte[] pixels = null;
+                int width = 0, height = 0;
+                running.Wrapper.GetQuickConnectQRPixels(ref pixels, ref width, ref height);
+
+                Assert.True(width > 0 && width == height);
+                Assert.Equal(width * height * 4, pixels.Length);
+                Assert.Contains((byte)0, pixels);
+                Assert.Contains((byte)255, pixels);
+            }
+        }
+
+        [Fact]
+        public void RemotePairsWithTheRightCodeOnly()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int director = StandInRemote.RequestPairing(running.Wrapper, "Teacher's Mac", "4321", true);
+                Assert.Equal(new object[] { "Teacher's Mac", director }, running.Recorder.WaitFor("RemoteAuthorization"));
+                running.Wrapper.SendRemotePairCode("1234", director);
+                running.Recorder.WaitFor("RemoteAuthorization", a => (int)a[1] == -1);
+                Assert.False(running.Wrapper.IsDirectorConnected());
+
+                director = StandInRemote.RequestPairing(running.Wrapper, "Teacher's Mac", "4321", true);
+                running.Wrapper.SendRemotePairCode("4321", director);
+                running.Recorder.WaitFor("RemoteDidConnect");
+                Assert.True(running.Wrapper.IsDirectorConnected());
+                Assert.Equal("Teacher's Mac", running.Wrapper.GetConnectedDirectorName());
+
+                int student = StandInRemote.RequestPairing(running.Wrapper, "Student iPad", "1111", false);
+                running.Wrapper.DenyRemotePairing(student);
+                running.Recorder.WaitFor("RemoteAuthorization", a => (int)a[1] == -1 && running.Recorder.Calls("RemoteAuthorization").Count == 6);
+                Assert.Equal(0, running.Wrapper.NumberOfStudentsConnected());
+                Assert.False(StandInRemote.IsPaired(running.Wrapper, student));
+            }
+        }
+
+        [Fact]
+        public void DirectorChangesAClientThroughTheRemoteCallbacks()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int director = StandInRemote.RequestPairing(running.Wrapper, "Director", "0000", true);
+                running.Wrapper.SendRemotePairCode("0000", director);
+                running.Recorder.WaitFor("RemoteDidConnect");
+                int client = StandInSender.Connect(running.Wrapper, "iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayMirroring);
+
+                Assert.True(StandInRemote.SetFrame(running.Wrapper, director, client, "iPhone:Black"));
+                Assert.Equal("iPhone:Black", ((RFWinClientConnection)running.Recorder.WaitFor("RemoteUpdateFrame")[0]).DeviceFrameString);
+                Assert.True(StandInRemote.SetVisibility(running.Wrapper, director, client, false));
+                Assert.False(((RFWinClientConnection)running.Recorder.WaitFor("DittoRemoteUpdateVisibility")[0]).IsVisible);
+                Assert.False(StandInRemote.SetScale(running.Wrapper, director, 99, RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf));
+            }
+        }
+
+        [Fact]
+        public void DittoReceiverPairsWithARoomAndClears()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                Assert.True(running.Wrapper.RequestDittoStatus());
+                Assert.Equal(WinDTReceiverStatus.WinDTReceiverStatusNone, running.Recorder.WaitFor("DittoStatusChanged")[0]);
+
+                Assert.True(running.Wrapper.RequestDittoGeneratePairingCode());
+                string code = (string)running.Recorder.WaitFor("DittoPairingCodeChanged")[0];
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusHasCodeNeedsPaired);
+                Assert.Equal(code, running.Wrapper.GetDittoPairingCode());
+
+                Assert.False(StandInDittoPortal.LinkPairingCode("WRONG1", "Lincoln High", "Room 101"));
+                Assert.True(StandInDittoPortal.LinkPairingCode(code, "Lincoln High", "Room 101"));
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
+                Assert.Equal("Room 101", running.Recorder.WaitFor("DittoRoomNameChanged")[0]);
+                Assert.Equal(StandInDittoPortal.RoomCode("Lincoln High", "Room 101"), running.Recorder.WaitFor("DittoRoomCodeChanged")[0]);
+                Assert.Equal("Lincoln High", running.Wrapper.GetDittoOrganizationName());
+
+                Assert.True(running.Wrapper.ClearDittoPairing());
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusNone && running.Recorder.Calls("DittoStatusChanged").Count > 3);
+                Assert.Null(running.Wrapper.GetDittoRoomName());
+            }
+        }
+
+        [Fact]
+        public void DittoPreGeneratedCodePairsOnlyWithItsToken()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                string[] codeAndToken = StandInDittoPortal.PreGeneratePairingCode("Lincoln High", "Gym");
+                Assert.True(running.Wrapper.PairWithCodeAndToken(codeAndToken[0], "not the token"));
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusUnableToAutoPair);
+                Assert.False(string.IsNullOrEmpty(running.Wrapper.GetDittoLastErrorMessage()));
+
+                Assert.True(running.Wrapper.PairWithCodeAndToken(codeAndToken[0], codeAndToken[1]));
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
+                Assert.Equal("Gym", running.Wrapper.GetDittoRoomName());
+            }
+        }
+
+        [Fact]
+        public void DittoRoomChangesReachTheReceiver()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                StandInDittoPortal.AddDeploymentCode("org-7", "deploy-7", "Riverside");
+                running.Wrapper.PairWithOrganizationDeploymentCode("org-7", "deploy-7", "Library", "Front Desk");
+                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
+                Assert.Equal("Front Desk", running.Wrapper.GetDittoReceiverName());
+
+                StandInDittoPortal.SetBranding("Riverside", "Library", "BackgroundColor", "#123456");
+                Assert.Equal("#123456", running.Recorder.WaitFor("DittoBrandingBackgroundColorChanged")[0]);
+                StandInDittoPortal.SetSetting("Riverside", "Library", "GeneralBroadcastName", "Library TV");
+                Assert.Equal("Library TV", running.Recorder.WaitFor("DittoSettingsGeneralBroadcastNameChanged")[0]);
+                running.Recorder.WaitFor("DittoSettingsChangedEndTransaction");
+
+                StandInDittoPortal.StartAlert("Riverside", "Library", "77", "Fire drill", "Leave the building", "Use the stairs", WinDTAlertSeverity.WinDTAlertSeveritySevere, "");
+                object[] alert = running.Recorder.WaitFor("DittoAlertStarted");
+                Assert.Equal(new object[] { "77", "Fire drill", WinDTAlertSeverity.WinDTAlertSeveritySevere }, new[] { alert[0], alert[8], alert[13] });
+                Assert.True(running.Wrapper.ReportAlertDisplayStatus("77", true, "0", WinDTAlertDisplayScreenState.WinDTAlertDisplayScreenStateOn, null));
+                Assert.Single(StandInDittoPortal.AlertReports("Riverside", "Library"));
+                StandInDittoPortal.StopAlert("Riverside", "Library");
+                running.Recorder.WaitFor("DittoAlertStopped");
+            }
+        }
+
+        [Fact]
+        public void HEVCIsReadFromTheSampleEntry()
+        {
+            string hevc = Path.GetTempFileName(), avc = Path.GetTempFileName();
+            File.WriteAllBytes(hevc, Mp4("hvc1"));
+            File.WriteAllBytes(avc, Mp4("avc1"));
+
+            Assert.True(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(hevc));
+            Assert.False(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(avc));
+            Assert.False(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(null));
+        }
+
+        // ftyp, then moov/trak/mdia/minf/stbl/stsd with one sample entry of the given format
+        private static byte[] Mp4(string format)
+        {
+            byte[] entry = Box(format, new byte[8]);
+            byte[] stsd = Box("stsd", new byte[] { 0, 0, 0, 0, 0, 0, 0, 1 }.Concat(entry).ToArray());
+            byte[] moov = Box("moov", Box("trak", Box("mdia", Box("minf", Box("stbl", stsd)))));
+            return Box("ftyp", Encoding.ASCII.GetBytes("isom")).Concat(moov).ToArray();
+        }
+
+        private static byte[] Box(string type, byte[] body)
+        {
+            byte[] size = BitConverter.GetBytes(body.Length + 8).Reverse().ToArray();
+            return size.Concat(Encoding.ASCII.GetBytes(type)).Concat(body).ToArray();
+        }
+    }
+}
