@@ -17,7 +17,7 @@ namespace Reflector
         private const string DisableMiracastWasResetKey = "DisableMiracastWasReset";
 
         // Variables
-        private static RFServerWrapperAirPlaySecurityMode _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.AirPlaySecurityModeOnScreen;
+        private static RFServerWrapperAirPlaySecurityMode _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeOnscreen;
         public static bool AirPlaySecurityModeValueChanged = false;
         private static string _AirPlayPassword = null;
         public static bool AirPlayPasswordValueChanged = false;
@@ -31,9 +31,9 @@ namespace Reflector
         public static bool BroadcastNameValueChanged = false;
         private static int _CustomeBaseAudioPort = 0;
         public static bool CustomBaseAudioPortValueChanged = false;
-        private static RFServerWrapperOptimizeMode _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHires;
+        private static RFServerWrapperOptimizeMode _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHiRes;
         public static bool DefaultResolutionValueChanged = false;
-        private static RFWinLayoutScaleMode _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleStretchToFit;
+        private static RFWinLayoutScaleMode _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch;
         public static bool DefaultScaleValueChanged = false;
         private static bool _DisableAirPlay = false;
         public static bool DisableAirPlayValueChanged = false;
@@ -54,9 +54,9 @@ namespace Reflector
         private static bool _IncludeControlWindowInAutoLayout = false;
         private static string _LastRecordingInputDevice = null;
         private static string _LastWebcamDevice = null;
-        private static Zaltefen.LogLevel _LoggingLevel = Zaltefen.LogLevel.LOGPROD;
+        private static Zaltefen.LogLevel _LoggingLevel = Zaltefen.LogLevel.I;
         public static bool LoggingLevelValueChanged = false;
-        private static RFServerWrapperDeviceStartupVisibility _OnConnection = RFServerWrapperDeviceStartupVisibility.DeviceStartupVisibilityConnectAndShow;
+        private static RFServerWrapperDeviceStartupVisibility _OnConnection = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
         public static bool OnConnectionValueChanged = false;
         private static string _RecordingBackground = "#000000";
         public enum RFRecorderOutputVideoQuality
@@ -112,7 +112,7 @@ namespace Reflector
         public static bool ShowFrameValueChanged = false;
         private static bool _ShowQuickConnectWindowOnStartup = false;
         public static bool ShowQuickConnectWindowOnStartupValueChanged = false;
-        private static RFServerWrapperSSPSecurityMode _SSPSecurityMode = RFServerWrapperSSPSecurityMode.SSPSecurityModeNone;
+        private static RFServerWrapperSSPSecurityMode _SSPSecurityMode = RFServerWrapperSSPSecurityMode.RFServerWrapperSSPSecurityModeNone;
         public static bool SSPSecurityModeValueChanged = false;
         private static bool _UseDesktopBackground = true;
         public static bool UseDesktopBackgroundValueChanged = false;
@@ -500,16 +500,16 @@ namespace Reflector
                         switch (keyval)
                         {
                             case "ONSCREENONETIME":
-                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.AirPlaySecurityModeOnScreenOnetime;
+                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeOnscreenOneTime;
                                 break;
                             case "ONSCREEN":
-                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.AirPlaySecurityModeOnScreen;
+                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeOnscreen;
                                 break;
                             case "STRING":
-                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.AirPlaySecurityModeString;
+                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeString;
                                 break;
                             case "NONE":
-                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.AirPlaySecurityModeNone;
+                                _AirPlaySecurityMode = RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeNone;
                                 break;
                         }
                     }
@@ -524,6 +524,12 @@ namespace Reflector
                         }
                     }
                     _AirPlayPassword = SquirrelsEncryption.DecryptString(keyval);
+
+                    keyval = MainWindow.GetKVStoreValue("AllowReflectorRemoteDiscovery", false);
+                    if (SquirrelsWPFExtendedFunctionality.TryParseBool(keyval, _AllowReflectorRemoteDiscovery, out t))
+                    {
+                        _AllowReflectorRemoteDiscovery = t;
+                    }
 
                     keyval = MainWindow.GetKVStoreValue("AllowReflectorStudentDiscovery", false);
                     if (SquirrelsWPFExtendedFunctionality.TryParseBool(keyval, _AllowReflectorStudentDiscovery, out t))
@@ -557,7 +563,7 @@ namespace Reflector
                         switch (keyval)
                         {
                             case "HIRES":
-                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHires;
+                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHiRes;
                                 break;
                             case "IPAD2":
                                 _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeiPad2;
@@ -593,10 +599,10 @@ namespace Reflector
                                 _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimize720p;
                                 break;
                             case "1080P":
-                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHires;
+                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHiRes;
                                 break;
                             case "4K":
-                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimize4K;
+                                _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimize4k;
                                 break;
                             case "IPADAIR":
                                 _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeiPadAir;
@@ -631,15 +637,15 @@ namespace Reflector
                         {
                             case "STRETCHTOFIT":
                             case "STRETCH":
-                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleStretchToFit;
+                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch;
                                 break;
                             case "ACTUALSIZE":
                             case "ACTUAL":
-                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleActualSize;
+                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleModeActual;
                                 break;
                             case "HALFSIZE":
                             case "HALF":
-                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleHalfSize;
+                                _DefaultScale = RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf;
                                 break;
                         }
                     }
@@ -709,13 +715,13 @@ namespace Reflector
                         switch (keyval)
                         {
                             case "D":
-                                _LoggingLevel = LogLevel.LOGDEBUG;
+                                _LoggingLevel = LogLevel.D;
                                 break;
                             case "P":
-                                _LoggingLevel = LogLevel.LOGPROD;
+                                _LoggingLevel = LogLevel.I;
                                 break;
                             case "V":
-                                _LoggingLevel = LogLevel.LOGVERBOSE;
+                                _LoggingLevel = LogLevel.V;
                                 break;
                         }
                     }
@@ -727,13 +733,13 @@ namespace Reflector
                         switch (keyval)
                         {
                             case "CONNECTANDHIDE":
-                                _OnConnection = RFServerWrapperDeviceStartupVisibility.DeviceStartupVisibilityConnectAndHide;
+                                _OnConnection = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
                                 break;
                             case "CONNECTANDSHOW":
-                                _OnConnection = RFServerWrapperDeviceStartupVisibility.DeviceStartupVisibilityConnectAndShow;
+                                _OnConnection = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
                                 break;
                             case "PROMPT":
-                                _OnConnection = RFServerWrapperDeviceStartupVisibility.DeviceStartupVisibilityPrompt;
+                                _OnConnection = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt;
                                 break;
                         }
                     }
@@ -747,7 +753,7 @@ namespace Reflector
                         keyval = keyval.ToUpper();
                         switch (keyval)
                         {
-                            case "THIRDTYFRAMESPERSECOND":
+                            case "THIRTYFRAMESPERSECOND":
                                 _RecordingFrameRate = RFRecordingFrameRate.RFRecordingThirtyFramesPerSecond;
                                 break;
                             case "FIFTEENFRAMESPERSECOND":
@@ -904,6 +910,7 @@ namespace Reflector
                             break; // Exit loop
                         }
                         Device newDevice = new Device();
+                        newDevice.Id = deviceId;
                         newDevice.RememberedName = MainWindow.GetKVStoreValue(keybase + "_Name", true);
                         bool isPromptResultRemembered = false;
                         if (SquirrelsWPFExtendedFunctionality.TryParseBool(MainWindow.GetKVStoreValue(keybase + "_IsPromptResultRemembered", true), false, out isPromptResultRemembered))
@@ -1250,13 +1257,16 @@ namespace Reflector
                         switch (t11)
                         {
                             case "ACTUALSIZE":
-                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleActualSize;
+                            case "ACTUAL":
+                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeActual;
                                 break;
                             case "HALFSIZE":
-                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleHalfSize;
+                            case "HALF":
+                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf;
                                 break;
                             case "STRETCHTOFIT":
-                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleStretchToFit;
+                            case "STRETCH":
+                                newDevice.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch;
                                 break;
                         }
 
@@ -1315,16 +1325,16 @@ namespace Reflector
                         switch (keyval)
                         {
                             case "ONSCREENONETIME":
-                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.SSPSecurityModeOnScreenOnetime;
+                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.RFServerWrapperSSPSecurityModeOnscreenOneTime;
                                 break;
                             case "ONSCREEN":
-                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.SSPSecurityModeOnScreen;
+                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.RFServerWrapperSSPSecurityModeOnscreen;
                                 break;
                             case "STRING":
-                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.SSPSecurityModeNone;
+                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.RFServerWrapperSSPSecurityModeNone;
                                 break;
                             case "NONE":
-                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.SSPSecurityModeNone;
+                                _SSPSecurityMode = RFServerWrapperSSPSecurityMode.RFServerWrapperSSPSecurityModeNone;
                                 break;
                         }
                     }
@@ -1479,9 +1489,9 @@ namespace Reflector
                         {
                             MainWindow.SetValueInKVStore(keybase + "_FrameDeviceType", device.Frame.DeviceType.ToString().ToUpper(), true, true);
                             MainWindow.SetValueInKVStore(keybase + "_FrameFrameColor", device.Frame.FrameColor.ToString().ToUpper(), true, true);
-                            MainWindow.SetValueInKVStore(keybase + "_FrameCastDeviceRatio", device.Frame.CastRatio.ToString().ToUpper(), true, true);
+                            MainWindow.SetValueInKVStore(keybase + "_FrameCastDeviceRatio", ("RFCastDeviceRatio" + Device.GetCastRatioString(device.Frame.CastRatio).Replace(":", "_")).ToUpper(), true, true);
                         }
-                        MainWindow.SetValueInKVStore(keybase + "_Scaling", device.Scaling.ToString().ToUpper(), true, true);
+                        MainWindow.SetValueInKVStore(keybase + "_Scaling", device.Scaling.ToString().Replace("RFWinLayoutScaleMode", "").ToUpper(), true, true);
                         if (!Double.IsNaN(device.RememberedDeviceWindowLeft) && !Double.IsNaN(device.RememberedDeviceWindowTop))
                         {
                             MainWindow.SetValueInKVStore(keybase + "_DeviceWindowLeft", device.RememberedDeviceWindowLeft.ToString(), true, true);
@@ -1526,6 +1536,7 @@ namespace Reflector
             MainWindow.SetValueInKVStore("ShowClientName", ShowClientName.ToString(), false, true);
             MainWindow.SetValueInKVStore("ShowFrame", ShowFrame.ToString(), false, true);
             MainWindow.SetValueInKVStore("ShowQuickConnectWindowOnStartup", ShowQuickConnectWindowOnStartup.ToString(), false, true);
+            MainWindow.SetValueInKVStore("SSPSecurityMode", SSPSecurityMode.ToString().Replace("RFServerWrapperSSPSecurityMode", "").ToUpper(), false, true);
             MainWindow.SetValueInKVStore("UseDesktopBackground", UseDesktopBackground.ToString(), false, true);
             MainWindow.SetValueInKVStore("UseSpecificNetworkInterfaces", UseSpecificNetworkInterfaces.ToString(), true, true);
             MainWindow.SetValueInKVStore("UseSystemName", UseSystemName.ToString(), false, true);

@@ -145,8 +145,9 @@ internal sealed unsafe class NativeRenderer
 
         lock (surface)
         {
-            int width = surface.WindowWidth > 0 ? surface.WindowWidth : Math.Max(surface.Width, 1);
-            int height = surface.WindowHeight > 0 ? surface.WindowHeight : Math.Max(surface.Height, 1);
+            bool isTurned = surface.Rotation == 90 || surface.Rotation == 270 || surface.Rotation == -90;
+            int width = surface.WindowWidth > 0 ? surface.WindowWidth : Math.Max(isTurned ? surface.Height : surface.Width, 1);
+            int height = surface.WindowHeight > 0 ? surface.WindowHeight : Math.Max(isTurned ? surface.Width : surface.Height, 1);
             if (surface.BackBuffer == IntPtr.Zero || surface.BackBufferWidth != width || surface.BackBufferHeight != height)
             {
                 Marshal.FreeHGlobal(surface.BackBuffer);
@@ -160,7 +161,6 @@ internal sealed unsafe class NativeRenderer
             uint* source = frame == null ? null : (uint*)frame.Planes[0];
             int frameWidth = frame == null ? 0 : (int)frame.Width - 2 * surface.XInset;
             int frameHeight = frame == null ? 0 : (int)frame.Height - 2 * surface.YInset;
-            bool isTurned = surface.Rotation == 90 || surface.Rotation == 270 || surface.Rotation == -90;
             for (int y = 0; y < height; y++)
             {
                 for (int x = 0; x < width; x++)

@@ -93,7 +93,7 @@ namespace Reflector
 					device.Client.UpdateClientId();
 				}
 
-				if (streamingState == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyNotStreaming)
+				if (streamingState == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingNothing)
 				{
 					RefreshConnectedDevicesList(); // since the device is disconnecting, force refresh the connected list to update the bottom notification bar
 				}
@@ -177,7 +177,7 @@ namespace Reflector
 		}
 		public void RFServerWrapperClientWantsVisibilityPermission(RFWinClientConnection clientConnection)
 		{
-			if (ReflectorSettings.OnConnection != RFServerDevicePromptEnable)
+			if (ReflectorSettings.OnConnection != RFServerWrapperDeviceStartupVisibilityPrompt)
 			{
 				// the director doesn't need to prompt so return
 				// the director should have shown the device
@@ -304,6 +304,42 @@ namespace Reflector
 				messageWindow.ShowDialog();
 			}));
 		}
+		public void SQLicensePhoneHomeDidSucceedCallback()
+		{
+			Logger.I(TAG, "[UX] [License] Licence registered with the licence server");
+			ReflectorRegistrySettings.PhonedHome = true;
+		}
+		public void SQLicensePhoneHomeDidFailCallback()
+		{
+			Logger.I(TAG, "[UX] [License] Licence server could not register the licence; it will be tried again next time");
+		}
+		public void SQLicenseValidateDidSucceedCallback(string key, bool isBlacklisted)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				if (isBlacklisted)
+				{
+					Logger.I(TAG, "[UX] [License] Licence key is blacklisted.  Expiring licence");
+					ReflectorRegistrySettings.ForceExpireLicense(); // the key is no longer valid
+					CreateMainContextMenu(); // offer to register again
+					if (!ReflectorLicense.IsTrialExpired)
+					{
+						ShowTrialWindow(false);
+					}
+					else
+					{
+						CloseReflector();
+					}
+					return;
+				}
+
+				Logger.I(TAG, "[UX] [License] Licence key validated");
+				ReflectorRegistrySettings.BLWasValidated = true;
+			}));
+		}
+		public void SQLicenseValidateDidFailCallback()
+		{
+			Logger.I(TAG, "[UX] [License] Licence server could not validate the licence; it will be tried again next time");
+		}
 		#endregion License Callbacks
 
 		#region Mirroring Callbacks
@@ -417,6 +453,10 @@ namespace Reflector
 				{
 					OnscreenCodeWindowInstance.Close(); // close the window
 				}
+				if (DittoOnscreenCodeWindowInstance != null)
+				{
+					DittoOnscreenCodeWindowInstance.Close(); // close the moderator's code
+				}
 			}));
 		}
 		public void RFServerWrapperShowOnScreenCode(string onscreenCode, bool isModerator)
@@ -487,7 +527,7 @@ namespace Reflector
 						RecordingProgressWindowInstance.Topmost = true;
 					}));
 				}
-				else if (nextState == RFServerWrapperRecorderState.RFServerWrapperRecorderStateIdle)
+				else if (nextState == RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial)
 				{
 					Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
 						if (RecordingProgressWindowInstance != null)
@@ -701,7 +741,7 @@ namespace Reflector
 
 				if (device != null) // check if the device exists
 				{
-					if (device.ClientCurrentlyStreaming == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyNotStreaming)
+					if (device.ClientCurrentlyStreaming == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingNothing)
 					{
 						return;
 					}
@@ -733,7 +773,7 @@ namespace Reflector
 
 					// we have to check the window to see if it is native forcing
 					// if it's native forcing, we can't update it because it will render in portrait
-					bool isForcingOrientation = (device.ClientForcedOrientation != RFServerWrapperDeviceOrientation.kRFServerWrapperOrientationNotForced);
+					bool isForcingOrientation = (device.ClientForcedOrientation != RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown);
 					RFServerWrapperDeviceOrientation orientation = device.ClientOrientation;
 
 					// check if we are forcing the orientation
@@ -821,14 +861,14 @@ namespace Reflector
 					return; // no device waiting on a prompt
 				}
 
-				if (ReflectorSettings.OnConnection == RFServerDevicePromptEnable && DevicePromptWindowInstance != null)
+				if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibilityPrompt && DevicePromptWindowInstance != null)
 				{
 					switch ((RFServerWrapperDeviceStartupVisibility)clientConnection.ClientDeviceStartupVisibility)
 					{
-						case RFServerDevicePromptAlwaysShow:
+						case RFServerWrapperDeviceStartupVisibilityConnectAndShow:
 							DevicePromptWindowInstance.SetPromptChoice(device, PromptResults.ApprovedAndShown);
 							break;
-						case RFServerDevicePromptAlwaysHide:
+						case RFServerWrapperDeviceStartupVisibilityConnectAndHide:
 							DevicePromptWindowInstance.SetPromptChoice(device, PromptResults.ApprovedAndHidden);
 							break;
 					}
@@ -1004,7 +1044,635 @@ namespace Reflector
 				}
 			}));
 		}
+		public void RFServerWrapperVideoProgress(Int32 clientIndex, double duration, double position, double audioLoaded, double videoLoaded)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+
+				Device device = null;
+				if (!HasConnectedDevices || !ConnectedDevices.TryGetValue(clientIndex, out device) || device == null)
+				{
+					return; // this device isn't connected
+				}
+
+				// update the connected device with the progress
+				device.VideoPosition = position;
+
+				DeviceWindow deviceWindow = null;
+				if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.TryGetValue(clientIndex, out deviceWindow) && deviceWindow != null)
+				{
+					deviceWindow.SetVideoPosition(device.VideoPosition, duration); // show the position of the video
+				}
+			}));
+		}
 		#endregion Video Callbacks
+
+		#region Ad Callbacks
+		public void RFServerWrapperDisplayAd(string imageURL, int imageWidth, int imageHeight, string actionURL, string title)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				if (IsReflectorClosing || AdWindowInstance != null)
+				{
+					return; // one ad at a time
+				}
+
+				Logger.I(TAG, "[UX] [ADS] [MNWND] Showing ad " + imageURL);
+				AdWindowInstance = new AdWindow(imageURL, imageHeight, imageWidth, actionURL, title);
+				AdWindowInstance.Closed += AdWindowInstance_Closed;
+				AdWindowInstance.Show();
+			}));
+		}
+		#endregion Ad Callbacks
+
+		#region Ditto Callbacks
+		private static Color ParseDittoColor(string color, Color defaultColor)
+		{
+			try
+			{
+				return (Color)ColorConverter.ConvertFromString(color);
+			}
+			catch (Exception)
+			{
+				return defaultColor;
+			}
+		}
+
+		private void DittoSettingChanged()
+		{
+			// cloud-pushed settings are applied together at the end of their transaction
+			if (!IsInDittoSettingsTransaction)
+			{
+				RFServerWrapperDittoSettingsChangedEndTransaction();
+			}
+		}
+
+		private void ShowDittoMainWindow()
+		{
+			if (DittoMainWindowInstance == null)
+			{
+				Logger.I(TAG, "[UX] [DT] Opening Ditto receiver window");
+				DittoMainWindowInstance = new DittoMainWindow();
+				DittoMainWindowInstance.Closed += (sender, e) => { DittoMainWindowInstance = null; };
+				DittoMainWindowInstance.SetRoomCode(ServerWrapper.GetDittoRoomCode());
+				DittoMainWindowInstance.SetRoomName(ServerWrapper.GetDittoRoomName());
+				DittoMainWindowInstance.SetOrganizationName(ServerWrapper.GetDittoOrganizationName());
+				DittoMainWindowInstance.SetReceiverName(ServerWrapper.GetDittoReceiverName());
+				DittoMainWindowInstance.SetMirroringEnabled(ServerWrapper.GetDittoMirroringEnabled());
+				DittoMainWindowInstance.SetScreenDimPercent(ServerWrapper.GetDittoSettingsGeneralScreenDimPercent());
+				DittoMainWindowInstance.SetAirPlayEnabled(!ReflectorSettings.DisableAirPlay);
+				DittoMainWindowInstance.SetGoogleCastEnabled(!ReflectorSettings.DisableChromecast);
+				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingBackgroundColor()))
+				{
+					DittoMainWindowInstance.SetBackgroundColor(ParseDittoColor(ServerWrapper.GetDittoBrandingBackgroundColor(), Colors.Black));
+				}
+				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingTextColor()))
+				{
+					DittoMainWindowInstance.SetTextColor(ParseDittoColor(ServerWrapper.GetDittoBrandingTextColor(), Colors.White));
+				}
+				DittoCustomURL = ServerWrapper.GetDittoBrandingCustomDomainUrl();
+				if (!string.IsNullOrEmpty(DittoCustomURL))
+				{
+					DittoMainWindowInstance.SetCustomURL(DittoCustomURL);
+				}
+				DittoOnscreenCodePosition = ServerWrapper.GetDittoOnscreenCodePosition();
+			}
+
+			DittoMainWindowInstance.Show();
+			DittoMainWindowInstance.Activate();
+			DittoMainWindowInstance.RefreshSignageAsync();
+		}
+
+		private void ShowDittoOnscreenCodeWindow(string onscreenCode)
+		{
+			if (DittoOnscreenCodeWindowInstance == null)
+			{
+				System.Windows.Forms.Screen screen = (DittoMainWindowInstance != null ? DittoMainWindowInstance.CurrentScreen : null) ?? System.Windows.Forms.Screen.PrimaryScreen;
+				DittoOnscreenCodeWindowInstance = new DittoOnscreenCodeWindow(onscreenCode, screen);
+				DittoOnscreenCodeWindowInstance.Closed += (sender, e) => { DittoOnscreenCodeWindowInstance = null; };
+			}
+			else
+			{
+				DittoOnscreenCodeWindowInstance.SetCode(onscreenCode);
+			}
+
+			DittoOnscreenCodeWindowInstance.SetIsModerator(true);
+			DittoOnscreenCodeWindowInstance.Topmost = true;
+			DittoOnscreenCodeWindowInstance.Show();
+		}
+
+		private DittoPairingWindow ShowDittoPairingWindow()
+		{
+			if (DittoPairingWindowInstance == null)
+			{
+				Logger.I(TAG, "[UX] [DT] Opening Ditto pairing window");
+				DittoPairingWindowInstance = new DittoPairingWindow();
+				DittoPairingWindowInstance.Closed += (sender, e) => { DittoPairingWindowInstance = null; };
+			}
+
+			DittoPairingWindowInstance.Show();
+			DittoPairingWindowInstance.Activate();
+			return DittoPairingWindowInstance;
+		}
+
+		private void RefreshDittoMirroringConnectionInfo()
+		{
+			if (DittoShowConnectionInfo && HasConnectedDevices && DittoMainWindowInstance != null)
+			{
+				DittoMirroringConnectionInfoWindow.ShowDittoMirroringConnectionInfoWindows(DittoCustomURL, DittoMainWindowInstance.RoomCode, DittoConnectionInfoPosition);
+			}
+			else
+			{
+				DittoMirroringConnectionInfoWindow.CloseDittoMirroringConnectionInfoWindows();
+			}
+		}
+
+		public void RFServerWrapperDittoAlertsEnabledChanged(bool areAlertsEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] [ALERTS] Alerts enabled: " + areAlertsEnabled);
+				AreAlertsEnabled = areAlertsEnabled;
+				if (!areAlertsEnabled)
+				{
+					DittoAlertWindow.CloseAlertWindows();
+				}
+			}));
+		}
+		public void RFServerWrapperDittoAlertStarted(string id, string language, string identifier, WinDTAlertStatus status, WinDTAlertMessageType messageType, string scope, string note, string @event, string title, string responseType, string affectedArea, WinDTAlertCategory category, WinDTAlertUrgency urgency, WinDTAlertSeverity severity, string description, string instruction, string updatedAtString, string expirationTimeString)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => {
+				string intendedShowTime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
+				if (!AreAlertsEnabled)
+				{
+					Logger.I(TAG, "[UX] [DT] [ALERTS] Alert " + id + " not shown: alerts are disabled");
+					ServerWrapper.ReportAlertDisplayStatus(id, false, intendedShowTime, WinDTAlertDisplayScreenState.WinDTAlertDisplayScreenStateUnknown, "Alerts are disabled on this receiver");
+					return;
+				}
+
+				Logger.I(TAG, "[UX] [DT] [ALERTS] Showing alert " + id);
+				bool isShowing = DittoAlertWindow.ShowAlertWindows(id, language, identifier, status, messageType, scope, note, @event, title, responseType, affectedArea, category, urgency, severity, description, instruction, updatedAtString, expirationTimeString);
+				IsAlertShowing = isShowing;
+				ServerWrapper.ReportAlertDisplayStatus(id, isShowing, intendedShowTime, isShowing ? WinDTAlertDisplayScreenState.WinDTAlertDisplayScreenStateOn : WinDTAlertDisplayScreenState.WinDTAlertDisplayScreenStateUnknown, null);
+			}));
+		}
+		public void RFServerWrapperDittoAlertStopped()
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] [ALERTS] Alert stopped");
+				DittoAlertWindow.CloseAlertWindows();
+			}));
+		}
+		public void RFServerWrapperDittoAPIDeviceIDChanged(string apiDeviceID)
+		{
+			SetValueInKVStore("DittoAPIDeviceID", apiDeviceID, true, false);
+		}
+		public void RFServerWrapperDittoAPITokenPrivateChanged(string apiTokenPrivate)
+		{
+			SetValueInKVStore("DittoAPITokenPrivate", apiTokenPrivate, true, false);
+		}
+		public void RFServerWrapperDittoAPITokenPublicChanged(string apiTokenPublic)
+		{
+			SetValueInKVStore("DittoAPITokenPublic", apiTokenPublic, true, false);
+		}
+		public void RFServerWrapperDittoBrandingBackgroundColorChanged(string backgroundColor)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetBackgroundColor(ParseDittoColor(backgroundColor, Colors.Black));
+			}));
+		}
+		public void RFServerWrapperDittoBrandingBackgroundImageChanged(string imageUrl, byte[] backgroundImage, string imageType)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetFullscreenBackgroundImage(backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage));
+			}));
+		}
+		public void RFServerWrapperDittoBrandingCustomURLChanged(string customURL)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoCustomURL = customURL;
+				DittoMainWindowInstance?.SetCustomURL(customURL);
+				RefreshDittoMirroringConnectionInfo();
+			}));
+		}
+		public void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] backgroundImage, string imageType)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ImageSource logoImage = backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage);
+				DittoMainWindowInstance?.SetLogoImage(logoImage);
+				DittoMainWindowInstance?.SetSignageLogoImage(logoImage);
+			}));
+		}
+		public void RFServerWrapperDittoMirroringEnabledChanged(bool isMirroringEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetMirroringEnabled(isMirroringEnabled);
+			}));
+		}
+		public void RFServerWrapperDittoOnscreenCodePositionChanged(WinDTReceiverOnscreenCodePosition position)
+		{
+			DittoOnscreenCodePosition = position;
+		}
+		public void RFServerWrapperDittoOrganizationNameChanged(string organizationName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetOrganizationName(organizationName);
+			}));
+		}
+		public void RFServerWrapperDittoReceiverNameChanged(string receiverName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetReceiverName(receiverName);
+			}));
+		}
+		public void RFServerWrapperDittoPairingCodeChanged(string pairingCode)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] [PAIR] Pairing code changed");
+				DittoPairingWindowInstance?.SetPairingCodeAndToken(pairingCode, null);
+			}));
+		}
+		public void RFServerWrapperDittoStatusChanged(WinDTReceiverStatus status)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] Receiver status: " + status.ToString().Replace("WinDTReceiverStatus", ""));
+				switch (status)
+				{
+					case WinDTReceiverStatus.WinDTReceiverStatusNone:
+						// a receiver that was never paired shows nothing, unless it was deployed with pairing information
+						if (DittoMainWindowInstance != null)
+						{
+							DittoMainWindowInstance.AllowToClose = true;
+							DittoMainWindowInstance.Close();
+						}
+						if (DittoPairingWindowInstance != null)
+						{
+							DittoPairingWindowInstance.GeneratePairingCode();
+						}
+						else if (CheckIfHasPreGeneratedPairingInfo())
+						{
+							ShowDittoPairingWindow().AttemptToAutoPair();
+						}
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusPairing:
+					case WinDTReceiverStatus.WinDTReceiverStatusGeneratingPairingCode:
+						ShowDittoPairingWindow().SetWindowState(DittoPairingWindow.DittoPairingWindowState.Loading);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusHasCodeNeedsPaired:
+						ShowDittoPairingWindow().SetPairingCodeAndToken(ServerWrapper.GetDittoPairingCode(), null);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusPairedNotVerified:
+					case WinDTReceiverStatus.WinDTReceiverStatusPairedNotLinked:
+					case WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedNotVerified:
+						DittoPairingWindow pairingWindow = ShowDittoPairingWindow();
+						pairingWindow.SetWindowState(DittoPairingWindow.DittoPairingWindowState.Loading);
+						pairingWindow.ShowPairedButNotLinkedMessage(true);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom:
+						if (DittoPairingWindowInstance != null)
+						{
+							DittoPairingWindowInstance.ShowSuccess(ServerWrapper.GetDittoRoomName());
+						}
+						ShowDittoMainWindow();
+						DittoMainWindowInstance?.SetSignageIsOffline(false);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusHasExpiredPairingCode:
+						ShowDittoPairingWindow().ShowError("Pairing Code Expired", "Generate a new pairing code to pair this receiver.", false, false, true, false);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusUnableToAutoPair:
+						ShowDittoPairingWindow().ShowError("Failed To Link To Room", ServerWrapper.GetDittoLastErrorMessage(), true, false, false, true);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusReceiverDeleted:
+						DittoPairingWindow deletedPairingWindow = ShowDittoPairingWindow();
+						deletedPairingWindow.LastAction = DittoPairingWindow.DittoPairingWindowLastAction.DeletedAfterAutoPairing;
+						deletedPairingWindow.ShowError("Receiver Removed", "This receiver was removed from your Ditto account.", true, false, false, false);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusBillingExpired:
+						ShowDittoPairingWindow().ShowError("Subscription Expired", "Renew your Ditto subscription in the account portal.", true, true, false, false);
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusUnableToGeneratePairingCode:
+						ShowDittoPairingWindow().ShowError("Failure to generate pairing code.");
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusNoNetworkConnection:
+					case WinDTReceiverStatus.WinDTReceiverStatusUnableToReachServer:
+						DittoMainWindowInstance?.SetSignageIsOffline(true);
+						DittoPairingWindowInstance?.ShowError(status == WinDTReceiverStatus.WinDTReceiverStatusNoNetworkConnection ? "No Network Connection" : "Unable To Reach Ditto");
+						break;
+					case WinDTReceiverStatus.WinDTReceiverStatusErrorUnknown:
+						DittoPairingWindowInstance?.ShowError(ServerWrapper.GetDittoLastErrorMessage() ?? "Unknown Error");
+						break;
+				}
+			}));
+		}
+		public void RFServerWrapperDittoRoomCodeChanged(string roomCode)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetRoomCode(roomCode);
+				if (DittoMiniRoomCodeWindowInstance != null)
+				{
+					DittoMiniRoomCodeWindowInstance.RoomCode = roomCode;
+				}
+				RefreshDittoMirroringConnectionInfo();
+			}));
+		}
+		public void RFServerWrapperDittoRoomNameChanged(string roomName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetRoomName(roomName);
+				DittoPairingWindowInstance?.SetRoomName(roomName);
+			}));
+		}
+		public void RFServerWrapperDittoTextColorChanged(string textColor)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetTextColor(ParseDittoColor(textColor, Colors.White));
+			}));
+		}
+		public void RFServerWrapperDittoSettingsChangedBeginTransaction()
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				IsInDittoSettingsTransaction = true;
+			}));
+		}
+		public void RFServerWrapperDittoSettingsChangedEndTransaction()
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] [SETTINGS] Applying settings from Ditto");
+				IsInDittoSettingsTransaction = false;
+				SettingsDidChange(true);
+				ReflectorSettings.SaveSettings();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralBroadcastUseSystemNameChanged(bool settingsGeneralBroadcastUseSystemName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.UseSystemName = settingsGeneralBroadcastUseSystemName;
+				ReflectorSettings.UseSystemNameValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralBroadcastNameChanged(string settingsGeneralBroadcastName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.BroadcastName = settingsGeneralBroadcastName;
+				ReflectorSettings.BroadcastNameValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralScreenDimPercentChanged(int screenDimPercent)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetScreenDimPercent(screenDimPercent);
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralShowClientNameChanged(string settingsGeneralShowClientName)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DeviceWindow.ShowClientNameOptions showClientName;
+				if (Enum.TryParse(settingsGeneralShowClientName, true, out showClientName))
+				{
+					ReflectorSettings.ShowClientName = showClientName;
+					ReflectorSettings.ShowClientNameValueChanged = true;
+					DittoSettingChanged();
+				}
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralAlwaysOnTopChanged(bool settingsGeneralAlwaysOnTop)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.AlwaysOnTop = settingsGeneralAlwaysOnTop;
+				ReflectorSettings.AlwaysOnTopValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsGeneralDisableScreensaverChanged(bool settingsGeneralDisableScreensaver)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisableScreensaver = settingsGeneralDisableScreensaver;
+				ReflectorSettings.DisableScreensaverValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionAirPlayResolutionChanged(RFServerWrapperOptimizeMode settingsConnectionAirPlayResolution)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DefaultResolution = settingsConnectionAirPlayResolution;
+				ReflectorSettings.DefaultResolutionValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionDefaultScaleChanged(RFWinLayoutScaleMode settingsConnectionDefaultScale)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DefaultScale = settingsConnectionDefaultScale;
+				ReflectorSettings.DefaultScaleValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionAirPlaySecurityChanged(RFServerWrapperAirPlaySecurityMode settingsConnectionAirPlaySecurity)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.AirPlaySecurityMode = settingsConnectionAirPlaySecurity;
+				ReflectorSettings.AirPlaySecurityModeValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionAirPlayPasswordChanged(string settingsConnectionPassword)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.AirPlayPassword = settingsConnectionPassword;
+				ReflectorSettings.AirPlayPasswordValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionSSPSecurityModeChanged(RFServerWrapperSSPSecurityMode settingsConnectionSSPSecurity)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.SSPSecurityMode = settingsConnectionSSPSecurity;
+				ReflectorSettings.SSPSecurityModeValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionShowFrameChanged(bool settingsConnectionShowFrame)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.ShowFrame = settingsConnectionShowFrame;
+				ReflectorSettings.ShowFrameValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionDisplayFullscreenChanged(bool settingsConnectionDisplayFullscreen)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisplayFullscreen = settingsConnectionDisplayFullscreen;
+				ReflectorSettings.DisplayFullscreenValueChanged = true;
+				DittoMainWindowInstance?.SetWindowFullscreenMode(settingsConnectionDisplayFullscreen);
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsConnectionFullscreenBackgroundChanged(string settingsConnectionFullscreenBackground)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.FullscreenBackground = settingsConnectionFullscreenBackground;
+				ReflectorSettings.FullscreenBackgroundValueChanged = true;
+				FullScreenBackgroundWindow.RefreshFullscreenBackgrounds();
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedLoggingLevelChanged(string settingsAdvancedLoggingLevel)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				LogLevel loggingLevel;
+				if (Enum.TryParse(settingsAdvancedLoggingLevel, true, out loggingLevel))
+				{
+					ReflectorSettings.LoggingLevel = loggingLevel;
+					ReflectorSettings.LoggingLevelValueChanged = true;
+					DittoSettingChanged();
+				}
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedAirPlayEnabledChanged(bool settingsAdvancedAirplayEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisableAirPlay = !settingsAdvancedAirplayEnabled;
+				ReflectorSettings.DisableAirPlayValueChanged = true;
+				DittoMainWindowInstance?.SetAirPlayEnabled(settingsAdvancedAirplayEnabled);
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedCastEnabledChanged(bool settingsAdvancedCastEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisableChromecast = !settingsAdvancedCastEnabled;
+				ReflectorSettings.DisableChromecastValueChanged = true;
+				DittoMainWindowInstance?.SetGoogleCastEnabled(settingsAdvancedCastEnabled);
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedMiracastEnabledChanged(bool settingsAdvancedMiracastEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisableMiracast = !settingsAdvancedMiracastEnabled;
+				ReflectorSettings.DisableMiracastValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedSSPEnabledChanged(bool settingsAdvancedSSPEnabled)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorSettings.DisableSsp = !settingsAdvancedSSPEnabled;
+				ReflectorSettings.DisableSspValueChanged = true;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedLaunchAtLoginChanged(bool settingsAdvancedLaunchAtLogin)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				ReflectorRegistrySettings.LaunchAtLogin = settingsAdvancedLaunchAtLogin;
+				DittoSettingChanged();
+			}));
+		}
+		public void RFServerWrapperDittoSettingsAdvancedUseClassicRendererChanged(bool settingsAdvancedUseClassicRenderer)
+		{
+			// takes effect the next time Reflector starts
+			ReflectorRegistrySettings.UseClassicRenderer = settingsAdvancedUseClassicRenderer;
+		}
+		public void RFServerWrapperDittoSettingsMiniRoomCodeWindowEnabledChanged(WinDTReceiverLowProfileMode mode)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] Low profile mode: " + mode);
+				if (mode == WinDTReceiverLowProfileMode.Disabled)
+				{
+					DittoMiniRoomCodeWindowInstance?.Close();
+					return;
+				}
+
+				if (DittoMiniRoomCodeWindowInstance == null)
+				{
+					DittoMiniRoomCodeWindowInstance = new DittoMiniRoomCodeWindow();
+					DittoMiniRoomCodeWindowInstance.Closed += (sender, e) => { DittoMiniRoomCodeWindowInstance = null; };
+				}
+				DittoMiniRoomCodeWindowInstance.RoomCode = ServerWrapper.GetDittoRoomCode();
+				DittoMiniRoomCodeWindowInstance.Show();
+			}));
+		}
+		public void RFServerWrapperDittoShowConnectionInfoChanged(bool showConnectionInfo, WinDTReceiverConnectionInfoPosition connectionInfoPosition)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoShowConnectionInfo = showConnectionInfo;
+				DittoConnectionInfoPosition = connectionInfoPosition;
+				DittoMainWindowInstance?.RefreshShowConnectionInfo();
+				RefreshDittoMirroringConnectionInfo();
+			}));
+		}
+		public void RFServerWrapperDittoSignageCacheMiss(string id)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.W(TAG, "[UX] [DT] [SIGNAGE] Signage " + id + " is not in the cache");
+				DittoMainWindowInstance?.SetSignageIsOffline(true);
+			}));
+		}
+		public void RFServerWrapperDittoSignageCacheStall(string id)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.W(TAG, "[UX] [DT] [SIGNAGE] Signage " + id + " stalled while caching");
+				DittoMainWindowInstance?.SetSignageIsOffline(true);
+			}));
+		}
+		public void RFServerWrapperDittoSignageChangedWithFile(bool signageEnabled, WinDTReceiverConnectionInfoPosition position, string id, string path, WinDTSignageContentType type, bool playSound, int loopCount, bool playUntilEnd)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "[UX] [DT] [SIGNAGE] Signage changed: " + (id ?? "[null]") + " enabled: " + signageEnabled);
+				DittoSignageEnabled = signageEnabled;
+				DittoConnectionInfoPosition = position;
+				DittoSignageId = id;
+				DittoSignagePath = path;
+				DittoSignageType = type;
+				DittoSignagePlaySound = playSound;
+				DittoSignageLoopCount = loopCount;
+				DittoSignagePlayUntilEnd = playUntilEnd;
+				if (DittoMainWindowInstance != null)
+				{
+					DittoMainWindowInstance.SetSignageIsOffline(false);
+					DittoMainWindowInstance.RefreshSignageAsync();
+				}
+			}));
+		}
+		public void RFServerWrapperDittoSignagePrecacheFile(string id, string path, WinDTSignageContentType type)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.PrecacheSignage(id, path, type);
+			}));
+		}
+		public void RFServerWrapperDittoSiginageDownloadProgress(float percent)
+		{
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				DittoMainWindowInstance?.SetSignageIsDownloading(true, percent);
+			}));
+		}
+		public void RFServerWrapperDittoRemoteUpdateVisibility(RFWinClientConnection clientConnection)
+		{
+			if ((UInt32)clientConnection.DeviceType == DeviceTypeDirector)
+				return;
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+				Logger.I(TAG, "Remote updated device visibility");
+
+				// a device still waiting on the approval prompt is approved and shown
+				Device waitingDevice = null;
+				if (ConnectedDevicesWaitingOnPrompt.TryGetValue(clientConnection.Index, out waitingDevice) && DevicePromptWindowInstance != null)
+				{
+					DevicePromptWindowInstance.SetPromptChoice(waitingDevice, clientConnection.IsVisible ? PromptResults.ApprovedAndShown : PromptResults.ApprovedAndHidden);
+					return;
+				}
+
+				// get the device with the client index
+				// or create a new device and update the properties if it doesn't exist
+				Device device = UpdateDeviceWithClientInfo(clientConnection);
+
+				if (device != null) // check if the device exists
+				{
+					SetDeviceVisibility(device, device.ClientIsVisible, false); // update the visibility of the device in the UX
+				}
+			}));
+		}
+		#endregion Ditto Callbacks
 		#endregion Callback Implementations
 
 		#region Constructors

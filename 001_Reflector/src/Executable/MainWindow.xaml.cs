@@ -266,7 +266,7 @@ namespace Reflector
 			ReflectorSettings.SaveSettings();
 		}
 
-		internal static void SetValueInKVStore(string key, string value, bool useSecure, bool deferPersist)
+		internal static void SetValueInKVStore(string key, string value, bool useSecure = true, bool deferPersist = false)
 		{
 			if(string.IsNullOrEmpty(key))
 			{
@@ -510,14 +510,14 @@ namespace Reflector
 				approved = false;
 			}
 
-			RFServerWrapperDeviceStartupVisibility visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityNotSet;
-			if (device.PromptResult == Device.PromptResults.Approved)
+			RFServerWrapperDeviceStartupVisibility visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt;
+			if (device.PromptResult == Device.PromptResults.ApprovedAndShown)
 			{
-				visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityShow;
+				visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
 			}
 			if (device.PromptResult == Device.PromptResults.ApprovedAndHidden)
 			{
-				visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityHide;
+				visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
 			}
 
 			MainWindowInstance.SetDeviceStartupVisibility(device, visibility, true);

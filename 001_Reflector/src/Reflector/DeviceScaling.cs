@@ -32,9 +32,9 @@ public class DeviceScaling : SquirrelsBaseClass
         if (AllDeviceScalingInitialized) { return _AllDeviceScalings; }
         AllDeviceScalingInitialized = true;
         return new ObservableCollection<DeviceScaling>(){
-            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeFit),
-            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeNone),
-            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeLogicalSize)
+            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch),
+            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeActual),
+            new DeviceScaling(RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf)
         };
     }
 
@@ -43,8 +43,8 @@ public class DeviceScaling : SquirrelsBaseClass
         get {
             switch (Scaling)
             {
-                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeNone: return "Alt+2";
-                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeLogicalSize: return "Alt+3";
+                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeActual: return "Alt+2";
+                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf: return "Alt+3";
                 default: return "Alt+1";
             }
         }
@@ -55,8 +55,8 @@ public class DeviceScaling : SquirrelsBaseClass
         get {
             switch (Scaling)
             {
-                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeNone: return "Default Size";
-                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeLogicalSize: return "Best for High DPI";
+                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeActual: return "Default Size";
+                case RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf: return "Best for High DPI";
                 default: return "Fill Screen";
             }
         }
@@ -70,7 +70,7 @@ public class DeviceScaling : SquirrelsBaseClass
     public double ScalingModifier
     {
         get {
-            if (Scaling == RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeFit) { return -1; }
+            if (Scaling == RFServerWrapper.RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch) { return -1; }
             return 1.0 / (int)Scaling;
         }
     }

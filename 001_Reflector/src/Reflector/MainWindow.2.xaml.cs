@@ -234,7 +234,7 @@ namespace Reflector {
 		/// <param name="device">Device</param>
 		private void CreateOrUpdateDeviceWindow(Device device) {
 			bool isShowingContent = device.DeviceState == Device.DeviceStates.Mirroring || device.DeviceState == Device.DeviceStates.StreamingVideo;
-			if (!isShowingContent || device.ClientConnectionDeviceType == 0x20000000) {
+			if (!isShowingContent || device.ClientConnectionDeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceLocalDisplay) {
 				return;
 			}
 
@@ -242,7 +242,7 @@ namespace Reflector {
 			if (DeviceWindow.OpenDeviceWindows == null || !DeviceWindow.OpenDeviceWindows.ContainsKey(device.ClientIndex)) {
 				deviceWindow = new DeviceWindow(device);
 				deviceWindow.Closed += DeviceWindow_Closed;
-				if (device.PromptResult == Device.PromptResults.ApprovedAndHidden || ReflectorSettings.OnConnection == RFServerWrapper.RFServerWrapperDeviceStartupVisibility.Hidden) {
+				if (device.PromptResult == Device.PromptResults.ApprovedAndHidden || ReflectorSettings.OnConnection == RFServerWrapper.RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide) {
 					SetDeviceVisibility(deviceWindow.Device, false);
 					return;
 				}
@@ -328,6 +328,12 @@ namespace Reflector {
 				clearIgnoredAds.Click += ClearIgnoredAds_Click;
 				clearIgnoredAds.Style = settingsMenuItemStyle;
 				MainContextMenu.Items.Add(clearIgnoredAds);
+
+				MenuItem clearPairedModerators = new MenuItem();
+				clearPairedModerators.Header = "Clear Paired Moderators";
+				clearPairedModerators.Click += ClearPairedModerators_Click;
+				clearPairedModerators.Style = settingsMenuItemStyle;
+				MainContextMenu.Items.Add(clearPairedModerators);
 
 				MenuItem removeLicense = new MenuItem();
 				removeLicense.Header = "Remove License";
@@ -598,7 +604,7 @@ namespace Reflector {
 				}
 
 				// Don't override device scaling with last set AirParrot scaling (for AirParrot device types)
-				if (device.ClientConnectionDeviceType != 0x40000) {
+				if (device.ClientConnectionDeviceType != RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceLocalCamera) {
 					device.Scaling = remembered.Scaling;
 				}
 				if (!double.IsNaN(remembered.RememberedDeviceWindowLeft) && !double.IsNaN(remembered.RememberedDeviceWindowTop)) {
@@ -761,7 +767,7 @@ namespace Reflector {
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => {
 				try {
 					foreach (DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values) {
-						if (deviceWindow.StreamingState == RFServerWrapper.RFServerWrapperCurrentlyStreaming.Video) {
+						if (deviceWindow.StreamingState == RFServerWrapper.RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo) {
 							if (App.UseClassicRenderer) {
 								deviceWindow.SetVideoBackBufferPoints(true);
 								deviceWindow.RefreshVideoBackBuffer();

@@ -170,11 +170,11 @@ namespace Reflector
 			{
 				if (port != null)
 				{
-					ServerWrapper.SetCustomBaseAudioPort(port.Value);
+					ServerWrapper.SetBaseAudioPort(port.Value);
 				}
 				else
 				{
-					ServerWrapper.SetCustomBaseAudioPort(0);
+					ServerWrapper.SetBaseAudioPort(0);
 				}
 			}
 			
@@ -231,7 +231,7 @@ namespace Reflector
 			
 			public void SetDeviceVisibility(Device device, bool isVisible, bool alertServerOfChange)
 			{
-				if (device.ClientCurrentlyStreaming != RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingContent)
+				if (device.ClientCurrentlyStreaming != RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingAudio)
 				{
 					DeviceWindow.SetWindowIsVisible(device.ClientIndex, isVisible);
 				}
@@ -243,7 +243,7 @@ namespace Reflector
 				
 				RefreshConnectedDevicesList();
 				
-				if (device.ClientCurrentlyStreaming != RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingContent && this.IsVisible == false)
+				if (device.ClientCurrentlyStreaming != RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingAudio && this.IsVisible == false)
 				{
 					bool openAhead = true;
 					foreach (Device deviceInList in ConnectedDevices.Values)
@@ -380,7 +380,7 @@ namespace Reflector
 						{
 							deviceWindowTemp.UpdateMinMaxSizes(false);
 							deviceWindowTemp.Device.PreFullScreenClientScaleMode = (int)deviceWindowTemp.Device.Scaling;
-							deviceWindowTemp.SetSelectedDeviceScaling(RFWinLayoutScaleMode.RFWinScale_Normal, false);
+							deviceWindowTemp.SetSelectedDeviceScaling(RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch, false);
 						}
 					}
 					
@@ -414,10 +414,10 @@ namespace Reflector
 				
 				switch(logLevel)
 				{
-					case LogLevel.Debug:
+					case LogLevel.D:
 						Logger.D(TAG, "[UX] [Settings] Logging level switched to Debug");
 						break;
-					case LogLevel.Verbose:
+					case LogLevel.V:
 						Logger.V(TAG, "[UX] [Settings] Logging level switched to Verbose");
 						break;
 					default:
@@ -507,7 +507,7 @@ namespace Reflector
 				{
 					SetAirPlaySecurityMode(ReflectorSettings.AirPlaySecurityMode);
 					
-					if (ReflectorSettings.AirPlaySecurityMode == RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityMode_Password && !String.IsNullOrEmpty(ReflectorSettings.AirPlayPassword))
+					if (ReflectorSettings.AirPlaySecurityMode == RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeString && !String.IsNullOrEmpty(ReflectorSettings.AirPlayPassword))
 					{
 						SetAirPlayPassword(ReflectorSettings.AirPlayPassword);
 					}
@@ -653,7 +653,7 @@ namespace Reflector
 				{
 					foreach (DeviceWindow deviceWindowTemp in DeviceWindow.OpenDeviceWindows.Values)
 					{
-						deviceWindowTemp.Topmost = this.GetAlwaysOnTop();
+						deviceWindowTemp.Topmost = GetAlwaysOnTop();
 						deviceWindowTemp.UpdateShowClientNameOption(ReflectorSettings.ShowClientName);
 					}
 				}
@@ -837,7 +837,7 @@ namespace Reflector
 					return;
 				}
 				
-				this.Topmost = this.GetAlwaysOnTop();
+				this.Topmost = GetAlwaysOnTop();
 				
 				if (keepMinimized == false)
 				{
@@ -847,6 +847,12 @@ namespace Reflector
 			
 			private void ShowOnscreenCodeWindow(string onscreenCode, bool isModerator)
 			{
+				if (isModerator)
+				{
+					ShowDittoOnscreenCodeWindow(onscreenCode);
+					return;
+				}
+
 				if (OnscreenCodeWindowInstance == null)
 				{
 					System.Windows.Forms.Screen screen = null;

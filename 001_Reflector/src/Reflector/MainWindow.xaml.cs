@@ -642,9 +642,9 @@ namespace Reflector
 
             device = new Device(clientConnection);
             GetRememberedDeviceData(device);
-            if (clientConnection.DeviceType == RFServerWrapperDeviceTypes.RFWinDeviceTypeExtDisplay)
+            if (clientConnection.DeviceType == RFWinClientDeviceType.RFWinClientDeviceLocalDisplay)
             {
-                device.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeFit;
+                device.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch;
             }
 
             // If setting is to remember and devices and relatively few are unwanted, then some might be disconnected in this step
@@ -670,7 +670,7 @@ namespace Reflector
 
             GetRememberedDeviceData(device);
 
-            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.Prompt)
+            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt)
             {
                 if (CheckDeviceSavedStartupVisibility(device, true) == false)
                 {
@@ -678,16 +678,16 @@ namespace Reflector
                     return;
                 }
             } else {
-                var visibilityToSet = RFServerWrapperDeviceStartupVisibility.Prompt;
+                var visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt;
 
                 if (device.PromptResult == Device.PromptResults.ApprovedAndShown)
                 {
-                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.Shown;
+                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
                 }
 
                 if (device.PromptResult == Device.PromptResults.ApprovedAndHidden)
                 {
-                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.Hidden;
+                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
                 }
 
                 SetDeviceStartupVisibility(device, visibilityToSet, true);
@@ -712,7 +712,7 @@ namespace Reflector
                 return true;
             }
 
-            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.Prompt)
+            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt)
             {
                 var returnValue = true;
 
@@ -731,11 +731,11 @@ namespace Reflector
                             break;
 
                         case Device.PromptResults.ApprovedAndHidden:
-                            visibility = RFServerWrapperDeviceStartupVisibility.Hidden;
+                            visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
                             break;
 
                         case Device.PromptResults.ApprovedAndShown:
-                            visibility = RFServerWrapperDeviceStartupVisibility.Shown;
+                            visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
                             break;
 
                         default:

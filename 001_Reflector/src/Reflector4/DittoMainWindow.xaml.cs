@@ -643,7 +643,7 @@ namespace Reflector
             }
 
             CurrentSignageVideoPlayCount++;
-            if(MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDT_SCT_GIF)
+            if(MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDTSignageContentTypeGIF)
             {
                 Logger.D(TAG, "[SIGNAGE] [MEDIA] Media Ended and is gif: " + me.Name);
             }
@@ -1022,19 +1022,19 @@ namespace Reflector
         internal async void PrecacheSignage(string id, string path, WinDTSignageContentType type)
         {
             Logger.I(TAG, "[UX] [DT] [DTMNWND] [SIGNAGE] [PRECACHE] Precaching signage " + (String.IsNullOrWhiteSpace(id) ? "[null]" : id) + ", " + (String.IsNullOrWhiteSpace(path) ? "[null]" : path) + ", " + type.ToString().Replace("WinDTSignageContentType", ""));
-            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(path) || MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDT_SCT_NONE)
+            if (string.IsNullOrWhiteSpace(id) || string.IsNullOrWhiteSpace(path) || MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDTSignageContentTypeUnknown)
             {
                 return;
             }
             Uri mediaUrl;
             switch (type)
             {
-                case WinDTSignageContentType.WinDT_SCT_IMAGE:
+                case WinDTSignageContentType.WinDTSignageContentTypeImage:
                     Logger.W(TAG, "[UX] [DT] [DTMNWND] [SIGNAGE] [PRECACHE] Image types not yet precached");
                     break;
 
-                case WinDTSignageContentType.WinDT_SCT_GIF:
-                case WinDTSignageContentType.WinDT_SCT_VIDEO:
+                case WinDTSignageContentType.WinDTSignageContentTypeGIF:
+                case WinDTSignageContentType.WinDTSignageContentTypeVideo:
 
                     //Does not handle multiple loops or volume changes
 
@@ -1055,7 +1055,7 @@ namespace Reflector
                     }
                     break;
 
-                case WinDTSignageContentType.WinDT_SCT_WEBSITE:
+                case WinDTSignageContentType.WinDTSignageContentTypeWebsite:
 
                     Logger.W(TAG, "[UX] [DT] [DTMNWND] [SIGNAGE] [PRECACHE] Website types not yet precached");
                     break;
@@ -1094,25 +1094,25 @@ namespace Reflector
 
                 switch (MainWindow.MainWindowInstance.DittoConnectionInfoPosition)
                 {
-                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPosition_TopLeft:
+                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionTopLeft:
 
                         SignageConnectGrid.HorizontalAlignment = HorizontalAlignment.Left;
                         SignageConnectGrid.VerticalAlignment = VerticalAlignment.Top;
                         break;
 
-                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPosition_TopRight:
+                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionTopRight:
 
                         SignageConnectGrid.HorizontalAlignment = HorizontalAlignment.Right;
                         SignageConnectGrid.VerticalAlignment = VerticalAlignment.Top;
                         break;
 
-                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPosition_BottomRight:
+                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomRight:
 
                         SignageConnectGrid.HorizontalAlignment = HorizontalAlignment.Right;
                         SignageConnectGrid.VerticalAlignment = VerticalAlignment.Bottom;
                         break;
 
-                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPosition_BottomLeft:
+                    case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomLeft:
                     default:
 
                         SignageConnectGrid.HorizontalAlignment = HorizontalAlignment.Left;
@@ -1160,7 +1160,7 @@ namespace Reflector
 
                 if (MainWindow.MainWindowInstance.DittoSignageEnabled)
                 {
-                    if (MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDT_SCT_NONE || string.IsNullOrWhiteSpace(MainWindow.MainWindowInstance.DittoSignagePath))
+                    if (MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDTSignageContentTypeUnknown || string.IsNullOrWhiteSpace(MainWindow.MainWindowInstance.DittoSignagePath))
                     {
                         signageContentFailed = true;
                     }
@@ -1179,7 +1179,7 @@ namespace Reflector
 
                         switch (MainWindow.MainWindowInstance.DittoSignageType)
                         {
-                            case WinDTSignageContentType.WinDT_SCT_IMAGE:
+                            case WinDTSignageContentType.WinDTSignageContentTypeImage:
                                 if (!string.IsNullOrWhiteSpace(MainWindow.MainWindowInstance.DittoSignagePath))
                                 {
                                     BitmapImage imageFromFilePath = SquirrelsWPFObjects.SquirrelsImageTools.GetImageFromFilePath(MainWindow.MainWindowInstance.DittoSignagePath, false);
@@ -1220,12 +1220,12 @@ namespace Reflector
                                 }
                                 break;
 
-                            case WinDTSignageContentType.WinDT_SCT_GIF:
-                            case WinDTSignageContentType.WinDT_SCT_VIDEO:
+                            case WinDTSignageContentType.WinDTSignageContentTypeGIF:
+                            case WinDTSignageContentType.WinDTSignageContentTypeVideo:
 
                                 //Getting the logger statement seperated out to be able to log whether gif or video
                                 string vidGif = "video";
-                                if(MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDT_SCT_GIF)
+                                if(MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDTSignageContentTypeGIF)
                                 {
                                     vidGif = "gif";
                                 }
@@ -1248,7 +1248,7 @@ namespace Reflector
                                 bool playSound = MainWindow.MainWindowInstance.DittoSignagePlaySound;
                                 int loopCount = MainWindow.MainWindowInstance.DittoSignageLoopCount;
                                 bool playUntilEnd = MainWindow.MainWindowInstance.DittoSignagePlayUntilEnd;
-                                if (MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDT_SCT_GIF)
+                                if (MainWindow.MainWindowInstance.DittoSignageType == WinDTSignageContentType.WinDTSignageContentTypeGIF)
                                 {
                                     playSound = false;
                                     loopCount = 0;
@@ -1269,7 +1269,7 @@ namespace Reflector
                                 }
                                 break;
 
-                            case WinDTSignageContentType.WinDT_SCT_WEBSITE:
+                            case WinDTSignageContentType.WinDTSignageContentTypeWebsite:
 
                                 SignageImageGrid.Visibility = Visibility.Collapsed;
                                 SignageVideoGrid.Visibility = Visibility.Collapsed;

@@ -776,6 +776,8 @@ namespace Zaltefen {
     
     public enum LogLevel {
 
+        Off = -1,
+
         E = 0,
 
         W = 1,

@@ -27,6 +27,14 @@ namespace Reflector
     {
         private const string TAG = "MainWindow";
 
+        private const string MiracastPlayToReceiverKey = @"SOFTWARE\Microsoft\PlayToReceiver";
+        private const string MiracastPlayToReceiverAutoEnabledValue = "AutoEnabled";
+
+        public static RoutedCommand FullScreenCommand = new RoutedCommand();
+        public static RoutedCommand ShowHideCommand = new RoutedCommand();
+
+        private delegate void UpdateDeviceWindowLayoutAsyncDelegate(bool forceArrange);
+
 
 
         private const double CONTEXTMENUTASKBARSPACING = 10;
@@ -36,6 +44,42 @@ namespace Reflector
 
 
         internal static Dictionary<string, RFWinAudioInputDevice> AudioInputDevices;
+
+        internal static DeviceWindow DeviceWindowThatStoppedRecording;
+
+        internal static bool IsRecording;
+        internal static bool IsUpdatingLayout;
+        internal static bool IsVoiceOverOn;
+        internal static bool IsWebcamOn;
+
+        internal static RFWinAudioInputDevice SelectedAudioInputDevice;
+        internal static RFWinWebcamDevice SelectedWebcamDevice;
+
+        internal static bool UpdateDeviceWindowLayoutForceArrange;
+
+        private static bool _IsReflectorClosing;
+
+        internal bool AreAlertsEnabled;
+        internal static bool IsAlertShowing;
+
+        internal WinDTReceiverConnectionInfoPosition DittoConnectionInfoPosition;
+        internal string DittoCustomURL;
+        internal WinDTReceiverOnscreenCodePosition DittoOnscreenCodePosition;
+        internal bool DittoShowConnectionInfo;
+
+        internal bool DittoSignageEnabled;
+        internal string DittoSignageId;
+        internal int DittoSignageLoopCount;
+        internal string DittoSignagePath;
+        internal bool DittoSignagePlaySound;
+        internal bool DittoSignagePlayUntilEnd;
+        internal WinDTSignageContentType DittoSignageType;
+
+        private DittoMainWindow DittoMainWindowInstance;
+        private DittoMiniRoomCodeWindow DittoMiniRoomCodeWindowInstance;
+        private DittoOnscreenCodeWindow DittoOnscreenCodeWindowInstance;
+        private DittoPairingWindow DittoPairingWindowInstance;
+        private bool IsInDittoSettingsTransaction;
 
         internal bool IsFullScreen;
         internal bool IsFullScreenOpen;
@@ -698,6 +742,8 @@ namespace Reflector
 
         private void ClearPairedModerators_Click(object sender, RoutedEventArgs e)
         {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked clear paired moderators menu item");
+            ServerWrapper.ClearPairedModerators();
         }
 
         private void MainWindow_Activated(object sender, EventArgs e)

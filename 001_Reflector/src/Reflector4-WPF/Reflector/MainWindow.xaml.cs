@@ -108,7 +108,7 @@ namespace Reflector
             string broadcastName = ReflectorSettings.BroadcastName;
             string airPlayPassword = ReflectorSettings.AirPlayPassword;
 
-            if (ReflectorSettings.AirPlaySecurityMode != RFServerWrapperAirPlaySecurityMode.PasswordMode)
+            if (ReflectorSettings.AirPlaySecurityMode != RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeString)
             {
                 airPlayPassword = null;
             }
@@ -215,7 +215,7 @@ namespace Reflector
             }
         }
 
-        private Device UpdateDeviceWithClientInfo(RFWinClientConnection clientConnection, Device.DeviceStates? deviceState)
+        private Device UpdateDeviceWithClientInfo(RFWinClientConnection clientConnection, Device.DeviceStates? deviceState = null)
         {
             Device device = null;
             bool showNewDevice = true;
@@ -228,7 +228,7 @@ namespace Reflector
                 device = deviceWaitingForPrompt;
                 showNewDevice = false;
 
-                if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.ShowPromptToApprove)
+                if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt)
                 {
                     if (DevicePromptWindowInstance == null)
                     {
@@ -288,9 +288,9 @@ namespace Reflector
 
             if (device.Client.OldDeviceType != device.Client.DeviceType)
             {
-                if ((device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceTypeFrameless) || (device.Client.OldDeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceTypeFrameless))
+                if ((device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceFramelessContent) || (device.Client.OldDeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceFramelessContent))
                 {
-                    if (device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceTypeFrameless)
+                    if (device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceFramelessContent)
                     {
                         device.SwitchForFrameLessContent = true;
                     }
@@ -477,7 +477,7 @@ namespace Reflector
                     {
                         if (device.Client != null)
                         {
-                            if (device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceTypeCamera)
+                            if (device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceLocalCamera)
                             {
                                 MainWindowInstance.WebcamButtonWebcamOnImage.Visibility = System.Windows.Visibility.Hidden;
                             }
@@ -914,7 +914,7 @@ namespace Reflector
             return AudioInputDevices.Values.OrderBy(f => f.Name).ToList();
         }
 
-        internal static string GetKVStoreValue(string key, bool useSecure)
+        internal static string GetKVStoreValue(string key, bool useSecure = true)
         {
             if (string.IsNullOrEmpty(key) == true)
             {
@@ -968,7 +968,7 @@ namespace Reflector
             {
                 if (deviceWindow.Device.IsRecording != record)
                 {
-                    if (deviceWindow.StreamingState == RFServerWrapperCurrentlyStreaming.SquirrelsR4Streaming)
+                    if (deviceWindow.StreamingState == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingMirroring)
                     {
                         deviceWindow.SetRecording(record);
 
@@ -1026,6 +1026,153 @@ namespace Reflector
                             })
                         );
         }
+
+        #region Ditto
+        private const string DITTOPORTALURL = @"https://portal.receiver.example";
+        private const string DITTOPORTALURLQA = @"https://portal-qa.receiver.example";
+
+        internal static bool CheckIfHasPreGeneratedDeploymentCodeInfo()
+        {
+            return string.IsNullOrWhiteSpace(ReflectorRegistrySettings.DittoOrganizationId) == false &&
+                string.IsNullOrWhiteSpace(ReflectorRegistrySettings.DittoDeploymentCode) == false &&
+                ReflectorRegistrySettings.DittoDeploymentCode != GetKVStoreValue("DittoOverridingPreGeneratedDeploymentCode");
+        }
+
+        internal static bool CheckIfHasPreGeneratedPairingCodeInfo()
+        {
+            return string.IsNullOrWhiteSpace(ReflectorRegistrySettings.DittoPairingCode) == false &&
+                ReflectorRegistrySettings.DittoPairingCode != GetKVStoreValue("DittoOverridingPreGeneratedPairingCode");
+        }
+
+        internal static bool CheckIfHasPreGeneratedPairingInfo()
+        {
+            return CheckIfHasPreGeneratedDeploymentCodeInfo() || CheckIfHasPreGeneratedPairingCodeInfo();
+        }
+
+        internal static void CheckDittoReceiverStatus()
+        {
+            Logger.I(TAG, "[UX] [DT] Checking Ditto receiver status");
+            ServerWrapper.RequestDittoStatus();
+        }
+
+        internal static void ClearPairingInfo()
+        {
+            Logger.I(TAG, "[UX] [DT] Clearing Ditto pairing information");
+            SetOverridingPreGeneratedDeploymentCode(ReflectorRegistrySettings.DittoDeploymentCode);
+            SetOverridingPreGeneratedPairingCode(ReflectorRegistrySettings.DittoPairingCode);
+            ServerWrapper.ClearDittoPairing();
+        }
+
+        internal static string GetDittoAccountPortalURL()
+        {
+            return ReflectorConfigSettings.UseQAEndpoints ? DITTOPORTALURLQA : DITTOPORTALURL;
+        }
+
+        internal static string GetDittoAccountPortalFriendlyURL()
+        {
+            return new Uri(GetDittoAccountPortalURL()).Host;
+        }
+
+        internal static bool OpenPortalURL()
+        {
+            return OpenDittoURL(GetDittoAccountPortalURL());
+        }
+
+        internal static bool OpenRoomLinkingURL(string pairingCode)
+        {
+            return OpenDittoURL(GetDittoAccountPortalURL() + "/link?code=" + Uri.EscapeDataString(pairingCode ?? ""));
+        }
+
+        internal static bool OpenRoomPairingURL(string pairingCode)
+        {
+            return OpenDittoURL(GetDittoAccountPortalURL() + "/pair?code=" + Uri.EscapeDataString(pairingCode ?? ""));
+        }
+
+        private static bool OpenDittoURL(string url)
+        {
+            try
+            {
+                Logger.I(TAG, "[UX] [DT] Opening " + url);
+                System.Diagnostics.Process.Start(url);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.E(TAG, "[UX] [DT] Unable to open " + url + ". Exception: " + ex.Message);
+                return false;
+            }
+        }
+
+        internal static bool PairWithCode(string pairingCode, string pairingToken)
+        {
+            Logger.I(TAG, "[UX] [DT] [PAIR] Pairing with pre-generated code");
+            return ServerWrapper.PairWithCodeAndToken(pairingCode, pairingToken);
+        }
+
+        internal static bool PairWithOrganizationDeploymentCode(string organizationId, string deploymentCode, string room, string deviceName)
+        {
+            Logger.I(TAG, "[UX] [DT] [PAIR] Pairing with organization deployment code");
+            return ServerWrapper.PairWithOrganizationDeploymentCode(organizationId, deploymentCode, room, deviceName);
+        }
+
+        internal static bool RequestDittoGenerateRoomPairingCode()
+        {
+            Logger.I(TAG, "[UX] [DT] [PAIR] Requesting pairing code");
+            return ServerWrapper.RequestDittoGeneratePairingCode();
+        }
+
+        internal static void SetOverridingPreGeneratedDeploymentCode(string deploymentCode)
+        {
+            SetValueInKVStore("DittoOverridingPreGeneratedDeploymentCode", deploymentCode);
+        }
+
+        internal static void SetOverridingPreGeneratedPairingCode(string dittoPairingCode)
+        {
+            SetValueInKVStore("DittoOverridingPreGeneratedPairingCode", dittoPairingCode);
+        }
+
+        internal bool SetDittoMainWindowFullscreenMode(bool setFullscreen)
+        {
+            if (DittoMainWindowInstance == null)
+            {
+                return false;
+            }
+
+            return DittoMainWindowInstance.SetWindowFullscreenMode(setFullscreen);
+        }
+
+        internal static void ShowDittoHelp(Window owner)
+        {
+            Logger.I(TAG, "[UX] [DT] Showing Ditto help");
+            DittoHelpWindow helpWindow = new DittoHelpWindow(ServerWrapper.GetDittoHelpText(), ServerWrapper.GetDittoHelpDeskEmail(), ServerWrapper.GetDittoHelpDeskPhone(), ServerWrapper.GetDittoHelpDeskURL());
+            if (owner != null && owner.IsVisible)
+            {
+                helpWindow.Owner = owner;
+            }
+            helpWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// The current signage content finished its loops, or could not be shown: play on from the current item
+        /// the Ditto core handed over, or take a failed one down.
+        /// </summary>
+        internal static void SkipCurrentSignageContent(bool didFinish)
+        {
+            Logger.I(TAG, "[UX] [DT] [SIGNAGE] Skipping signage content " + (MainWindowInstance.DittoSignageId ?? "[null]") + (didFinish ? " (finished)" : " (failed)"));
+            if (didFinish == false)
+            {
+                MainWindowInstance.DittoSignagePath = null;
+            }
+
+            MainWindowInstance.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+            {
+                if (MainWindowInstance.DittoMainWindowInstance != null)
+                {
+                    MainWindowInstance.DittoMainWindowInstance.RefreshSignageAsync();
+                }
+            }));
+        }
+        #endregion Ditto
 
         #region Renderer
         internal static void RendererDestroy(int clientIndex)

@@ -31,6 +31,26 @@ namespace Reflector
             this.InitializeAcknowledgements();
         }
 
+        private void AcknowledgementsWebBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            // The acknowledgements are shown: from now on a clicked link opens in the default browser instead of replacing them
+            this.AcknowledgementsWebBrowser.Navigating -= this.AcknowledgementsWebBrowser_Navigating;
+            this.AcknowledgementsWebBrowser.Navigating += this.AcknowledgementsWebBrowser_Navigating;
+        }
+
+        private void AcknowledgementsWebBrowser_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
+        {
+            if (e.Uri == null || !(e.Uri.Scheme == Uri.UriSchemeHttp || e.Uri.Scheme == Uri.UriSchemeHttps || e.Uri.Scheme == Uri.UriSchemeMailto)) {
+                return;
+            }
+
+            e.Cancel = true;
+            try {
+                Process.Start(e.Uri.AbsoluteUri);
+            } catch {
+            }
+        }
+
         private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
         {
             this.CheckForUpdates();

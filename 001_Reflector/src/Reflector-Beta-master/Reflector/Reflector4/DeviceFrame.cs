@@ -374,6 +374,7 @@ namespace Reflector
                 if (!AlternateDeviceFramesLoaded)
                 {
                     _AlternateDeviceFrames = GetAlternateDeviceFrames();
+                    AlternateDeviceFramesLoaded = true;
                 }
                 #endregion
 

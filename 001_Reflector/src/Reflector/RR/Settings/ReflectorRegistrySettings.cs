@@ -88,6 +88,38 @@ namespace Reflector
             }
         }
 
+        // Ditto mass deployment: the values an administrator leaves in the registry, read like GetMassDeploymentLicenseKey
+
+        public static string DittoDeploymentCode
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoDeploymentCode"); }
+        }
+
+        public static string DittoDeviceName
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoDeviceName"); }
+        }
+
+        public static string DittoOrganizationId
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoOrganizationId"); }
+        }
+
+        public static string DittoPairingCode
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoPairingCode"); }
+        }
+
+        public static string DittoPairingToken
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoPairingToken"); }
+        }
+
+        public static string DittoRoom
+        {
+            get { return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "DittoRoom"); }
+        }
+
         public static bool LaunchAtLogin
         {
             get

@@ -150,20 +150,20 @@ namespace Reflector
 
             switch (this.Position)
             {
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoTopLeft:
+                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionTopLeft:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoTopRight:
+                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionTopRight:
                     targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.GridAll.Width);
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoBottomRight:
+                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomRight:
                     targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.GridAll.Width);
                     targetTop = (topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.GridAll.Height);
                     break;
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoDefaultPosition:
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoBottomLeft:
+                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionUnknown:
+                case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomLeft:
                 default:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
                     targetTop = topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.GridAll.Height;

@@ -53,7 +53,7 @@ namespace Reflector
 
             SetCode(onScreenCode);
 
-            if ((Screen == null) || (Reflector.MainWindow.MainWindowInstance.DittoOnscreenCodePosition == WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeDefaultPosition) || (Reflector.MainWindow.MainWindowInstance.DittoOnscreenCodePosition == WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeCenter))
+            if ((Screen == null) || (Reflector.MainWindow.MainWindowInstance.DittoOnscreenCodePosition == WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionUnknown) || (Reflector.MainWindow.MainWindowInstance.DittoOnscreenCodePosition == WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionCenter))
             {
                 UseSmallLayout = false;
 
@@ -159,24 +159,24 @@ namespace Reflector
 
             switch (this.Position)
             {
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeTopLeft:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionTopLeft:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeTopRight:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionTopRight:
                     targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.Width);
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeBottomRight:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionBottomRight:
                     targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.Width);
                     targetTop = (topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.Height);
                     break;
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeBottomLeft:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionBottomLeft:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
                     targetTop = topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.Height;
                     break;
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeCenter:
-                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodeDefaultPosition:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionCenter:
+                case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionUnknown:
                 default:
                     return;
             }

@@ -76,6 +76,18 @@ namespace Reflector {
       }
     }
 
+    /// <summary>Seconds without activity before the Ditto receiver screen dims.
+    /// NaN (not set) leaves the default of 10 minutes.</summary>
+    public static double DittoScreenDimInterval {
+      get {
+        if (_DittoScreenDimIntervalLoaded == false) {
+          _DittoScreenDimInterval = GetConfigValueAsDouble("DittoScreenDimInterval");
+          _DittoScreenDimIntervalLoaded = true;
+        }
+        return _DittoScreenDimInterval;
+      }
+    }
+
     public static bool EnableDebugTimer {
       get {
         if (_EnableDebugTimerLoaded == false) {
@@ -256,6 +268,9 @@ namespace Reflector {
 
     private static Boolean _DisableMiracastLoaded = false;
     private static Boolean _DisableMiracast = false;
+
+    private static Boolean _DittoScreenDimIntervalLoaded = false;
+    private static Double _DittoScreenDimInterval = Double.NaN;
 
     private static Boolean _EnableDebugTimerLoaded = false;
     private static Boolean _EnableDebugTimer = false;

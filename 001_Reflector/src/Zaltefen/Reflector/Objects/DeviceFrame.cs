@@ -8,8 +8,6 @@ using System.Reflection;
 using SquirrelsWPFObjects;
 using Reflector;
 using RFServerWrapper;
-using static RFServerWrapper.RFServers;
-using ReflectorNative;
 
 namespace Reflector
 {
@@ -24,19 +22,19 @@ namespace Reflector
             InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, false, CastDeviceRatio.r1x1, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, CastDeviceRatio.r1x1, false, false);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, CastDeviceRatio.r1x1, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips, CastDeviceRatio dRatio)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, dRatio, false, false);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips, CastDeviceRatio dRatio, bool roundAllHeaderCorners, bool ignoreTopResizeRegions)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast, bool adaptiveStatusBar, bool TopBarNotch)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, dRatio, roundAllHeaderCorners, ignoreTopResizeRegions);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, adaptiveStatusBar, TopBarNotch);
         }
 
         #endregion
@@ -52,6 +50,7 @@ namespace Reflector
         CastDeviceRatio _CastRatio = CastDeviceRatio.r1x1;
         Thickness _InsetMargins = new Thickness(0, 0, 0, 0);
         Thickness _OutsetMargins = new Thickness(0, 0, 0, 0);
+        ImageSource _IconSource;
 
         #endregion
         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -99,6 +98,19 @@ namespace Reflector
             {
                 _ImageFileName = value;
                 NotifyPropertyChanged("ImageFileName");
+            }
+        }
+
+        /// <summary>
+        /// The frame image decoded small, for the frame menus and the connected-device list.
+        /// </summary>
+        public ImageSource IconSource
+        {
+            get
+            {
+                if (_IconSource == null)
+                    _IconSource = LoadFrameIconSource();
+                return _IconSource;
             }
         }
 
@@ -354,6 +366,21 @@ namespace Reflector
             UseLargerResizeGrips = useLargerResizeGrips;
             RoundAllHeaderCorners = roundAllHeaderCorners;
             IgnoreTopResizeRegions = ignoreTopResizeRegions;
+        }
+
+        private ImageSource LoadFrameIconSource()
+        {
+            Uri frameImageSourceUri = GetFrameImageSourceUri();
+            if (frameImageSourceUri == null)
+                return null;
+            BitmapImage iconSource = new BitmapImage();
+            iconSource.BeginInit();
+            iconSource.UriSource = frameImageSourceUri;
+            iconSource.DecodePixelHeight = 64;
+            iconSource.CacheOption = BitmapCacheOption.OnLoad;
+            iconSource.EndInit();
+            iconSource.Freeze();
+            return iconSource;
         }
 
         private ImageSource LoadFrameImageSource()
