@@ -242,8 +242,10 @@ namespace Reflector.Tests
                 Assert.Equal(StandInDittoPortal.RoomCode("Lincoln High", "Room 101"), running.Recorder.WaitFor("DittoRoomCodeChanged")[0]);
                 Assert.Equal("Lincoln High", running.Wrapper.GetDittoOrganizationName());
 
+                int statusesBeforeClearing = running.Recorder.Calls("DittoStatusChanged").Count;
                 Assert.True(running.Wrapper.ClearDittoPairing());
-                running.Recorder.WaitFor("DittoStatusChanged", a => (WinDTReceiverStatus)a[0] == WinDTReceiverStatus.WinDTReceiverStatusNone && running.Recorder.Calls("DittoStatusChanged").Count > 3);
+                running.Recorder.WaitFor("DittoStatusChanged", a => running.Recorder.Calls("DittoStatusChanged").Count > statusesBeforeClearing);
+                Assert.Equal(WinDTReceiverStatus.WinDTReceiverStatusNone, running.Recorder.Calls("DittoStatusChanged")[statusesBeforeClearing][0]);
                 Assert.Null(running.Wrapper.GetDittoRoomName());
             }
         }

@@ -182,6 +182,9 @@ internal sealed unsafe class NativeDittoReceiver
         {
             DittoPortal.Receivers.Add(this);
         }
+
+        // like the Ditto core, report where the receiver stands as soon as it starts
+        this.Post(this.CheckStatus);
     }
 
     internal DittoRoom Room => this.RoomCode == null ? null : DittoPortal.RoomWithCode(this.RoomCode);

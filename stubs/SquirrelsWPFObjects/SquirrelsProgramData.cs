@@ -190,7 +190,7 @@ namespace SquirrelsWPFObjects
             if (create && !Directory.Exists(folder))
             {
                 DirectoryInfo directory = Directory.CreateDirectory(folder);
-                if (machineWide)
+                if (machineWide && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     // Let every user of the machine update the shared values, not only the one who created the folder.
                     DirectorySecurity security = directory.GetAccessControl();

@@ -42,7 +42,8 @@ namespace SquirrelsWPFObjects
         /// <summary>Related applications (other versions and variants) that must not run beside this one.</summary>
         public static List<InstalledApp> AltApps { get; } = new List<InstalledApp>();
 
-        public static Application AppCurrent { get; set; }
+        /// <summary>The app's Application (kept as object so that the class loads where WPF is absent).</summary>
+        public static object AppCurrent { get; set; }
 
         /// <summary>The app's GUID; names the single-instance mutex.</summary>
         public static string AppGuid { get; set; }

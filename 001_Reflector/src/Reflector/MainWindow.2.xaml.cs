@@ -406,6 +406,9 @@ namespace Reflector {
 		}
 
 		private void FinalizeStartup() {
+			if (ServerThread != null) {
+				return; // already started (e.g. a key was registered while running)
+			}
 			if (ServerWrapper.CanMigrateFromRF3()) {
 				string declinedSettingsImportString = GetKVStoreValue("DeclinedRF2SettingsImport", true);
 				bool didDecline = false;
