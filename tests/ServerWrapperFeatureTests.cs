@@ -77,7 +77,7 @@ namespace Reflector.Tests
 
                 running.Wrapper.SetCameraCaptureDevice(null);
                 running.Wrapper.ToggleCameraRecording(true);
-                Assert.Single(running.Recorder.Calls("ClientDidConnect"));
+                Assert.Equal(webcam.Id, ((RFWinClientConnection)running.Recorder.WaitFor("ClientDidConnect", a => running.Recorder.Calls("ClientDidConnect").Count == 2)[0]).Id);
             }
         }
 

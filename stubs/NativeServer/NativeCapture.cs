@@ -47,30 +47,12 @@ internal sealed unsafe class NativeCameraCapture
 
     internal void Start()
     {
-        if (this.isCapturing || this.SelectedId == null)
+        if (this.isCapturing)
         {
             return;
         }
 
         this.isCapturing = true;
-        this.Server.Dispatch(() =>
-        {
-            NativeClient client = this.Server.AddClient(this.SelectedName, this.SelectedId, (ulong)RFWinClientDeviceType.RFWinClientDeviceLocalCamera, (ulong)RFWinClientConnectionType.LocalCamera);
-            if (client == null)
-            {
-                this.isCapturing = false;
-                return;
-            }
-
-            this.ClientIndex = client.Index;
-            Module1.OnClientDidConnect(this.Server.Self, client.Index, this.Server.Context);
-            NativeSender.StartMirroring(this.Server, client, 640, 480, 0);
-        }, true);
-        if (this.isCapturing == false)
-        {
-            return;
-        }
-
         this.frameThread = new Thread(this.CaptureFrames) { IsBackground = true, Name = "StandInCamera" };
         this.frameThread.Start();
     }
@@ -84,13 +66,35 @@ internal sealed unsafe class NativeCameraCapture
 
         this.isCapturing = false;
         this.frameThread?.Join(2000);
+    }
+
+    // The camera connects as a LocalCamera client (the chosen device, or the default one when none is chosen),
+    // then streams until stopped and disconnects.
+    private void CaptureFrames()
+    {
+        this.Server.Dispatch(() =>
+        {
+            NativeClient client = this.Server.AddClient(this.SelectedName ?? DeviceName, this.SelectedId ?? DeviceId, (ulong)RFWinClientDeviceType.RFWinClientDeviceLocalCamera, (ulong)RFWinClientConnectionType.LocalCamera);
+            if (client != null)
+            {
+                this.ClientIndex = client.Index;
+                Module1.OnClientDidConnect(this.Server.Self, client.Index, this.Server.Context);
+                NativeSender.StartMirroring(this.Server, client, 640, 480, 0);
+            }
+        }, true);
+        if (this.ClientIndex >= 0)
+        {
+            this.StreamTestPattern();
+        }
+
         int clientIndex = this.ClientIndex;
         this.ClientIndex = -1;
-        this.Server.Dispatch(() => this.Server.RemoveClient(clientIndex), true);
+        this.isCapturing = false;
+        this.Server.Dispatch(() => this.Server.RemoveClient(clientIndex), false);
     }
 
     // A test pattern of colour bars that scroll, ten frames a second.
-    private void CaptureFrames()
+    private void StreamTestPattern()
     {
         uint[] bars = { 0xFFFFFFFF, 0xFFFFFF00, 0xFF00FFFF, 0xFF00FF00, 0xFFFF00FF, 0xFFFF0000, 0xFF0000FF, 0xFF000000 };
         byte[] pixels = new byte[640 * 480 * 4];
@@ -276,14 +280,14 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Chooses the capture device by id (null for none); an unknown id leaves no device chosen.
+    /// Chooses the capture device by id; null (or an unknown id) leaves the default device to be used.
     /// </summary>
     internal static void RFWindowsCameraCaptureSetDevice(_RFWindowsCameraCapture* capture, sbyte* id, sbyte* name)
     {
         NativeCameraCapture target = NativeTarget<NativeCameraCapture>(capture);
         string deviceId = id == null ? null : new string(id);
         target.SelectedId = deviceId == NativeCameraCapture.DeviceId ? deviceId : null;
-        target.SelectedName = name == null ? NativeCameraCapture.DeviceName : new string(name);
+        target.SelectedName = target.SelectedId == null ? null : new string(name);
     }
 
     internal static void RFWindowsCameraCaptureStart(_RFWindowsCameraCapture* capture)

@@ -1134,6 +1134,16 @@ namespace Reflector
 					DittoMainWindowInstance.SetCustomURL(DittoCustomURL);
 				}
 				DittoOnscreenCodePosition = ServerWrapper.GetDittoOnscreenCodePosition();
+				DittoMainWindowInstance.HasHEVCVideoExtension = ServerWrapper.GetHasHEVCVideoExtension();
+				if (DittoBackgroundImage != null)
+				{
+					DittoMainWindowInstance.SetFullscreenBackgroundImage(DittoBackgroundImage);
+				}
+				if (DittoLogoImage != null)
+				{
+					DittoMainWindowInstance.SetLogoImage(DittoLogoImage);
+					DittoMainWindowInstance.SetSignageLogoImage(DittoLogoImage);
+				}
 			}
 
 			DittoMainWindowInstance.Show();
@@ -1171,6 +1181,21 @@ namespace Reflector
 			DittoPairingWindowInstance.Show();
 			DittoPairingWindowInstance.Activate();
 			return DittoPairingWindowInstance;
+		}
+
+		/// <summary>
+		/// A device connected or left: the lobby's signage and dimmer and the connection info follow.
+		/// </summary>
+		private void DittoDevicesChanged()
+		{
+			if (DittoMainWindowInstance == null)
+			{
+				return;
+			}
+
+			DittoMainWindowInstance.RefreshSignageAsync();
+			DittoMainWindowInstance.UpdateDimmerTimer();
+			RefreshDittoMirroringConnectionInfo();
 		}
 
 		private void RefreshDittoMirroringConnectionInfo()
@@ -1241,7 +1266,8 @@ namespace Reflector
 		public void RFServerWrapperDittoBrandingBackgroundImageChanged(string imageUrl, byte[] backgroundImage, string imageType)
 		{
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
-				DittoMainWindowInstance?.SetFullscreenBackgroundImage(backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage));
+				DittoBackgroundImage = backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage);
+				DittoMainWindowInstance?.SetFullscreenBackgroundImage(DittoBackgroundImage);
 			}));
 		}
 		public void RFServerWrapperDittoBrandingCustomURLChanged(string customURL)
@@ -1255,9 +1281,9 @@ namespace Reflector
 		public void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] backgroundImage, string imageType)
 		{
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
-				ImageSource logoImage = backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage);
-				DittoMainWindowInstance?.SetLogoImage(logoImage);
-				DittoMainWindowInstance?.SetSignageLogoImage(logoImage);
+				DittoLogoImage = backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage);
+				DittoMainWindowInstance?.SetLogoImage(DittoLogoImage);
+				DittoMainWindowInstance?.SetSignageLogoImage(DittoLogoImage);
 			}));
 		}
 		public void RFServerWrapperDittoMirroringEnabledChanged(bool isMirroringEnabled)

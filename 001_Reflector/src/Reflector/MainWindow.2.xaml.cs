@@ -431,6 +431,7 @@ namespace Reflector {
 			}
 			SettingsDidChange(false);
 			ServerThread = new System.Threading.Thread(StartupServerThread);
+			ServerThread.IsBackground = true;
 			ServerThread.Start();
 			UpdateQuickConnectCode();
 

@@ -204,6 +204,7 @@ namespace Reflector
 				}
 
 				RefreshConnectedDevicesList();
+				DittoDevicesChanged();
 				
 				if (device.UnableToAddToRememberedDevicesPreviously == true)
 				{
@@ -969,6 +970,7 @@ namespace Reflector
 				CloseRemotePairingWindow();
 				
 				RemotePairingWindowInstance = new RemotePairingWindow(SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(device), deviceId);
+				RemotePairingWindowInstance.Closed += (sender, e) => { RemotePairingWindowInstance = null; };
 				if (this.IsVisible == true)
 				{
 					RemotePairingWindowInstance.Owner = this;

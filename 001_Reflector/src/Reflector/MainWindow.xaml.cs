@@ -139,7 +139,7 @@ namespace Reflector
             SquirrelsProgramData.StoreKey(licenseKey);
             ReflectorRegistrySettings.LicenseKey = licenseKey;
 
-            SquirrelsProgramData.StoreTrialStart(null);
+            ReflectorLicense.ExpireTrial();
 
             var restart_msgWindow = new MessageWindow(
                 "Removing the license requires that the application restarts before changes take effect.  Would you like to restart now?",

@@ -445,7 +445,7 @@ internal unsafe partial class Module1
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
         RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
-        callback.RFServerWrapperDisplayAd(exb(imageURL), imageHeight, imageWidth, exb(actionURL), exb(title));
+        callback.RFServerWrapperDisplayAd(exb(imageURL), imageWidth, imageHeight, exb(actionURL), exb(title));
     }
 
     /// <summary>

@@ -64,6 +64,8 @@ namespace Reflector
 
         internal WinDTReceiverConnectionInfoPosition DittoConnectionInfoPosition;
         internal string DittoCustomURL;
+        private System.Windows.Media.ImageSource DittoBackgroundImage;
+        private System.Windows.Media.ImageSource DittoLogoImage;
         internal WinDTReceiverOnscreenCodePosition DittoOnscreenCodePosition;
         internal bool DittoShowConnectionInfo;
 
@@ -611,7 +613,8 @@ namespace Reflector
                 gridThisDeviceButton.ContextMenu.IsOpen = true;
             }
             else {
-                DeviceWindow deviceWindow = DeviceWindow.OpenDeviceWindows[connectionId];
+                DeviceWindow deviceWindow;
+                DeviceWindow.OpenDeviceWindows.TryGetValue(connectionId, out deviceWindow);
                 if ((deviceWindow != null) && (deviceWindow.Device.ClientIsVisibleAndIsNotStreamingAudioOnly)) {
                     deviceWindow.Activate();
                 }

@@ -609,6 +609,7 @@ namespace Reflector
             }
 
             MainWindowInstance.RefreshConnectedDevicesList();
+            MainWindowInstance.DittoDevicesChanged();
         }
 
         internal static void CloseBecauseOfAppSessionEnding()

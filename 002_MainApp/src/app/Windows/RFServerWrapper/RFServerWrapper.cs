@@ -603,6 +603,12 @@ namespace RFServerWrapper
 		public unsafe void SetDeviceStartupVisibility(int clientIndex, RFServerWrapperDeviceStartupVisibility visibility)
 		{
 			Module1.RFServerSetClientStartupVisibility(this.server, clientIndex, (_RFDeviceStartupVisibility)visibility);
+			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
+			if (clientWithIndex != null)
+			{
+				clientWithIndex.ClientDeviceStartupVisibility = (int)visibility;
+				clientWithIndex.IsVisible = Module1.RFServerIsClientVisibile(this.server, clientIndex) == 1;
+			}
 			GC.KeepAlive(this);
 		}
 		public void SetEnableDecodedFrameLogging(bool enable)
