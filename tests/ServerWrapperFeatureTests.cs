@@ -293,6 +293,101 @@ namespace Reflector.Tests
         }
 
         [Fact]
+        public void AdsShowOnceOfferedUntilIgnored()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                StandInAdService.OfferAd("https://ads.example/spring.png", 250, 300, "https://ads.example/spring", "Spring sale");
+                try
+                {
+                    running.Wrapper.CheckForAds();
+                    Assert.Equal(new object[] { "https://ads.example/spring.png", 300, 250, "https://ads.example/spring", "Spring sale" }, running.Recorder.WaitFor("DisplayAd"));
+
+                    running.Wrapper.IgnoreAd("https://ads.example/spring.png");
+                    running.Wrapper.CheckForAds();
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Single(running.Recorder.Calls("DisplayAd"));
+                    running.Wrapper.ClearIgnoredAds();
+                    running.Wrapper.CheckForAds();
+                    running.Recorder.WaitFor("DisplayAd", a => running.Recorder.Calls("DisplayAd").Count == 2);
+                }
+                finally
+                {
+                    StandInAdService.WithdrawAds();
+                }
+            }
+        }
+
+        [Fact]
+        public void AudioSenderReportsSongAndArtwork()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int client = StandInSender.Connect(running.Wrapper, "Kitchen iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayAudio);
+                StandInSender.StartAudio(running.Wrapper, client);
+                Assert.Equal(new object[] { client, 1 }, running.Recorder.WaitFor("ClientDidChangeStreamingState"));
+
+                StandInSender.SendSongInfo(running.Wrapper, client, "Artist", "Album", "Track", new byte[] { 1, 2, 3 });
+                Assert.Equal(new object[] { client, "Artist", "Album", "Track" }, running.Recorder.WaitFor("AudioHasSongInfo"));
+                Assert.Equal(new byte[] { 1, 2, 3 }, running.Recorder.WaitFor("AudioHasAlbumArtwork")[1]);
+            }
+        }
+
+        [Fact]
+        public void VoiceOverReportsTheMicrophoneLevelAtItsVolume()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                RFWinAudioInputDevice microphone = running.Wrapper.GetAudioInputDevices().Single();
+                running.Wrapper.StartRecordingVoiceOver(microphone.Id);
+                Assert.True((int)running.Recorder.WaitFor("HasVoiceRating")[0] > 0);
+
+                running.Wrapper.SetVoiceOverVolume(0);
+                running.Recorder.WaitFor("HasVoiceRating", a => (int)a[0] == 0);
+                running.Wrapper.StopRecordingVoiceOver();
+            }
+        }
+
+        [Fact]
+        public void ModeratorShowsItsCodeAndApprovesAWaitingDevice()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                running.Wrapper.SetDeviceStartupVisibilityMode(RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt);
+                int client = StandInSender.Connect(running.Wrapper, "Guest iPad", RFWinClientDeviceType.RFWinClientDeviceiPad, RFWinClientConnectionType.AirPlayMirroring);
+                RFWinClientConnection waiting = (RFWinClientConnection)running.Recorder.WaitFor("ClientWantsVisibilityPermission")[0];
+                Assert.False(waiting.IsVisible);
+
+                StandInModerator.ShowCode(running.Wrapper, "8642");
+                Assert.Equal(new object[] { "8642", true }, running.Recorder.WaitFor("ShowOnScreenCode"));
+
+                StandInModerator.Approve(running.Wrapper, client, true);
+                RFWinClientConnection approved = (RFWinClientConnection)running.Recorder.WaitFor("DittoRemoteUpdateVisibility")[0];
+                Assert.True(approved.IsVisible);
+                Assert.Contains("Guest iPad", StandInModerator.DeviceNames(running.Wrapper));
+            }
+        }
+
+        [Fact]
+        public void LogLinesGoToTheDataFolderAtTheirLevel()
+        {
+            using (RunningWrapper running = new RunningWrapper(run: false))
+            {
+                string log = Path.Combine(running.DataFolder, "Reflector 4.log");
+                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.I);
+                Zaltefen.Logger.I("TEST", "[UX] shown at info");
+                Zaltefen.Logger.D("TEST", "[UX] hidden at info");
+                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.Off);
+                Zaltefen.Logger.E("TEST", "[UX] hidden when off");
+                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.I);
+
+                string text = File.ReadAllText(log);
+                Assert.Contains("[I] TEST: [UX] shown at info", text);
+                Assert.DoesNotContain("hidden", text);
+            }
+        }
+
+        [Fact]
         public void HEVCIsReadFromTheSampleEntry()
         {
             string hevc = Path.GetTempFileName(), avc = Path.GetTempFileName();
