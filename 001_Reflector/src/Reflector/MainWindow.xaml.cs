@@ -338,9 +338,9 @@ namespace Reflector
 
             AbsorbWebcamButtonClick = true;
 
-            WebcamButton.IsEnabled = false;
+            WebcamSelectionButton.IsEnabled = false;
             ShowWebcamButtonContextMenu();
-            WebcamButton.IsEnabled = true;
+            WebcamSelectionButton.IsEnabled = true;
         }
 
         private void WebcamMenuItem_Click(object sender, RoutedEventArgs e)

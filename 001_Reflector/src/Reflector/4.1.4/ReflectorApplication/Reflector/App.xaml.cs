@@ -31,6 +31,7 @@ namespace Reflector
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             SquirrelsWPFObjects.SquirrelsSettings.AppName = APPNAME;
             SquirrelsWPFObjects.SquirrelsWindowsEnvironment.AppCurrent = Application.Current;
             SquirrelsWPFObjects.SquirrelsWindowsEnvironment.AppGuid = ((GuidAttribute)(Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0))).Value.ToString();
