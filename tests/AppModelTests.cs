@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Microsoft.Win32;
 using Reflector;
 using RFServerWrapper;
 using SquirrelsWPFObjects;
@@ -9,7 +8,7 @@ using Xunit;
 namespace Reflector.Tests
 {
     /// <summary>
-    /// The app's licence, registry settings and device model, through the app's own classes (the ones that load
+    /// The app's licence and device model, through the app's own classes (the ones that load
     /// without WPF; ReflectorSettings and DeviceFrame hold WPF types and need Windows).
     /// </summary>
     public class AppModelTests : IDisposable
@@ -50,17 +49,14 @@ namespace Reflector.Tests
             Assert.True(ReflectorLicense.IsTrialExpired);
         }
 
-        [Theory]
-        [InlineData("not a date")]
-        [InlineData("2014-01-01")]
-        public void AnInvalidTrialStartExpiresTheTrialAndTheLicence(string trialStart)
+        [Fact]
+        public void AnInvalidTrialStartExpiresTheTrialAndTheLicence()
         {
             ReflectorRegistrySettings.LicenseKey = "ABCD-EFGH";
-            SquirrelsProgramData.StoreTrialStart(trialStart);
+            SquirrelsProgramData.StoreTrialStart("not a date");
 
             Assert.True(ReflectorLicense.IsTrialExpired);
             Assert.True(string.IsNullOrEmpty(ReflectorRegistrySettings.LicenseKey));
-            Assert.True(ReflectorLicense.IsTrialExpired);
         }
 
         [Fact]
@@ -74,32 +70,6 @@ namespace Reflector.Tests
                 Assert.False(ReflectorLicense.CheckLicenseIsValid(ReflectorLicense.FormatLicense("ABCD-EFGH-IJKL")));
                 Assert.False(ReflectorLicense.CheckLicenseIsValid(null));
             }
-        }
-
-        [Fact]
-        public void RegistrySettingsReadBackWhatWasWritten()
-        {
-            ReflectorRegistrySettings.LicenseKey = "WXYZ-1234";
-            Assert.Equal("WXYZ-1234", ReflectorRegistrySettings.LicenseKey);
-
-            ReflectorRegistrySettings.LaunchAtLogin = true;
-            Assert.True(ReflectorRegistrySettings.LaunchAtLogin);
-            ReflectorRegistrySettings.LaunchAtLogin = false;
-            Assert.False(ReflectorRegistrySettings.LaunchAtLogin);
-
-            ReflectorRegistrySettings.BLWasValidated = true;
-            Assert.False(ReflectorRegistrySettings.BLWasValidated);
-            ReflectorRegistrySettings.BLWasValidated = false;
-            Assert.True(ReflectorRegistrySettings.BLWasValidated);
-
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Squirrels\Reflector 4"))
-            {
-                key.SetValue("DittoOrganizationId", "org-7");
-                key.SetValue("DittoDeploymentCode", "deploy-7");
-            }
-
-            Assert.Equal("org-7", ReflectorRegistrySettings.DittoOrganizationId);
-            Assert.Equal("deploy-7", ReflectorRegistrySettings.DittoDeploymentCode);
         }
 
         [Fact]

@@ -217,7 +217,7 @@ namespace Reflector.Tests
                 Assert.True(StandInRemote.SetFrame(running.Wrapper, director, client, "iPhone:Black"));
                 Assert.Equal("iPhone:Black", ((RFWinClientConnection)running.Recorder.WaitFor("RemoteUpdateFrame")[0]).DeviceFrameString);
                 Assert.True(StandInRemote.SetVisibility(running.Wrapper, director, client, false));
-                Assert.False(((RFWinClientConnection)running.Recorder.WaitFor("DittoRemoteUpdateVisibility")[0]).IsVisible);
+                Assert.False(((RFWinClientConnection)running.Recorder.WaitFor("RemoteUpdateVisibility")[0]).IsVisible);
                 Assert.False(StandInRemote.SetScale(running.Wrapper, director, 99, RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf));
             }
         }
@@ -349,7 +349,7 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void ModeratorShowsItsCodeAndApprovesAWaitingDevice()
+        public void ModeratorPairsThroughItsCodeUntilClearedAndApprovesAWaitingDevice()
         {
             using (RunningWrapper running = new RunningWrapper())
             {
@@ -358,8 +358,11 @@ namespace Reflector.Tests
                 RFWinClientConnection waiting = (RFWinClientConnection)running.Recorder.WaitFor("ClientWantsVisibilityPermission")[0];
                 Assert.False(waiting.IsVisible);
 
-                StandInModerator.ShowCode(running.Wrapper, "8642");
+                Assert.True(StandInModerator.ShowCode(running.Wrapper, "Moderator", "8642"));
                 Assert.Equal(new object[] { "8642", true }, running.Recorder.WaitFor("ShowOnScreenCode"));
+                Assert.False(StandInModerator.ShowCode(running.Wrapper, "Moderator", "1357"));
+                running.Wrapper.ClearPairedModerators();
+                Assert.True(StandInModerator.ShowCode(running.Wrapper, "Moderator", "1357"));
 
                 StandInModerator.Approve(running.Wrapper, client, true);
                 RFWinClientConnection approved = (RFWinClientConnection)running.Recorder.WaitFor("DittoRemoteUpdateVisibility")[0];

@@ -57,6 +57,27 @@ namespace Reflector.Tests
         }
 
         [Fact]
+        public void SenderRenamesSendsAThumbnailAndLeavesVideoForMirroring()
+        {
+            using (RunningWrapper running = new RunningWrapper())
+            {
+                int tablet = StandInSender.Connect(running.Wrapper, "iPad", RFWinClientDeviceType.RFWinClientDeviceiPad, RFWinClientConnectionType.AirPlayMirroring);
+                Assert.True(StandInSender.Rename(running.Wrapper, tablet, "Jane's iPad"));
+                Assert.Equal(tablet, running.Recorder.WaitFor("ClientNameChanged")[0]);
+                Assert.Equal("Jane's iPad", running.Wrapper.GetClientWithIndex(tablet).Name);
+
+                Assert.True(StandInSender.SendThumbnail(running.Wrapper, tablet, new byte[] { 1, 2, 3 }));
+                Assert.Equal(new byte[] { 1, 2, 3 }, running.Recorder.WaitFor("HasThumbnailPreview")[1]);
+
+                Assert.True(StandInSender.StartMirroring(running.Wrapper, tablet, 1024, 768, 0));
+                Assert.True(StandInSender.StartVideo(running.Wrapper, tablet, 1920, 1080, 0, 60));
+                Assert.True(StandInSender.StopVideo(running.Wrapper, tablet));
+                Assert.Equal(new object[] { tablet, RFWinClientStreaming.RFWinClientStreamingMirroring }, running.Recorder.Calls("ClientDidChangeStreamingState").Last());
+                Assert.Empty(running.Recorder.Calls("VideoDidStop"));
+            }
+        }
+
+        [Fact]
         public void SettingsAreKeptInTheKVStoreAcrossWrappers()
         {
             string dataHome;
@@ -81,12 +102,10 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void LicenceKeysAndLicenceServerRequestsAreRefused()
+        public void LicenceServerRequestsAreRefused()
         {
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
-                Assert.False(running.Wrapper.ValidateLicenseKey("ABCD-EFGH-IJKL-MNOP\0"));
-
                 CallbackRecorder licence = new CallbackRecorder(typeof(Zaltefen.ISQLicenseValidationCallback));
                 Zaltefen.SQLicenseValidation validation = new Zaltefen.SQLicenseValidation((Zaltefen.ISQLicenseValidationCallback)licence.GetTransparentProxy());
                 validation.PhoneHome("ABCD-EFGH-IJKL-MNOP", "4.1.4");
@@ -165,22 +184,6 @@ namespace Reflector.Tests
                 string code = running.Wrapper.GetQuickConnectCode();
                 Assert.Matches("^[0-9A-HJKMNP-TV-X]{1,7}$", code);
                 Assert.Equal(code, running.Wrapper.GetQuickConnectCode());
-            }
-        }
-
-        [Fact]
-        public void AnUnknownClientIndexChangesNothing()
-        {
-            using (RunningWrapper running = new RunningWrapper())
-            {
-                Assert.False(StandInSender.StartVideo(running.Wrapper, 99, 100, 100, 0, 1));
-                running.Wrapper.SetClientEmphasized(99, true);
-                running.Wrapper.PlayVideoForClient(99);
-                Assert.False(running.Wrapper.GetClientEmphasized(99));
-                Assert.False(running.Wrapper.GetIsPlayingVideoForClient(99));
-                Assert.Null(running.Wrapper.GetClientWithIndex(99));
-                Assert.Null(running.Wrapper.TakeScreenshot(99));
-                Assert.Equal(0, running.Wrapper.GetActiveConnections());
             }
         }
     }

@@ -90,11 +90,5 @@ namespace Unosquare.FFME.Common
 
     public class PositionChangedEventArgs : EventArgs
     {
-        public PositionChangedEventArgs(TimeSpan position)
-        {
-            Position = position;
-        }
-
-        public TimeSpan Position { get; }
     }
 }

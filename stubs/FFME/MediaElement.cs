@@ -290,7 +290,7 @@ namespace Unosquare.FFME
             if (position != LastReportedPosition)
             {
                 LastReportedPosition = position;
-                PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
+                PositionChanged?.Invoke(this, new PositionChangedEventArgs());
             }
         }
 

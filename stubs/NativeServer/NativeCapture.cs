@@ -143,8 +143,6 @@ internal sealed unsafe class NativeMicrophoneCapture
 
     internal void* Self;
 
-    internal bool IsCapturing => this.isCapturing;
-
     internal void Start()
     {
         if (this.isCapturing)
@@ -200,17 +198,12 @@ internal unsafe partial class Module1
 
     #region Local connections
 
-    internal static NativeLocalConnection LocalConnection(void* connection)
-    {
-        return NativeTarget<NativeLocalConnection>(connection);
-    }
-
     /// <summary>
     /// Starts or stops a local connection; the connection calls the start or stop thunk with its capture.
     /// </summary>
     internal static void RFLocalConnectionSetEnabled(void* connection, bool enable)
     {
-        NativeLocalConnection target = LocalConnection(connection);
+        NativeLocalConnection target = NativeTarget<NativeLocalConnection>(connection);
         if (target.IsStarted == enable)
         {
             return;
@@ -238,17 +231,11 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static bool RFLocalConnectionIsEnabled(void* connection)
-    {
-        return LocalConnection(connection).IsStarted;
-    }
-
-    private static void* CreateLocalConnection(bool isCamera, void* capture)
+    private static void CreateLocalConnection(bool isCamera, void* capture)
     {
         NativeLocalConnection connection = new NativeLocalConnection { IsCamera = isCamera, Capture = capture };
         connection.Self = NativeCreate(connection);
         ((NativeObjectHeader*)capture)->first = connection.Self;
-        return connection.Self;
     }
 
     #endregion Local connections
@@ -346,11 +333,6 @@ internal unsafe partial class Module1
     internal static void RFWindowsMicrophoneCaptureStop(_RFWindowsMicrophoneCapture* capture)
     {
         NativeTarget<NativeMicrophoneCapture>(capture).Stop();
-    }
-
-    internal static bool RFWindowsMicrophoneCaptureIsCapturing(_RFWindowsMicrophoneCapture* capture)
-    {
-        return NativeTarget<NativeMicrophoneCapture>(capture).IsCapturing;
     }
 
     /// <summary>

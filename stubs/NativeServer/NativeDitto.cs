@@ -17,8 +17,6 @@ using RFServerWrapper;
 /// </summary>
 internal sealed class DittoRoom
 {
-    internal string OrganizationId;
-
     internal string OrganizationName;
 
     internal string RoomName;
@@ -76,14 +74,14 @@ internal static class DittoPortal
         }
     }
 
-    internal static DittoRoom Room(string organizationName, string roomName, string organizationId)
+    internal static DittoRoom Room(string organizationName, string roomName)
     {
         lock (Rooms)
         {
             DittoRoom room = Rooms.FirstOrDefault(r => r.OrganizationName == organizationName && r.RoomName == roomName);
             if (room == null)
             {
-                room = new DittoRoom { OrganizationName = organizationName, RoomName = roomName, RoomCode = NewCode(6), OrganizationId = organizationId ?? NewCode(8) };
+                room = new DittoRoom { OrganizationName = organizationName, RoomName = roomName, RoomCode = NewCode(6) };
                 Rooms.Add(room);
             }
 
@@ -130,8 +128,6 @@ internal sealed unsafe class NativeDittoReceiver
     private readonly Thread thread;
 
     private readonly Dictionary<string, string> applied = new Dictionary<string, string>();
-
-    private readonly Dictionary<string, SQStringObject> strings = new Dictionary<string, SQStringObject>();
 
     internal readonly NativeServer Server;
 
@@ -308,7 +304,7 @@ internal sealed unsafe class NativeDittoReceiver
             this.ReceiverName = deviceName;
         }
 
-        this.Link(DittoPortal.Room(organizationName, roomName, organizationId));
+        this.Link(DittoPortal.Room(organizationName, roomName));
     }
 
     /// <summary>
@@ -531,25 +527,17 @@ internal sealed unsafe class NativeDittoReceiver
         string path = Path.Combine(cacheFolder, id + Path.GetExtension(url.Split('?')[0]));
         if (File.Exists(path) == false)
         {
-            try
+            Module1.OnSignageDownloadProgress(this.Self, 0f, this.Context);
+            byte[] content = Fetch(url);
+            if (content == null)
             {
-                Directory.CreateDirectory(cacheFolder);
-                Module1.OnSignageDownloadProgress(this.Self, 0f, this.Context);
-                using (WebClient client = new WebClient())
-                {
-                    client.DownloadFile(url, path);
-                }
-
-                Module1.OnSignageDownloadProgress(this.Self, 1f, this.Context);
-            }
-            catch (Exception e)
-            {
-                Zaltefen.Logger.W("NATIVE", "Signage " + id + " could not be fetched: " + e.Message);
-                File.Delete(path);
                 Module1.OnSignageCacheMiss(this.Self, this.String("SignageId", id), this.Context);
                 return;
             }
 
+            Directory.CreateDirectory(cacheFolder);
+            File.WriteAllBytes(path, content);
+            Module1.OnSignageDownloadProgress(this.Self, 1f, this.Context);
             lock (this.CachedSignage)
             {
                 this.CachedSignage.Add(id);
@@ -583,37 +571,28 @@ internal unsafe partial class Module1
         return true;
     }
 
-    private static _SQString* DittoBranding(_DTReceiverAPI* dittoAPI, string key)
+    /// <summary>
+    /// A value of the linked room (branding, help desk or settings); null when unlinked or not set.
+    /// </summary>
+    private static string DittoRoomValue(_DTReceiverAPI* dittoAPI, Func<DittoRoom, Dictionary<string, string>> values, string key)
     {
-        NativeDittoReceiver receiver = Ditto(dittoAPI);
-        DittoRoom room = receiver.Room;
+        DittoRoom room = Ditto(dittoAPI).Room;
         string value = null;
         if (room != null)
         {
-            lock (room.Branding)
+            Dictionary<string, string> dictionary = values(room);
+            lock (dictionary)
             {
-                room.Branding.TryGetValue(key, out value);
+                dictionary.TryGetValue(key, out value);
             }
         }
 
-        return receiver.String("Get" + key, value);
+        return value;
     }
 
-    private static _SQString* DittoHelpDesk(_DTReceiverAPI* dittoAPI, string key)
-    {
-        NativeDittoReceiver receiver = Ditto(dittoAPI);
-        DittoRoom room = receiver.Room;
-        string value = null;
-        if (room != null)
-        {
-            lock (room.HelpDesk)
-            {
-                room.HelpDesk.TryGetValue(key, out value);
-            }
-        }
+    private static _SQString* DittoBranding(_DTReceiverAPI* dittoAPI, string key) => Ditto(dittoAPI).String("Get" + key, DittoRoomValue(dittoAPI, r => r.Branding, key));
 
-        return receiver.String("Get" + key, value);
-    }
+    private static _SQString* DittoHelpDesk(_DTReceiverAPI* dittoAPI, string key) => Ditto(dittoAPI).String("Get" + key, DittoRoomValue(dittoAPI, r => r.HelpDesk, key));
 
     private static _SQString* DittoRecord(_DTReceiverAPI* dittoAPI, string slot, Func<NativeDittoReceiver, string> field)
     {
@@ -675,18 +654,8 @@ internal unsafe partial class Module1
 
     internal static int DTReceiverAPIGetSettingsGeneralScreenDimPercent(_DTReceiverAPI* dittoAPI)
     {
-        DittoRoom room = Ditto(dittoAPI).Room;
-        string value = null;
-        if (room != null)
-        {
-            lock (room.Settings)
-            {
-                room.Settings.TryGetValue("GeneralScreenDimPercent", out value);
-            }
-        }
-
         int percent;
-        return int.TryParse(value, out percent) ? percent : 0;
+        return int.TryParse(DittoRoomValue(dittoAPI, r => r.Settings, "GeneralScreenDimPercent"), out percent) ? percent : 0;
     }
 
     internal static void DTReceiverAPIEnableFullAPILogging(_DTReceiverAPI* dittoAPI)
@@ -792,7 +761,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static string[] PreGeneratePairingCode(string organizationName, string roomName)
         {
-            DittoRoom room = DittoPortal.Room(organizationName, roomName, null);
+            DittoRoom room = DittoPortal.Room(organizationName, roomName);
             string code = DittoPortal.NewCode(6), token = DittoPortal.NewCode(16);
             lock (DittoPortal.PairingCodes)
             {
@@ -816,7 +785,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static bool LinkPairingCode(string pairingCode, string organizationName, string roomName)
         {
-            DittoRoom room = DittoPortal.Room(organizationName, roomName, null);
+            DittoRoom room = DittoPortal.Room(organizationName, roomName);
             lock (DittoPortal.PairingCodes)
             {
                 if (pairingCode == null || DittoPortal.PairingCodes.ContainsKey(pairingCode) == false || DittoPortal.PairingCodes[pairingCode] != null)
@@ -840,7 +809,7 @@ namespace RFServerWrapper.StandIn
 
         public static string RoomCode(string organizationName, string roomName)
         {
-            return DittoPortal.Room(organizationName, roomName, null).RoomCode;
+            return DittoPortal.Room(organizationName, roomName).RoomCode;
         }
 
         public static void SetBranding(string organizationName, string roomName, string key, string value)
@@ -894,7 +863,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static List<string> AlertReports(string organizationName, string roomName)
         {
-            DittoRoom room = DittoPortal.Room(organizationName, roomName, null);
+            DittoRoom room = DittoPortal.Room(organizationName, roomName);
             lock (room.AlertReports)
             {
                 return room.AlertReports.ToList();
@@ -911,7 +880,7 @@ namespace RFServerWrapper.StandIn
 
         private static void Change(string organizationName, string roomName, Action<DittoRoom> change)
         {
-            DittoRoom room = DittoPortal.Room(organizationName, roomName, null);
+            DittoRoom room = DittoPortal.Room(organizationName, roomName);
             change(room);
             DittoPortal.RoomChanged(room);
         }

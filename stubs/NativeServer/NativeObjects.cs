@@ -172,23 +172,12 @@ internal unsafe partial class Module1
 
     internal static void* @new(ulong size)
     {
-        void* ptr = malloc((uint)size);
-        ZeroMemory(ptr, size);
-        return ptr;
+        return malloc((uint)size);
     }
 
     internal static void delete(void* ptr)
     {
         free(ptr);
-    }
-
-    internal static void ZeroMemory(void* ptr, ulong size)
-    {
-        byte* bytes = (byte*)ptr;
-        for (ulong i = 0; i < size; i++)
-        {
-            bytes[i] = 0;
-        }
     }
 
     internal static void* GdipAlloc(ulong size)
@@ -283,12 +272,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static SQStringObject SQStringCreate(string value)
     {
-        byte[] bytes = Encoding.Default.GetBytes(value ?? "");
-        SQStringObject str = new SQStringObject { Value = value ?? "", Length = (ulong)bytes.Length };
-        str.CString = (byte*)malloc((uint)bytes.Length + 1);
-        Marshal.Copy(bytes, 0, (IntPtr)str.CString, bytes.Length);
-        str.CString[bytes.Length] = 0;
-        return str;
+        string copy = value ?? "";
+        return new SQStringObject { Value = copy, Length = (ulong)Encoding.Default.GetByteCount(copy), CString = (byte*)exc(copy) };
     }
 
     internal static string SQStringValue(_SQString* sqString)
@@ -352,11 +337,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static sbyte* exc(string value)
     {
-        byte[] bytes = Encoding.Default.GetBytes(value ?? "");
-        byte* cString = (byte*)malloc((uint)bytes.Length + 1);
-        Marshal.Copy(bytes, 0, (IntPtr)cString, bytes.Length);
-        cString[bytes.Length] = 0;
-        return (sbyte*)cString;
+        return (sbyte*)Marshal.StringToHGlobalAnsi(value ?? "");
     }
 
     /// <summary>

@@ -22,8 +22,6 @@ internal sealed unsafe class NativeRecorder
 
     private string filePath;
 
-    private ulong framesReceived;
-
     internal RFServerWrapperRecorderState State = RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial;
 
     internal int Width;
@@ -31,12 +29,6 @@ internal sealed unsafe class NativeRecorder
     internal int Height;
 
     internal float FramesPerSecond = 30;
-
-    internal int Mode;
-
-    internal int Quality;
-
-    internal int Resolution;
 
     internal byte[] BackgroundColor = { 0, 0, 0 };
 
@@ -74,7 +66,6 @@ internal sealed unsafe class NativeRecorder
         this.filePath = Path.Combine(Path.GetTempPath(), "Reflector Recording " + DateTime.Now.ToString("yyyyMMddHHmmss") + ".avi");
         this.file = new FileStream(this.filePath, FileMode.Create, FileAccess.ReadWrite);
         this.frameOffsets.Clear();
-        this.framesReceived = 0;
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateRecording);
     }
 
@@ -95,7 +86,7 @@ internal sealed unsafe class NativeRecorder
         this.WriteIndexAndHeaders();
         this.file.Dispose();
         this.file = null;
-        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, this.framesReceived, this.server.Context);
+        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateDone);
         Module1.OnRecorderHasFile(this.server.Self, Module1.CachedString(this, "Path", this.filePath), Module1.CachedString(this, "Extension", "avi"), this.server.Context);
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateFinished);
@@ -123,10 +114,9 @@ internal sealed unsafe class NativeRecorder
             this.WriteIndexAndHeaders();
         }
 
-        this.framesReceived++;
         this.frameOffsets.Add(this.file.Position);
         this.WriteFrame(frame);
-        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, this.framesReceived, this.server.Context);
+        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
     }
 
     private void SetState(RFServerWrapperRecorderState state)
@@ -255,15 +245,15 @@ internal sealed unsafe class NativeRecorder
 
 internal unsafe partial class Module1
 {
+    /// <summary>
+    /// The uncompressed stand-in recording has no mode, quality or resolution to apply: size and rate only.
+    /// </summary>
     internal static void RFServerSetRecordingProperties(_RFServer* server, int mode, int quality, int width, int height, float framesPerSecond, int resolution)
     {
         NativeRecorder recorder = Server(server).Recorder;
-        recorder.Mode = mode;
-        recorder.Quality = quality;
         recorder.Width = width;
         recorder.Height = height;
         recorder.FramesPerSecond = framesPerSecond;
-        recorder.Resolution = resolution;
     }
 
     internal static void RFServerSetRecordingBackgroundColor(_RFServer* server, byte red, byte green, byte blue)
@@ -281,10 +271,5 @@ internal unsafe partial class Module1
     {
         NativeServer target = Server(server);
         target.Dispatch(() => target.Recorder.Stop(clientIndex), false);
-    }
-
-    internal static bool RFServerIsRecordingClient(_RFServer* server, int clientIndex)
-    {
-        return Server(server).Recorder.IsRecording(clientIndex);
     }
 }

@@ -45,8 +45,6 @@ internal sealed unsafe class NativeRemoteManager
 {
     internal static readonly List<string> KnownRemotes = new List<string>();
 
-    internal NativeServer Server;
-
     internal void* Context;
 
     internal _DTRemoteManager* Self;
@@ -151,7 +149,7 @@ internal unsafe partial class Module1
 
     internal static _DTRemoteManager* DTRemoteManagerCreate(_RFServer* server, void* context)
     {
-        NativeRemoteManager manager = new NativeRemoteManager { Server = Server(server), Context = context };
+        NativeRemoteManager manager = new NativeRemoteManager { Context = context };
         manager.Self = (_DTRemoteManager*)NativeCreate(manager);
         Server(server).RemoteManager = manager;
         return manager.Self;
@@ -330,14 +328,29 @@ namespace RFServerWrapper.StandIn
     /// </summary>
     public static unsafe class StandInModerator
     {
-        public static void ShowCode(RFServerWrapper wrapper, string code)
+        /// <summary>
+        /// A moderator app connects: one the manager does not know yet pairs through the on-screen code and is
+        /// known from then on; a known one connects without a code. Returns whether the code was shown.
+        /// </summary>
+        public static bool ShowCode(RFServerWrapper wrapper, string moderatorName, string code)
         {
+            lock (NativeRemoteManager.KnownRemotes)
+            {
+                if (NativeRemoteManager.KnownRemotes.Contains(moderatorName))
+                {
+                    return false;
+                }
+
+                NativeRemoteManager.KnownRemotes.Add(moderatorName);
+            }
+
             Run(wrapper, manager =>
             {
                 _SQString* pin = Module1.exd(code);
                 Module1.OnShowOnScreenCode(manager.Self, pin, manager.Context);
                 Module1.SQObjectRelease(pin);
             });
+            return true;
         }
 
         public static void HideCode(RFServerWrapper wrapper, bool resetVisibility)

@@ -24,10 +24,6 @@ internal sealed unsafe class NativeSurface
 
     internal int WindowHeight;
 
-    internal int AdapterX;
-
-    internal int AdapterY;
-
     internal SQPixelBufferObject Frame;
 
     internal bool ShowBlankScreen;
@@ -397,12 +393,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void fjs(RFDX11RenderManager* renderManager, int clientIndex)
     {
-        NativeSurface surface = Renderer(renderManager).Surface(clientIndex, false, true);
-        lock (surface)
-        {
-            surface.ShowBlankScreen = true;
-            surface.IsDirty = true;
-        }
+        RFD3DRenderManagerSetMirroringShowBlankScreen((_RFD3DRenderManager*)renderManager, clientIndex, true);
     }
 
     /// <summary>
@@ -549,23 +540,12 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Moves a stream to the display adapter that shows the given screen point.
+    /// Moves a stream to the display adapter that shows the given screen point. The stand-in renders in memory,
+    /// the same for every adapter: it only checks that the stream exists.
     /// </summary>
     internal static int RFRenderManagerSetAdapterPoint(void* renderManager, int clientIndex, bool isVideo, int x, int y)
     {
-        NativeSurface surface = Renderer(renderManager).Surface(clientIndex, isVideo, false);
-        if (surface == null)
-        {
-            return -1;
-        }
-
-        lock (surface)
-        {
-            surface.AdapterX = x;
-            surface.AdapterY = y;
-        }
-
-        return 0;
+        return Renderer(renderManager).Surface(clientIndex, isVideo, false) == null ? -1 : 0;
     }
 
     /// <summary>

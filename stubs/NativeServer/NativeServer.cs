@@ -119,8 +119,6 @@ internal sealed unsafe class NativeServer
 
     internal readonly Dictionary<_RFDisplayPreference, int> DisplayPreferences = new Dictionary<_RFDisplayPreference, int>();
 
-    internal int Announcements;
-
     internal int AirPlaySecurityMode;
 
     internal int SSPSecurityMode;
@@ -299,7 +297,6 @@ internal sealed unsafe class NativeServer
             }
 
             this.announcePending = false;
-            this.Announcements++;
         }
 
         Zaltefen.Logger.I("NATIVE", "Broadcasting as " + this.BroadcastName() + " on " + this.BroadcastIP());
@@ -375,7 +372,7 @@ internal sealed unsafe class NativeServer
     }
 
     /// <summary>
-    /// Adds a sender to the table; -1 when the receiver is full.
+    /// Adds a sender to the table; null when the receiver is full.
     /// </summary>
     internal NativeClient AddClient(string name, string id, ulong deviceType, ulong connectionTypes)
     {

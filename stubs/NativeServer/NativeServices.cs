@@ -148,12 +148,12 @@ internal unsafe partial class Module1
         NativeServer target = Server(server);
         return NetworkInterface.GetAllNetworkInterfaces()
             .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-            .Select(n => new object[] { n.Id, n.Name, target.IncludedInterfaces == null || target.IncludedInterfaces.Contains(n.Id), target.PrioritizedInterfaces != null && target.PrioritizedInterfaces.Contains(n.Id) })
+            .Select(n => new object[] { n.Id, n.Name, target.IncludedInterfaces == null || target.IncludedInterfaces.Count == 0 || target.IncludedInterfaces.Contains(n.Id), target.PrioritizedInterfaces != null && target.PrioritizedInterfaces.Contains(n.Id) })
             .ToList();
     }
 
     /// <summary>
-    /// Limits the broadcast to the included interfaces (all when null) and prefers the prioritised ones.
+    /// Limits the broadcast to the included interfaces (all when none are) and prefers the prioritised ones.
     /// </summary>
     internal static void RFServerSetNetworkInterfaces(_RFServer* server, List<string> included, List<string> prioritized)
     {

@@ -37,7 +37,6 @@ public struct _RFWinAudioInputController { }
 public struct _DTReceiverAPI { }
 public struct _SQInAppAdController { }
 public struct _DTRemoteManager { }
-public struct _SQLicenseServer { }
 public struct HWND__ { }
 public struct DirectX11Renderer { }
 public struct DirectX11RendererWrapper { }
@@ -113,11 +112,7 @@ internal enum _RFDisplayPreference
     RFDisplayPreferenceLaunchAtLogin = 6,
 }
 
-internal enum _RFServerVideoPlaybackMode
-{
-    RFServerVideoPlaybackModeMulti = 0,
-    RFServerVideoPlaybackModeSolo = 1,
-}
+internal enum _RFServerVideoPlaybackMode { }
 
 internal enum _AirplayAudioMode
 {
@@ -176,19 +171,8 @@ internal enum _D3DFORMAT
     D3DFMT_A8B8G8R8 = 32,
 }
 
-internal enum __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0001
-{
-    eRender = 0,
-    eCapture = 1,
-    eAll = 2,
-}
-
-internal enum __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0002
-{
-    eConsole = 0,
-    eMultimedia = 1,
-    eCommunications = 2,
-}
+internal enum __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0001 { }
+internal enum __MIDL___MIDL_itf_mmdeviceapi_0000_0000_0002 { }
 
 // The DT* enums are the Ditto core's own; the wrapper casts each 1:1 to its WinDT* counterpart.
 internal enum DTAlertStatus { }

@@ -2,17 +2,14 @@
 // application that SquirrelsWindowsEnvironment.AltApps lists.
 namespace SquirrelsWPFObjects
 {
-    /// <summary>A related application (by install GUID, display name and short/process name).</summary>
+    /// <summary>A related application (by display name and short/process name; the install GUID is not needed to find it running).</summary>
     public class InstalledApp
     {
         public InstalledApp(string appGuid, string appName, string appShortName)
         {
-            AppGuid = appGuid;
             AppName = appName;
             AppShortName = appShortName;
         }
-
-        public string AppGuid { get; }
 
         public string AppName { get; }
 

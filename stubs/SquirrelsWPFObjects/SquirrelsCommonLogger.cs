@@ -25,16 +25,7 @@ namespace SquirrelsWPFObjects
 
         public static void WriteLine(string logline, SquirrelsCommonLoggingLevel level)
         {
-            SquirrelsCommonLogger instance = LoggingInstance;
-            if (instance != null)
-            {
-                instance.Log(logline, level);
-            }
-            else
-            {
-                Trace.WriteLine("[" + level.ToString() + "] " + logline);
-            }
-
+            (LoggingInstance ?? new SquirrelsCommonLogger()).Log(logline, level);
             SquirrelsWindowsEnvironment.WriteStartupLog(logline);
         }
 

@@ -115,7 +115,7 @@ namespace SquirrelsWPFObjects
                     StringBuilder text = new StringBuilder();
                     foreach (KeyValuePair<string, string> entry in store)
                     {
-                        text.Append(entry.Key).Append('=').Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(entry.Value))).Append("\r\n");
+                        text.Append(entry.Key).Append('=').Append(SquirrelsEncryption.EncodeToBase64(entry.Value)).Append("\r\n");
                     }
 
                     string path = Path.Combine(GetFolder(machineWide, true), StoreFileName);
@@ -151,18 +151,9 @@ namespace SquirrelsWPFObjects
                 foreach (string line in File.ReadAllLines(path))
                 {
                     int separator = line.IndexOf('=');
-                    if (separator <= 0)
+                    if (separator > 0)
                     {
-                        continue;
-                    }
-
-                    try
-                    {
-                        store[line.Substring(0, separator)] = Encoding.UTF8.GetString(Convert.FromBase64String(line.Substring(separator + 1)));
-                    }
-                    catch (FormatException)
-                    {
-                        // A damaged line is left out rather than guessed at.
+                        store[line.Substring(0, separator)] = SquirrelsEncryption.DecodeFromBase64(line.Substring(separator + 1));
                     }
                 }
             }
@@ -175,18 +166,8 @@ namespace SquirrelsWPFObjects
 
         private static string GetFolder(bool machineWide, bool create)
         {
-            string appName = SquirrelsWindowsEnvironment.AppName;
-            if (string.IsNullOrWhiteSpace(appName))
-            {
-                appName = SquirrelsSettings.AppName;
-            }
-            if (string.IsNullOrWhiteSpace(appName))
-            {
-                appName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Squirrels";
-            }
-
             string root = Environment.GetFolderPath(machineWide ? Environment.SpecialFolder.CommonApplicationData : Environment.SpecialFolder.LocalApplicationData);
-            string folder = Path.Combine(root, appName);
+            string folder = Path.Combine(root, SquirrelsWindowsEnvironment.AppFolderName);
             if (create && !Directory.Exists(folder))
             {
                 DirectoryInfo directory = Directory.CreateDirectory(folder);

@@ -175,6 +175,12 @@ namespace SquirrelsWPFObjects
             get { return SquirrelsWindowsRegistry.Read(RegistryRootKeys.LOCAL_MACHINE, @"HARDWARE\DESCRIPTION\System\BIOS", "SystemProductName") ?? string.Empty; }
         }
 
+        /// <summary>AppName, or the entry assembly's name when the app has set none; names the app's folders.</summary>
+        internal static string AppFolderName
+        {
+            get { return string.IsNullOrWhiteSpace(AppName) ? (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Squirrels") : AppName; }
+        }
+
         internal static string PassedCommandLineArgsFilePath
         {
             get { return Path.Combine(GetAppFolder(Environment.SpecialFolder.LocalApplicationData), PassedCommandLineArgsFileName); }
@@ -538,8 +544,7 @@ namespace SquirrelsWPFObjects
 
         private static string GetAppFolder(Environment.SpecialFolder root)
         {
-            string appName = string.IsNullOrWhiteSpace(AppName) ? (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Squirrels") : AppName;
-            return Path.Combine(Environment.GetFolderPath(root), "Squirrels", appName);
+            return Path.Combine(Environment.GetFolderPath(root), "Squirrels", AppFolderName);
         }
 
         private static Version GetRealOsVersion()

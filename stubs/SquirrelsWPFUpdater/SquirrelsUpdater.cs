@@ -31,13 +31,12 @@ namespace SquirrelsWPFUpdater
         private readonly Version CurrentVersion;
         private readonly string ApplicationName;
         private readonly bool AskBeforeInstalling;
-        private readonly ImageSource WindowIcon;
 
         /// <param name="feedAddress">Address of the update feed.</param>
         /// <param name="application">The app's assembly; its version is the installed version.</param>
         /// <param name="askBeforeInstalling">Ask the user before downloading and installing an update.</param>
         /// <param name="statsUrl">Address for update statistics; not used (no statistics are sent).</param>
-        /// <param name="icon">Icon of the updater's windows.</param>
+        /// <param name="icon">Icon of the updater's windows; not used (they are MessageWindows, which show MessageWindow.WindowIcon).</param>
         public SquirrelsUpdater(string feedAddress, Assembly application, bool askBeforeInstalling, string statsUrl, ImageSource icon)
         {
             FeedAddress = feedAddress;
@@ -45,7 +44,6 @@ namespace SquirrelsWPFUpdater
             CurrentVersion = name?.Version ?? new Version(0, 0);
             ApplicationName = SquirrelsWindowsEnvironment.AppName ?? name?.Name ?? "the application";
             AskBeforeInstalling = askBeforeInstalling;
-            WindowIcon = icon;
         }
 
         /// <summary>Raised (on the UI thread) once the installer has been started; the app should close.</summary>
@@ -98,7 +96,7 @@ namespace SquirrelsWPFUpdater
                     }
                     else if (forceCheck)
                     {
-                        ShowMessage(NoUpdatesMessage);
+                        MessageWindow.ShowDialog(NoUpdatesMessage, Application.Current?.MainWindow);
                     }
                 }));
             });
@@ -156,7 +154,11 @@ namespace SquirrelsWPFUpdater
                 MessageWindow question = new MessageWindow(
                     "A new version of " + ApplicationName + " (" + update.Version + ") is available. Would you like to install it now?",
                     ApplicationName, "Install", "Later");
-                PrepareWindow(question);
+                Window owner = Application.Current?.MainWindow;
+                if (owner != null && owner.IsVisible)
+                {
+                    question.Owner = owner;
+                }
                 if (question.ShowDialog() != true)
                 {
                     Log("Update " + update.Version + " postponed by the user");
@@ -279,28 +281,7 @@ namespace SquirrelsWPFUpdater
 
         private void ShowFailure(string message)
         {
-            ShowMessage(message + (string.IsNullOrWhiteSpace(SupportContact) ? " Please try again later." : " Please try again later or contact " + SupportContact + "."));
-        }
-
-        private void ShowMessage(string message)
-        {
-            MessageWindow window = new MessageWindow(message);
-            PrepareWindow(window);
-            window.ShowDialog();
-        }
-
-        private void PrepareWindow(Window window)
-        {
-            if (WindowIcon != null)
-            {
-                window.Icon = WindowIcon;
-            }
-
-            Window owner = Application.Current?.MainWindow;
-            if (owner != null && owner != window && owner.IsVisible)
-            {
-                window.Owner = owner;
-            }
+            MessageWindow.ShowDialog(message + (string.IsNullOrWhiteSpace(SupportContact) ? " Please try again later." : " Please try again later or contact " + SupportContact + "."), Application.Current?.MainWindow);
         }
 
         private static void Log(string line)

@@ -1084,132 +1084,6 @@ namespace Reflector
 		#endregion Ad Callbacks
 
 		#region Ditto Callbacks
-		private static Color ParseDittoColor(string color, Color defaultColor)
-		{
-			try
-			{
-				return (Color)ColorConverter.ConvertFromString(color);
-			}
-			catch (Exception)
-			{
-				return defaultColor;
-			}
-		}
-
-		private void DittoSettingChanged()
-		{
-			// cloud-pushed settings are applied together at the end of their transaction
-			if (!IsInDittoSettingsTransaction)
-			{
-				RFServerWrapperDittoSettingsChangedEndTransaction();
-			}
-		}
-
-		private void ShowDittoMainWindow()
-		{
-			if (DittoMainWindowInstance == null)
-			{
-				Logger.I(TAG, "[UX] [DT] Opening Ditto receiver window");
-				DittoMainWindowInstance = new DittoMainWindow();
-				DittoMainWindowInstance.Closed += (sender, e) => { DittoMainWindowInstance = null; };
-				DittoMainWindowInstance.SetRoomCode(ServerWrapper.GetDittoRoomCode());
-				DittoMainWindowInstance.SetRoomName(ServerWrapper.GetDittoRoomName());
-				DittoMainWindowInstance.SetOrganizationName(ServerWrapper.GetDittoOrganizationName());
-				DittoMainWindowInstance.SetReceiverName(ServerWrapper.GetDittoReceiverName());
-				DittoMainWindowInstance.SetMirroringEnabled(ServerWrapper.GetDittoMirroringEnabled());
-				DittoMainWindowInstance.SetScreenDimPercent(ServerWrapper.GetDittoSettingsGeneralScreenDimPercent());
-				DittoMainWindowInstance.SetAirPlayEnabled(!ReflectorSettings.DisableAirPlay);
-				DittoMainWindowInstance.SetGoogleCastEnabled(!ReflectorSettings.DisableChromecast);
-				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingBackgroundColor()))
-				{
-					DittoMainWindowInstance.SetBackgroundColor(ParseDittoColor(ServerWrapper.GetDittoBrandingBackgroundColor(), Colors.Black));
-				}
-				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingTextColor()))
-				{
-					DittoMainWindowInstance.SetTextColor(ParseDittoColor(ServerWrapper.GetDittoBrandingTextColor(), Colors.White));
-				}
-				DittoCustomURL = ServerWrapper.GetDittoBrandingCustomDomainUrl();
-				if (!string.IsNullOrEmpty(DittoCustomURL))
-				{
-					DittoMainWindowInstance.SetCustomURL(DittoCustomURL);
-				}
-				DittoOnscreenCodePosition = ServerWrapper.GetDittoOnscreenCodePosition();
-				DittoMainWindowInstance.HasHEVCVideoExtension = ServerWrapper.GetHasHEVCVideoExtension();
-				if (DittoBackgroundImage != null)
-				{
-					DittoMainWindowInstance.SetFullscreenBackgroundImage(DittoBackgroundImage);
-				}
-				if (DittoLogoImage != null)
-				{
-					DittoMainWindowInstance.SetLogoImage(DittoLogoImage);
-					DittoMainWindowInstance.SetSignageLogoImage(DittoLogoImage);
-				}
-			}
-
-			DittoMainWindowInstance.Show();
-			DittoMainWindowInstance.Activate();
-			DittoMainWindowInstance.RefreshSignageAsync();
-		}
-
-		private void ShowDittoOnscreenCodeWindow(string onscreenCode)
-		{
-			if (DittoOnscreenCodeWindowInstance == null)
-			{
-				System.Windows.Forms.Screen screen = (DittoMainWindowInstance != null ? DittoMainWindowInstance.CurrentScreen : null) ?? System.Windows.Forms.Screen.PrimaryScreen;
-				DittoOnscreenCodeWindowInstance = new DittoOnscreenCodeWindow(onscreenCode, screen);
-				DittoOnscreenCodeWindowInstance.Closed += (sender, e) => { DittoOnscreenCodeWindowInstance = null; };
-			}
-			else
-			{
-				DittoOnscreenCodeWindowInstance.SetCode(onscreenCode);
-			}
-
-			DittoOnscreenCodeWindowInstance.SetIsModerator(true);
-			DittoOnscreenCodeWindowInstance.Topmost = true;
-			DittoOnscreenCodeWindowInstance.Show();
-		}
-
-		private DittoPairingWindow ShowDittoPairingWindow()
-		{
-			if (DittoPairingWindowInstance == null)
-			{
-				Logger.I(TAG, "[UX] [DT] Opening Ditto pairing window");
-				DittoPairingWindowInstance = new DittoPairingWindow();
-				DittoPairingWindowInstance.Closed += (sender, e) => { DittoPairingWindowInstance = null; };
-			}
-
-			DittoPairingWindowInstance.Show();
-			DittoPairingWindowInstance.Activate();
-			return DittoPairingWindowInstance;
-		}
-
-		/// <summary>
-		/// A device connected or left: the lobby's signage and dimmer and the connection info follow.
-		/// </summary>
-		private void DittoDevicesChanged()
-		{
-			if (DittoMainWindowInstance == null)
-			{
-				return;
-			}
-
-			DittoMainWindowInstance.RefreshSignageAsync();
-			DittoMainWindowInstance.UpdateDimmerTimer();
-			RefreshDittoMirroringConnectionInfo();
-		}
-
-		private void RefreshDittoMirroringConnectionInfo()
-		{
-			if (DittoShowConnectionInfo && HasConnectedDevices && DittoMainWindowInstance != null)
-			{
-				DittoMirroringConnectionInfoWindow.ShowDittoMirroringConnectionInfoWindows(DittoCustomURL, DittoMainWindowInstance.RoomCode, DittoConnectionInfoPosition);
-			}
-			else
-			{
-				DittoMirroringConnectionInfoWindow.CloseDittoMirroringConnectionInfoWindows();
-			}
-		}
-
 		public void RFServerWrapperDittoAlertsEnabledChanged(bool areAlertsEnabled)
 		{
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
@@ -1678,7 +1552,7 @@ namespace Reflector
 			if ((UInt32)clientConnection.DeviceType == DeviceTypeDirector)
 				return;
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
-				Logger.I(TAG, "Remote updated device visibility");
+				Logger.I(TAG, "[UX] [DT] Remote updated device visibility");
 
 				// a device still waiting on the approval prompt is approved and shown
 				Device waitingDevice = null;
@@ -1708,6 +1582,131 @@ namespace Reflector
 		#endregion Destructors
 
 		#region Methods
+		private static Color ParseDittoColor(string color, Color defaultColor)
+		{
+			try
+			{
+				return (Color)ColorConverter.ConvertFromString(color);
+			}
+			catch (Exception)
+			{
+				return defaultColor;
+			}
+		}
+
+		private void DittoSettingChanged()
+		{
+			// cloud-pushed settings are applied together at the end of their transaction
+			if (!IsInDittoSettingsTransaction)
+			{
+				RFServerWrapperDittoSettingsChangedEndTransaction();
+			}
+		}
+
+		private void ShowDittoMainWindow()
+		{
+			if (DittoMainWindowInstance == null)
+			{
+				Logger.I(TAG, "[UX] [DT] Opening Ditto receiver window");
+				DittoMainWindowInstance = new DittoMainWindow();
+				DittoMainWindowInstance.Closed += (sender, e) => { DittoMainWindowInstance = null; };
+				DittoMainWindowInstance.SetRoomCode(ServerWrapper.GetDittoRoomCode());
+				DittoMainWindowInstance.SetRoomName(ServerWrapper.GetDittoRoomName());
+				DittoMainWindowInstance.SetOrganizationName(ServerWrapper.GetDittoOrganizationName());
+				DittoMainWindowInstance.SetReceiverName(ServerWrapper.GetDittoReceiverName());
+				DittoMainWindowInstance.SetMirroringEnabled(ServerWrapper.GetDittoMirroringEnabled());
+				DittoMainWindowInstance.SetScreenDimPercent(ServerWrapper.GetDittoSettingsGeneralScreenDimPercent());
+				DittoMainWindowInstance.SetAirPlayEnabled(!ReflectorSettings.DisableAirPlay);
+				DittoMainWindowInstance.SetGoogleCastEnabled(!ReflectorSettings.DisableChromecast);
+				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingBackgroundColor()))
+				{
+					DittoMainWindowInstance.SetBackgroundColor(ParseDittoColor(ServerWrapper.GetDittoBrandingBackgroundColor(), Colors.Black));
+				}
+				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingTextColor()))
+				{
+					DittoMainWindowInstance.SetTextColor(ParseDittoColor(ServerWrapper.GetDittoBrandingTextColor(), Colors.White));
+				}
+				DittoCustomURL = ServerWrapper.GetDittoBrandingCustomDomainUrl();
+				if (!string.IsNullOrEmpty(DittoCustomURL))
+				{
+					DittoMainWindowInstance.SetCustomURL(DittoCustomURL);
+				}
+				DittoOnscreenCodePosition = ServerWrapper.GetDittoOnscreenCodePosition();
+				DittoMainWindowInstance.HasHEVCVideoExtension = ServerWrapper.GetHasHEVCVideoExtension();
+				if (DittoBackgroundImage != null)
+				{
+					DittoMainWindowInstance.SetFullscreenBackgroundImage(DittoBackgroundImage);
+				}
+				if (DittoLogoImage != null)
+				{
+					DittoMainWindowInstance.SetLogoImage(DittoLogoImage);
+					DittoMainWindowInstance.SetSignageLogoImage(DittoLogoImage);
+				}
+			}
+
+			DittoMainWindowInstance.Show();
+			DittoMainWindowInstance.Activate();
+			DittoMainWindowInstance.RefreshSignageAsync();
+		}
+
+		private void ShowDittoOnscreenCodeWindow(string onscreenCode)
+		{
+			if (DittoOnscreenCodeWindowInstance == null)
+			{
+				System.Windows.Forms.Screen screen = (DittoMainWindowInstance != null ? DittoMainWindowInstance.CurrentScreen : null) ?? System.Windows.Forms.Screen.PrimaryScreen;
+				DittoOnscreenCodeWindowInstance = new DittoOnscreenCodeWindow(onscreenCode, screen);
+				DittoOnscreenCodeWindowInstance.Closed += (sender, e) => { DittoOnscreenCodeWindowInstance = null; };
+			}
+			else
+			{
+				DittoOnscreenCodeWindowInstance.SetCode(onscreenCode);
+			}
+
+			DittoOnscreenCodeWindowInstance.SetIsModerator(true);
+			DittoOnscreenCodeWindowInstance.Topmost = true;
+			DittoOnscreenCodeWindowInstance.Show();
+		}
+
+		private DittoPairingWindow ShowDittoPairingWindow()
+		{
+			if (DittoPairingWindowInstance == null)
+			{
+				Logger.I(TAG, "[UX] [DT] Opening Ditto pairing window");
+				DittoPairingWindowInstance = new DittoPairingWindow();
+				DittoPairingWindowInstance.Closed += (sender, e) => { DittoPairingWindowInstance = null; };
+			}
+
+			DittoPairingWindowInstance.Show();
+			DittoPairingWindowInstance.Activate();
+			return DittoPairingWindowInstance;
+		}
+
+		/// <summary>
+		/// A device connected or left: the lobby's signage and dimmer and the connection info follow.
+		/// </summary>
+		private void DittoDevicesChanged()
+		{
+			if (DittoMainWindowInstance == null)
+			{
+				return;
+			}
+
+			DittoMainWindowInstance.RefreshSignageAsync();
+			DittoMainWindowInstance.UpdateDimmerTimer();
+			RefreshDittoMirroringConnectionInfo();
+		}
+
+		private void RefreshDittoMirroringConnectionInfo()
+		{
+			if (DittoShowConnectionInfo && HasConnectedDevices && DittoMainWindowInstance != null)
+			{
+				DittoMirroringConnectionInfoWindow.ShowDittoMirroringConnectionInfoWindows(DittoCustomURL, DittoMainWindowInstance.RoomCode, DittoConnectionInfoPosition);
+			}
+			else
+			{
+				DittoMirroringConnectionInfoWindow.CloseDittoMirroringConnectionInfoWindows();
+			}
+		}
 		#endregion Methods
 
 		#region Handlers

@@ -11,7 +11,6 @@ namespace Reflector
     public class Device : SquirrelsBaseClass
     {
         private const string TAG = "RFDevice";
-        private const string UNKNOWNDEVICEID = "UNKNOWNDEVICE";
 
         #region Enums
 
@@ -483,7 +482,7 @@ namespace Reflector
             }
 
             string id = _Client.Id == null ? null : _Client.Id.Trim();
-            if (!string.IsNullOrEmpty(id) && id != UNKNOWNDEVICEID)
+            if (!string.IsNullOrEmpty(id) && id != App.UNKNOWNDEVICEID)
             {
                 clientId = id;
             }

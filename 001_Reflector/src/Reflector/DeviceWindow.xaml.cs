@@ -50,8 +50,6 @@ namespace Reflector
         //! Device windows of local webcams by client index
         internal static Dictionary<int, DeviceWindow> WebcamWindows { get; set; } = new Dictionary<int, DeviceWindow>();
 
-        private static System.Windows.Forms.Screen[] Screens;
-
         #endregion Static Registries
 
 
@@ -164,7 +162,7 @@ namespace Reflector
             UpdateSettingsAlwaysOnTopButtonState();
             UpdateSettingsDisplayFullscreenButtonState();
 
-            Logger.I(TAG, "Created device window for " + (string.IsNullOrEmpty(device.Name) ? "[null]" : device.Name) + " (client " + device.ClientIndex + ")");
+            Logger.I(TAG, "[UX] Created device window for " + (string.IsNullOrEmpty(device.Name) ? "[null]" : device.Name) + " (client " + device.ClientIndex + ")");
         }
 
         #endregion Constructor
@@ -175,9 +173,9 @@ namespace Reflector
         //! The screens device windows (and full screen backgrounds) lay out on; refreshed on each call
         internal static System.Windows.Forms.Screen[] GetScreens()
         {
-            Screens = System.Windows.Forms.Screen.AllScreens;
-            Logger.V(TAG, "[UX] [Screen] Number of screens: " + Screens.Length);
-            return Screens;
+            System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
+            Logger.V(TAG, "[UX] [Screen] Number of screens: " + screens.Length);
+            return screens;
         }
 
         internal static void SetStreamingState(int clientIndex, RFServerWrapperCurrentlyStreaming streamingState)
@@ -199,7 +197,7 @@ namespace Reflector
                 return;
             }
 
-            Logger.I(TAG, (isVisible ? "Showing" : "Hiding") + " device window of client " + clientIndex);
+            Logger.I(TAG, "[UX] " + (isVisible ? "Showing" : "Hiding") + " device window of client " + clientIndex);
 
             deviceWindow.Device.ClientIsVisible = isVisible;
             if (isVisible)
@@ -241,7 +239,7 @@ namespace Reflector
             }
             IsClosingConnection = true;
 
-            Logger.I(TAG, "Closing device window of client " + Device.ClientIndex);
+            Logger.I(TAG, "[UX] Closing device window of client " + Device.ClientIndex);
 
             RenderTimer.Stop();
             UiUpdateFallbackTimer.Stop();
@@ -260,7 +258,7 @@ namespace Reflector
                 return;
             }
 
-            Logger.I(TAG, "Client " + Device.ClientIndex + " streaming state: " + streamingState.ToString().Replace("RFServerWrapperCurrentlyStreaming", ""));
+            Logger.I(TAG, "[UX] Client " + Device.ClientIndex + " streaming state: " + streamingState.ToString().Replace("RFServerWrapperCurrentlyStreaming", ""));
             StreamingState = streamingState;
 
             // The other stream has its own renderer: size it and its adapter again
@@ -517,7 +515,7 @@ namespace Reflector
 
         internal void ExecuteShowFrameCommand(bool showFrame, bool sendUpdateToServer)
         {
-            Logger.I(TAG, (showFrame ? "Showing" : "Hiding") + " frame of client " + Device.ClientIndex);
+            Logger.I(TAG, "[UX] " + (showFrame ? "Showing" : "Hiding") + " frame of client " + Device.ClientIndex);
 
             if (showFrame && SelectedDeviceFrame == null)
             {
@@ -554,7 +552,7 @@ namespace Reflector
                 return;
             }
 
-            Logger.I(TAG, "Selected frame for client " + Device.ClientIndex + ": " + frame.Name);
+            Logger.I(TAG, "[UX] Selected frame for client " + Device.ClientIndex + ": " + frame.Name);
 
             SelectedDeviceFrame = frame;
             Device.Frame = frame;
@@ -569,7 +567,7 @@ namespace Reflector
         //! orientation: as sent or as forced; isForcingOrientation: null when only the sender turned, else whether a forced orientation applies
         internal void SetOrientation(RFServerWrapperDeviceOrientation orientation, bool? isForcingOrientation)
         {
-            Logger.I(TAG, "Client " + Device.ClientIndex + " orientation: " + orientation.ToString().Replace("RFServerWrapperDeviceOrientation", "") + (isForcingOrientation == true ? " (forced)" : ""));
+            Logger.I(TAG, "[UX] Client " + Device.ClientIndex + " orientation: " + orientation.ToString().Replace("RFServerWrapperDeviceOrientation", "") + (isForcingOrientation == true ? " (forced)" : ""));
 
             if (isForcingOrientation.HasValue)
             {
@@ -606,7 +604,7 @@ namespace Reflector
         //! updateLayout: lay the windows out again now (callers that lay out themselves pass false)
         internal void SetSelectedDeviceScaling(RFWinLayoutScaleMode scaleMode, bool updateLayout)
         {
-            Logger.I(TAG, "Client " + Device.ClientIndex + " scaling: " + scaleMode.ToString());
+            Logger.I(TAG, "[UX] Client " + Device.ClientIndex + " scaling: " + scaleMode.ToString());
 
             SelectedDeviceScaling = GetDeviceScaling(scaleMode);
             Device.Scaling = scaleMode;
@@ -752,7 +750,7 @@ namespace Reflector
             }
             catch (Exception ex)
             {
-                Logger.E(TAG, "Unable to load the image of frame " + frame.ImageFileName + ": " + ex.Message);
+                Logger.E(TAG, "[UX] Unable to load the image of frame " + frame.ImageFileName + ": " + ex.Message);
                 return null;
             }
         }
@@ -1041,7 +1039,7 @@ namespace Reflector
 
         internal void SetRecording(bool record)
         {
-            Logger.I(TAG, (record ? "Start" : "Stop") + " recording client " + Device.ClientIndex);
+            Logger.I(TAG, "[UX] " + (record ? "Start" : "Stop") + " recording client " + Device.ClientIndex);
 
             // MainWindow reads IsRecording of every window to update its own state
             Device.IsRecording = record;

@@ -22,8 +22,6 @@ namespace Reflector
         public enum PreferencesTabs
         {
             General,
-            Connection,
-            Advanced,
             Director,
             Student
         }
@@ -57,12 +55,6 @@ namespace Reflector
         {
             switch (tab)
             {
-                case PreferencesTabs.Connection:
-                    this.PreferencesTabControl.SelectedItem = this.ConnectionTab;
-                    break;
-                case PreferencesTabs.Advanced:
-                    this.PreferencesTabControl.SelectedItem = this.AdvancedTab;
-                    break;
                 case PreferencesTabs.Director:
                     this.PreferencesTabControl.SelectedItem = this.DirectorTab;
                     break;
@@ -299,9 +291,7 @@ namespace Reflector
         /// </summary>
         private void LoadPreferences()
         {
-            // General
-            this.UseSystemNameCheckBox.IsChecked = ReflectorSettings.UseSystemName;
-            this.BroadcastNameTextBox.Text = ReflectorSettings.BroadcastName;
+            // General (the receiver name is shown by CheckPreferenceOverrides)
             this.AlwaysOnTopCheckBox.IsChecked = ReflectorSettings.AlwaysOnTop;
             this.ShowFrameCheckBox.IsChecked = ReflectorSettings.ShowFrame;
             SelectChoice(this.ShowClientNameComboBox, ReflectorSettings.ShowClientName);

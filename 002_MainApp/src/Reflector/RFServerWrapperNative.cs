@@ -819,9 +819,8 @@ internal unsafe partial class Module1
         connection.IsMirroringSetup = true;
         wrapper.GetNativeCallback().RFServerWrapperMirroringDidSetClientFrame(connection);
 
-        if (connection.IsVideoSetup == false && connection.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
+        if (connection.IsVideoSetup == false && wrapper.SetClientCurrentlyStreaming(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring))
         {
-            connection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring;
             wrapper.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring);
         }
     }
@@ -923,21 +922,6 @@ internal unsafe partial class Module1
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
         wrapper.GetNativeCallback().RFServerWrapperHasVoiceRating(voiceRating);
-    }
-
-    /// <summary>
-    /// OnUpdatedNetworkList
-    /// </summary>
-    /// <param name="server"></param>
-    /// <param name="context"></param>
-    internal unsafe static void OnUpdatedNetworkList(_RFServer* server, void* context)
-    {
-        IntPtr intPtrContext = (System.IntPtr)context;
-        System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)intPtrContext;
-
-        RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
-
-        wrapper.GetNativeCallback().RFServerWrapperUpdatedNetworkList();
     }
 
     /// <summary>
@@ -1112,7 +1096,7 @@ internal unsafe partial class Module1
         switch (update)
         {
             case _RFRemoteUpdate.RFRemoteUpdateVisibility:
-                callback.RFServerWrapperDittoRemoteUpdateVisibility(connection);
+                callback.RFServerWrapperRemoteUpdateVisibility(connection);
                 break;
             case _RFRemoteUpdate.RFRemoteUpdateEmphasize:
                 callback.RFServerWrapperRemoteUpdateEmphasize(connection);

@@ -175,6 +175,8 @@ namespace RFServerWrapper {
 
         void RFServerWrapperRemoteDidDisconnect(int remoteIndex);
 
+        void RFServerWrapperRemoteUpdateVisibility(RFWinClientConnection clientConnection);
+
         void RFServerWrapperRemoteUpdateEmphasize(RFWinClientConnection clientConnection);
 
         void RFServerWrapperRemoteUpdateFrame(RFWinClientConnection clientConnection);
@@ -235,8 +237,6 @@ namespace RFServerWrapper {
     }
     
     public static class RFWinClientStreaming {
-
-        public const int RFWinClientStreamingNothing = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingNothing;
 
         public const int RFWinClientStreamingAudio = (int)RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingAudio;
 
