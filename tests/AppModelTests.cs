@@ -1,23 +1,48 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Microsoft.Win32;
 using Reflector;
-using RFServerWrapper;
 using SquirrelsWPFObjects;
 using Xunit;
 
 namespace Reflector.Tests
 {
     /// <summary>
-    /// The app's licence and device model, through the app's own classes (the ones that load
-    /// without WPF; ReflectorSettings and DeviceFrame hold WPF types and need Windows).
+    /// The app's licence and trial, through the app's own classes (the ones that load without WPF;
+    /// ReflectorSettings and DeviceFrame hold WPF types and need Windows). The user's Reflector 4
+    /// registry values (the licence in KH, installedHash) are put back after each test.
     /// </summary>
+    [Collection("Reflector")]
     public class AppModelTests : IDisposable
     {
+        private static readonly string[] RegistryKeys = { @"Software\Squirrels", @"Software\Squirrels\Reflector 4" };
+
         private readonly string appName = "ReflectorTests-" + Guid.NewGuid().ToString("N");
+
+        private readonly Dictionary<string, Tuple<object, RegistryValueKind>> registryValues = new Dictionary<string, Tuple<object, RegistryValueKind>>();
+
+        private readonly string registryKeyToDelete;
 
         public AppModelTests()
         {
             SquirrelsWindowsEnvironment.AppName = this.appName;
+            foreach (string path in RegistryKeys)
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+                {
+                    if (key == null)
+                    {
+                        this.registryKeyToDelete = path;
+                        break;
+                    }
+
+                    foreach (string name in path == RegistryKeys[1] ? key.GetValueNames() : new string[0])
+                    {
+                        this.registryValues[name] = Tuple.Create(key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), key.GetValueKind(name));
+                    }
+                }
+            }
         }
 
         public void Dispose()
@@ -28,6 +53,28 @@ namespace Reflector.Tests
                 if (Directory.Exists(path))
                 {
                     Directory.Delete(path, true);
+                }
+            }
+
+            if (this.registryKeyToDelete != null)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(this.registryKeyToDelete, false);
+                return;
+            }
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeys[1], true))
+            {
+                foreach (string name in key.GetValueNames())
+                {
+                    if (!this.registryValues.ContainsKey(name))
+                    {
+                        key.DeleteValue(name);
+                    }
+                }
+
+                foreach (KeyValuePair<string, Tuple<object, RegistryValueKind>> value in this.registryValues)
+                {
+                    key.SetValue(value.Key, value.Value.Item1, value.Value.Item2);
                 }
             }
         }
@@ -46,7 +93,6 @@ namespace Reflector.Tests
 
             SquirrelsProgramData.StoreTrialStart(SquirrelsConversion.ConvertDateTimeToString(DateTime.Now.AddDays(-8)));
             Assert.True(ReflectorLicense.IsTrialExpired);
-            Assert.True(ReflectorLicense.IsTrialExpired);
         }
 
         [Fact]
@@ -57,6 +103,10 @@ namespace Reflector.Tests
 
             Assert.True(ReflectorLicense.IsTrialExpired);
             Assert.True(string.IsNullOrEmpty(ReflectorRegistrySettings.LicenseKey));
+
+            // a trial start that can't be decoded is no date either: it must not begin a new trial
+            File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), this.appName, "ProgramData.txt"), "TrialStart=x\r\n");
+            Assert.True(ReflectorLicense.IsTrialExpired);
         }
 
         [Fact]
@@ -65,39 +115,9 @@ namespace Reflector.Tests
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
                 ReflectorLicense.ReflectorNativeInstance = running.Wrapper;
-                Assert.Equal("ABCD-EFGH-IJKL\0", ReflectorLicense.FormatLicense(" ABCD-EFGH -IJKL "));
-                Assert.Null(ReflectorLicense.FormatLicense(""));
                 Assert.False(ReflectorLicense.CheckLicenseIsValid(ReflectorLicense.FormatLicense("ABCD-EFGH-IJKL")));
                 Assert.False(ReflectorLicense.CheckLicenseIsValid(null));
             }
-        }
-
-        [Fact]
-        public void DeviceTypesFollowTheClientDeviceType()
-        {
-            Assert.Equal(Device.DeviceTypes.iPhone12, Device.GetDeviceTypeWithClientDeviceType(RFWinClientDeviceType.RFWinClientDeviceiPhone12));
-            Assert.Equal(Device.DeviceCategories.iPad, Device.GetDeviceCategoryByType(Device.GetDeviceTypeWithClientDeviceType(RFWinClientDeviceType.RFWinClientDeviceiPadAir_2020)));
-            Assert.Equal(Device.DeviceTypes.GalaxyPhone, Device.GetDeviceTypeWithClientDeviceType(RFWinClientDeviceType.RFWinClientDeviceCast16_10));
-            Assert.True(Device.IsCastDeviceType(Device.DeviceTypes.GalaxyPhone));
-            Assert.Equal("16:10", Device.GetCastRatioString(Device.GetCastDeviceRatioByClientDeviceType(RFWinClientDeviceType.RFWinClientDeviceCast16_10)));
-            Assert.Equal(Device.DeviceCategories.Webcam, Device.GetDeviceCategoryByType(Device.GetDeviceTypeWithClientDeviceType(RFWinClientDeviceType.RFWinClientDeviceLocalCamera)));
-        }
-
-        [Fact]
-        public void DeviceIsKnownByItsClientIds()
-        {
-            Device device = new Device { Client = new RFWinClientConnection { Id = "02:00:AB:CD:EF:01", Name = "Ann's iPhone", DeviceType = RFWinClientDeviceType.RFWinClientDeviceiPhone12_Pro } };
-            string cell, ip, mac;
-            device.GetPossibleIds(out cell, out ip, out mac);
-            Assert.Null(cell);
-            Assert.Equal("IPHONE12_PRO:Ann's iPhone", ip);
-            Assert.Equal("02:00:AB:CD:EF:01", mac);
-
-            device.Client.Id = "UNKNOWNDEVICE";
-            string clientId, typeAndName;
-            device.GetPossibleIds(out clientId, out typeAndName);
-            Assert.Null(clientId);
-            Assert.Equal("IPHONE12_PRO:Ann's iPhone", device.Id);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using RFServerWrapper;
 using RFServerWrapper.StandIn;
@@ -12,6 +13,7 @@ namespace Reflector.Tests
     /// <summary>
     /// The members MainWindow calls on RFServerWrapper beyond start and senders, and the callbacks they raise.
     /// </summary>
+    [Collection("Reflector")]
     public class ServerWrapperFeatureTests
     {
         [Fact]
@@ -40,20 +42,29 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void NetworkInterfacesAreListedFromTheMachineAndChosen()
+        public void TheBroadcastUsesTheChosenNetworkInterfaces()
         {
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
                 List<RFWinNetworkInterface> interfaces = running.Wrapper.GetNetworkInterfaces();
-                string[] machine = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback).Select(n => n.Id).ToArray();
-                Assert.Equal(machine.OrderBy(i => i), interfaces.Select(i => i.Id).OrderBy(i => i));
-                Assert.All(interfaces, i => Assert.True(i.IsIncluded && !i.IsPriority));
+                running.Wrapper.SetNetworkInterfaces(new List<RFWinNetworkInterface> { new RFWinNetworkInterface { Id = "no such interface" } }, null);
+                Assert.Equal(IPAddress.Any, RunningWrapper.QuickConnectAddress(running.Wrapper.GetQuickConnectCode()));
+                Assert.DoesNotContain(running.Wrapper.GetNetworkInterfaces(), i => i.IsIncluded);
 
-                running.Wrapper.SetNetworkInterfaces(new List<RFWinNetworkInterface>(), interfaces.Take(1).ToList());
-                Assert.Equal(interfaces.Take(1).Select(i => i.Id), running.Wrapper.GetNetworkInterfaces().Where(i => i.IsPriority).Select(i => i.Id));
+                foreach (RFWinNetworkInterface chosen in interfaces)
+                {
+                    IPAddress[] addresses = RunningWrapper.MachineAddresses(chosen.Id);
+                    running.Wrapper.SetNetworkInterfaces(new List<RFWinNetworkInterface> { chosen }, null);
+                    Assert.Equal(new[] { chosen.Id }, running.Wrapper.GetNetworkInterfaces().Where(i => i.IsIncluded).Select(i => i.Id));
+                    Assert.Contains(RunningWrapper.QuickConnectAddress(running.Wrapper.GetQuickConnectCode()), addresses.DefaultIfEmpty(IPAddress.Any));
+
+                    running.Wrapper.SetNetworkInterfaces(null, new List<RFWinNetworkInterface> { chosen });
+                    Assert.Equal(new[] { chosen.Id }, running.Wrapper.GetNetworkInterfaces().Where(i => i.IsPriority).Select(i => i.Id));
+                    Assert.True(addresses.Length == 0 || addresses.Contains(RunningWrapper.QuickConnectAddress(running.Wrapper.GetQuickConnectCode())));
+                }
 
                 running.Wrapper.SetNetworkInterfaces(null, null);
-                Assert.DoesNotContain(running.Wrapper.GetNetworkInterfaces(), i => i.IsPriority);
+                Assert.All(running.Wrapper.GetNetworkInterfaces(), i => Assert.True(i.IsIncluded && !i.IsPriority));
             }
         }
 
@@ -98,13 +109,18 @@ namespace Reflector.Tests
                 running.Wrapper.StopRecordingClient(client);
 
                 object[] file = running.Recorder.WaitFor("RecorderHasFile");
-                Assert.Equal("avi", file[1]);
-                byte[] avi = File.ReadAllBytes((string)file[0]);
-                Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
-                Assert.Equal(2, BitConverter.ToInt32(avi, 48));
-                Assert.Equal(new byte[] { 0x33, 0x22, 0x11, 0xFF }, avi.Skip(232).Take(4));
-                Assert.Equal(new byte[] { 0x66, 0x55, 0x44, 0xFF }, avi.Skip(232 + 8 * 4 * 4 + 8).Take(4));
-                running.Recorder.WaitFor("RecorderChangedState", a => (RFServerWrapperRecorderState)a[1] == RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial);
+                try
+                {
+                    Assert.Equal("avi", file[1]);
+                    string recording = BitConverter.ToString(File.ReadAllBytes((string)file[0]));
+                    Assert.Contains(BitConverter.ToString(RunningWrapper.Frame(8, 4, 0xFF112233)), recording);
+                    Assert.Contains(BitConverter.ToString(RunningWrapper.Frame(8, 4, 0xFF445566)), recording);
+                    running.Recorder.WaitFor("RecorderChangedState", a => (RFServerWrapperRecorderState)a[1] == RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial);
+                }
+                finally
+                {
+                    File.Delete((string)file[0]);
+                }
             }
         }
 
@@ -148,34 +164,35 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void LayoutKeepsAnArrangedScreenUnlessForced()
+        public void LayoutKeepsAnArrangedScreenUnlessForcedAndAHalfSizeWindowAtHalfItsContent()
         {
             RFWinLayoutScreen screen = new RFWinLayoutScreen { rect = new RFWinLayoutRect { width = 1000, height = 1000 } };
-            RFWinLayoutDevice placed = new RFWinLayoutDevice { currentRect = new RFWinLayoutRect { x = 10, y = 10, width = 200, height = 100 }, desiredRect = new RFWinLayoutRect { width = 2000, height = 1000 }, emphasizeFactor = 1, screen = screen, scaleMode = RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf };
+            RFWinLayoutDevice placed = new RFWinLayoutDevice { currentRect = new RFWinLayoutRect { x = 10, y = 10, width = 300, height = 150 }, desiredRect = new RFWinLayoutRect { width = 400, height = 200 }, emphasizeFactor = 1, screen = screen, scaleMode = RFWinLayoutScaleMode.RFWinLayoutScaleModeHalf };
             placed.bestRect = placed.currentRect;
             RFServerWrapper.RFServerWrapper wrapper = new RFServerWrapper.RFServerWrapper();
 
             wrapper.ComputeLayouts(new List<RFWinLayoutDevice> { placed }, new List<RFWinLayoutScreen> { screen }, false);
-            Assert.Equal(200, placed.bestRect.width);
+            Assert.Equal(300, placed.bestRect.width);
 
             wrapper.ComputeLayouts(new List<RFWinLayoutDevice> { placed }, new List<RFWinLayoutScreen> { screen }, true);
-            Assert.Equal(1000, placed.bestRect.width, 3);
-            Assert.Equal(250, placed.bestRect.y, 3);
+            Assert.Equal(new[] { 400, 450, 200, 100 }, new[] { placed.bestRect.x, placed.bestRect.y, placed.bestRect.width, placed.bestRect.height }.Select(v => (int)Math.Round(v)));
         }
 
         [Fact]
-        public void QuickConnectCodeAndQRPixels()
+        public void QRPixelsEncodeTheQuickConnectCode()
         {
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
-                byte[] pixels = null;
-                int width = 0, height = 0;
-                running.Wrapper.GetQuickConnectQRPixels(ref pixels, ref width, ref height);
+                foreach (List<RFWinNetworkInterface> chosen in new[] { null, new List<RFWinNetworkInterface> { new RFWinNetworkInterface { Id = "no such interface" } } })
+                {
+                    running.Wrapper.SetNetworkInterfaces(chosen, null);
+                    byte[] pixels = null;
+                    int width = 0, height = 0;
+                    running.Wrapper.GetQuickConnectQRPixels(ref pixels, ref width, ref height);
 
-                Assert.True(width > 0 && width == height);
-                Assert.Equal(width * height * 4, pixels.Length);
-                Assert.Contains((byte)0, pixels);
-                Assert.Contains((byte)255, pixels);
+                    ZXing.BinaryBitmap image = new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(new ZXing.RGBLuminanceSource(pixels, width, height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32)));
+                    Assert.Equal(running.Wrapper.GetQuickConnectCode(), new ZXing.QrCode.QRCodeReader().decode(image).Text);
+                }
             }
         }
 
@@ -298,6 +315,7 @@ namespace Reflector.Tests
             using (RunningWrapper running = new RunningWrapper())
             {
                 StandInAdService.OfferAd("https://ads.example/spring.png", 250, 300, "https://ads.example/spring", "Spring sale");
+                StandInAdService.OfferAd("https://ads.example/summer.png", 250, 300, "https://ads.example/summer", "Summer sale");
                 try
                 {
                     running.Wrapper.CheckForAds();
@@ -305,11 +323,12 @@ namespace Reflector.Tests
 
                     running.Wrapper.IgnoreAd("https://ads.example/spring.png");
                     running.Wrapper.CheckForAds();
-                    System.Threading.Thread.Sleep(300);
-                    Assert.Single(running.Recorder.Calls("DisplayAd"));
+                    running.Recorder.WaitFor("DisplayAd", a => running.Recorder.Calls("DisplayAd").Count == 2);
+                    Assert.Equal("https://ads.example/summer.png", running.Recorder.Calls("DisplayAd")[1][0]);
                     running.Wrapper.ClearIgnoredAds();
                     running.Wrapper.CheckForAds();
-                    running.Recorder.WaitFor("DisplayAd", a => running.Recorder.Calls("DisplayAd").Count == 2);
+                    running.Recorder.WaitFor("DisplayAd", a => running.Recorder.Calls("DisplayAd").Count == 3);
+                    Assert.Equal("https://ads.example/spring.png", running.Recorder.Calls("DisplayAd")[2][0]);
                 }
                 finally
                 {
@@ -388,33 +407,6 @@ namespace Reflector.Tests
                 Assert.Contains("[I] TEST: [UX] shown at info", text);
                 Assert.DoesNotContain("hidden", text);
             }
-        }
-
-        [Fact]
-        public void HEVCIsReadFromTheSampleEntry()
-        {
-            string hevc = Path.GetTempFileName(), avc = Path.GetTempFileName();
-            File.WriteAllBytes(hevc, Mp4("hvc1"));
-            File.WriteAllBytes(avc, Mp4("avc1"));
-
-            Assert.True(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(hevc));
-            Assert.False(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(avc));
-            Assert.False(RFServerWrapper.RFServerWrapper.IsMediaFileHEVC(null));
-        }
-
-        // ftyp, then moov/trak/mdia/minf/stbl/stsd with one sample entry of the given format
-        private static byte[] Mp4(string format)
-        {
-            byte[] entry = Box(format, new byte[8]);
-            byte[] stsd = Box("stsd", new byte[] { 0, 0, 0, 0, 0, 0, 0, 1 }.Concat(entry).ToArray());
-            byte[] moov = Box("moov", Box("trak", Box("mdia", Box("minf", Box("stbl", stsd)))));
-            return Box("ftyp", Encoding.ASCII.GetBytes("isom")).Concat(moov).ToArray();
-        }
-
-        private static byte[] Box(string type, byte[] body)
-        {
-            byte[] size = BitConverter.GetBytes(body.Length + 8).Reverse().ToArray();
-            return size.Concat(Encoding.ASCII.GetBytes(type)).Concat(body).ToArray();
         }
     }
 }

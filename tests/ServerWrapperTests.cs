@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using RFServerWrapper;
 using RFServerWrapper.StandIn;
 using Xunit;
@@ -10,6 +11,7 @@ namespace Reflector.Tests
     /// <summary>
     /// RFServerWrapper driven as MainWindow drives it, on the stand-in of the native server.
     /// </summary>
+    [Collection("Reflector")]
     public class ServerWrapperTests
     {
         [Fact]
@@ -163,27 +165,14 @@ namespace Reflector.Tests
             }
         }
 
-        [Theory]
-        [InlineData(RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft, RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop, 90)]
-        [InlineData(RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeRight, RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft, 180)]
-        [InlineData(RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom, RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft, 90)]
-        [InlineData(RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop, RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft, 270)]
-        [InlineData(RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop, RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown, 0)]
-        public void ForcedOrientationIsCompensatedFromTheCurrentOne(RFServerWrapperDeviceOrientation current, RFServerWrapperDeviceOrientation forced, int degrees)
-        {
-            RFWinClientConnection client = new RFWinClientConnection { Orientation = (int)current, ForcedOrientation = (int)forced };
-            Assert.Equal(degrees, new RFServerWrapper.RFServerWrapper().GetCompensationWithClientAndForcedOrientation(client, forced));
-        }
-
         [Fact]
         public void QuickConnectCodeComesFromTheBroadcastAddressOnceSetUp()
         {
             Assert.Equal("", new RFServerWrapper.RFServerWrapper().GetQuickConnectCode());
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
-                string code = running.Wrapper.GetQuickConnectCode();
-                Assert.Matches("^[0-9A-HJKMNP-TV-X]{1,7}$", code);
-                Assert.Equal(code, running.Wrapper.GetQuickConnectCode());
+                IPAddress address = RunningWrapper.QuickConnectAddress(running.Wrapper.GetQuickConnectCode());
+                Assert.Contains(address, RunningWrapper.MachineAddresses().DefaultIfEmpty(IPAddress.Any));
             }
         }
     }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
@@ -12,6 +15,27 @@ using Xunit;
 
 namespace Reflector.Tests
 {
+    /// <summary>
+    /// The folder the tests' wrappers keep their data and logs in, deleted when the last test has run.
+    /// </summary>
+    public sealed class TestDataFolder : IDisposable
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "ReflectorTests-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
+        }
+    }
+
+    [CollectionDefinition("Reflector")]
+    public class ReflectorCollection : ICollectionFixture<TestDataFolder>
+    {
+    }
+
     /// <summary>
     /// Records every callback a wrapper raises (name and arguments), as MainWindow would receive them.
     /// </summary>
@@ -92,7 +116,7 @@ namespace Reflector.Tests
 
         public RunningWrapper(string dataHome = null, bool run = true)
         {
-            this.DataHome = dataHome ?? Path.Combine(Path.GetTempPath(), "ReflectorTests", Guid.NewGuid().ToString("N"));
+            this.DataHome = dataHome ?? Path.Combine(TestDataFolder.Root, Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", this.DataHome);
             Environment.SetEnvironmentVariable("LOCALAPPDATA", this.DataHome);
             this.Wrapper.SetNativeCallback((IRFServerWrapperCallback)this.Recorder.GetTransparentProxy());
@@ -124,6 +148,28 @@ namespace Reflector.Tests
         {
             this.Stop();
             this.Wrapper.NativeDestroy();
+        }
+
+        /// <summary>
+        /// The IPv4 address a Quick Connect code is made from (the address as a number in base 30).
+        /// </summary>
+        public static IPAddress QuickConnectAddress(string code)
+        {
+            Assert.Matches("^[0-9A-HJKMNP-TV-X]{1,7}$", code);
+            long value = code.Aggregate(0L, (number, digit) => number * 30 + "0123456789ABCDEFGHJKMNPQRSTVWX".IndexOf(digit));
+            return new IPAddress(BitConverter.GetBytes((uint)value).Reverse().ToArray());
+        }
+
+        /// <summary>
+        /// The IPv4 addresses of the machine's interfaces that are up (of the one with that id, when given).
+        /// </summary>
+        public static IPAddress[] MachineAddresses(string interfaceId = null)
+        {
+            return NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback && (interfaceId == null || n.Id == interfaceId))
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses.Select(a => a.Address))
+                .Where(a => a.AddressFamily == AddressFamily.InterNetwork)
+                .ToArray();
         }
 
         /// <summary>

@@ -3,7 +3,9 @@
 // folder (CommonApplicationData\<app name>\ProgramData.txt, one "name=base64(value)" per line), so every user of the
 // machine sees them; values stored "not machine-wide" go to the same file under LocalApplicationData instead. The
 // key a silent install leaves is read from SilentInstallKey.txt in the program-data folder. It only stores and returns
-// what it is given: it never makes a key or a trial date.
+// what it is given: it never makes a key or a trial date. A stored value that is not base64 comes back as it was stored,
+// and a store that exists but can't be read, or a value that can't be written, raises its I/O error: neither reads as
+// "no value".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,6 +135,7 @@ namespace SquirrelsWPFObjects
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
                     SquirrelsCommonLogger.WriteLine("[PRGDATA] Unable to store " + name + ": " + ex.Message, SquirrelsCommonLogger.SquirrelsCommonLoggingLevel.Error);
+                    throw;
                 }
             }
         }
@@ -153,13 +156,16 @@ namespace SquirrelsWPFObjects
                     int separator = line.IndexOf('=');
                     if (separator > 0)
                     {
-                        store[line.Substring(0, separator)] = SquirrelsEncryption.DecodeFromBase64(line.Substring(separator + 1));
+                        string stored = line.Substring(separator + 1);
+                        string value = SquirrelsEncryption.DecodeFromBase64(stored);
+                        store[line.Substring(0, separator)] = value.Length == 0 ? stored : value;
                     }
                 }
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 SquirrelsCommonLogger.WriteLine("[PRGDATA] Unable to read stored values: " + ex.Message, SquirrelsCommonLogger.SquirrelsCommonLoggingLevel.Error);
+                throw;
             }
             return store;
         }
