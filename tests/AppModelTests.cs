@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using Reflector;
 using SquirrelsWPFObjects;
@@ -16,33 +17,18 @@ namespace Reflector.Tests
     [Collection("Reflector")]
     public class AppModelTests : IDisposable
     {
-        private static readonly string[] RegistryKeys = { @"Software\Squirrels", @"Software\Squirrels\Reflector 4" };
+        private const string ReflectorRegistryKey = @"Software\Squirrels\Reflector 4";
 
         private readonly string appName = "ReflectorTests-" + Guid.NewGuid().ToString("N");
 
-        private readonly Dictionary<string, Tuple<object, RegistryValueKind>> registryValues = new Dictionary<string, Tuple<object, RegistryValueKind>>();
+        // the user's Reflector 4 registry values, and the outermost key that was not there before the test
+        private readonly Dictionary<string, object> registryValues = SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.CURRENT_USER, ReflectorRegistryKey);
 
-        private readonly string registryKeyToDelete;
+        private readonly string registryKeyToDelete = new[] { @"Software\Squirrels", ReflectorRegistryKey }.FirstOrDefault(path => SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.CURRENT_USER, path) == null);
 
         public AppModelTests()
         {
             SquirrelsWindowsEnvironment.AppName = this.appName;
-            foreach (string path in RegistryKeys)
-            {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
-                {
-                    if (key == null)
-                    {
-                        this.registryKeyToDelete = path;
-                        break;
-                    }
-
-                    foreach (string name in path == RegistryKeys[1] ? key.GetValueNames() : new string[0])
-                    {
-                        this.registryValues[name] = Tuple.Create(key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), key.GetValueKind(name));
-                    }
-                }
-            }
         }
 
         public void Dispose()
@@ -62,19 +48,16 @@ namespace Reflector.Tests
                 return;
             }
 
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeys[1], true))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ReflectorRegistryKey, true))
             {
-                foreach (string name in key.GetValueNames())
+                foreach (string name in key.GetValueNames().Except(this.registryValues.Keys))
                 {
-                    if (!this.registryValues.ContainsKey(name))
-                    {
-                        key.DeleteValue(name);
-                    }
+                    key.DeleteValue(name);
                 }
 
-                foreach (KeyValuePair<string, Tuple<object, RegistryValueKind>> value in this.registryValues)
+                foreach (KeyValuePair<string, object> value in this.registryValues)
                 {
-                    key.SetValue(value.Key, value.Value.Item1, value.Value.Item2);
+                    key.SetValue(value.Key, value.Value);
                 }
             }
         }
