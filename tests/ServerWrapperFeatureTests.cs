@@ -125,21 +125,24 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void ScreenshotIsTheLastFrameAsABitmap()
+        public void ScreenshotIsTheShownStreamsLastFrameTurnedAsABitmap()
         {
             using (RunningWrapper running = new RunningWrapper())
             {
                 int client = StandInSender.Connect(running.Wrapper, "iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayMirroring);
-                StandInSender.StartMirroring(running.Wrapper, client, 6, 3, 0);
+                StandInSender.StartMirroring(running.Wrapper, client, 2, 1, 90);
                 Assert.Null(running.Wrapper.TakeScreenshot(client));
 
-                StandInSender.SendFrame(running.Wrapper, client, RunningWrapper.Frame(6, 3, 0xFF0000FF), 6, 3, false);
+                StandInSender.SendFrame(running.Wrapper, client, new byte[] { 1, 1, 1, 255, 2, 2, 2, 255 }, 2, 1, false);
+                StandInSender.StartVideo(running.Wrapper, client, 6, 3, 0, 60);
+                StandInSender.SendFrame(running.Wrapper, client, RunningWrapper.Frame(6, 3, 0xFF0000FF), 6, 3, true);
+                StandInSender.StopVideo(running.Wrapper, client);
                 byte[] bitmap = running.Wrapper.TakeScreenshot(client);
 
                 Assert.Equal("BM", Encoding.ASCII.GetString(bitmap, 0, 2));
-                Assert.Equal(6, BitConverter.ToInt32(bitmap, 18));
-                Assert.Equal(3, Math.Abs(BitConverter.ToInt32(bitmap, 22)));
-                Assert.Equal(new byte[] { 0xFF, 0, 0, 0xFF }, bitmap.Skip(54).Take(4));
+                Assert.Equal(1, BitConverter.ToInt32(bitmap, 18));
+                Assert.Equal(2, Math.Abs(BitConverter.ToInt32(bitmap, 22)));
+                Assert.Equal(new byte[] { 1, 1, 1, 255, 2, 2, 2, 255 }, bitmap.Skip(54));
             }
         }
 
@@ -201,6 +204,8 @@ namespace Reflector.Tests
         {
             using (RunningWrapper running = new RunningWrapper())
             {
+                running.Wrapper.SetEnableReflectorRemoteBroadcast(true);
+                running.Wrapper.SetEnableReflectorStudentBroadcast(true);
                 int director = StandInRemote.RequestPairing(running.Wrapper, "Teacher's Mac", "4321", true);
                 Assert.Equal(new object[] { "Teacher's Mac", director }, running.Recorder.WaitFor("RemoteAuthorization"));
                 running.Wrapper.SendRemotePairCode("1234", director);
@@ -226,6 +231,7 @@ namespace Reflector.Tests
         {
             using (RunningWrapper running = new RunningWrapper())
             {
+                running.Wrapper.SetEnableReflectorRemoteBroadcast(true);
                 int director = StandInRemote.RequestPairing(running.Wrapper, "Director", "0000", true);
                 running.Wrapper.SendRemotePairCode("0000", director);
                 running.Recorder.WaitFor("RemoteDidConnect");

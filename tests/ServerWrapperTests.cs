@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using RFServerWrapper;
 using RFServerWrapper.StandIn;
 using Xunit;
@@ -59,7 +60,7 @@ namespace Reflector.Tests
         }
 
         [Fact]
-        public void SenderRenamesSendsAThumbnailAndLeavesVideoForMirroring()
+        public void SenderRenamesSendsAThumbnailMirrorsTurnedAndLeavesVideoForMirroring()
         {
             using (RunningWrapper running = new RunningWrapper())
             {
@@ -71,7 +72,13 @@ namespace Reflector.Tests
                 Assert.True(StandInSender.SendThumbnail(running.Wrapper, tablet, new byte[] { 1, 2, 3 }));
                 Assert.Equal(new byte[] { 1, 2, 3 }, running.Recorder.WaitFor("HasThumbnailPreview")[1]);
 
-                Assert.True(StandInSender.StartMirroring(running.Wrapper, tablet, 1024, 768, 0));
+                Assert.True(StandInSender.StartMirroring(running.Wrapper, tablet, 2, 1, 90));
+                StandInSender.SendFrame(running.Wrapper, tablet, new byte[] { 1, 1, 1, 255, 2, 2, 2, 255 }, 2, 1, false);
+                Assert.True(running.Wrapper.RendererMirroringSetWindowSize(tablet, 1, 2) && running.Wrapper.RendererMirroringRender(tablet));
+                IntPtr backBuffer = IntPtr.Zero;
+                running.Wrapper.RendererMirroringGetBackBuffer(tablet, ref backBuffer);
+                Assert.Equal(new[] { 0xFF010101, 0xFF020202 }, new[] { (uint)Marshal.ReadInt32(backBuffer), (uint)Marshal.ReadInt32(backBuffer, 4) });
+
                 Assert.True(StandInSender.StartVideo(running.Wrapper, tablet, 1920, 1080, 0, 60));
                 Assert.True(StandInSender.StopVideo(running.Wrapper, tablet));
                 Assert.Equal(new object[] { tablet, RFWinClientStreaming.RFWinClientStreamingMirroring }, running.Recorder.Calls("ClientDidChangeStreamingState").Last());

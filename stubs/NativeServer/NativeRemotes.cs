@@ -199,12 +199,18 @@ namespace RFServerWrapper.StandIn
     public static unsafe class StandInRemote
     {
         /// <summary>
-        /// A remote asks to pair, showing the given 4-digit code to its user. Returns the remote's id.
+        /// A remote asks to pair, showing the given 4-digit code to its user. Returns the remote's id, or -1 when
+        /// the receiver doesn't let that kind of remote find it.
         /// </summary>
         public static int RequestPairing(RFServerWrapper wrapper, string name, string code, bool isDirector)
         {
             NativeServer server = Module1.Server(wrapper.server);
             int id = -1;
+            if ((isDirector ? server.EnableDirectorBroadcast : server.EnableStudentBroadcast) == false)
+            {
+                return id;
+            }
+
             server.Dispatch(() =>
             {
                 NativeRemote remote = server.AddRemote(name, code, isDirector);

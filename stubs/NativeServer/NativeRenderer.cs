@@ -167,21 +167,8 @@ internal sealed unsafe class NativeRenderer
                         // position in the upright picture, then back into the frame as it was sent
                         int u = (int)((long)x * (isTurned ? frameHeight : frameWidth) / width);
                         int v = (int)((long)y * (isTurned ? frameWidth : frameHeight) / height);
-                        int sx = u, sy = v;
-                        switch (surface.Rotation)
-                        {
-                            case 90:
-                                sx = v; sy = frameHeight - 1 - u;
-                                break;
-                            case 180:
-                                sx = frameWidth - 1 - u; sy = frameHeight - 1 - v;
-                                break;
-                            case 270:
-                            case -90:
-                                sx = frameWidth - 1 - v; sy = u;
-                                break;
-                        }
-
+                        int sx, sy;
+                        SentPosition(surface.Rotation, u, v, frameWidth, frameHeight, out sx, out sy);
                         pixel = source[(sy + surface.YInset) * (int)frame.Width + sx + surface.XInset];
                     }
 
@@ -203,6 +190,28 @@ internal sealed unsafe class NativeRenderer
         }
 
         return 0;
+    }
+
+    /// <summary>
+    /// Where a position (u, v) of the upright picture lies in the frame as it was sent, turned by rotation.
+    /// </summary>
+    internal static void SentPosition(int rotation, int u, int v, int frameWidth, int frameHeight, out int sx, out int sy)
+    {
+        sx = u;
+        sy = v;
+        switch (rotation)
+        {
+            case 90:
+                sx = v; sy = frameHeight - 1 - u;
+                break;
+            case 180:
+                sx = frameWidth - 1 - u; sy = frameHeight - 1 - v;
+                break;
+            case 270:
+            case -90:
+                sx = frameWidth - 1 - v; sy = u;
+                break;
+        }
     }
 
     internal void Refresh(int clientIndex)
@@ -549,27 +558,55 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The last frame of a client's stream (video when it has one, else mirroring): +1, or null.
+    /// The last frame of a client's mirroring or video stream, turned as it is shown: +1, or null.
     /// </summary>
-    internal static _SQPixelBuffer* RFRenderManagerCopyLastFrame(void* renderManager, int clientIndex)
+    internal static _SQPixelBuffer* RFRenderManagerCopyLastFrame(void* renderManager, int clientIndex, bool isVideo)
     {
-        NativeRenderer renderer = Renderer(renderManager);
-        foreach (bool isVideo in new[] { true, false })
+        NativeSurface surface = Renderer(renderManager).Surface(clientIndex, isVideo, false);
+        if (surface == null)
         {
-            NativeSurface surface = renderer.Surface(clientIndex, isVideo, false);
-            if (surface != null)
-            {
-                lock (surface)
-                {
-                    if (surface.Frame != null)
-                    {
-                        return (_SQPixelBuffer*)NativeOf(Retain(surface.Frame));
-                    }
-                }
-            }
+            return null;
         }
 
-        return null;
+        lock (surface)
+        {
+            SQPixelBufferObject frame = surface.Frame;
+            if (frame == null)
+            {
+                return null;
+            }
+
+            bool isTurned = surface.Rotation == 90 || surface.Rotation == 270 || surface.Rotation == -90;
+            int width = (int)(isTurned ? frame.Height : frame.Width), height = (int)(isTurned ? frame.Width : frame.Height);
+            uint* source = (uint*)frame.Planes[0];
+            byte[] pixels = new byte[width * height * 4];
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    int sx, sy;
+                    NativeRenderer.SentPosition(surface.Rotation, x, y, (int)frame.Width, (int)frame.Height, out sx, out sy);
+                    BitConverter.GetBytes(source[sy * frame.Width + sx]).CopyTo(pixels, (y * width + x) * 4);
+                }
+            }
+
+            return (_SQPixelBuffer*)NativeOf(SQPixelBufferCreateBGRA(pixels, width, height));
+        }
+    }
+
+    /// <summary>
+    /// Sets the size (as sent) and rotation (degrees) of a stream's content.
+    /// </summary>
+    internal static void RFRenderManagerSetDimensions(void* renderManager, int clientIndex, bool isVideo, int width, int height, int rotation)
+    {
+        NativeSurface surface = Renderer(renderManager).Surface(clientIndex, isVideo, true);
+        lock (surface)
+        {
+            surface.Width = width;
+            surface.Height = height;
+        }
+
+        RFRenderManagerSetRotation(renderManager, clientIndex, isVideo, rotation);
     }
 
     /// <summary>

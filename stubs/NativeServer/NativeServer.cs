@@ -159,6 +159,8 @@ internal sealed unsafe class NativeServer
     {
         this.Context = context;
         this.KVStore = new NativeKVStore(dataFolder);
+        this.IncludedInterfaces = (this.KVStore.Get("IncludedNetworkInterfaces", false) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        this.PrioritizedInterfaces = (this.KVStore.Get("PrioritizedNetworkInterfaces", false) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         this.Self = (_RFServer*)Module1.NativeCreate(this);
         this.Recorder = new NativeRecorder(this);
     }
@@ -186,9 +188,12 @@ internal sealed unsafe class NativeServer
         this.Announce();
         Module1.OnServerDidStart(this.Self, this.Context);
 
-        foreach (Action action in this.events.GetConsumingEnumerable())
+        using (new Timer(_ => this.Dispatch(this.ReportVideoProgress, false), null, 1000, 1000))
         {
-            action();
+            foreach (Action action in this.events.GetConsumingEnumerable())
+            {
+                action();
+            }
         }
 
         Module1.OnServerWillStop(this.Self, this.Context);
@@ -431,6 +436,7 @@ internal sealed unsafe class NativeServer
             Module1.OnAudioTeardownClient(this.Self, clientIndex, this.Context);
         }
 
+        this.Recorder.Stop(clientIndex);
         lock (this.sync)
         {
             this.clients.Remove(clientIndex);
@@ -466,6 +472,18 @@ internal sealed unsafe class NativeServer
         client.VideoPosition = Math.Max(0, client.VideoDuration > 0 ? Math.Min(position, client.VideoDuration) : position);
         Module1.OnVideoDidSeek(this.Self, client.VideoPosition, client.Index, this.Context);
         Module1.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
+    }
+
+    /// <summary>
+    /// Once a second, as a sender does while its video plays: moves each playing video on and reports its progress.
+    /// </summary>
+    private void ReportVideoProgress()
+    {
+        foreach (NativeClient client in this.VideoClients().Where(c => c.VideoState == (int)RFServerWrapperAirPlayHTTPVideoClientState.RFServerWrapperAirPlayHTTPVideoClientStatePlaying))
+        {
+            client.VideoPosition = client.VideoDuration > 0 ? Math.Min(client.VideoPosition + 1, client.VideoDuration) : client.VideoPosition + 1;
+            Module1.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
+        }
     }
 
     internal List<NativeClient> VideoClients()

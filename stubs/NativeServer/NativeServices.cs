@@ -160,6 +160,8 @@ internal unsafe partial class Module1
         NativeServer target = Server(server);
         target.IncludedInterfaces = included;
         target.PrioritizedInterfaces = prioritized;
+        target.KVStore.Store("IncludedNetworkInterfaces", string.Join("\n", included ?? new List<string>()), false, true);
+        target.KVStore.Store("PrioritizedNetworkInterfaces", string.Join("\n", prioritized ?? new List<string>()), false, false);
         target.Announce();
     }
 
@@ -256,13 +258,15 @@ internal unsafe partial class Module1
 
     #region Settings import
 
+    private const string DidMigrateKey = "DidMigrateFromRF3";
+
     /// <summary>
-    /// Whether an older Reflector left settings in its data folder.
+    /// Whether an older Reflector left settings in its data folder that were not imported yet.
     /// </summary>
     internal static bool RFServerCanMigrateFromFolder(_RFServer* server, _SQString* folder)
     {
         string path = SQStringValue(folder);
-        return path != null && (File.Exists(Path.Combine(path, "Settings.kv")) || File.Exists(Path.Combine(path, "SecureSettings.kv")));
+        return path != null && string.IsNullOrEmpty(Server(server).KVStore.Get(DidMigrateKey, false)) && (File.Exists(Path.Combine(path, "Settings.kv")) || File.Exists(Path.Combine(path, "SecureSettings.kv")));
     }
 
     /// <summary>
@@ -288,6 +292,7 @@ internal unsafe partial class Module1
             }
         }
 
+        target.KVStore.Store(DidMigrateKey, "true", false, true);
         target.KVStore.Persist();
         return true;
     }

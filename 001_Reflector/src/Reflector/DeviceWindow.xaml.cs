@@ -245,6 +245,12 @@ namespace Reflector
             UiUpdateFallbackTimer.Stop();
             ClientNameBarPopup.IsOpen = false;
 
+            // The recorder ends a leaving client's recording: clear it here so MainWindow's state follows
+            if (Device.IsRecording)
+            {
+                SetRecording(false);
+            }
+
             MainWindow.RendererDestroy(Device.ClientIndex);
 
             // Closed later: callers may be iterating OpenDeviceWindows, or be inside this window's Closing

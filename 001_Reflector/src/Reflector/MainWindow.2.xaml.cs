@@ -435,6 +435,16 @@ namespace Reflector {
 			ServerThread.Start();
 			UpdateQuickConnectCode();
 
+			if (!ReflectorSettings.DontRemindProjectTo && IsMiracastProjectToEnabled()) {
+				// Windows' own Miracast receiver takes the connections meant for Reflector
+				SquirrelsWPFControls.MessageWindow projectToMessageWindow = new SquirrelsWPFControls.MessageWindow("Windows' \"Project to this PC\" is turned on, so Miracast devices may connect to Windows instead of Reflector. You can turn it off in Windows Settings under System > Projecting to this PC.", "Project to this PC", "OK", "Don't Remind Me");
+				projectToMessageWindow.ShowDialog();
+				if (projectToMessageWindow.DialogResult == false) {
+					ReflectorSettings.DontRemindProjectTo = true;
+					ReflectorSettings.SaveSettings();
+				}
+			}
+
 			Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => {
 				if (ParentWindow == null) {
 					ShowInTaskbar = true;

@@ -817,6 +817,14 @@ internal unsafe partial class Module1
         connection.Rotation = rotation;
         connection.Orientation = (int)(isPortrait ? RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom : RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft);
         connection.IsMirroringSetup = true;
+        if (connection.ForcedOrientation == 0)
+        {
+            Module1.RFRenderManagerSetDimensions(wrapper.useClassicRenderer ? (void*)wrapper.classicRenderManager : wrapper.renderManager, clientIndex, false, width, height, rotation);
+        }
+        else
+        {
+            wrapper.SetClientForcedOrientation(connection, (RFServerWrapperDeviceOrientation)connection.ForcedOrientation, RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingMirroring);
+        }
         wrapper.GetNativeCallback().RFServerWrapperMirroringDidSetClientFrame(connection);
 
         if (connection.IsVideoSetup == false && wrapper.SetClientCurrentlyStreaming(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring))

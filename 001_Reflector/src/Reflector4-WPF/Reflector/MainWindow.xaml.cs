@@ -480,6 +480,10 @@ namespace Reflector
                             if (device.Client.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceLocalCamera)
                             {
                                 MainWindowInstance.WebcamButtonWebcamOnImage.Visibility = System.Windows.Visibility.Hidden;
+                                if (disconnectCameFromCore == false)
+                                {
+                                    SetIsWebcamOn(false);
+                                }
                             }
                         }
                     }

@@ -1297,7 +1297,9 @@ namespace RFServerWrapper
 		}
 		public unsafe byte[] TakeScreenshot(int clientIndex)
 		{
-			_SQPixelBuffer* frame = Module1.RFRenderManagerCopyLastFrame(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex);
+			RFWinClientConnection connection = this.GetClientWithIndex(clientIndex);
+			bool isVideo = connection != null && connection.CurrentlyStreaming == RFWinClientStreaming.RFWinClientStreamingVideo;
+			_SQPixelBuffer* frame = Module1.RFRenderManagerCopyLastFrame(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, isVideo);
 			if (frame == null)
 			{
 				GC.KeepAlive(this);
