@@ -63,6 +63,11 @@ internal static class DittoPortal
 
     internal static readonly List<NativeDittoReceiver> Receivers = new List<NativeDittoReceiver>();
 
+    /// <summary>
+    /// The API credentials issued to linked receivers: device id → private and public token.
+    /// </summary>
+    internal static readonly Dictionary<string, string[]> ApiDevices = new Dictionary<string, string[]>();
+
     private static readonly Random CodeRandom = new Random();
 
     internal static string NewCode(int length)
@@ -315,6 +320,16 @@ internal sealed unsafe class NativeDittoReceiver
         this.RoomCode = room.RoomCode;
         this.ReceiverName = this.ReceiverName ?? this.Server.BroadcastName();
         this.applied.Clear();
+        string apiDeviceId = Guid.NewGuid().ToString("N");
+        string[] apiTokens = { Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N") };
+        lock (DittoPortal.ApiDevices)
+        {
+            DittoPortal.ApiDevices[apiDeviceId] = apiTokens;
+        }
+
+        Module1.OnApiDeviceIdChanged(this.Self, this.String("ApiDeviceId", apiDeviceId), this.Context);
+        Module1.OnApiTokenPrivateChanged(this.Self, this.String("ApiTokenPrivate", apiTokens[0]), this.Context);
+        Module1.OnApiTokenPublicChanged(this.Self, this.String("ApiTokenPublic", apiTokens[1]), this.Context);
         this.ApplyRoom(room, true);
         this.SetStatus(WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
     }
@@ -324,14 +339,22 @@ internal sealed unsafe class NativeDittoReceiver
         if (this.Status == WinDTReceiverStatus.WinDTReceiverStatusHasCodeNeedsPaired && this.PairingCode != null)
         {
             DittoRoom room;
+            bool isKnown;
             lock (DittoPortal.PairingCodes)
             {
-                DittoPortal.PairingCodes.TryGetValue(this.PairingCode, out room);
+                isKnown = DittoPortal.PairingCodes.TryGetValue(this.PairingCode, out room);
             }
 
             if (room != null)
             {
                 this.Link(room);
+                return;
+            }
+
+            if (isKnown == false)
+            {
+                // a code the portal no longer knows (it was issued before a restart) can't be linked
+                this.SetStatus(WinDTReceiverStatus.WinDTReceiverStatusHasExpiredPairingCode);
                 return;
             }
         }
@@ -652,10 +675,13 @@ internal unsafe partial class Module1
         return (DTReceiverOnscreenCodePosition)(room == null ? (int)WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionCenter : room.OnscreenCodePosition);
     }
 
+    /// <summary>
+    /// The room's screen dim percent; -1 when the room sets none.
+    /// </summary>
     internal static int DTReceiverAPIGetSettingsGeneralScreenDimPercent(_DTReceiverAPI* dittoAPI)
     {
         int percent;
-        return int.TryParse(DittoRoomValue(dittoAPI, r => r.Settings, "GeneralScreenDimPercent"), out percent) ? percent : 0;
+        return int.TryParse(DittoRoomValue(dittoAPI, r => r.Settings, "GeneralScreenDimPercent"), out percent) ? percent : -1;
     }
 
     internal static void DTReceiverAPIEnableFullAPILogging(_DTReceiverAPI* dittoAPI)

@@ -1,5 +1,5 @@
 // Stand-in for the maker's SquirrelsWPFControls library (not served by any registry): CircularProgressBar, a ring
-// that fills clockwise from the top as Value goes from 0 to 100 (used as the signage download indicator).
+// that fills clockwise from the top as Value goes from 0 to 1 (used as the signage download indicator).
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +13,7 @@ namespace SquirrelsWPFControls
             nameof(Value), typeof(double), typeof(CircularProgressBar),
             new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender));
 
-        /// <summary>Progress in percent (0 to 100).</summary>
+        /// <summary>Progress as a fraction (0 to 1).</summary>
         public double Value
         {
             get { return (double)GetValue(ValueProperty); }
@@ -56,7 +56,7 @@ namespace SquirrelsWPFControls
             }
             drawingContext.DrawEllipse(null, new Pen(track, thickness), center, radius, radius);
 
-            double value = double.IsNaN(Value) ? 0 : Math.Max(0, Math.Min(100, Value));
+            double value = double.IsNaN(Value) ? 0 : Math.Max(0, Math.Min(1, Value));
             if (value <= 0)
             {
                 return;
@@ -65,13 +65,13 @@ namespace SquirrelsWPFControls
             Pen arcPen = new Pen(foreground, thickness);
             arcPen.StartLineCap = PenLineCap.Round;
             arcPen.EndLineCap = PenLineCap.Round;
-            if (value >= 100)
+            if (value >= 1)
             {
                 drawingContext.DrawEllipse(null, arcPen, center, radius, radius);
                 return;
             }
 
-            double angle = value / 100 * 2 * Math.PI;
+            double angle = value * 2 * Math.PI;
             Point start = new Point(center.X, center.Y - radius);
             Point end = new Point(center.X + radius * Math.Sin(angle), center.Y - radius * Math.Cos(angle));
 
@@ -79,7 +79,7 @@ namespace SquirrelsWPFControls
             using (StreamGeometryContext context = arc.Open())
             {
                 context.BeginFigure(start, false, false);
-                context.ArcTo(end, new Size(radius, radius), 0, value > 50, SweepDirection.Clockwise, true, false);
+                context.ArcTo(end, new Size(radius, radius), 0, value > 0.5, SweepDirection.Clockwise, true, false);
             }
             arc.Freeze();
             drawingContext.DrawGeometry(null, arcPen, arc);

@@ -1086,7 +1086,8 @@ namespace Reflector
 		#region Ditto Callbacks
 		public void RFServerWrapperDittoAlertsEnabledChanged(bool areAlertsEnabled)
 		{
-			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
+			// Send, as the alert callbacks: they run in the order the server raised them
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => {
 				Logger.I(TAG, "[UX] [DT] [ALERTS] Alerts enabled: " + areAlertsEnabled);
 				AreAlertsEnabled = areAlertsEnabled;
 				if (!areAlertsEnabled)
@@ -1202,6 +1203,10 @@ namespace Reflector
 							DittoMainWindowInstance.AllowToClose = true;
 							DittoMainWindowInstance.Close();
 						}
+						// nothing of the old room stays on screen
+						DittoMiniRoomCodeWindowInstance?.Close();
+						DittoMirroringConnectionInfoWindow.CloseDittoMirroringConnectionInfoWindows();
+						DittoAlertWindow.CloseAlertWindows();
 						if (DittoPairingWindowInstance != null)
 						{
 							DittoPairingWindowInstance.GeneratePairingCode();
@@ -1615,7 +1620,11 @@ namespace Reflector
 				DittoMainWindowInstance.SetOrganizationName(ServerWrapper.GetDittoOrganizationName());
 				DittoMainWindowInstance.SetReceiverName(ServerWrapper.GetDittoReceiverName());
 				DittoMainWindowInstance.SetMirroringEnabled(ServerWrapper.GetDittoMirroringEnabled());
-				DittoMainWindowInstance.SetScreenDimPercent(ServerWrapper.GetDittoSettingsGeneralScreenDimPercent());
+				int screenDimPercent = ServerWrapper.GetDittoSettingsGeneralScreenDimPercent();
+				if (screenDimPercent >= 0)
+				{
+					DittoMainWindowInstance.SetScreenDimPercent(screenDimPercent); // the room's own dim, else the lobby's
+				}
 				DittoMainWindowInstance.SetAirPlayEnabled(!ReflectorSettings.DisableAirPlay);
 				DittoMainWindowInstance.SetGoogleCastEnabled(!ReflectorSettings.DisableChromecast);
 				if (!string.IsNullOrEmpty(ServerWrapper.GetDittoBrandingBackgroundColor()))
