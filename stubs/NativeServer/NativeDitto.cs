@@ -63,11 +63,6 @@ internal static class DittoPortal
 
     internal static readonly List<NativeDittoReceiver> Receivers = new List<NativeDittoReceiver>();
 
-    /// <summary>
-    /// The API credentials issued to linked receivers: device id → private and public token.
-    /// </summary>
-    internal static readonly Dictionary<string, string[]> ApiDevices = new Dictionary<string, string[]>();
-
     private static readonly Random CodeRandom = new Random();
 
     internal static string NewCode(int length)
@@ -320,16 +315,11 @@ internal sealed unsafe class NativeDittoReceiver
         this.RoomCode = room.RoomCode;
         this.ReceiverName = this.ReceiverName ?? this.Server.BroadcastName();
         this.applied.Clear();
-        string apiDeviceId = Guid.NewGuid().ToString("N");
-        string[] apiTokens = { Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N") };
-        lock (DittoPortal.ApiDevices)
-        {
-            DittoPortal.ApiDevices[apiDeviceId] = apiTokens;
-        }
 
-        Module1.OnApiDeviceIdChanged(this.Self, this.String("ApiDeviceId", apiDeviceId), this.Context);
-        Module1.OnApiTokenPrivateChanged(this.Self, this.String("ApiTokenPrivate", apiTokens[0]), this.Context);
-        Module1.OnApiTokenPublicChanged(this.Self, this.String("ApiTokenPublic", apiTokens[1]), this.Context);
+        // the portal issues the receiver its API credentials; the app keeps them in its secure settings
+        Module1.OnApiDeviceIdChanged(this.Self, this.String("ApiDeviceId", Guid.NewGuid().ToString("N")), this.Context);
+        Module1.OnApiTokenPrivateChanged(this.Self, this.String("ApiTokenPrivate", Guid.NewGuid().ToString("N")), this.Context);
+        Module1.OnApiTokenPublicChanged(this.Self, this.String("ApiTokenPublic", Guid.NewGuid().ToString("N")), this.Context);
         this.ApplyRoom(room, true);
         this.SetStatus(WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
     }

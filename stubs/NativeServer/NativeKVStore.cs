@@ -38,6 +38,14 @@ internal sealed class NativeKVStore
         }
     }
 
+    /// <summary>
+    /// A plain value kept as lines (one item a line): its items, none when it is not set.
+    /// </summary>
+    internal List<string> GetLines(string key)
+    {
+        return new List<string>((this.Get(key, false) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+    }
+
     internal List<KeyValuePair<string, string>> Entries(bool useSecure)
     {
         lock (this.sync)

@@ -159,8 +159,8 @@ internal sealed unsafe class NativeServer
     {
         this.Context = context;
         this.KVStore = new NativeKVStore(dataFolder);
-        this.IncludedInterfaces = (this.KVStore.Get("IncludedNetworkInterfaces", false) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-        this.PrioritizedInterfaces = (this.KVStore.Get("PrioritizedNetworkInterfaces", false) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        this.IncludedInterfaces = this.KVStore.GetLines("IncludedNetworkInterfaces");
+        this.PrioritizedInterfaces = this.KVStore.GetLines("PrioritizedNetworkInterfaces");
         this.Self = (_RFServer*)Module1.NativeCreate(this);
         this.Recorder = new NativeRecorder(this);
     }

@@ -27,8 +27,7 @@ internal sealed unsafe class NativeAdController
 
     internal List<string> IgnoredAds()
     {
-        string ignored = this.Server.KVStore.Get("IgnoredAds", false);
-        return string.IsNullOrEmpty(ignored) ? new List<string>() : ignored.Split('\n').ToList();
+        return this.Server.KVStore.GetLines("IgnoredAds");
     }
 }
 

@@ -819,7 +819,7 @@ internal unsafe partial class Module1
         connection.IsMirroringSetup = true;
         if (connection.ForcedOrientation == 0)
         {
-            Module1.RFRenderManagerSetDimensions(wrapper.useClassicRenderer ? (void*)wrapper.classicRenderManager : wrapper.renderManager, clientIndex, false, width, height, rotation);
+            RFRenderManagerSetDimensions(wrapper.useClassicRenderer ? (void*)wrapper.classicRenderManager : wrapper.renderManager, clientIndex, false, width, height, rotation);
         }
         else
         {
