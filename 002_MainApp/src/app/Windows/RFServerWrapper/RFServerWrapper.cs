@@ -120,6 +120,7 @@ namespace RFServerWrapper
 			}
 			Module1.RFWindowsCameraCaptureDestroy(this.cameraCaptureMethod);
 			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
+			Module1.RFWindowsMicrophoneCaptureDestroy(this.microphoneRecorder);
 			Module1.DTReceiverAPIDestroy(this.dittoAPI);
 			Module1.SQInAppAdControllerDestroy(this.adController);
 			Module1.DTRemoteManagerDestroy(this.dtRemoteManager);
@@ -169,6 +170,7 @@ namespace RFServerWrapper
 		{
 			_SQString* key2 = Module1.exd(key);
 			Module1.RFServerClearValueInKVStore(this.server, key2, useSecure);
+			Module1.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool DoesClientHaveMirroringConnection(int clientIndex)
@@ -370,6 +372,7 @@ namespace RFServerWrapper
 		{
 			_SQString* key2 = Module1.exd(key);
 			string result = Module1.exb(Module1.RFServerGetValueFromKVStoreAsString(this.server, key2, useSecure));
+			Module1.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -465,6 +468,8 @@ namespace RFServerWrapper
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(clientFrame);
 			_SQString* code = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
 			Module1.RFServerSetClientDeviceFrame(this.server, clientIndex, code);
+			Module1.SQObjectRelease(code);
+			Marshal.FreeHGlobal(intPtr);
 			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
 			bool flag = clientWithIndex != null;
 			if (flag)
@@ -478,6 +483,8 @@ namespace RFServerWrapper
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(remoteCode);
 			_SQString* code = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
 			Module1.RFServerSendRemotePairCode(this.server, remoteId, code);
+			Module1.SQObjectRelease(code);
+			Marshal.FreeHGlobal(intPtr);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SendToBack()
@@ -514,6 +521,8 @@ namespace RFServerWrapper
 			IntPtr intPtr2 = device == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(device.Name);
 			System.SByte* ptr2 = (System.SByte*)(void*)intPtr2;
 			Module1.RFWindowsCameraCaptureSetDevice(this.cameraCaptureMethod, ptr, ptr2);
+			Marshal.FreeHGlobal(intPtr);
+			Marshal.FreeHGlobal(intPtr2);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetClientVisibility(int clientIndex, bool isVisible)
@@ -658,6 +667,8 @@ namespace RFServerWrapper
 			_SQString* key2 = Module1.exd(key);
 			_SQString* value2 = Module1.exd(value);
 			Module1.RFServerStoreValueInKVStore(this.server, key2, value2, useSecure, deferPersist);
+			Module1.SQObjectRelease(key2);
+			Module1.SQObjectRelease(value2);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetVideoPlaybackMode(RFServerWrapperVideoPlaybackMode mode)
