@@ -327,7 +327,7 @@ namespace Reflector
             var currentMouseCursorPoint = new Point((double)System.Windows.Forms.Control.MousePosition.X, (double)System.Windows.Forms.Control.MousePosition.Y);
             var ts = DateTime.Now - lastMouseMove;
 
-            if (ts.Seconds >= 10 && MainWindow.HasConnectedDevices == true)
+            if (ts.TotalSeconds >= 10 && MainWindow.HasConnectedDevices == true)
             {
                 ShowMouseCursor(false);
                 MainWindow.MainWindowInstance.ShowMouseCursor(false);
@@ -2268,6 +2268,7 @@ namespace Reflector
 
                 positionTopLeft = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(boundsArea.X, boundsArea.Y));
                 positionBottomRight = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(boundsArea.Width, boundsArea.Height));
+                source.Dispose();
                 
                 if((left >= positionTopLeft.X && left < positionTopLeft.X + positionBottomRight.X) && (top >= positionTopLeft.Y && top < positionTopLeft.Y + positionBottomRight.Y))
                 {

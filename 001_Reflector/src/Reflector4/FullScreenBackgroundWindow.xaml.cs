@@ -210,6 +210,7 @@ namespace Reflector
                 // convert screen position to device independent point
                 System.Windows.Point convertedTopLeft = new System.Windows.Point(0, 0);
                 convertedTopLeft = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenBounds.X, screenBounds.Y));
+                hwndSource.Dispose();
                 var screenTop = convertedTopLeft.X;
                 var screenLeft = convertedTopLeft.Y;
 

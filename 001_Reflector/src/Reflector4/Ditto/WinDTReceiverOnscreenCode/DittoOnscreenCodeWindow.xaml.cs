@@ -73,7 +73,10 @@ namespace Reflector
 
             UpdateSizingAndScaling();
 
-            UpdatePosition(MainWindow.MainWindowInstance.DittoOnscreenCodePosition);
+            if (Screen != null)
+            {
+                UpdatePosition(MainWindow.MainWindowInstance.DittoOnscreenCodePosition);
+            }
 
             CloseButtonVisibilityTimer = new DispatcherTimer();
             CloseButtonVisibilityTimer.Interval = TimeSpan.FromSeconds(2.5);
@@ -153,6 +156,7 @@ namespace Reflector
             System.Windows.Point bottomRightPixelsTransformedTopLeft = new System.Windows.Point(0, 0);
             topLeftPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.X, screenRect.Y));
             bottomRightPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.Width, screenRect.Height));
+            hwndTarget.Dispose();
 
             double targetLeft = topLeftPixelsTransformedTopLeft.X;
             double targetTop = topLeftPixelsTransformedTopLeft.Y;

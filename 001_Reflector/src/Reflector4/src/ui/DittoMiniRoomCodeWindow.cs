@@ -64,7 +64,7 @@ namespace Reflector {
       System.Drawing.Rectangle workingArea = CurrentScreen.WorkingArea;
       HwndSourceParameters sourceParams = new HwndSourceParameters();
       sourceParams.SetPosition(workingArea.X + 1, workingArea.Y + 1);
-      HwndSource src = new HwndSource(sourceParams);
+      using (HwndSource src = new HwndSource(sourceParams))
       {
         Point workingAreaPosition = new Point(0, 0);
         Point workingAreaSize = new Point(0, 0);
@@ -90,6 +90,7 @@ namespace Reflector {
         Point workingAreaSize = new Point(0, 0);
         workingAreaPosition = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.X, workingArea.Y));
         workingAreaSize = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.Width, workingArea.Height));
+        src.Dispose();
         if ((Left >= workingAreaPosition.X) && (Left < (workingAreaPosition.X + workingAreaSize.X)) && (Top >= workingAreaPosition.Y) && (Top < (workingAreaPosition.Y + workingAreaSize.Y))) {
           _CurrentScreen = screen;
           return;
@@ -109,6 +110,7 @@ namespace Reflector {
         Point workingAreaSize = new Point(0, 0);
         workingAreaPosition = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.X, workingArea.Y));
         workingAreaSize = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.Width, workingArea.Height));
+        src.Dispose();
         if ((pt.X >= workingAreaPosition.X) && (pt.Y >= workingAreaPosition.Y)
           && ((pt.X + Width) <= (workingAreaPosition.X + workingAreaSize.X)) && ((pt.Y + Height) <= (workingAreaPosition.Y + workingAreaSize.Y))) {
           _CurrentScreen = screen;
@@ -139,6 +141,7 @@ namespace Reflector {
       Point workingAreaSize = new Point(0, 0);
       workingAreaPosition = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.X, workingArea.Y));
       workingAreaSize = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.Width, workingArea.Height));
+      src.Dispose();
       tpt = new Point(Left, Top);
       if (pt.X < workingAreaPosition.X)
         tpt.X = workingAreaPosition.X;

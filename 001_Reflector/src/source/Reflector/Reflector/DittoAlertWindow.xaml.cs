@@ -215,6 +215,7 @@ namespace Reflector
 
                     LogicalScreenTopLeft = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(WorkingArea.X, WorkingArea.Y));
                     LogicalScreenBottomRight = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(WorkingArea.Width, WorkingArea.Height));
+                    hwndSource.Dispose();
 
                     var left = LogicalScreenTopLeft.X;
                     var top = LogicalScreenTopLeft.Y;
