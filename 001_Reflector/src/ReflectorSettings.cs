@@ -475,6 +475,7 @@ namespace Reflector
                 InProcessOfLoadingSettings = true;
                 if (MainWindow.ServerWrapper == null)
                 {
+                    InProcessOfLoadingSettings = false;
                     return;
                 }
                 else
@@ -1491,16 +1492,28 @@ namespace Reflector
                             MainWindow.SetValueInKVStore(keybase + "_FrameFrameColor", device.Frame.FrameColor.ToString().ToUpper(), true, true);
                             MainWindow.SetValueInKVStore(keybase + "_FrameCastDeviceRatio", ("RFCastDeviceRatio" + Device.GetCastRatioString(device.Frame.CastRatio).Replace(":", "_")).ToUpper(), true, true);
                         }
+                        else
+                        {
+                            MainWindow.SetValueInKVStore(keybase + "_FrameDeviceType", null, true, true);
+                            MainWindow.SetValueInKVStore(keybase + "_FrameFrameColor", null, true, true);
+                            MainWindow.SetValueInKVStore(keybase + "_FrameCastDeviceRatio", null, true, true);
+                        }
                         MainWindow.SetValueInKVStore(keybase + "_Scaling", device.Scaling.ToString().Replace("RFWinLayoutScaleMode", "").ToUpper(), true, true);
                         if (!Double.IsNaN(device.RememberedDeviceWindowLeft) && !Double.IsNaN(device.RememberedDeviceWindowTop))
                         {
                             MainWindow.SetValueInKVStore(keybase + "_DeviceWindowLeft", device.RememberedDeviceWindowLeft.ToString(), true, true);
                             MainWindow.SetValueInKVStore(keybase + "_DeviceWindowTop", device.RememberedDeviceWindowTop.ToString(), true, true);
                         }
+                        else
+                        {
+                            MainWindow.SetValueInKVStore(keybase + "_DeviceWindowLeft", null, true, true);
+                            MainWindow.SetValueInKVStore(keybase + "_DeviceWindowTop", null, true, true);
+                        }
 
                         rememberedDeviceKeyIndex++;
                     }
                 }
+                MainWindow.SetValueInKVStore(REMEMBEREDDEVICEKEYBASE + rememberedDeviceKeyIndex.ToString() + "_Id", null, true, true); // The list ends here on reload
                 MainWindow.SetValueInKVStore("RememberedDevicesSaved", DateTime.Now.ToString(), true, false);
             }
         }

@@ -491,6 +491,10 @@ namespace Reflector
 			else
 			{
 				Logger.I(TAG, "No audio input devices");
+				if (SelectedAudioInputDevice != null)
+				{
+					SetSelectedAudioSource(null);
+				}
 				AudioInputDevices.Clear();
 
 				MainWindowInstance.MicrophoneButton.IsEnabled = false;

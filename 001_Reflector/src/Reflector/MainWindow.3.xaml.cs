@@ -5,6 +5,7 @@ using Zaltefen;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -60,22 +61,22 @@ namespace Reflector
 					Device.PromptResults promptResults = keyValuePair.Value;
 					if (deviceIds.Count() == numPossibleStates)
 					{
-						if (deviceIds[0] == deviceIDs[0] || deviceIds[1] == deviceIDs[1] || deviceIds[2] == deviceIDs[2])
+						if ((!string.IsNullOrWhiteSpace(deviceIDs[0]) && deviceIds[0] == deviceIDs[0]) || (!string.IsNullOrWhiteSpace(deviceIDs[1]) && deviceIds[1] == deviceIDs[1]) || (!string.IsNullOrWhiteSpace(deviceIDs[2]) && deviceIds[2] == deviceIDs[2]))
 						{
 							foundMatch = true;
 							keyForMatch = deviceIds;
 						
-							if (deviceIds[0] == deviceIDs[0])
+							if (!string.IsNullOrWhiteSpace(deviceIDs[0]) && deviceIds[0] == deviceIDs[0])
 							{
 								idForMatch = deviceIDs[0];
 								break; // Break out since we've found an actual match rather than an exact name match
 							}
-							else if (deviceIds[1] == deviceIDs[1])
+							else if (!string.IsNullOrWhiteSpace(deviceIDs[1]) && deviceIds[1] == deviceIDs[1])
 							{
 								idForMatch = deviceIDs[1];
 								break; // Break out since we've found an actual match rather than an exact name match
 							}
-							else if (deviceIds[2] == deviceIDs[2])
+							else if (!string.IsNullOrWhiteSpace(deviceIDs[2]) && deviceIds[2] == deviceIDs[2])
 							{
 								idForMatch = deviceIDs[2];
 								break; // Break out since we've found an actual match rather than an exact name match
@@ -116,7 +117,7 @@ namespace Reflector
 				{
 					Logger.V(TAG, "[UX] [MNWND] Saving window position: " + windowPosition.ToString());
 					
-					string windowPositionString = windowPosition.Left.ToString() + "," + windowPosition.Top.ToString() + "," + windowPosition.Width.ToString() + "," + windowPosition.Height.ToString();
+					string windowPositionString = windowPosition.Left.ToString(CultureInfo.InvariantCulture) + "," + windowPosition.Top.ToString(CultureInfo.InvariantCulture) + "," + windowPosition.Width.ToString(CultureInfo.InvariantCulture) + "," + windowPosition.Height.ToString(CultureInfo.InvariantCulture);
 					ServerWrapper.SetValueInKVStore("MainWindowLastPosition", windowPositionString, true, false);
 				}
 				catch (Exception ex)

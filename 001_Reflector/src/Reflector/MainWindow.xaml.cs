@@ -821,7 +821,7 @@ namespace Reflector
 
                 if (possibleMatch.Count() == cCountNeededForMatch)
                 {
-                    if (possibleMatch[0] == cell || possibleMatch[1] == ip || possibleMatch[2] == mac)
+                    if ((!String.IsNullOrEmpty(cell) && possibleMatch[0] == cell) || (!String.IsNullOrEmpty(ip) && possibleMatch[1] == ip) || (!String.IsNullOrEmpty(mac) && possibleMatch[2] == mac))
                     {
                         foundRelatedMatch = true;
                         foundRelatedMatchingArray = possibleMatch;

@@ -194,6 +194,7 @@ namespace Reflector
 
                     topLeft = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenFrame.X, screenFrame.Y));
                     widthHeight = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenFrame.Width, screenFrame.Height));
+                    source.Dispose();
                 });
 
                 if (controlWindowScreen == null || allScreens[index].Equals(controlWindowScreen) == false || mainWindowDirection <= 0)
@@ -247,6 +248,7 @@ namespace Reflector
             if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1)
             {
                 Logger.V(TAG, "[UX] [DVCLAYOUT] Not updating window layout.  No open device windows.");
+                IsUpdatingLayout = false;
                 return;
             }
 
@@ -254,13 +256,19 @@ namespace Reflector
             for (int index = 0; index < contexts.Count; index++)
             {
                 if (!DeviceWindow.OpenDeviceWindows.ContainsKey(contexts[index]))
+                {
+                    IsUpdatingLayout = false;
                     return;     //  We're done if it's not there
+                }
 
                 var window = DeviceWindow.OpenDeviceWindows[contexts[index]];
                 if (window.Device.ClientIsVisibleAndIsNotStreamingAudioOnly)
                 {
                     if (window.InProcessOfManuallySettingValue)
+                    {
+                        IsUpdatingLayout = false;
                         return;     //  Prevent recursion
+                    }
 
                     RFWinLayoutDevice layoutWin = new RFWinLayoutDevice();
                     layoutWin.context = contexts[index];
@@ -389,6 +397,7 @@ namespace Reflector
                     }
                     catch (Exception temp)
                     {
+                        window.InProcessOfManuallySettingValue = false;
                         Logger.E(TAG, "[UX] [DVCLAYOUT] Exception while updating device window " + index.ToString() + " with layout engine: " + temp.Message);
                     }
 
@@ -714,6 +723,7 @@ namespace Reflector
                 if (miracastPlayToKey != null)
                 {
                     regValue = miracastPlayToKey.GetValue(MiracastPlayToReceiverAutoEnabledValue);
+                    miracastPlayToKey.Close();
                 }
 
                 if (regValue != null && regValue is Int32)

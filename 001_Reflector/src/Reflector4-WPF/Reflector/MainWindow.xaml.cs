@@ -443,9 +443,9 @@ namespace Reflector
             foreach (var window in DeviceWindow.OpenDeviceWindows.Values)
             {
                 window.CloseConnection();
-
-                MainWindowInstance.ConnectedDevices.Clear();
             }
+
+            MainWindowInstance.ConnectedDevices.Clear();
         }
 
         internal static void CloseConnection(int index, bool disconnectCameFromCore)

@@ -37,6 +37,7 @@ namespace Reflector
 
                 System.Windows.Point size = new System.Windows.Point(0, 0);
                 size = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(mainScreen.Width, mainScreen.Height));
+                source.Dispose();
 
                 this.AdImageViewbox.MaxHeight = size.Y * 0.667;
                 this.AdImageViewbox.MaxWidth = size.X * 0.667;

@@ -69,7 +69,7 @@ namespace Reflector
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             object ex = e.ExceptionObject;
-            Exception exception = new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
+            Exception exception = ex as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
             GracefullyHandleException(exception);
             App appInstance = (App)App.Current;
             appInstance.Shutdown();
@@ -96,7 +96,7 @@ namespace Reflector
             DateTime errorTime = DateTime.Now;
 
             // Save a log file
-            string fileName = "Reflector4Error_" + errorTime.ToString(@"yyyyMMddhhmmss") + ".log";
+            string fileName = "Reflector4Error_" + errorTime.ToString(@"yyyyMMddHHmmss") + ".log";
             string path = System.IO.Path.Combine(SquirrelsWPFObjects.SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(ReflectorRegistrySettings.UseRoamingFolder), fileName);
             using (TextWriter writer = new StreamWriter(path, true))
             {

@@ -103,16 +103,19 @@ namespace Reflector
                         success = false;
                     }
                 }
-                try
+                if (success)
                 {
-                    System.IO.File.Copy(path, newPath);
-                }
-                catch (Exception ex2)
-                {
-                    SquirrelsWPFControls.MessageWindow m = new SquirrelsWPFControls.MessageWindow("Could not save the recording file: " + ex2.Message);
-                    m.Owner = this;
-                    m.ShowDialog();
-                    success = false;
+                    try
+                    {
+                        System.IO.File.Copy(path, newPath);
+                    }
+                    catch (Exception ex2)
+                    {
+                        SquirrelsWPFControls.MessageWindow m = new SquirrelsWPFControls.MessageWindow("Could not save the recording file: " + ex2.Message);
+                        m.Owner = this;
+                        m.ShowDialog();
+                        success = false;
+                    }
                 }
             }
             SaveFileDialogInstance = null;
