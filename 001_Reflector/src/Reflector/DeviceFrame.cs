@@ -1,280 +1,414 @@
-namespace Reflector;
-
+using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Reflection;
+using SquirrelsWPFObjects;
+using Reflector;
+using RFServerWrapper;
 
-public partial class DeviceFrame : SquirrelsWPFObjects.SquirrelsBaseClass
+namespace Reflector
 {
-    #region iPad Definitions
-
-    private static Thickness IPAD_FRAMEINSETS = new Thickness(115, 120, 113, 122);
-    private static Thickness IPAD10_2_FRAMEINSETS = new Thickness(56, 120, 56, 120);
-    private static Thickness IPAD_2021_FRAMEINSETS = new Thickness(56, 120, 56, 120);
-    private static Thickness IPADAIR_FRAMEINSETS = new Thickness(56, 120, 56, 120);
-    private static Thickness IPADAIR_2020_FRAMEINSETS = new Thickness(50, 60, 50, 50);
-    private static Thickness IPADMINI_FRAMEINSETS = new Thickness(56, 139, 56, 139);
-    private static Thickness IPADMINI_2021_FRAMEINSETS = new Thickness(70, 85, 70, 83);
-    private static Thickness IPADPRO_FRAMEINSETS = new Thickness(76, 117, 76, 130);
-    private static Thickness IPADPRO9_7_FRAMEINSETS = new Thickness(56, 120, 56, 120);
-    private static Thickness IPADPRO10_5_FRAMEINSETS = new Thickness(45, 110, 45, 110);
-    private static Thickness IPADPRO11_2018_FRAMEINSETS = new Thickness(37, 100, 40, 90);
-    private static Thickness IPADPRO12_9_2018_FRAMEINSETS = new Thickness(30, 100, 30, 90);
-
-    static Thickness IPAD_FRAMEOUTSETS = new Thickness(10, 6, 10, 5.5);
-    private static Thickness IPAD10_2_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPAD_2021_FRAMEOUTSETS = new Thickness(3, 3, 3, 3.5);
-    private static Thickness IPADAIR_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPADAIR_2020_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPADMINI_FRAMEOUTSETS = new Thickness(6, 6, 8, 6);
-    private static Thickness IPADMINI_2021_FRAMEOUTSETS = new Thickness(1, 6, 1, 1);
-    private static Thickness IPADPRO_FRAMEOUTSETS = new Thickness(3, 3, 11, 3);
-    private static Thickness IPADPRO9_7_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPADPRO10_5_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPADPRO11_2018_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-    private static Thickness IPADPRO12_9_2018_FRAMEOUTSETS = new Thickness(3, 6, 3, 6.5);
-
-    private static CornerRadius IPAD_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPAD10_2_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPAD_2021_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADAIR_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADAIR_2020_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADMINI_CORNERRADIUS = new CornerRadius(55, 55, 55, 55);
-    private static CornerRadius IPADMINI_2021_CORNERRADIUS = new CornerRadius(100, 100, 100, 100);
-    private static CornerRadius IPADPRO_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADPRO9_7_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADPRO10_5_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADPRO11_2018_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius IPADPRO12_9_2018_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-
-    #endregion
-
-    #region iPhone Definitions
-
-    private static Thickness IPHONE4_FRAMEINSETS = new Thickness(59, 271, 52, 248);
-    private static Thickness IPHONE5_FRAMEINSETS = new Thickness(59, 211, 52, 220);
-    private static Thickness IPHONE5C_FRAMEINSETS = new Thickness(59, 210, 52, 220);
-    private static Thickness IPHONE6_FRAMEINSETS = new Thickness(59, 214, 59, 215);
-    private static Thickness IPHONE6PLUS_FRAMEINSETS = new Thickness(84, 309, 87, 315);
-    private static Thickness IPHONE7_FRAMEINSETS = new Thickness(59, 214, 59, 215);
-    private static Thickness IPHONE7PLUS_FRAMEINSETS = new Thickness(84, 309, 87, 315);
-    private static Thickness IPHONE8_FRAMEINSETS = new Thickness(55, 214, 55, 210);
-    private static Thickness IPHONE8PLUS_FRAMEINSETS = new Thickness(80, 309, 85, 310);
-    private static Thickness IPHONEX_FRAMEINSETS = new Thickness(55, 70, 55, 70);
-    private static Thickness IPHONEXS_FRAMEINSETS = new Thickness(55, 70, 55, 70);
-    private static Thickness IPHONEXSMAX_FRAMEINSETS = new Thickness(55, 70, 55, 70);
-    private static Thickness IPHONEXR_FRAMEINSETS = new Thickness(55, 65, 55, 60);
-    private static Thickness IPHONE11_FRAMEINSETS = new Thickness(55, 60, 55, 70);
-    private static Thickness IPHONE11PRO_FRAMEINSETS = new Thickness(55, 30, 55, 30);
-    private static Thickness IPHONE11PROMAX_FRAMEINSETS = new Thickness(55, 30, 55, 30);
-    private static Thickness IPHONE12_FRAMEINSETS = new Thickness(50, 36, 50, 40);
-    private static Thickness IPHONE12MINI_FRAMEINSETS = new Thickness(50, 35, 50, 40);
-    private static Thickness IPHONE12PRO_FRAMEINSETS = new Thickness(51, 36, 51, 36);
-    private static Thickness IPHONE12PROMAX_FRAMEINSETS = new Thickness(50, 35, 50, 35);
-    private static Thickness IPHONE13_FRAMEINSETS = new Thickness(49, 37, 47, 37);
-    private static Thickness IPHONE13MINI_FRAMEINSETS = new Thickness(45, 35, 44, 34);
-    private static Thickness IPHONE13PRO_FRAMEINSETS = new Thickness(45, 41, 44, 42);
-    private static Thickness IPHONE13PROMAX_FRAMEINSETS = new Thickness(58, 54, 57, 52);
-    private static Thickness IPHONE14_FRAMEINSETS = new Thickness(44, 43, 44, 43);
-    private static Thickness IPHONE14PLUS_FRAMEINSETS = new Thickness(45, 41, 44, 42);
-    private static Thickness IPHONE14PRO_FRAMEINSETS = new Thickness(55, 61, 55, 60);
-    private static Thickness IPHONE14PROMAX_FRAMEINSETS = new Thickness(78, 74, 78, 68);
-
-    private static Thickness IPHONE15_FRAMEINSETS = new Thickness(44, 43, 44, 43);
-    private static Thickness IPHONE15PLUS_FRAMEINSETS = new Thickness(45, 41, 44, 42);
-    private static Thickness IPHONE15PRO_FRAMEINSETS = new Thickness(44, 47, 44, 47);
-    private static Thickness IPHONE15PROMAX_FRAMEINSETS = new Thickness(68, 46, 68, 46);
-
-    private static Thickness IPHONE16_FRAMEINSETS = new Thickness(44, 43, 44, 43);
-    private static Thickness IPHONE16PLUS_FRAMEINSETS = new Thickness(45, 41, 44, 42);
-    private static Thickness IPHONE16PRO_FRAMEINSETS = new Thickness(44, 47, 44, 47);
-    private static Thickness IPHONE16PROMAX_FRAMEINSETS = new Thickness(68, 46, 68, 46);
-
-    private static Thickness IPHONESE_2020_FRAMEINSETS = new Thickness(63, 167, 62, 171);
-
-    private static Thickness IPHONE4_FRAMEOUTSETS = new Thickness(10, 10, 5, 5);
-    private static Thickness IPHONE5_FRAMEOUTSETS = new Thickness(12, 10, 7, 3);
-    private static Thickness IPHONE5C_FRAMEOUTSETS = new Thickness(11, 9, 6, 2);
-    private static Thickness IPHONE6_FRAMEOUTSETS = new Thickness(10, 5, 10, 5);
-    private static Thickness IPHONE6PLUS_FRAMEOUTSETS = new Thickness(20, 10, 20, 10);
-    private static Thickness IPHONE7_FRAMEOUTSETS = new Thickness(10, 5, 10, 5);
-    private static Thickness IPHONE7PLUS_FRAMEOUTSETS = new Thickness(20, 10, 20, 10);
-    private static Thickness IPHONE8_FRAMEOUTSETS = new Thickness(10, 5, 10, 5);
-    private static Thickness IPHONE8PLUS_FRAMEOUTSETS = new Thickness(20, 10, 20, 10);
-    private static Thickness IPHONEX_FRAMEOUTSETS = new Thickness(15, 0, 15, 0);
-    private static Thickness IPHONEXS_FRAMEOUTSETS = new Thickness(15, 15, 15, 15);
-    private static Thickness IPHONEXSMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 15);
-    private static Thickness IPHONEXR_FRAMEOUTSETS = new Thickness(15, 15, 15, 15);
-    private static Thickness IPHONE11_FRAMEOUTSETS = new Thickness(15, 15, 15, 15);
-    private static Thickness IPHONE11PRO_FRAMEOUTSETS = new Thickness(15, 5, 15, 6);
-    private static Thickness IPHONE11PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 10);
-    private static Thickness IPHONE12_FRAMEOUTSETS = new Thickness(15, 15, 15, 5);
-    private static Thickness IPHONE12MINI_FRAMEOUTSETS = new Thickness(15, 15, 15, 5);
-    private static Thickness IPHONE12PRO_FRAMEOUTSETS = new Thickness(15, 15, 15, 5);
-    private static Thickness IPHONE12PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 5);
-    private static Thickness IPHONE13_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE13MINI_FRAMEOUTSETS = new Thickness(10, 0, 10, 0);
-    private static Thickness IPHONE13PRO_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE13PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE14_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE14PLUS_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE14PRO_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE14PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE15_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE15PLUS_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE15PRO_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE15PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE16_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE16PLUS_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONE16PRO_FRAMEOUTSETS = new Thickness(9, 1, 9, 1);
-    private static Thickness IPHONE16PROMAX_FRAMEOUTSETS = new Thickness(15, 15, 15, 17);
-    private static Thickness IPHONESE_2020_FRAMEOUTSETS = new Thickness(15, 15, 15, 15);
-
-    private static CornerRadius IPHONE4_CORNERRADIUS = new CornerRadius(100, 100, 100, 100);
-    private static CornerRadius IPHONE5_CORNERRADIUS = new CornerRadius(100, 90, 80, 80);
-    private static CornerRadius IPHONE5C_CORNERRADIUS = new CornerRadius(80, 80, 80, 80);
-    private static CornerRadius IPHONE6_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONE6PLUS_CORNERRADIUS = new CornerRadius(150, 150, 170, 170);
-    private static CornerRadius IPHONE7_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONE7PLUS_CORNERRADIUS = new CornerRadius(150, 150, 170, 170);
-    private static CornerRadius IPHONE8_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONE8PLUS_CORNERRADIUS = new CornerRadius(150, 150, 170, 170);
-    private static CornerRadius IPHONEX_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONEXS_CORNERRADIUS = new CornerRadius(100, 100, 150, 150);
-    private static CornerRadius IPHONEXSMAX_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONEXR_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    private static CornerRadius IPHONE11_CORNERRADIUS = new CornerRadius(100, 100, 170, 170);
-    private static CornerRadius IPHONE11PRO_CORNERRADIUS = new CornerRadius(100, 100, 170, 170);
-    private static CornerRadius IPHONE11PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 170, 170);
-    private static CornerRadius IPHONE12_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE12MINI_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE12PRO_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE12PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE13_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE13MINI_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE13PRO_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE13PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE14_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE14PLUS_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE14PRO_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE14PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE15_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE15PLUS_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE15PRO_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE15PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONE16_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE16PLUS_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE16PRO_CORNERRADIUS = new CornerRadius(125, 125, 125, 125);
-    private static CornerRadius IPHONE16PROMAX_CORNERRADIUS = new CornerRadius(100, 100, 200, 200);
-    private static CornerRadius IPHONESE_2020_CORNERRADIUS = new CornerRadius(100, 100, 125, 125);
-    #endregion
-
-    #region iPod definitions
-
-    private static Thickness IPOD_FRAMEOUTSETS = new Thickness(12, 10, 5, 5);
-    private static CornerRadius IPOD_CORNERRADIUS = new CornerRadius(100, 100, 90, 90);
-
-    #endregion
-
-    #region Android Definitions
-
-    static Thickness GALAXY_PHONE_3_2_FRAMEINSETS = new Thickness(47, 140, 50, 150);
-    static Thickness GALAXY_PHONE_4_3_FRAMEINSETS = new Thickness(62, 162, 65, 194);
-    static Thickness GALAXY_PHONE_5_3_FRAMEINSETS = new Thickness(48, 122, 49, 137);
-    static Thickness GALAXY_PHONE_16_9_FRAMEINSETS = new Thickness(47, 136, 49, 156);
-    static Thickness GALAXY_PHONE_16_10_FRAMEINSETS = new Thickness(48, 142, 49, 162);
-
-    static Thickness GALAXY_TABLET_3_2_FRAMEINSETS = new Thickness(116, 114, 112, 115);
-    static Thickness GALAXY_TABLET_4_3_FRAMEINSETS = new Thickness(154, 151, 147, 150);
-    static Thickness GALAXY_TABLET_5_3_FRAMEINSETS = new Thickness(116, 114, 112, 116);
-    static Thickness GALAXY_TABLET_16_9_FRAMEINSETS = new Thickness(133, 114, 127, 117);
-    static Thickness GALAXY_TABLET_16_10_FRAMEINSETS = new Thickness(130, 114, 124, 119);
-
-    static Thickness GALAXY_PHONE_FRAMEOUTSETS = new Thickness(8, 5, 10, 5);
-    static Thickness GALAXY_TABLET_FRAMEOUTSETS = new Thickness(5, 0, 0, 0);
-
-
-    static CornerRadius GALAXY_PHONE_CORNERRADIUS = new CornerRadius(100, 100, 100, 100);
-    static CornerRadius GALAXY_TABLET_CORNERRADIUS = new CornerRadius(65, 65, 65, 65);
-
-    #endregion
-
-    #region Nexus Definitions
-
-    private static Thickness NEXUS_PHONE_3_2_FRAMEINSETS = new Thickness(30, 145, 30, 145);
-    private static Thickness NEXUS_PHONE_4_3_FRAMEINSETS = new Thickness(39, 155, 39, 177);
-    private static Thickness NEXUS_PHONE_5_3_FRAMEINSETS = new Thickness(31, 117, 31, 124);
-    private static Thickness NEXUS_PHONE_16_9_FRAMEINSETS = new Thickness(31, 123, 30, 140);
-    private static Thickness NEXUS_PHONE_16_10_FRAMEINSETS = new Thickness(31, 146, 30, 166);
-
-    private static Thickness NEXUS_PHONE_FRAMEOUTSETS = new Thickness(5, 3, 5, 3);
-
-    private static CornerRadius NEXUS_PHONE_CORNERRADIUS = new CornerRadius(100, 100, 100, 100);
-
-    #endregion
-
-    #region Galaxy S8 Definitions
-
-    private static Thickness S8_PHONE_18_5_9_FRAMEINSETS = new Thickness(66, 86, 63, 83);
-
-
-    private static Thickness S8_PHONE_18_5_9_FRAMEOUTSETS = new Thickness(15, 5, 15, 5);
-
-    private static CornerRadius S8_PHONE_CORNERRADIUS = new CornerRadius(100, 100, 100, 100);
-
-    #endregion
-
-    #region Pixel Definitions
-
-    private static Thickness PIXEL_PHONE_16_9_FRAMEINSETS = new Thickness(45, 140, 45, 150);
-    private static Thickness PIXEL2_PHONE_16_9_FRAMEINSETS = new Thickness(80, 191, 77, 187);
-
-    private static Thickness PIXEL2XL_PHONE_18_9_FRAMEINSETS = new Thickness(65, 125, 61, 135);
-
-    private static Thickness PIXELC_TABLET_64_45_FRAMEINSETS = new Thickness(122, 105, 121, 111);
-
-    private static Thickness PIXEL_PHONE_16_9_FRAMEOUTSETS = new Thickness(5, 5, 5, 5);
-    private static Thickness PIXEL2_PHONE_16_9_FRAMEOUTSETS = new Thickness(20, 20, 20, 20);
-
-    private static Thickness PIXEL2XL_PHONE_18_9_FRAMEOUTSETS = new Thickness(5, 5, 5, 5);
-
-    private static Thickness PIXELC_TABLET_64_45_FRAMEOUTSETS = new Thickness(15, 10, 15, 10);
-
-    private static CornerRadius PIXEL_PHONE_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius PIXELC_TABLET_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius PIXEL2_PHONE_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-    private static CornerRadius PIXEL2XL_PHONE_CORNERRADIUS = new CornerRadius(50, 50, 50, 50);
-
-    #endregion
-
-    #region Class Definitions
-    static bool AllDeviceFramesInitialized = false;
-    static ObservableCollection<DeviceFrame> _AllDeviceFrames = null;
-    public enum FrameColors
+    public partial class DeviceFrame : SquirrelsBaseClass
     {
-        Unknown,
-        Black,
-        Blue,
-        Coral,
-        Gold,
-        Graphite,
-        Green,
-        Jet_Black,
-        Midnight,
-        Midnight_Green,
-        Pacific_Blue,
-        Pink,
-        Purple,
-        Red,
-        Rose_Gold,
-        Sierra_Blue,
-        Sky_Blue,
-        Silver,
-        Space_Black,
-        Space_Gray,
-        Starlight,
-        White,
-        Yellow,
-        Natural
-    };
-    #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        #region Constructors
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins) 
+        {
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, false, CastDeviceRatio.r1x1, false, false);
+        }
+
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID)
+        {
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, CastDeviceRatio.r1x1, false, false);
+        }
+
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast)
+        {
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, false, false);
+        }
+
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast, bool adaptiveStatusBar, bool TopBarNotch)
+        {
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, adaptiveStatusBar, TopBarNotch);
+        }
+
+        #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+
+
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        #region Fields
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        
+        CornerRadius _CornerRadius = new CornerRadius(0, 0, 0, 0);
+        CastDeviceRatio _CastRatio = CastDeviceRatio.r1x1;
+        Thickness _InsetMargins = new Thickness(0, 0, 0, 0);
+        Thickness _OutsetMargins = new Thickness(0, 0, 0, 0);
+        ImageSource _IconSource;
+
+        #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+
+
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        #region Properties
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        
+        public static ObservableCollection<DeviceFrame> AllDeviceFrames
+        {
+            get
+            {
+                //initialize the collection if it doesn't already exist:
+                if (AllDeviceFramesInitialized == false)
+                {
+                    _AllDeviceFrames = GetAllDeviceFrames();
+                }
+                //return the DeviceFrame collection:
+                return _AllDeviceFrames;
+            }
+        }
+
+        public bool IgnoreTopResizeRegions
+        {
+            get
+            {
+                return _IgnoreTopResizeRegions;
+            }
+            set
+            {
+                _IgnoreTopResizeRegions = value;
+                NotifyPropertyChanged("IgnoreTopResizeRegions");
+            }
+        }
+
+        public string ImageFileName
+        {
+            get
+            {
+                return _ImageFileName;
+            }
+            set
+            {
+                _ImageFileName = value;
+                NotifyPropertyChanged("ImageFileName");
+            }
+        }
+
+        /// <summary>
+        /// The frame image decoded small, for the frame menus and the connected-device list.
+        /// </summary>
+        public ImageSource IconSource
+        {
+            get
+            {
+                if (_IconSource == null)
+                    _IconSource = LoadFrameIconSource();
+                return _IconSource;
+            }
+        }
+
+        public Thickness InsetMargins
+        {
+            get
+            {
+                return _InsetMargins;
+            }
+            set
+            {
+                _InsetMargins = value;
+                NotifyPropertyChanged("InsetMargins");
+            }
+        }
+
+        public double InsetMarginsTotalHeight
+        {
+            get
+            {
+                return (InsetMargins.Top + InsetMargins.Bottom);
+            }
+        }
+
+        public double InsetMarginsTotalWidth
+        {
+            get
+            {
+                return (InsetMargins.Left + InsetMargins.Right);
+            }
+        }
+
+        public double NativeResolutionHeight
+        {
+            get
+            {
+                return _NativeResolutionHeight;
+            }
+            set
+            {
+                _NativeResolutionHeight = value;
+                NotifyPropertyChanged("NativeResolutionHeight");
+            }
+        }
+
+        public double NativeResolutionWidth
+        {
+            get
+            {
+                return _NativeResolutionWidth;
+            }
+            set
+            {
+                _NativeResolutionWidth = value;
+                NotifyPropertyChanged("NativeResolutionWidth");
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                switch (DeviceCategory)
+                {
+                    case Device.DeviceCategories.Desktop:
+                    case Device.DeviceCategories.LocalDisplay:
+                        return "Desktop";
+                    case Device.DeviceCategories.Webcam:
+                        return "Webcam";
+                    default:
+                        return Device.GetDeviceTypeName(DeviceType)
+                            + " " + GetFrameColorName(FrameColor);
+                }
+            }
+        }
+
+        public Thickness OutsetMargins
+        {
+            get
+            {
+                return _OutsetMargins;
+            }
+            set
+            {
+                _OutsetMargins = value;
+                NotifyPropertyChanged("OutsetMargins");
+            }
+        }
+
+        public bool RoundAllHeaderCorners
+        {
+            get
+            {
+                return _RoundAllHeaderCorners;
+            }
+            set
+            {
+                _RoundAllHeaderCorners = value;
+                NotifyPropertyChanged("RoundAllHeaderCorners");
+            }
+        }
+
+        public bool UseLargerResizeGrips
+        {
+            get
+            {
+                return _UseLargerResizeGrips;
+            }
+            set
+            {
+                _UseLargerResizeGrips = value;
+                NotifyPropertyChanged("UseLargerResizeGrips");
+            }
+        }
+
+        #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+
+
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        #region Static Methods
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+        public static CornerRadius ConvertCornerRadiusFor2x(CornerRadius cornerRadius)
+        {
+            cornerRadius = new CornerRadius(
+            cornerRadius.TopLeft * 2,
+            cornerRadius.TopRight * 2,
+            cornerRadius.BottomRight * 2,
+            cornerRadius.BottomLeft * 2);
+            return cornerRadius;
+        }
+
+        public static Thickness ConvertMarginsFor2x(Thickness margin)
+        {
+            const int scale = 2;
+            margin = new Thickness(
+            margin.Left * scale,
+            margin.Top * scale,
+            margin.Right * scale,
+            margin.Bottom * scale);
+            return margin;
+        }
+
+        #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+
+        
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        #region Instance Methods
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        
+        public bool Equals(DeviceFrame frame)
+        {
+            if (ReferenceEquals(this, frame)) return true; //same object
+
+            if (frame.DeviceCategory == DeviceCategory &&
+                frame.DeviceType == DeviceType &&
+                frame.FrameColor == FrameColor &&
+                frame.CastRatio == CastRatio)
+                return true;
+            else
+                return false;
+        }
+
+        private ObservableCollection<DeviceFrame> GetAlternateDeviceFrames()
+        {
+            ObservableCollection<DeviceFrame> deviceFrames = null;
+
+            var frames = AllDeviceFrames.Where(frm =>
+            {
+                if (frm.DeviceCategory == DeviceCategory) // must be the same category
+                {
+                    if (frm.AspectRatio != AspectRatio) // if they are the same, add
+                        if (frm.AspectRatio < AspectRatio && frm.AspectRatio + 0.05 > AspectRatio) //aspect ratio must be within 0.05
+                        {
+                            return true;
+                        }
+                        else if (frm.AspectRatio > AspectRatio && frm.AspectRatio - 0.05 < AspectRatio)
+                        {
+                            return true;
+                        }
+                        else
+                            return false;
+                    else
+                        return true;
+                }
+                else
+                    return false;
+            });
+
+            // desktop frames must match the cast ratio
+            if (DeviceCategory == Device.DeviceCategories.Desktop)
+            {
+                frames = AllDeviceFrames.Where(frm => (frm.DeviceCategory == DeviceCategory) && (frm.CastRatio == CastRatio));
+            }
+
+            if (frames != null && frames.Any())
+            {
+                deviceFrames = new ObservableCollection<DeviceFrame>();
+                foreach (var item in frames.OrderBy(f => f.DeviceTypeOrderingIndex))
+                    deviceFrames.Add(item);
+            }
+            return deviceFrames;
+        }
+
+        public Uri GetFrameImageSourceUri()
+        {
+            if (String.IsNullOrEmpty(ImageFileName))
+                return null;
+            return new Uri("pack://application:,,,/" +
+                Assembly.GetExecutingAssembly().GetName().Name
+                + ";component/Resources/Frames/" + ImageFileName, UriKind.RelativeOrAbsolute);
+        }
+
+        private void InitializeDeviceFrame(
+            Device.DeviceTypes deviceType,
+            FrameColors frameColor,
+            string imageFileName,
+            Thickness insetMargins,
+            double nativeResolutionWidth,
+            double nativeResolutionHeight,
+            CornerRadius cornerRadius,
+            Thickness outsetMargins,
+            bool useLargerResizeGrips,
+            CastDeviceRatio castRatio,
+            bool roundAllHeaderCorners,
+            bool ignoreTopResizeRegions)
+        {
+            DeviceType = deviceType;
+            FrameColor = frameColor;
+            CastRatio = castRatio;
+            NativeResolutionWidth = nativeResolutionWidth;
+            NativeResolutionHeight = nativeResolutionHeight;
+            ImageFileName = imageFileName;
+
+            //Special scaling for 2X images
+            if (ImageFileName.ToUpper().Contains("@2X"))
+            {
+                InsetMargins = ConvertMarginsFor2x(insetMargins);
+                CornerRadius = ConvertCornerRadiusFor2x(cornerRadius);
+                OutsetMargins = ConvertMarginsFor2x(outsetMargins);
+            }
+            else
+            {
+                InsetMargins = insetMargins;
+                CornerRadius = cornerRadius;
+                OutsetMargins = outsetMargins;
+            }
+
+            UseLargerResizeGrips = useLargerResizeGrips;
+            RoundAllHeaderCorners = roundAllHeaderCorners;
+            IgnoreTopResizeRegions = ignoreTopResizeRegions;
+        }
+
+        private ImageSource LoadFrameIconSource()
+        {
+            Uri frameImageSourceUri = GetFrameImageSourceUri();
+            if (frameImageSourceUri == null)
+                return null;
+            BitmapImage iconSource = new BitmapImage();
+            iconSource.BeginInit();
+            iconSource.UriSource = frameImageSourceUri;
+            iconSource.DecodePixelHeight = 64;
+            iconSource.CacheOption = BitmapCacheOption.OnLoad;
+            iconSource.EndInit();
+            iconSource.Freeze();
+            return iconSource;
+        }
+
+        private ImageSource LoadFrameImageSource()
+        {
+            FrameImageSourceLoaded = true;
+            ImageSource imageSource = null;
+            Uri frameImageSourceUri = GetFrameImageSourceUri();
+            if (frameImageSourceUri != null)
+                imageSource = BitmapFrame.Create(frameImageSourceUri);
+            return imageSource;
+        }
+
+        public override string ToString()
+        {
+            var frame = "Name: " + (string.IsNullOrWhiteSpace(Name) ? "[null]" : Name);
+            if (CastRatio != CastDeviceRatio.r1x1)
+            {
+                frame += ", CastRatio: " + CastRatio.ToString();
+            }
+            frame = frame + ", InsetMargins: " + InsetMargins.ToString();
+            frame = frame + ", Width: " + (FrameImageSource == null ? "[null]" : FrameImageSource.Width.ToString());
+            frame = frame + ", Height: " + (FrameImageSource == null ? "[null]" : FrameImageSource.Height.ToString());
+            return frame;
+            
+        }
+
+        #endregion
+        ///////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+    }
 }

@@ -1,992 +1,836 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Runtime.ExceptionServices;
+using System.Reflection;
+using System.Security.Principal;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Shell;
-using Microsoft.Win32;
-using Zaltefen;
-using SquirrelsWPFControls;
-using SquirrelsWPFObjects;
-using RFServerWrapper;
-using System.Collections.Generic;
-using System.Collections.Concurrent;
-using System.Linq;
+using System.Windows.Interop;
+using System.Windows.Threading;
 
-using Forms = System.Windows.Forms;
+using Reflector;
+using RFServerWrapper;
+using Zaltefen;
+using SquirrelsWPFObjects;
+using SquirrelsWPFControls;
 
 namespace Reflector
 {
-    //! Interaction logic for MainWindow.xaml
     public partial class MainWindow : Window, IRFServerWrapperCallback, ISQLicenseValidationCallback
     {
-        #region Event Handlers
+        private const string TAG = "MainWindow";
 
-        private void RecordButton_Click(object sender, RoutedEventArgs e)
+        private const string MiracastPlayToReceiverKey = @"SOFTWARE\Microsoft\PlayToReceiver";
+        private const string MiracastPlayToReceiverAutoEnabledValue = "AutoEnabled";
+
+        public static RoutedCommand FullScreenCommand = new RoutedCommand();
+        public static RoutedCommand ShowHideCommand = new RoutedCommand();
+
+        private delegate void UpdateDeviceWindowLayoutAsyncDelegate(bool forceArrange);
+
+
+
+        private const double CONTEXTMENUTASKBARSPACING = 10;
+        private const int DEVICERECONNECTGRACEPERIOD = 5000;
+        private const int REFRESHRENDERERSMAXATTEMPTS = 3;
+
+
+
+        internal static Dictionary<string, RFWinAudioInputDevice> AudioInputDevices;
+
+        internal static DeviceWindow DeviceWindowThatStoppedRecording;
+
+        internal static bool IsRecording;
+        internal static bool IsUpdatingLayout;
+        internal static bool IsVoiceOverOn;
+        internal static bool IsWebcamOn;
+
+        internal static RFWinAudioInputDevice SelectedAudioInputDevice;
+        internal static RFWinWebcamDevice SelectedWebcamDevice;
+
+        internal static bool UpdateDeviceWindowLayoutForceArrange;
+
+        private static bool _IsReflectorClosing;
+
+        internal bool AreAlertsEnabled;
+        internal static bool IsAlertShowing;
+
+        internal WinDTReceiverConnectionInfoPosition DittoConnectionInfoPosition;
+        internal string DittoCustomURL;
+        private System.Windows.Media.ImageSource DittoBackgroundImage;
+        private System.Windows.Media.ImageSource DittoLogoImage;
+        internal WinDTReceiverOnscreenCodePosition DittoOnscreenCodePosition;
+        internal bool DittoShowConnectionInfo;
+
+        internal bool DittoSignageEnabled;
+        internal string DittoSignageId;
+        internal int DittoSignageLoopCount;
+        internal string DittoSignagePath;
+        internal bool DittoSignagePlaySound;
+        internal bool DittoSignagePlayUntilEnd;
+        internal WinDTSignageContentType DittoSignageType;
+
+        private DittoMainWindow DittoMainWindowInstance;
+        private DittoMiniRoomCodeWindow DittoMiniRoomCodeWindowInstance;
+        private DittoOnscreenCodeWindow DittoOnscreenCodeWindowInstance;
+        private DittoPairingWindow DittoPairingWindowInstance;
+        private bool IsInDittoSettingsTransaction;
+
+        internal bool IsFullScreen;
+        internal bool IsFullScreenOpen;
+        internal bool IsWaitingForContinueTrial;
+        internal bool IsWindowShowing;
+
+        internal static MainWindow MainWindowInstance;
+
+        internal static Dictionary<string, RFNetworkInterface> NetworkInterfaces;
+
+        internal double MaxScreenBottom;
+        internal double MaxScreenLeft;
+        internal double MaxScreenRight;
+        internal double MaxScreenTop;
+
+        internal int NumberOfDisplays;
+
+        internal Device PreviouslySelectedDevice;
+
+        internal static double PrimaryScreenTaskbarSize;
+        internal static SquirrelsWindowsEnvironment.TaskbarPosition PrimaryScreenTaskbarPosition;
+        internal static Rectangle PrimaryScreenWorkingArea;
+
+        private bool hasHEVCVideoExtension;
+
+        private bool IsFirstSettingsChanged = true;
+        private object IsReflectorClosingLock = new object();
+
+        private bool AbortShowWindow;
+
+        private AboutWindow AboutWindowInstance;
+
+        private bool AbsorbMicrophoneButtonClick;
+
+        private bool AbsorbWebcamButtonClick;
+
+        private AdWindow AdWindowInstance;
+
+        private bool AllowToClose;
+
+        private Dictionary<string, OperationalStatus> BroadcastNetworkInterfaceStates;
+
+        private static Dispatcher UiThreadDispatcher;
+
+        private DispatcherTimer CheckDisplaySizesTimer;
+
+        private DispatcherTimer CheckPassedCommandLineArgsTimer;
+
+        private Dictionary<string, string> CmdlnArgs;
+
+        private static DispatcherTimer CloseHangTimer;
+
+        private Dictionary<int, Device> ConnectedDevices;
+
+        private DispatcherTimer DebugTimer;
+
+        private bool InProcessOfFirstTimePairing;
+
+        private bool InProcessOfManuallySettingValue;
+
+        private bool IsCapturingScreen;
+
+        private bool IsCurrentlyRefreshingConnectedDevicesList;
+
+        private ContextMenu MainContextMenu;
+
+        private ReflectorOnscreenCodeWindow OnscreenCodeWindowInstance;
+
+        private Window ParentWindow;
+
+        private string QuickConnectCode;
+
+        private QuickConnectWindow QuickConnectWindowInstance;
+
+        private int RefreshRenderersCount;
+
+        private DispatcherTimer RefreshRenderersTimer;
+
+        private DispatcherTimer RestartBroadcastTimer;
+
+        private SquirrelsMouse.ResizeDirection ResizeLastDirection;
+
+        private Thread ServerThread;
+
+        private DispatcherTimer UpdateRenderersTimer;
+
+        private bool UserSessionChangedHandlerRegistered;
+
+
+
+
+        private RemotePairingWindow RemotePairingWindowInstance;
+
+        private RecordingProgressWindow RecordingProgressWindowInstance;
+
+        private TrialWindow TrialWindowInstance;
+
+        private Dictionary<int, Device> ConnectedDevicesWaitingOnPrompt;
+
+        private Dictionary<string, DateTime> DeviceLastConnectedTimes;
+
+        private DevicePromptWindow DevicePromptWindowInstance;
+
+        private Dictionary<string[], Device.PromptResults> DevicesPromptedAndApproved;
+
+        private MessageWindow ImportSettingsMessageWindow;
+
+        internal static DispatcherTimer UpdateDeviceWindowLayoutTimer;
+
+        private PreferencesWindow PreferencesWindowInstance;
+
+        internal static RFServerWrapper.RFServerWrapper ServerWrapper;
+
+        internal static Dictionary<string, RFWinWebcamDevice> WebcamDevices;
+
+        public MainWindow()
         {
-            MainWindowInstance.RecordButton.IsEnabled = false;
-
-            if (ConnectedDevices.Count > 0)
-            {
-                Logger.I(TAG, "[UX] User clicked Record mode button");
-                RecordAll(!IsRecording);
-
-                if (IsRecording)
-                {
-                    this.RecordButtonTextBlock.Text = "Stop";
-                } else
-                {
-                    this.RecordButtonTextBlock.Text = "Record All";
+            if (!App.AllowToOpen) {
+                try {
+                    Close();
+                    Application.Current.Shutdown();
                 }
-            } else
-            {
-                MessageWindow.ShowDialog("Cannot record when no devices are connected.", this);
-            }
-
-            MainWindowInstance.RecordButton.IsEnabled = true;
-        }
-
-        private void RecordingProgressWindowInstance_Closed(object sender, EventArgs e)
-        {
-            Logger.I(TAG, "Recording progress window closed");
-            RecordingProgressWindowInstance = null;
-        }
-
-        private void ReflectorDirectorConnectedButton_Click(object sender, RoutedEventArgs e)
-        {
-            Logger.I(TAG, "[UX] [MNWND] User clicked Reflector Director button");
-            ReflectorDirectorConnectedButton.IsEnabled = false;
-            ShowPreferencesWindow();
-            PreferencesWindowInstance.SetSelectedTab(PreferencesWindow.PreferencesTabs.Director);
-            ReflectorDirectorConnectedButton.IsEnabled = true;
-        }
-
-        private void ReflectorStudentConnectedButton_Click(object sender, RoutedEventArgs e)
-        {
-            Logger.I(TAG, "[UX] [MNWND] User clicked Reflector Student button");
-            ReflectorStudentConnectedButton.IsEnabled = false;
-            ShowPreferencesWindow();
-            PreferencesWindowInstance.SetSelectedTab(PreferencesWindow.PreferencesTabs.Student);
-            ReflectorStudentConnectedButton.IsEnabled = true;
-        }
-
-        private void ReflectorMainWindow_Closed(object sender, EventArgs e)
-        {
-            if (IsReflectorClosing)
-            {
-                Logger.I(TAG, "[UX] Main window closed.");
-
-            } else
-            {
-                Logger.I(TAG, "[UX] Main window closed.  Closing app.");
-                CloseReflector();
-            }
-        }
-
-        private void ReflectorMainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
-        {
-            if (IsReflectorClosing)
-            {
+                catch { }
                 return;
             }
 
-            if (!AllowToClose && HasConnectedDevices)
-            {
-                var msgWindow = new MessageWindow(
-                    "There are devices currently connected.  Are you sure you would like to quit Reflector 4?",
-                    "Quit Reflector 4",
-                    "Yes",
-                    "Cancel");
+            InitializeComponent();
 
-                if (IsVisible)
-                {
-                    msgWindow.Owner = this;
-                }
+            Icon = App.GetIcon();
 
-                if (msgWindow.ShowDialog() != true)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-            }
-
+            Hide();
             HideMenu();
-        }
 
-        private void RemoveLicense_Click(object sender, RoutedEventArgs e)
-        {
-            Logger.I(TAG, "[UX] User clicked remove license menu item");
+            // Handle window events
 
-            var msgWindow = new MessageWindow(
-                "Are you sure you would like to remove your license?  This may not remove the license for existing users of this machine, but it will prevent activations for any new users.",
-                "",
-                "Yes",
-                "No");
+            Loaded += MainWindow_Loaded;
+            Activated += MainWindow_Activated;
 
-            if (IsVisible)
-            {
-                msgWindow.Owner = this;
+            // Set static members
+
+            MainWindowInstance = this;
+            UiThreadDispatcher = Dispatcher;
+
+            // Parse any command-line parameters
+
+            CmdlnArgs = SquirrelsWindowsEnvironment.ParseCommandlineArguments(Environment.GetCommandLineArgs(), "?");
+
+            // Get renderer setting
+
+            App.UseClassicRenderer = ReflectorRegistrySettings.UseClassicRenderer;
+
+            // Now init the native wrapper
+
+            ServerWrapper = new RFServerWrapper.RFServerWrapper();
+            ServerWrapper.SetNativeCallback(this);
+            ServerWrapper.Setup(ReflectorRegistrySettings.UseRoamingFolder, App.UseClassicRenderer, ReflectorConfigSettings.EnableStatsLogging, ReflectorConfigSettings.UseQAEndpoints);
+            ServerWrapper.RegisterInstance();
+
+            // Load settings
+
+            if (!SquirrelsSettings.SettingsLoaded) {
+                ReflectorSettings.LoadSettings();
             }
 
-            if (msgWindow.ShowDialog() != true)
-            {
+            // Now set the log level when configured to do so
+
+            if (ReflectorSettings.LoggingLevel != LogLevel.V) {
+                SetLoggingLevel(ReflectorSettings.LoggingLevel);
+            }
+
+            // Log basic startup information
+
+            Zaltefen.Logger.I(TAG, "[UX] [Startup] Reflector 4 startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
+
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]  Environment settings");
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    OsVersion:          " + SquirrelsWindowsEnvironment.OsVersion.ToString()
+                                                    + " (" + SquirrelsWindowsEnvironment.OsVersionDescription + ")");
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Service Pack:       " + SquirrelsWindowsEnvironment.OsVersion.ServicePack);
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit OS:       " + SquirrelsWindowsEnvironment.Is64BitOs.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit Process:  " + SquirrelsWindowsEnvironment.Is64BitProcess.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentDirectory:   " + SquirrelsWindowsEnvironment.CurrentDirectory.ToString());
+            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentCulture:     " + CultureInfo.CurrentCulture.ToString());
+
+            LogMachineSpecs();
+
+            if (App.UseClassicRenderer) {
+                Zaltefen.Logger.I(TAG, "[UX] [Startup] [SETTINGS] [Renderer] Using classic renderer");
+            }
+            else {
+                RendererDumpDirectX();
+            }
+
+            // Check that the computer is at least Windows Vista
+
+            if (!SquirrelsWindowsEnvironment.CheckOsVersionMeetsMinimum(SquirrelsWindowsEnvironment.WindowsVersions.WindowsVista)) {
+
+                Window windowErrorPromptMessage =
+                    new MessageWindow("This version of Windows is not supported.");
+                windowErrorPromptMessage.WindowStartupLocation =
+                    WindowStartupLocation.CenterScreen;
+                windowErrorPromptMessage.ShowDialog();
+
+                CloseReflector();
                 return;
             }
 
-            var licenseKey = "null";
-            SquirrelsProgramData.StoreKey(licenseKey);
-            ReflectorRegistrySettings.LicenseKey = licenseKey;
+            if (!SquirrelsWindowsEnvironment.CheckOsVersionMeetsMinimum(SquirrelsWindowsEnvironment.WindowsVersions.Windows7)) {
 
-            ReflectorLicense.ExpireTrial();
-
-            var restart_msgWindow = new MessageWindow(
-                "Removing the license requires that the application restarts before changes take effect.  Would you like to restart now?",
-                "",
-                "Yes",
-                "No");
-
-            if (IsVisible)
-            {
-                restart_msgWindow.Owner = this;
+                MessageWindow.ShowDialog("Reflector 4 is supported on Windows 10 and later. However, it may run on older versions. Update to Windows 10 for the best experience.", null);
             }
 
-            if (restart_msgWindow.ShowDialog() == true)
-            {
-                RestartReflector();
+            // Check for license & get key
+
+            ReflectorLicense.ReflectorNativeInstance = ServerWrapper;
+
+            if (ReflectorLicense.CheckLicenseIsValid(ReflectorRegistrySettings.LicenseKey) == false) {
+
+                string keyToStore = null;
+
+                string keyInStore = SquirrelsProgramData.GetStoredKey();
+
+                if (!String.IsNullOrEmpty(keyInStore)) {
+
+                    keyToStore = keyInStore;
+                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided by previous registration on this machine");
+                }
+                else if ((CmdlnArgs != null) && (CmdlnArgs.Count > 0) && CmdlnArgs.ContainsKey("REGISTER")) {
+
+                    keyToStore = CmdlnArgs["REGISTER"];
+                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided via command-line");
+                }
+                else if (!String.IsNullOrEmpty(ReflectorRegistrySettings.GetMassDeploymentLicenseKey())) {
+
+                    keyToStore = ReflectorRegistrySettings.GetMassDeploymentLicenseKey();
+                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided via registry");
+                }
+                else {
+                    string keyInInstallFile = SquirrelsProgramData.GetSilentInstallKey();
+
+                    if (!String.IsNullOrEmpty(keyInInstallFile)) {
+
+                        keyToStore = keyInInstallFile;
+                        Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided by silent install");
+                    }
+                }
+
+                keyToStore = ReflectorLicense.FormatLicense(keyToStore);
+
+                if (!String.IsNullOrEmpty(keyToStore) && (ReflectorLicense.CheckLicenseIsValid(keyToStore) == true)) {
+                    ReflectorRegistrySettings.LicenseKey = keyToStore;
+
+                    if (String.IsNullOrEmpty(keyInStore)) {
+
+                        SquirrelsProgramData.StoreKey(keyToStore);
+                        SetValueInKVStore("RegistrationDate", SquirrelsConversion.ConvertDateTimeToString(DateTime.Now), true, false);
+                    }
+                }
             }
 
-        }
+            if (ReflectorLicense.CheckLicenseIsValid(ReflectorRegistrySettings.LicenseKey) == false) {
 
-        private void SettingsButton_Click(object sender, RoutedEventArgs e)
-        {
-            Logger.I(TAG, "[UX] User clicked settings button");
-            ShowSettingsButtonContextMenu();
-        }
+                ShowTrialWindow(false);
+            }
+            else {
+                ReflectorLicense license = new ReflectorLicense();
+                license.ValidateBL(ReflectorRegistrySettings.LicenseKey, this);
 
-        private void ShowHideCommand_Executed(object sender, ExecutedRoutedEventArgs e)
-        {
-            Logger.I(TAG, "Show/Hide command executed");
+                ServerWrapper.SetPRD();
+            }
 
-            if (MainWindowInstance.PreviouslySelectedDevice == null)
-            {
+            ReflectorCommonLogger.AttachCommonLoggingInstance();
+
+            // Move a machine-wide Launch At Login entry to the user setting
+
+            if (DateTime.Now >= new DateTime(2020, 2, 1)) {
+
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                string appName = assembly.GetName().Name;
+                RegistryRootKeys rootKey = RegistryRootKeys.HKEY_CLASSES_ROOT;
+                string regPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+                string sTemp = SquirrelsWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, out rootKey);
+                bool launchAtLogin = false;
+
+                if (!String.IsNullOrEmpty(sTemp) && (sTemp.ToUpper() == assembly.Location.ToUpper())) {
+                    launchAtLogin = true;
+                }
+
+                if (launchAtLogin) {
+                    SquirrelsWindowsRegistry.Write(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, String.Empty);
+                    ReflectorRegistrySettings.LaunchAtLogin = true;
+                }
+            }
+
+            // Save settings file in case we deleted it earlier
+
+            if (SquirrelsSettings.DidDeleteSettingsFile) {
+
+                ReflectorSettings.SaveSettings();
+            }
+
+            ReflectorSettings.LogSettings();
+            ReflectorRegistrySettings.LogSettings();
+
+            // Check for updates
+
+            if (!ReflectorRegistrySettings.DisableAutoUpdates) {
+
+                Zaltefen.Logger.I(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
+
+                if (SquirrelsWindowsEnvironment.CheckIsUserAdmin()) {
+
+                    App.CheckForUpdatesAsync(Dispatcher, false);
+                }
+                else {
+
+                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [UPDATES] User is not admin, not checking for update automatically");
+                }
+            }
+
+            if (IsReflectorClosing) {
+
                 return;
             }
-
-            SetDeviceVisibility(PreviouslySelectedDevice, !PreviouslySelectedDevice.ClientIsVisible);
-        }
-
-        private void ShowUiOutputMenuItem_Click(object sender, RoutedEventArgs e)
-        {
-            if (sender == null || sender.GetType() != typeof(MenuItem))
-            {
-                return;
-            }
-            var senderMenuItem = (MenuItem)sender;
-
-            var tag = (int)senderMenuItem.Tag;
-
-            if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1 || !DeviceWindow.OpenDeviceWindows.ContainsKey(tag))
-            {
-                return;
-            }
-
-            DeviceWindow.OpenDeviceWindows[tag].OutputUiSizes();
-        }
-
-        private void ShowPreferencesMenuItem_Click(object sender, RoutedEventArgs e)
-        {
-            Logger.I(TAG, "[UX] User clicked show preferences menu item");
-            ShowPreferencesWindow();
-        }
-
-        private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
-        {
-            Logger.I(TAG, "[UX] [Screen] Detected screen size/settings change.");
-
-            int oldNumberOfDisplays = NumberOfDisplays;
 
             CheckDisplaySizes();
-            DeviceWindow.GetScreens();
 
-            if (App.UseClassicRenderer)
-            {
-                FixRenderers(true, (NumberOfDisplays > oldNumberOfDisplays));
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
+
+            // Refresh the audio input and webcam lists
+
+            AudioInputDevices = new Dictionary<string, RFServerWrapper.RFWinAudioInputDevice>();
+            UpdateAudioInputDevices();
+
+            WebcamDevices = new Dictionary<string, RFServerWrapper.RFWinWebcamDevice>();
+            UpdateWebcamDevices();
+
+            // Set up timers
+
+            SetTimers();
+
+            RefreshNetworkInterfaces();
+            CheckSavedSettings();
+            CreateMainContextMenu();
+
+            ConnectedDevices = new Dictionary<int, Device>();
+            ConnectedDevicesWaitingOnPrompt = new Dictionary<int, Device>();
+            DevicesPromptedAndApproved = new Dictionary<String[], Device.PromptResults>();
+            DeviceLastConnectedTimes = new Dictionary<string, DateTime>();
+
+            RefreshPairedRemotes();
+            RefreshDirectorConnectedIndicator();
+            RefreshStudentConnectedIndicator();
+            CheckWebViewBrowserCompatibility();
+
+           
+            if (TrialWindowInstance == null) {
+
+               
+                FinalizeStartup();
             }
+            else {
+
+                IsWaitingForContinueTrial = true;
+            }
+       
+
+            UpdateServerWithRecordingSettings(null, null);
+            ReflectorSettings.LogRememberedDevices();
+            
+            ServerWrapper.CheckForAds();
         }
 
-        private static void SystemEvents_TimeChanged(object sender, EventArgs e)
+        private void AboutMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Logger.I(TAG, "System event time changed.");
-            TimeZoneInfo.ClearCachedData();
+            Zaltefen.Logger.I(TAG, "[UX] User clicked About menu item");
+            ShowAboutWindow();
         }
 
-        private void TitleBarMoveGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void AboutWindowInstance_Closed(object sender, EventArgs e)
         {
-            // If dragging for resize, return
-            if (ResizeLastDirection != SquirrelsMouse.ResizeDirection.None && ResizeLastDirection != SquirrelsMouse.ResizeDirection.Unknown)
-            {
-                return;
-            }
-
-            // Execute window drag
-            if (e.LeftButton == MouseButtonState.Pressed)
-            {
-                SetDragMove();
-            }
+            Zaltefen.Logger.I(TAG, "About window closed");
+            AboutWindowInstance = null;
         }
 
-        private void TitleBarMoveGrid_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void AdWindowInstance_Closed(object sender, EventArgs e)
         {
-            SquirrelsMouse.ResetCursor(this);
-        }
+            Zaltefen.Logger.I(TAG, "[UX] [ADS] [ADWND] [MNWND] Ad window closed.");
+            if (AdWindowInstance != null) {
+                bool ignore = AdWindowInstance.IgnoreAd;
+                string imageURL = AdWindowInstance.ImageURL;
+                AdWindowInstance = null;
 
-        private void TrialWindowInstance_Closed(object sender, EventArgs e)
-        {
-            Logger.I(TAG, "[UX] [License] Trial window closed");
-            TrialWindowInstance = null;
+                if (ignore) {
 
-            if (IsReflectorClosing)
-            {
-                return;
-            }
-
-            if (IsWaitingForContinueTrial)
-            {
-                if (ReflectorLicense.CheckLicenseIsValid(ReflectorRegistrySettings.LicenseKey) == true)
-                {
-                    ReflectorRegistrySettings.PhonedHome = false;
-                    ReflectorRegistrySettings.BLWasValidated = false;
-
-                    var license = new ReflectorLicense();
-                    license.ValidateBL(ReflectorRegistrySettings.LicenseKey, this);
-
-                    Logger.I(TAG, "[UX] [License] Reflector 4 registered");
-
-                    SquirrelsProgramData.StoreKey(ReflectorRegistrySettings.LicenseKey);
-                    SetValueInKVStore("RegistrationDate", SquirrelsConversion.ConvertDateTimeToString(DateTime.Now), true, false);
-
-                    CreateMainContextMenu();
-                    ServerWrapper.SetPRD();
-                    FinalizeStartup();
-                } else if (!ReflectorLicense.IsTrialExpired)
-                {
-                    Logger.I(TAG, "[UX] [License] Still in trial period. Continue using Reflector 4");
-                    FinalizeStartup();
-                } else
-                {
-                    Logger.I(TAG, "[UX] [License] Trial expired. Close Reflector 4.");
-                    CloseReflector();
+                    ServerWrapper.IgnoreAd(imageURL);
                 }
-
-                IsWaitingForContinueTrial = false;
             }
         }
 
-        private void UserSession_Changed(object sender, RoutedEventArgs e)
+        private void AudioMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Logger.I(TAG, "Another user signon detected.  Closing Reflector to avoid broadcast conflicts");
+            Zaltefen.Logger.I(TAG, "[UX] User clicked audio menu item");
+
+            if (sender != null) {
+                if (sender.GetType() == typeof(MenuItem)) {
+                    MenuItem mnuThisItem = (MenuItem)sender;
+                    if (mnuThisItem.Tag == null) {
+                        SetSelectedAudioSource(null);         // Let the renderer select the default device
+                    }
+                    else {
+                        SetSelectedAudioSource((RFWinAudioInputDevice)mnuThisItem.Tag);
+                    }
+                }
+            }
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void CheckForUpdatesMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked check for updates menu item");
+            if (!App.CheckForUpdates(true)) {
+
+                Window windowErrorPromptMessage =
+                    new MessageWindow("No updates available at this time.");
+                if (this.IsVisible) {
+                    windowErrorPromptMessage.Owner = this;
+                }
+                windowErrorPromptMessage.WindowStartupLocation =
+                    WindowStartupLocation.CenterScreen;
+                windowErrorPromptMessage.ShowDialog();
+            }
+        }
+
+        private void CheckProcesses_Click(object sender, RoutedEventArgs e)
+        {
+            // List all running instances of Reflector
+
+            Zaltefen.Logger.V(TAG, "Getting processes with name " + Process.GetCurrentProcess().ProcessName);
+            foreach (Process p in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName)) {
+                Zaltefen.Logger.V(TAG, p.ProcessName.ToString());
+            }
+
+            if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1) {
+                Zaltefen.Logger.V(TAG, "   another process with same name running: " + Process.GetCurrentProcess().ProcessName);
+            }
+        }
+
+        private void ClearIgnoredAds_Click(object sender, RoutedEventArgs e)
+        {
+            ServerWrapper.ClearIgnoredAds();
+        }
+
+        private void ConnectedDeviceEjectButton_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked device disconnect button");
+            if (sender != null) {
+                if (sender.GetType() == typeof(Button)) {
+                    if (((Button)sender).Tag != null) {
+                        CloseConnection((int)((Button)sender).Tag, false);
+                    }
+                }
+            }
+        }
+
+        private void ConnectedDeviceIsDeviceEmphasizedButton_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked emphasize device button");
+            if (sender != null) {
+                if (sender.GetType() == typeof(Button)) {
+                    if (((Button)sender).Tag != null) {
+                        int connectionId = (int)((Button)sender).Tag;
+                        ToggleDeviceIsEmphasized(connectionId, true);
+                    }
+                }
+            }
+        }
+
+        private void ConnectedDeviceIsDeviceVisibleButton_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked device visibility button");
+            if (sender != null) {
+                if (sender.GetType() == typeof(Button)) {
+                    if (((Button)sender).Tag != null) {
+                        int connectionId = (int)((Button)sender).Tag;
+                        if (ConnectedDevices.ContainsKey(connectionId)) {
+                            Device device = ConnectedDevices[connectionId];
+                            if (device != null) {
+                                SetDeviceVisibility(device, !device.ClientIsVisible);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private void ConnectedDeviceListBoxNameGrid_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if ((sender == null) || (sender.GetType() != typeof(Grid)))
+                return;
+
+            Grid gridThisDeviceButton = (Grid)sender;
+
+            if ((gridThisDeviceButton.Tag == null) || (gridThisDeviceButton.Tag.GetType() != typeof(int)))
+                return;
+
+            if ((DeviceWindow.OpenDeviceWindows == null) || (DeviceWindow.OpenDeviceWindows.Count < 1))
+                return;
+
+            int connectionId = (int)gridThisDeviceButton.Tag;
+
+            if (ReflectorConfigSettings.ShowDebugMenuOptions && (e.ChangedButton == MouseButton.Right)) {
+                ContextMenu mnu = new ContextMenu();
+                MenuItem mnuItem = new MenuItem();
+
+                mnuItem.IsCheckable = false;
+                mnuItem.Tag = connectionId;
+                mnuItem.Header = "Log device/window data";
+                mnuItem.HorizontalContentAlignment = HorizontalAlignment.Left;
+                mnuItem.VerticalContentAlignment = VerticalAlignment.Center;
+                mnuItem.Click += ShowUiOutputMenuItem_Click;
+
+                mnu.Items.Add(mnuItem);
+
+                gridThisDeviceButton.ContextMenu = mnu;
+                gridThisDeviceButton.ContextMenu.IsOpen = true;
+            }
+            else {
+                DeviceWindow deviceWindow;
+                DeviceWindow.OpenDeviceWindows.TryGetValue(connectionId, out deviceWindow);
+                if ((deviceWindow != null) && (deviceWindow.Device.ClientIsVisibleAndIsNotStreamingAudioOnly)) {
+                    deviceWindow.Activate();
+                }
+            }
+        }
+
+        private void DebugButton_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void DeviceFrameMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked device frame menu item");
+
+            if ((sender != null) && (sender.GetType() == typeof(MenuItem))) {
+                if ((((MenuItem)sender).Tag != null) && (((MenuItem)sender).Tag.GetType() == typeof(KeyValuePair<Device, DeviceFrame>))) {
+                    KeyValuePair<Device, DeviceFrame> keyValuePair = (KeyValuePair<Device, DeviceFrame>)((MenuItem)sender).Tag;
+                    Device device = keyValuePair.Key;
+                    DeviceFrame deviceFrame = keyValuePair.Value;
+                    SetSelectedDeviceFrame(device, deviceFrame, true);
+                    if (!device.IsFrameShown) {
+                        ShowFrame(device, true, true);
+                    }
+                }
+            }
+        }
+
+        private void DeviceFrameIcon_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked device frame button");
+
+            if ((sender != null) && (sender.GetType() == typeof(Button))) {
+                Button button = (Button)sender;
+                if (button.Tag != null) {
+                    int connectionId = (int)button.Tag;
+                    ShowSelectFrameContextMenu(connectionId, button);
+                }
+            }
+        }
+
+        private void DevicePromptWindowInstance_Closed(object sender, EventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] [APRVPRMT] Device prompt window closed");
+            DevicePromptWindowInstance = null;
+        }
+
+        private void DeviceWindow_Closed(object sender, EventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] [DVCWND] Device window closed");
+            if (sender != null) {
+                if (sender.GetType() == typeof(DeviceWindow)) {
+                    DeviceWindow thisWindow = (DeviceWindow)sender;
+                    bool updateLayout = false;
+                    if ((thisWindow != null) && (DeviceWindow.OpenDeviceWindows != null) && DeviceWindow.OpenDeviceWindows.ContainsValue(thisWindow)) {
+                        if (DeviceWindow.OpenDeviceWindows.Count > 1) {
+                            updateLayout = true;
+                        }
+                    }
+
+                    thisWindow = null;
+
+                    if (updateLayout) {
+                        UpdateDeviceWindowLayout(true);
+                    }
+                }
+            }
+        }
+
+        private void EnterLicenseMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked enter license menu item");
+            IsWaitingForContinueTrial = true;
+            this.ShowTrialWindow(true);
+        }
+
+        private void ExitMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] [CLOSE] User clicked exit menu item");
+
+            if (sender != null) {
+                if (sender.GetType() == typeof(MenuItem)) {
+                    MenuItem thisMenuItem = (MenuItem)sender;
+
+                    if ((thisMenuItem.Parent != null) && (thisMenuItem.Parent.GetType() == typeof(ContextMenu))) {
+                        ((ContextMenu)thisMenuItem.Parent).IsOpen = false;
+                    }
+                }
+            }
+
             CloseReflector();
         }
 
-        private void VoiceOverVolumeSlider_ValueChanged(object sender, EventArgs e)
+        private void FullScreenButton_Click(object sender, RoutedEventArgs e)
         {
-            // Only do stuff if the app has completely loaded and we were not doing manual settings
-            if (!IsLoaded || InProcessOfManuallySettingValue)
-            {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked fullscreen button");
+            this.SetFullScreen(!IsFullScreen);
+        }
+
+        private void FullScreenCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "Fullscreen command executed");
+            SetFullScreen(!IsFullScreen);
+        }
+
+        private void HeaderEditNameButton_Click(object sender, RoutedEventArgs e)
+        {
+            ShowPreferencesWindow();
+            PreferencesWindowInstance.SetSelectedTab(PreferencesWindow.PreferencesTabs.General);
+            PreferencesWindowInstance.UseSystemNameCheckBox.IsChecked = false;
+            PreferencesWindowInstance.BroadcastNameTextBox.Focus();
+            PreferencesWindowInstance.BroadcastNameTextBox.CaretIndex = PreferencesWindowInstance.BroadcastNameTextBox.Text.Length;
+        }
+
+        private void HeaderText_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            ShowPreferencesWindow();
+            PreferencesWindowInstance.SetSelectedTab(PreferencesWindow.PreferencesTabs.General);
+            PreferencesWindowInstance.UseSystemNameCheckBox.IsChecked = false;
+            PreferencesWindowInstance.BroadcastNameTextBox.Focus();
+            PreferencesWindowInstance.BroadcastNameTextBox.CaretIndex = PreferencesWindowInstance.BroadcastNameTextBox.Text.Length;
+        }
+
+        private void HelpMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked help menu item");
+            ShowHelp();
+        }
+
+        private void ClearPairedModerators_Click(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.I(TAG, "[UX] User clicked clear paired moderators menu item");
+            ServerWrapper.ClearPairedModerators();
+        }
+
+        private void MainWindow_Activated(object sender, EventArgs e)
+        {
+            Zaltefen.Logger.V(TAG, "[UX] [MNWND] Main window activated");
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            Zaltefen.Logger.V(TAG, "[UX] [MNWND] Main window loaded");
+            UserSessionChangedHandlerRegistered = SquirrelsWindowsSystemFunctions.RegisterSessionChangeHandler(this, UserSession_Changed);
+        }
+
+        private void MicrophoneButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (AbsorbMicrophoneButtonClick) {
+                AbsorbMicrophoneButtonClick = false;
                 return;
             }
 
-            if (sender == null || sender.GetType() != typeof(Slider))
-            {
-                return;
-            }
-
-            Logger.I(TAG, "[UX] User changed value on volume slider");
-
-            var changedSlider = (Slider)sender;
-            InProcessOfManuallySettingValue = true;
-
-            var currentVolume = changedSlider.Value / changedSlider.Maximum;
-            SetVoiceOverVolume(currentVolume);
-            ReflectorSettings.VoiceOverVolume = currentVolume;
-
-            ReflectorSettings.SaveSettings();
-
-            InProcessOfManuallySettingValue = false;
+            Zaltefen.Logger.I(TAG, "[UX] User clicked microphone button");
+            MicrophoneButton.IsEnabled = false;
+            SetIsVoiceOverOn(!IsVoiceOverOn);
+            MicrophoneButton.IsEnabled = true;
         }
 
-        private void WebcamButton_Click(object sender, RoutedEventArgs e)
+        private void MicrophoneSelectionButton_Click(object sender, RoutedEventArgs e)
         {
-            if (AbsorbWebcamButtonClick)
-            {
-                AbsorbWebcamButtonClick = false;
-                return;
-            }
-
-            Logger.I(TAG, "[UX] User clicked webcam button");
-
-            WebcamButton.IsEnabled = false;
-            SetIsWebcamOn(!IsWebcamOn);
-            WebcamButton.IsEnabled = true;
+            Zaltefen.Logger.I(TAG, "[UX] User clicked microphone source button");
+            AbsorbMicrophoneButtonClick = true;
+            MicrophoneSelectionButton.IsEnabled = false;
+            ShowMicrophoneButtonContextMenu();
+            MicrophoneSelectionButton.IsEnabled = true;
         }
+        
 
-        private void WebcamSelectionButton_Click(object sender, RoutedEventArgs e)
+        private void MinimizeButton_Click(object sender, RoutedEventArgs e)
         {
-            Logger.I(TAG, "[UX] User clicked webcam selection button");
-
-            AbsorbWebcamButtonClick = true;
-
-            WebcamSelectionButton.IsEnabled = false;
-            ShowWebcamButtonContextMenu();
-            WebcamSelectionButton.IsEnabled = true;
+            Zaltefen.Logger.I(TAG, "[UX] [MNWND] User clicked minimize button");
+            WindowState = WindowState.Minimized;
         }
 
-        private void WebcamMenuItem_Click(object sender, RoutedEventArgs e)
+        private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            if (sender != null && sender.GetType() == typeof(MenuItem))
-            {
-                var senderMenuItem = (MenuItem)sender;
-
-                if (senderMenuItem.Tag == null)
-                {
-                    SetSelectedWebcamSource(null);
-                } else
-                {
-                    SetSelectedWebcamSource((RFWinWebcamDevice)senderMenuItem.Tag);
-                }
+            Zaltefen.Logger.V(TAG, "[NETPROPS] Network address change detected");
+            if (CheckIfRestartBroadcastRequired()) {
+                RestartBroadcast();
             }
         }
 
-        #endregion Event Handlers
-
-
-        #region Event Handlers - Timers
-
-        private void CheckDisplaySizesTimer_Tick(object sender, EventArgs e)
+        private void NoFrameMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (PrimaryScreenWorkingArea != Forms.Screen.PrimaryScreen.WorkingArea)
-            {
-                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
-                {
-                    CheckDisplaySizes();
-                    DeviceWindow.GetScreens();
-                }));
+            Zaltefen.Logger.I(TAG, "[UX] User clicked No Frame menu item");
+            if ((sender != null) && (sender.GetType() == typeof(MenuItem)) && ((MenuItem)sender).Tag != null && (((MenuItem)sender).Tag.GetType() == typeof(KeyValuePair<Device, DeviceFrame>))) {
+                KeyValuePair<Device, DeviceFrame> keyValuePair = (KeyValuePair<Device, DeviceFrame>)((MenuItem)sender).Tag;
+                Device device = keyValuePair.Key;
+                ShowFrame(device, false, true);
             }
         }
 
-        private void CheckPassedCommandLineArgsTimer_Tick(object sender, EventArgs e)
+        private void OnscreenCodeWindowInstance_Closed(object sender, EventArgs e)
         {
-            var passedCommandLineArgs = SquirrelsSettings.RetrievePassedCommandLineArgs();
-
-            if (passedCommandLineArgs == null || passedCommandLineArgs.Length == 0)
-            {
-                return;
-            }
-
-            CheckPassedCommandLineArgsTimer.Stop();
-
-            Logger.I(TAG, "[UX] [CMD] Found input from another instance");
-            CmdlnArgs = SquirrelsWindowsEnvironment.ParseCommandlineArguments(passedCommandLineArgs, "?");
-            Logger.V(TAG, "[UX] [CMD] Input from another instance processed");
-
-            if (CmdlnArgs != null && CmdlnArgs.Count > 0)
-            {
-                //Check if the register command exists
-                if (CmdlnArgs.ContainsKey("REGISTER"))
-                {
-                    var registerCommandKey = CmdlnArgs["REGISTER"];
-                    Logger.I(TAG, "Key provided via URI");
-                    registerCommandKey = ReflectorLicense.FormatLicense(registerCommandKey);
-
-                    //Check if license is formatted correctly and is valid
-                    if (!String.IsNullOrEmpty(registerCommandKey) && ReflectorLicense.CheckLicenseIsValid(registerCommandKey) == true)
-                    {
-                        //Replace license key in registry and program data
-                        ReflectorRegistrySettings.LicenseKey = registerCommandKey;
-                        SquirrelsProgramData.StoreKey(registerCommandKey);
-                    }
-
-                    if (ReflectorLicense.CheckLicenseIsValid(ReflectorRegistrySettings.LicenseKey) == true)
-                    {
-                        ReflectorLicense license = new ReflectorLicense();
-                        license.ValidateBL(ReflectorRegistrySettings.LicenseKey, this);
-                        ServerWrapper.SetPRD();
-                        if (TrialWindowInstance != null)
-                        {
-                            TrialWindowInstance.Close();
-                        }
-
-                        CreateMainContextMenu();
-                    }
-                }
-            }
-
-            if (!IsVisible)
-            {
-                var showMainWindow = true;
-
-                if (IsFullScreen)
-                {
-                    showMainWindow = false;
-                }
-
-                if (AboutWindowInstance != null)
-                {
-                    AboutWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] About window shown");
-                }
-
-                if (DevicePromptWindowInstance != null)
-                {
-                    DevicePromptWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Device Prompt window shown");
-                }
-
-                if (OnscreenCodeWindowInstance != null)
-                {
-                    OnscreenCodeWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Onscreen code window shown");
-                }
-
-                if (PreferencesWindowInstance != null)
-                {
-                    PreferencesWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Preferences window shown");
-                }
-
-                if (QuickConnectWindowInstance != null)
-                {
-                    QuickConnectWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Quick Connect window shown");
-                }
-
-                if (RecordingProgressWindowInstance != null)
-                {
-                    RecordingProgressWindowInstance.Activate();
-                    showMainWindow = false;
-                }
-
-                if (RemotePairingWindowInstance != null)
-                {
-                    RemotePairingWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Remote pairing window shown");
-                }
-
-                if (TrialWindowInstance != null)
-                {
-                    TrialWindowInstance.Activate();
-                    showMainWindow = false;
-
-                    Logger.V(TAG, "[UX] [CMD] Trial window shown");
-                }
-
-                if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.Count > 0)
-                {
-                    foreach (var deviceWindow in DeviceWindow.OpenDeviceWindows.Values)
-                    {
-                        if (deviceWindow.Device.ClientIsVisible)
-                        {
-                            deviceWindow.Activate();
-                            showMainWindow = false;
-
-                            Logger.V(TAG, "[UX] [CMD] Device window shown");
-
-                            break;
-                        }
-                    }
-                }
-
-                if (showMainWindow)
-                {
-                    ShowMenu();
-                    Logger.V(TAG, "[UX] [CMD] Window shown");
-                }
-            }
-
-            // Start timer again when window priority is back to normal, so main window will be activated if/before timer fires again
-            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate {
-                CheckPassedCommandLineArgsTimer.Start();
-            }));
+            Zaltefen.Logger.I(TAG, "On screen code window closed");
+            OnscreenCodeWindowInstance = null;
         }
 
-        private void CloseHangTimer_Tick(object sender, EventArgs e)
+        private void PreferencesWindowInstance_Closed(object sender, EventArgs e)
         {
-            CloseHangTimer.Stop();
-            Logger.E(TAG, "[UX] [CLOSE] There was a hang while closing.  The timer has fired to fix the issue and stop the app");
-            ForceAppShutdown();
+            Zaltefen.Logger.I(TAG, "Preferences window closed");
+            PreferencesWindowInstance = null;
         }
 
-        private void DebugTimer_Tick(object sender, EventArgs e)
+        private void QuickConnectGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-
+            Zaltefen.Logger.I(TAG, "[UX] User clicked Quick Connect");
+            MainWindowInstance.ShowQuickConnectWindow();
         }
 
-        private void RefreshRenderersTimer_Tick(object sender, EventArgs e)
+        private void QuickConnectWindowInstance_Closed(object sender, EventArgs e)
         {
-            RefreshRenderersTimer.Stop();
-            RefreshRenderers();
-
-            if (RefreshRenderersCount < 3)
-            {
-                RefreshRenderersCount++;
-                RefreshRenderersTimer.Start();
-            }
+            Zaltefen.Logger.I(TAG, "Quick Connect window closed");
+            QuickConnectWindowInstance = null;
+            ServerWrapper.SetShowQuickConnectWindow(false);
         }
 
-        private void RestartBroadcastTimer_Tick(object sender, EventArgs e)
-        {
-            RestartBroadcastTimer.Stop();
-            ServerWrapper.RestartBroadcast();
-        }
-
-        private void UpdateDeviceWindowLayoutTimer_Tick(object sender, EventArgs e)
-        {
-            UpdateDeviceWindowLayoutTimer.Stop();
-
-            var doForceRert= UpdateDeviceWindowLayoutForceArrange;
-            UpdateDeviceWindowLayoutForceArrange = false;
-
-            var updateDeviceWindowLayoutAsyncDelegate = new UpdateDeviceWindowLayoutAsyncDelegate(UpdateDeviceWindowLayoutDoLayout);
-            updateDeviceWindowLayoutAsyncDelegate.BeginInvoke(doForceRert, new AsyncCallback(AsyncDelegateDidCallback), updateDeviceWindowLayoutAsyncDelegate);
-        }
-
-        private void UpdateRenderersTimer_Tick(object sender, EventArgs e)
-        {
-            if (!App.UseClassicRenderer)
-            {
-                return;
-            }
-
-            UpdateRenderersTimer.Stop();
-            UpdateRenderers();
-            RefreshRenderersCount = 0;
-
-            RefreshRenderersTimer.Start();
-        }
-
-        #endregion Event Handlers - Timers
-
-
-        #region Device management
-
-        private void AddPromptedAndApprovedDevice(Device device)
-        {
-            if (device == null)
-            {
-                return;
-            }
-
-            const int cCountNeededForMatch = 3;
-
-            string cell;
-            string ip;
-            string mac;
-            device.GetPossibleIds(out cell, out ip, out mac);
-
-            if (String.IsNullOrWhiteSpace(cell) && String.IsNullOrWhiteSpace(ip) && String.IsNullOrWhiteSpace(mac))
-            {
-                return;
-            }
-
-            // Remove anything in this list that has become irrelevant
-            RemovePromptedAndApprovedDevice(device);
-
-            if (device.PromptResult != Device.PromptResults.ApprovedAndHidden && device.PromptResult != Device.PromptResults.ApprovedAndShown)
-            {
-                // Only let approved prompt results through
-                return;
-            }
-
-            var foundWeakMatchingArray = new string[cCountNeededForMatch] { cell, ip, mac};
-
-            ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Adding prompted and approved device " + device.ToString());
-
-            DevicesPromptedAndApproved.Add(foundWeakMatchingArray, device.PromptResult);
-        }
-
-        private bool AttemptToConnectDevice(RFWinClientConnection clientConnection)
-        {
-            // If app is quitting, don't try to connect!
-            if (IsReflectorClosing)
-            {
-                return false;
-            }
-
-            Device device = null;
-
-            // If device already has window, skip it.  This happens when the name is changed
-            // in iOS, for example
-            if (ConnectedDevices.ContainsKey(clientConnection.Index) || ConnectedDevicesWaitingOnPrompt.ContainsKey(clientConnection.Index))
-            {
-                UpdateDeviceWithClientInfo(clientConnection);
-                return false;
-            }
-
-            // Set the client ID if we can
-            clientConnection.UpdateClientId();
-            clientConnection.UpdateClientDeviceType();
-
-            device = new Device(clientConnection);
-            GetRememberedDeviceData(device);
-            if (clientConnection.DeviceType == RFWinClientDeviceType.RFWinClientDeviceLocalDisplay)
-            {
-                device.Scaling = RFWinLayoutScaleMode.RFWinLayoutScaleModeStretch;
-            }
-
-            // If setting is to remember and devices and relatively few are unwanted, then some might be disconnected in this step
-            if (!CheckDeviceSavedStartupVisibility(device))
-            {
-                // Don't display device or do anything if device is one that we've seen is unwanted
-                return false;
-            }
-
-            SetDeviceIsFullyConnected(device);
-
-            return true;
-        }
-
-        private void CheckDeviceStartupVisibility(RFServerWrapper.RFWinClientConnection clientConnection)
-        {
-            if (!ConnectedDevicesWaitingOnPrompt.ContainsKey(clientConnection.Index))
-            {
-                return;
-            }
-
-            var device = ConnectedDevicesWaitingOnPrompt[clientConnection.Index];
-
-            GetRememberedDeviceData(device);
-
-            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt)
-            {
-                if (CheckDeviceSavedStartupVisibility(device, true) == false)
-                {
-                    ShowPromptToApproveWindow(device);
-                    return;
-                }
-            } else {
-                var visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt;
-
-                if (device.PromptResult == Device.PromptResults.ApprovedAndShown)
-                {
-                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
-                }
-
-                if (device.PromptResult == Device.PromptResults.ApprovedAndHidden)
-                {
-                    visibilityToSet = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
-                }
-
-                SetDeviceStartupVisibility(device, visibilityToSet, true);
-            }
-
-            SetDeviceIsFullyConnected(device);
-            CreateOrUpdateDeviceWindow(device);
-        }
-
-        // Return true if device should be shown, or false if it shouldn't
-        private bool CheckDeviceSavedStartupVisibility(Device device, bool promptedByCore = false)
-        {
-            // Always show the camera so we can record things
-            if (device.DeviceCategory == Device.DeviceCategories.Webcam)
-            {
-                return true;
-            }
-
-            // Always show the local display
-            if (device.DeviceCategory == Device.DeviceCategories.LocalDisplay)
-            {
-                return true;
-            }
-
-            if (ReflectorSettings.OnConnection == RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityPrompt)
-            {
-                var returnValue = true;
-
-                RFServerWrapperDeviceStartupVisibility? visibility = null;
-
-                // There are some cases where the device may already have been prompted.  Check if that is the case first.
-                if (device.IsPromptResultRemembered || CheckDevicesPromptedAndApproved(device, promptedByCore))
-                {
-                    Logger.I(TAG, "[UX] [APRVPRMT] Device " + device.Name + " has previous prompt to approve choice " + device.PromptResult);
-
-                    switch (device.PromptResult)
-                    {
-                        case Device.PromptResults.Disconnected:
-                            returnValue = false;
-                            CloseConnection(device.ClientIndex, false, device, null);
-                            break;
-
-                        case Device.PromptResults.ApprovedAndHidden:
-                            visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndHide;
-                            break;
-
-                        case Device.PromptResults.ApprovedAndShown:
-                            visibility = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
-                            break;
-
-                        default:
-                            returnValue = false;
-                            if (!ConnectedDevicesWaitingOnPrompt.ContainsKey(device.ClientIndex))
-                            {
-                                Logger.I(TAG, "[UX] [APRVPRMT] Adding device " + device.Name + " to list of waiting on prompt");
-                                ConnectedDevicesWaitingOnPrompt.Add(device.ClientIndex, device);
-                            }
-                            break;
-                    }
-
-                    if (returnValue && DevicePromptWindowInstance != null)
-                    {
-                        DevicePromptWindowInstance.RemoveDevice(device.ClientIndex);
-                    }
-                } else
-                {
-                    Logger.I(TAG, "[UX] [APRVPRMT] Device " + (String.IsNullOrEmpty(device.Name) ? "[null]" : device.Name) + " doesn't have previous prompt to approve choice");
-                    returnValue = false;
-                    if (!ConnectedDevicesWaitingOnPrompt.ContainsKey(device.ClientIndex))
-                    {
-                        Logger.I(TAG, "[UX] [APRVPRMT] Adding device " + device.Name + " to list of waiting on prompt");
-                        ConnectedDevicesWaitingOnPrompt.Add(device.ClientIndex, device);
-                        if (!promptedByCore)
-                        {
-                            ShowPromptToApproveWindow(device);
-                        }
-                    }
-                }
-
-                if (visibility != null)
-                {
-                    SetDeviceStartupVisibility(device, visibility.Value, true);
-                }
-
-                return returnValue;
-            }
-
-            return true;
-        }
-
-        private bool CheckDevicesPromptedAndApproved(Device device, bool promptedByCore = false)
-        {
-            if (device == null)
-            {
-                return false;
-            }
-
-            if (DevicesPromptedAndApproved == null || DevicesPromptedAndApproved.Count == 0)
-            {
-                return false;
-            }
-
-            const int cCountNeededForMatch = 3;
-
-            string cell;
-            string ip;
-            string mac;
-            device.GetPossibleIds(out cell, out ip, out mac);
-
-            if (String.IsNullOrWhiteSpace(cell) && String.IsNullOrWhiteSpace(ip) && String.IsNullOrWhiteSpace(mac))
-            {
-                if (!promptedByCore)
-                {
-                    Logger.I(TAG, "[UX] [REMDVCS] [APRVPRMT] Unable to get any ids about device.  Must prompt user to approve.");
-                    ShowPromptToApproveWindow(device);
-                }
-                return false;
-            }
-
-            var foundRelatedMatch = false;
-            string[] foundRelatedMatchingArray = null;
-            Device.PromptResults foundRelatedMatchingPromptResult = Device.PromptResults.NotYetPrompted;
-            string foundWeakMatchingId = null;
-            var foundWeakMatchCell = false;
-            var foundWeakMatchIp = false;
-            var foundWeakMatchMac = false;
-            foreach (KeyValuePair<string[], Device.PromptResults> kvp in DevicesPromptedAndApproved)
-            {
-                string[] possibleMatch = kvp.Key;
-                Device.PromptResults possibleMatchPromptResult = kvp.Value;
-
-                if (possibleMatch.Count() == cCountNeededForMatch)
-                {
-                    if ((!String.IsNullOrEmpty(cell) && possibleMatch[0] == cell) || (!String.IsNullOrEmpty(ip) && possibleMatch[1] == ip) || (!String.IsNullOrEmpty(mac) && possibleMatch[2] == mac))
-                    {
-                        foundRelatedMatch = true;
-                        foundRelatedMatchingArray = possibleMatch;
-                        foundRelatedMatchingPromptResult = possibleMatchPromptResult;
-
-                        if (!String.IsNullOrEmpty(cell) && possibleMatch[0] == cell)
-                        {
-                            foundWeakMatchCell = true;
-                            foundWeakMatchingId = cell;
-                        }
-
-                        if (!String.IsNullOrEmpty(ip) && possibleMatch[1] == ip)
-                        {
-                            foundWeakMatchIp = true;
-                            if (String.IsNullOrEmpty(foundWeakMatchingId))
-                            {
-                                foundWeakMatchingId = ip;
-                            }
-                        }
-
-                        if (!String.IsNullOrEmpty(mac) && possibleMatch[2] == mac)
-                        {
-                            foundWeakMatchMac = true;
-                            if (String.IsNullOrEmpty(foundWeakMatchingId))
-                            {
-                                foundWeakMatchingId = mac;
-                            }
-                        }
-
-                        break;
-                    }
-                }
-            }
-
-            Logger.I(TAG, "[UX] [REMDVCS] [APRVPRMT] Results from check for current session device: " + promptedByCore + ", " + foundRelatedMatch + ", " + foundWeakMatchCell + ", " + foundWeakMatchIp + ", " + foundWeakMatchMac);
-
-            if (!foundRelatedMatch || foundRelatedMatchingArray == null || String.IsNullOrWhiteSpace(foundWeakMatchingId))
-            {
-                return false;
-            }
-
-            // Found a match that hasn't expired and is valid
-            DevicesPromptedAndApproved.Remove(foundRelatedMatchingArray);
-
-            if (foundRelatedMatchingPromptResult == Device.PromptResults.NotYetPrompted)
-            {
-                ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Found prompted and approved device that was somehow not yet prompted: " + device.ToString());
-                return false;
-            }
-
-            // Only let first time devices through if we can see they've connected successfully to another session.  If they are new and don't send Session, then we don't know if they connected
-            if (!promptedByCore && !foundWeakMatchMac)
-            {
-                DateTime? lastDisconnectTime;
-                GetDeviceLastDisconnectTime(device, out lastDisconnectTime);
-                if (lastDisconnectTime.HasValue)
-                {
-                    // If we have a last connect time earlier than 5 seconds ago, assume no other session is hanging around in limbo - otherwise, let the
-                    // remembered result through
-                    var safeLastDisconnectTime = lastDisconnectTime.Value;
-                    ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Device last connected " + lastDisconnectTime.ToString());
-                    if (safeLastDisconnectTime.AddMilliseconds(5000) < DateTime.Now)
-                    {
-                        ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Found prompted and approved device, but it last disconnected too long ago: " + device.ToString());
-
-                        Logger.I(TAG, "[UX] [REMDVCS] [APRVPRMT] Disconnecting device " + device.Name + " because it was last conected too long ago");
-                        CloseConnection(device.ClientIndex, false);
-
-                        return false;
-                    }
-                }
-            }
-
-            ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Found prompted and approved device " + device.ToString());
-
-            device.PromptResult = foundRelatedMatchingPromptResult;
-
-            return true;
-        }
-
-        private void CheckDisplaySizes()
-        {
-            SquirrelsWindowsEnvironment.CheckDisplaySizes(out MaxScreenTop, out MaxScreenBottom, out MaxScreenLeft, out MaxScreenRight, out PrimaryScreenTaskbarPosition, out PrimaryScreenTaskbarSize, out NumberOfDisplays);
-
-            PrimaryScreenWorkingArea = Forms.Screen.PrimaryScreen.WorkingArea;
-            MaxHeight = System.Windows.SystemParameters.WorkArea.Height * 0.75;
-
-            Logger.D(TAG, "[UX] [Screen] Screen size:");
-            Logger.D(TAG, "[UX] [Screen]   max screen top          = " + MaxScreenTop);
-            Logger.D(TAG, "[UX] [Screen]   max screen bottom       = " + MaxScreenBottom);
-            Logger.D(TAG, "[UX] [Screen]   max screen left         = " + MaxScreenLeft);
-            Logger.D(TAG, "[UX] [Screen]   max screen right        = " + MaxScreenRight);
-            Logger.D(TAG, "[UX] [Screen] Taskbar position:         " + PrimaryScreenTaskbarPosition);
-            Logger.D(TAG, "[UX] [Screen] Taskbar size:             " + PrimaryScreenTaskbarSize);
-            Logger.D(TAG, "[UX] [Screen] Number of displays:       " + NumberOfDisplays);
-        }
-
-        private bool CheckIfRestartBroadcastRequired()
-        {
-            var returnValue = false;
-
-            if (NetworkInterface.GetIsNetworkAvailable() && BroadcastNetworkInterfaceStates != null)
-            {
-                var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-                foreach (var networkInterface in networkInterfaces)
-                {
-                    if (CheckIfValidBroadcastInterface(networkInterface))
-                    {
-                        if (BroadcastNetworkInterfaceStates.ContainsKey(networkInterface.Id))
-                        {
-                            var previousOperationalStatus = BroadcastNetworkInterfaceStates[networkInterface.Id];
-
-                            if (networkInterface.OperationalStatus == OperationalStatus.Up && previousOperationalStatus != OperationalStatus.Up)
-                            {
-                                returnValue = true;
-                                StoreStateOfBroadcastNetworkInterfaces();
-
-                                break;
-                            }
-
-                        } else
-                        {
-                            Logger.V(TAG, "[UX] [NETPROPS] Needs to restart broadcast");
-
-                            // The interface to broadcast through has been added/activated.  Restart broadcast.
-                            returnValue = true;
-                            StoreStateOfBroadcastNetworkInterfaces();
-                            break;
-                        }
-                    }
-                }
-            }
-
-            Logger.V(TAG, "[UX] [NETPROPS] No need to restart broadcast");
-
-            return returnValue;
-        }
-
-        // Check NetworkInterfaceType and that the interface's addresses can be read
-        private bool CheckIfValidBroadcastInterface(NetworkInterface networkInterface)
-        {
-            if (networkInterface.NetworkInterfaceType != NetworkInterfaceType.Ethernet && networkInterface.NetworkInterfaceType != NetworkInterfaceType.Wireless80211)
-            {
-                return false;
-            }
-
-            // Filtering out the interfaces without an IP Address:
-            // The value of GetAllNetworkInterfaces() will include interfaces that TCP/IP is no longer bound to. Reference: https://msdn.microsoft.com/en-CA/library/system.net.networkinformation.networkinterface
-            try
-            {
-                var networkInterfaceAddresses = networkInterface.GetIPProperties().UnicastAddresses;
-
-                foreach (var networkInterfaceAddress in networkInterfaceAddresses)
-                {
-                    var addressFamily = networkInterfaceAddress.Address.AddressFamily;
-                }
-
-            } catch (Exception)
-            {
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion Device Management
     }
 }
