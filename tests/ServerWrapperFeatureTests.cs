@@ -402,12 +402,12 @@ namespace Reflector.Tests
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
                 string log = Path.Combine(running.DataFolder, "Reflector 4.log");
-                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.I);
-                Zaltefen.Logger.I("TEST", "[UX] shown at info");
-                Zaltefen.Logger.D("TEST", "[UX] hidden at info");
-                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.Off);
-                Zaltefen.Logger.E("TEST", "[UX] hidden when off");
-                Zaltefen.Logger.SetLoggingLevel(Zaltefen.LogLevel.I);
+                Squirrels.Logger.SetLoggingLevel(Squirrels.LogLevel.I);
+                Squirrels.Logger.I("TEST", "[UX] shown at info");
+                Squirrels.Logger.D("TEST", "[UX] hidden at info");
+                Squirrels.Logger.SetLoggingLevel(Squirrels.LogLevel.Off);
+                Squirrels.Logger.E("TEST", "[UX] hidden when off");
+                Squirrels.Logger.SetLoggingLevel(Squirrels.LogLevel.I);
 
                 string text = File.ReadAllText(log);
                 Assert.Contains("[I] TEST: [UX] shown at info", text);

@@ -115,8 +115,8 @@ namespace Reflector.Tests
         {
             using (RunningWrapper running = new RunningWrapper(run: false))
             {
-                CallbackRecorder licence = new CallbackRecorder(typeof(Zaltefen.ISQLicenseValidationCallback));
-                Zaltefen.SQLicenseValidation validation = new Zaltefen.SQLicenseValidation((Zaltefen.ISQLicenseValidationCallback)licence.GetTransparentProxy());
+                CallbackRecorder licence = new CallbackRecorder(typeof(Squirrels.ISQLicenseValidationCallback));
+                Squirrels.SQLicenseValidation validation = new Squirrels.SQLicenseValidation((Squirrels.ISQLicenseValidationCallback)licence.GetTransparentProxy());
                 validation.PhoneHome("ABCD-EFGH-IJKL-MNOP", "4.1.4");
                 validation.ValidateBL("ABCD-EFGH-IJKL-MNOP", "4.1.4");
 

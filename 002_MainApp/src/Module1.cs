@@ -2,7 +2,7 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Zaltefen;
+using Squirrels;
 using RFServerWrapper;
 using extensions.core_api.cast_channel;
 using google.protobuf.@internal;
@@ -254,20 +254,20 @@ internal partial class Module1 {
 
   internal static unsafe void LicensePhoneHomeDidSucceed(void* callbackContext) {
     IntPtr intPtr = new IntPtr(callbackContext);
-    Zaltefen.SQLicenseValidation target = (Zaltefen.SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
+    SQLicenseValidation target = (SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
     target.GetNativeCallback().SQLicensePhoneHomeDidSucceedCallback();
   }
 
   internal static unsafe void LicensePhoneHomeDidFail(int errorCode, void* callbackContext) {
     IntPtr intPtr = new IntPtr(callbackContext);
-    Zaltefen.SQLicenseValidation target = (Zaltefen.SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
+    SQLicenseValidation target = (SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
     target.GetNativeCallback().SQLicensePhoneHomeDidFailCallback();
   }
 
   internal static unsafe void LicenseValidateDidSucceed(_SQString* key, int isBlackListed, void* callbackContext) {
     IntPtr intPtr = new IntPtr(callbackContext);
-    Zaltefen.SQLicenseValidation target = (Zaltefen.SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
-    Zaltefen.ISQLicenseValidationCallback nativeCallback = target.GetNativeCallback();
+    SQLicenseValidation target = (SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
+    ISQLicenseValidationCallback nativeCallback = target.GetNativeCallback();
     string key1 = new string(Module1.SQStringCString(key));
     bool flag = isBlackListed != 0;
     nativeCallback.SQLicenseValidateDidSucceedCallback(key1, flag);
@@ -275,7 +275,7 @@ internal partial class Module1 {
 
   internal static unsafe void LicenseValidateDidFail(void* callbackContext) {
     IntPtr intPtr = new IntPtr(callbackContext);
-    Zaltefen.SQLicenseValidation target = (Zaltefen.SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
+    SQLicenseValidation target = (SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
     target.GetNativeCallback().SQLicenseValidateDidFailCallback();
   }
 
@@ -345,7 +345,7 @@ internal partial class Module1 {
   }
 
   internal static unsafe void OnAudioSetupClient(_RFServer* server, _AirplayAudioMode mode, int sampleRate, int numberOfChannels, int framesPerPacket, int minLatency, int clientIndex, void* context) {
-    Zaltefen.Logger.D("MANAGED", "Audio client setup");
+    Logger.D("MANAGED", "Audio client setup");
     IntPtr intPtr = new IntPtr(context);
     RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
     target1.GetNativeCallback();

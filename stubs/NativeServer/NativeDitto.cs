@@ -511,7 +511,7 @@ internal sealed unsafe class NativeDittoReceiver
         }
         catch (Exception e)
         {
-            Zaltefen.Logger.W("NATIVE", "Could not fetch " + url + ": " + e.Message);
+            Squirrels.Logger.W("NATIVE", "Could not fetch " + url + ": " + e.Message);
             return null;
         }
     }

@@ -386,7 +386,7 @@ internal unsafe partial class Module1
     internal static void fjq(RFDX11RenderManager* renderManager)
     {
         NativeRenderer renderer = Renderer(renderManager);
-        Zaltefen.Logger.I("NATIVE", "Software renderer, watermark: " + renderer.ShowWatermark + ", clients: " + string.Join(", ", renderer.ClientIndexes()));
+        Squirrels.Logger.I("NATIVE", "Software renderer, watermark: " + renderer.ShowWatermark + ", clients: " + string.Join(", ", renderer.ClientIndexes()));
     }
 
     /// <summary>

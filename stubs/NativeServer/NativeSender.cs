@@ -42,7 +42,7 @@ internal static unsafe class NativeSender
     {
         if (server.IsProtocolDisabled(connectionTypes))
         {
-            Zaltefen.Logger.I("NATIVE", "Refused " + name + ": its protocol is disabled");
+            Squirrels.Logger.I("NATIVE", "Refused " + name + ": its protocol is disabled");
             return null;
         }
 
@@ -50,7 +50,7 @@ internal static unsafe class NativeSender
         bool isAirPlay = (connectionTypes & AirPlayConnections) != 0;
         if (isAirPlay && server.AirPlaySecurityMode == (int)RFServerWrapperAirPlaySecurityMode.RFServerWrapperAirPlaySecurityModeString && password != server.AirPlayPassword)
         {
-            Zaltefen.Logger.I("NATIVE", "Refused " + name + ": wrong password");
+            Squirrels.Logger.I("NATIVE", "Refused " + name + ": wrong password");
             return null;
         }
 

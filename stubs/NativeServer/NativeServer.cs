@@ -304,7 +304,7 @@ internal sealed unsafe class NativeServer
             this.announcePending = false;
         }
 
-        Zaltefen.Logger.I("NATIVE", "Broadcasting as " + this.BroadcastName() + " on " + this.BroadcastIP());
+        Squirrels.Logger.I("NATIVE", "Broadcasting as " + this.BroadcastName() + " on " + this.BroadcastIP());
     }
 
     internal string BroadcastName()
@@ -661,7 +661,7 @@ internal unsafe partial class Module1
 
     internal static void RFServerTrip(_RFServer* server)
     {
-        Zaltefen.Logger.I("NATIVE", "Trip: " + Server(server).ClientCount() + " clients");
+        Squirrels.Logger.I("NATIVE", "Trip: " + Server(server).ClientCount() + " clients");
     }
 
     internal static void RFServerSetPRD(_RFServer* server, byte prd, ulong value)
@@ -744,12 +744,12 @@ internal unsafe partial class Module1
 
     internal static void RFServerBringToFront(_RFServer* server)
     {
-        Zaltefen.Logger.D("NATIVE", "Bring to front");
+        Squirrels.Logger.D("NATIVE", "Bring to front");
     }
 
     internal static void RFServerSendToBack(_RFServer* server)
     {
-        Zaltefen.Logger.D("NATIVE", "Send to back");
+        Squirrels.Logger.D("NATIVE", "Send to back");
     }
 
     internal static void RFServerSetAirPlaySecurityMode(_RFServer* server, int mode)

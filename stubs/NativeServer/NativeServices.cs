@@ -98,7 +98,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static bool APRFValidateLicenseKey(_SQString* key)
     {
-        Zaltefen.Logger.I("NATIVE", "Licence key check: no key is accepted by this build");
+        Squirrels.Logger.I("NATIVE", "Licence key check: no key is accepted by this build");
         return false;
     }
 

@@ -172,7 +172,7 @@ namespace Reflector
             }
             catch (Exception e)
             {
-                Zaltefen.Logger.I(TAG, "[UX] [Update] Unable to check for update. Exception: " + e.Message);
+                Squirrels.Logger.I(TAG, "[UX] [Update] Unable to check for update. Exception: " + e.Message);
                 initiatedUpdate = false;
             }
 
@@ -189,7 +189,7 @@ namespace Reflector
             }
             catch (Exception e)
             {
-                Zaltefen.Logger.I(TAG, "[UX] [Update] Unable to check for update asynchronously. Exception: " + e.Message);
+                Squirrels.Logger.I(TAG, "[UX] [Update] Unable to check for update asynchronously. Exception: " + e.Message);
             }
         }
 

@@ -561,7 +561,7 @@ namespace Reflector
             {
                 return;
             }
-            Zaltefen.Logger.V(TAG, "[UX] Device " + ClientIndex.ToString() + " name updated to " + (_Client.Name ?? "[null]"));
+            Squirrels.Logger.V(TAG, "[UX] Device " + ClientIndex.ToString() + " name updated to " + (_Client.Name ?? "[null]"));
             Name = _Client.Name;
         }
 

@@ -11,7 +11,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 
 namespace Reflector
 {

@@ -46,7 +46,7 @@ namespace Reflector
         private void DittoAlertWindow_Loaded(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Maximized;
-            Zaltefen.Logger.D(TAG, "[UX] [ALERT] Alert window position and size: " + Top.ToString() + "," + Left.ToString() + "  " + ActualWidth.ToString() + " x " + ActualHeight.ToString());
+            Squirrels.Logger.D(TAG, "[UX] [ALERT] Alert window position and size: " + Top.ToString() + "," + Left.ToString() + "  " + ActualWidth.ToString() + " x " + ActualHeight.ToString());
         }
 
         void UpdateInfo(string id, string language, string identifier, WinDTAlertStatus status, WinDTAlertMessageType messageType, string scope, string note, string eventString, string title, string responseType, string affectedArea, WinDTAlertCategory category, WinDTAlertUrgency urgency, WinDTAlertSeverity severity, string description, string instruction, string updatedAtString, string expirationTimeString)
@@ -222,7 +222,7 @@ namespace Reflector
                     var width = LogicalScreenBottomRight.X;
                     var height = LogicalScreenBottomRight.Y;
 
-                    Zaltefen.Logger.I(TAG, "[ALERTS] New alert window on screen " + (String.IsNullOrWhiteSpace(screen.DeviceName) ? "[null]" : screen.DeviceName) + " at " + top.ToString() + "," + left.ToString() + " TL; " + width.ToString() + "," + height.ToString() + " WH");
+                    Squirrels.Logger.I(TAG, "[ALERTS] New alert window on screen " + (String.IsNullOrWhiteSpace(screen.DeviceName) ? "[null]" : screen.DeviceName) + " at " + top.ToString() + "," + left.ToString() + " TL; " + width.ToString() + "," + height.ToString() + " WH");
 
                     win = new DittoAlertWindow(screen, top, left);
                     Windows.Add(screen, win);

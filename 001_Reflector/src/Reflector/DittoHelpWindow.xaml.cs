@@ -27,7 +27,7 @@ namespace Reflector
 
         public DittoHelpWindow(string helpInfoMessage, string helpDeskEmail, string helpDeskPhone, string helpDeskURL)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] New help window");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] New help window");
 
             InitializeComponent();
 
@@ -42,7 +42,7 @@ namespace Reflector
                 
             if (String.IsNullOrWhiteSpace(helpDeskEmail) == false)
             {
-                Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] Email option");
+                Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] Email option");
 
                 ButtonGrid.Visibility = Visibility.Visible;
                 EmailButton.Visibility = Visibility.Visible;
@@ -60,7 +60,7 @@ namespace Reflector
 
             if (String.IsNullOrWhiteSpace(helpDeskPhone) == false)
             {
-                Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] Phone option");
+                Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] Phone option");
 
                 ButtonGrid.Visibility = Visibility.Visible;
                 PhoneButton.Visibility = Visibility.Visible;
@@ -88,7 +88,7 @@ namespace Reflector
             
             if (String.IsNullOrWhiteSpace(helpDeskURL) == false)
             {
-                Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] URL option");
+                Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] URL option");
 
                 ButtonGrid.Visibility = Visibility.Visible;
 
@@ -106,42 +106,42 @@ namespace Reflector
 
         private void EmailButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked email button");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked email button");
 
             ShowPopupLink(true, HelpDeskEmail, HelpDeskEmailLink);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked OK button");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked OK button");
 
             Close();
         }
 
         private void PhoneButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked phone button");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked phone button");
 
             ShowPopupLink(true, HelpDeskPhone, HelpDeskPhoneLink);
         }
 
         private void PopupCloseButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked close popup");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked close popup");
 
             ShowPopupLink(false);
         }
 
         private void PopupLinkButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked popup link");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked popup link");
 
             ProcessLink(CurrentPopupLink);
         }
 
         private void SettingsButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked Settings button");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked Settings button");
 
             SettingsButton.ContextMenu = MainWindow.GetContextMenu();
             if (SettingsButton.ContextMenu.IsOpen == false)
@@ -152,7 +152,7 @@ namespace Reflector
 
         private void URLButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked URL button");
+            Squirrels.Logger.I(TAG, "[UX] [DT] [DTHLPNWND] User clicked URL button");
 
             ProcessLink(HelpDeskURL);
         }
@@ -165,8 +165,8 @@ namespace Reflector
             }
             catch (Exception ex)
             {
-                Zaltefen.Logger.E(TAG, "[UX] [DT] [DTHLPNWND] ERROR.  Unable to process link: " + link);
-                Zaltefen.Logger.E(TAG, "[UX] [DT] [DTHLPNWND] Exception: " + ex.Message);
+                Squirrels.Logger.E(TAG, "[UX] [DT] [DTHLPNWND] ERROR.  Unable to process link: " + link);
+                Squirrels.Logger.E(TAG, "[UX] [DT] [DTHLPNWND] Exception: " + ex.Message);
                 SquirrelsWPFControls.MessageWindow.ShowDialog("Unable to open link.  Please try again.  If problem persists, please contact your IT administrator.", this);
             }
         }

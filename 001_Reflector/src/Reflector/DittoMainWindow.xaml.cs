@@ -16,7 +16,7 @@ using System.Windows.Threading;
 using FFmpeg.AutoGen;
 using Unosquare.FFME.Common;
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 using Screen = System.Windows.Forms.Screen;
@@ -411,7 +411,7 @@ namespace Reflector
 
         private void DebugButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DT] [DTMNWND] User clicked Debug button");
+            Logger.I(TAG, "[UX] [DT] [DTMNWND] User clicked Debug button");
         }
 
         private void DimmerGrid_MouseMove(object sender, MouseEventArgs e)
@@ -762,7 +762,7 @@ namespace Reflector
 
             if(videoStreamInfo != null)
             {
-                Zaltefen.Logger.D(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Attempting to select an accelerator.");
+                Logger.D(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Attempting to select an accelerator.");
 
                 bool atLeastOnce = false;
                 foreach (AVHWDeviceType deviceType in searchDevices)
@@ -772,7 +772,7 @@ namespace Reflector
                     {
                         atLeastOnce = true;
                         e.Options.VideoHardwareDevice = deviceInfo;
-                        Zaltefen.Logger.D(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Selected accelerator device type: " + deviceType.ToString());
+                        Logger.D(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Selected accelerator device type: " + deviceType.ToString());
                         break;
                     }
                 }
@@ -791,12 +791,12 @@ namespace Reflector
                             availableVideoDevices += ", " + hwi.DeviceType.ToString();
                         }
                     }
-                    Zaltefen.Logger.W(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Couldn't select accelerator.  Was looking for one with the following device types: " + (availableVideoDevices != null ? availableVideoDevices : "[null]"));
+                    Logger.W(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Couldn't select accelerator.  Was looking for one with the following device types: " + (availableVideoDevices != null ? availableVideoDevices : "[null]"));
                 }
             }
             else
             {
-                Zaltefen.Logger.W(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Not attempting to select an accelerator. Media is not video stream.");
+                Logger.W(TAG, "[SIGNAGE] [MEDIA] [HWACCEL] Not attempting to select an accelerator. Media is not video stream.");
             }
         }
 

@@ -1,5 +1,5 @@
 using SquirrelsWPFObjects;
-using Zaltefen;
+using Squirrels;
 using System.Windows.Interop;
 using System.Windows;
 using System.Windows.Threading;

@@ -1,4 +1,4 @@
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFObjects;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Zaltefen;
+using Squirrels;
 using System.Windows.Forms;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 #region Using Directives
 
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 using System;

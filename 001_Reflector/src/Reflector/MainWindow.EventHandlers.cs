@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shell;
 using Microsoft.Win32;
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 using RFServerWrapper;

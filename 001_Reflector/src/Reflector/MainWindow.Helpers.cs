@@ -13,7 +13,7 @@ namespace Reflector {
 	/// MainWindow contains all the main UI stuff such as the main window, the overlay,
 	///     the connection indicators, notification window, etc.
 	/// </summary>
-	public partial class MainWindow : Window, RFServerWrapper.IRFServerWrapperCallback, Zaltefen.ISQLicenseValidationCallback {
+	public partial class MainWindow : Window, RFServerWrapper.IRFServerWrapperCallback, Squirrels.ISQLicenseValidationCallback {
 
 		#region Settings Management
 
@@ -26,7 +26,7 @@ namespace Reflector {
 			}
 			InProcessOfManuallySettingValue = true;
 
-			if (ReflectorSettings.LoggingLevel != Zaltefen.LogLevel.Off) {
+			if (ReflectorSettings.LoggingLevel != Squirrels.LogLevel.Off) {
 				SetLoggingLevel(ReflectorSettings.LoggingLevel);
 			}
 
@@ -130,7 +130,7 @@ namespace Reflector {
 			if (!shouldClose) {
 				return;
 			}
-			Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Closing Reflector 4");
+			Squirrels.Logger.I(TAG, "[UX] [CLOSE] Closing Reflector 4");
 
 			AllowToClose = true;
 
@@ -146,45 +146,45 @@ namespace Reflector {
 			Dispatcher.Invoke(StartCloseHangTimer, System.Windows.Threading.DispatcherPriority.Send);
 
 			if (OwnedWindows != null && OwnedWindows.Count > 0) {
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Closing owned windows (main window)");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Closing owned windows (main window)");
 				foreach (Window window in OwnedWindows) {
 					try {
 						window.Close();
 					} catch (Exception ex) {
-						Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Unable to close child window " + window.GetType().ToString() + ". Exception: " + ex.Message);
+						Squirrels.Logger.I(TAG, "[UX] [CLOSE] Unable to close child window " + window.GetType().ToString() + ". Exception: " + ex.Message);
 					} finally {
-						Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Unable to close some child window.  Can't get info on it.");
+						Squirrels.Logger.I(TAG, "[UX] [CLOSE] Unable to close some child window.  Can't get info on it.");
 					}
 				}
 			}
 			if (QuickConnectWindowInstance != null) {
 				QuickConnectWindowInstance.Close();
 			}
-			Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Unregistering user session change");
+			Squirrels.Logger.I(TAG, "[UX] [CLOSE] Unregistering user session change");
 			if (UserSessionChangedHandlerRegistered) {
 				SquirrelsWindowsSystemFunctions.UnregisterSessionChangeHandler(this);
 			}
 
-			Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Stopping display checking timer");
+			Squirrels.Logger.I(TAG, "[UX] [CLOSE] Stopping display checking timer");
 			if (CheckDisplaySizesTimer != null) {
 				CheckDisplaySizesTimer.Stop();
 			}
 
 			if (HasConnectedDevices) {
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Connections still active.  Closing connections");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Connections still active.  Closing connections");
 				CloseAllConnections();
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Connections closed");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Connections closed");
 				System.Threading.Thread.Sleep(1000); // Wait a sec for stuff to clean up
 			}
 
 			if (ServerWrapper != null) {
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Stopping server");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Stopping server");
 				ServerWrapper.NativeStop();
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Server stopped");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Server stopped");
 			}
 
 			if (ServerThread != null) {
-				Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Joining server thread");
+				Squirrels.Logger.I(TAG, "[UX] [CLOSE] Joining server thread");
 				bool didJoin;
 				try {
 					didJoin = ServerThread.Join(DEVICERECONNECTGRACEPERIOD);
@@ -192,20 +192,20 @@ namespace Reflector {
 					didJoin = false;
 				}
 				if (didJoin) {
-					Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Server thread joined");
+					Squirrels.Logger.I(TAG, "[UX] [CLOSE] Server thread joined");
 				} else {
-					Zaltefen.Logger.E(TAG, "[UX] [CLOSE] Failed to join server thread");
+					Squirrels.Logger.E(TAG, "[UX] [CLOSE] Failed to join server thread");
 				}
 				ServerThread = null;
 			}
 
 			if (ServerWrapper != null) {
 				try {
-					Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Destroying server");
+					Squirrels.Logger.I(TAG, "[UX] [CLOSE] Destroying server");
 					ServerWrapper.NativeDestroy();
-					Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Server destroyed");
+					Squirrels.Logger.I(TAG, "[UX] [CLOSE] Server destroyed");
 				} catch (Exception ex) {
-					Zaltefen.Logger.I(TAG, "[UX] [CLOSE] Unable to destroy server.  Exception: " + ex.ToString());
+					Squirrels.Logger.I(TAG, "[UX] [CLOSE] Unable to destroy server.  Exception: " + ex.ToString());
 				}
 			}
 			try {
@@ -322,7 +322,7 @@ namespace Reflector {
 			MainContextMenu.Style = settingsMenuStyle;
 
 			if (ReflectorConfigSettings.ShowDebugMenuOptions) {
-				Zaltefen.Logger.I(TAG, "Showing debug menu options");
+				Squirrels.Logger.I(TAG, "Showing debug menu options");
 				MenuItem clearIgnoredAds = new MenuItem();
 				clearIgnoredAds.Header = "Clear Ignored Ads";
 				clearIgnoredAds.Click += ClearIgnoredAds_Click;
@@ -467,9 +467,9 @@ namespace Reflector {
 						position.Width = Width;
 						position.Height = Height;
 
-						Zaltefen.Logger.I(TAG, "[UX] [MNWND] Applying saved position: " + position.ToString());
+						Squirrels.Logger.I(TAG, "[UX] [MNWND] Applying saved position: " + position.ToString());
 						if (!position.ApplyPositionToWindow(this)) {
-							Zaltefen.Logger.E(TAG, "[UX] [MNWND] Unable to apply saved position.");
+							Squirrels.Logger.E(TAG, "[UX] [MNWND] Unable to apply saved position.");
 						}
 					}
 				}
@@ -477,7 +477,7 @@ namespace Reflector {
 				positionTracker.TrackSize = false;
 
 				if (ReflectorConfigSettings.EnableDecodedFrameLogging) {
-					Zaltefen.Logger.V(TAG, "[UX] Enabling decoded frame logging");
+					Squirrels.Logger.V(TAG, "[UX] Enabling decoded frame logging");
 					ServerWrapper.SetEnableDecodedFrameLogging(true);
 				}
 			}));
@@ -490,7 +490,7 @@ namespace Reflector {
 			if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1) {
 				return;
 			}
-			Zaltefen.Logger.V(TAG, "Fixing renderers");
+			Squirrels.Logger.V(TAG, "Fixing renderers");
 			if (updateRendererContext) {
 				if (includeInitialDelay) {
 					UpdateRenderersTimer.Interval = new TimeSpan(0, 0, 3); //3 seconds
@@ -559,13 +559,13 @@ namespace Reflector {
 			string deviceId = SquirrelsProgramData.GetStoredValueForKey("LocalDeviceID", true);
 			if (string.IsNullOrWhiteSpace(deviceId)) {
 				deviceId = SquirrelsWindowsEnvironment.GetDeviceId();
-				Zaltefen.Logger.V(TAG, "[UX] Retrieved local device ID: " + (string.IsNullOrWhiteSpace(deviceId) ? "[null]" : deviceId));
+				Squirrels.Logger.V(TAG, "[UX] Retrieved local device ID: " + (string.IsNullOrWhiteSpace(deviceId) ? "[null]" : deviceId));
 			} else {
-				Zaltefen.Logger.V(TAG, "[UX] Retrieved saved local device ID: " + (string.IsNullOrWhiteSpace(deviceId) ? "[null]" : deviceId));
+				Squirrels.Logger.V(TAG, "[UX] Retrieved saved local device ID: " + (string.IsNullOrWhiteSpace(deviceId) ? "[null]" : deviceId));
 			}
 			if (string.IsNullOrWhiteSpace(deviceId)) {
 				deviceId = "GENERATED-" + System.Guid.NewGuid().ToString();
-				Zaltefen.Logger.V(TAG, "[UX] Generated device ID: " + deviceId);
+				Squirrels.Logger.V(TAG, "[UX] Generated device ID: " + deviceId);
 			}
 			SquirrelsProgramData.StoreValueForKey("LocalDeviceID", deviceId, true);
 			return deviceId;
@@ -602,17 +602,17 @@ namespace Reflector {
 					// Re-select the device frame - be sure the device category match, too (or
 					// it's a clean match in device id's)
 					if (device.DeviceCategory == Device.DeviceCategories.Unknown && device.Client != null) {
-						Zaltefen.Logger.D(TAG, "[UX] [REMDVCS] Connected device doesn't have device category, attempt to update from core");
+						Squirrels.Logger.D(TAG, "[UX] [REMDVCS] Connected device doesn't have device category, attempt to update from core");
 						device.Client.UpdateClientDeviceType();
 						if (device.DeviceCategory == Device.DeviceCategories.Unknown) {
-							Zaltefen.Logger.W(TAG, "[UX] [REMDVCS] Could not update device type / category, may not be able to select saved frame");
+							Squirrels.Logger.W(TAG, "[UX] [REMDVCS] Could not update device type / category, may not be able to select saved frame");
 						}
 					}
 					if (remembered.Frame.DeviceCategory == device.DeviceCategory) {
-						Zaltefen.Logger.I(TAG, "[UX] [REMDVCS] Found remembered device frame.");
+						Squirrels.Logger.I(TAG, "[UX] [REMDVCS] Found remembered device frame.");
 						device.Frame = remembered.Frame;
 					} else if (foundFuzzyMatch) {
-						Zaltefen.Logger.I(TAG, "[UX] [REMDVCS] Connected device ID matches what is saved, use found frame regardless of type / category.");
+						Squirrels.Logger.I(TAG, "[UX] [REMDVCS] Connected device ID matches what is saved, use found frame regardless of type / category.");
 						device.Frame = remembered.Frame;
 					}
 				}
@@ -636,11 +636,11 @@ namespace Reflector {
 			if (!forceHide && Visibility == Visibility.Hidden) {
 				return;
 			}
-			Zaltefen.Logger.I(TAG, "[UX] [MNWND] Hiding main window");
+			Squirrels.Logger.I(TAG, "[UX] [MNWND] Hiding main window");
 			try {
 				WindowState = WindowState.Minimized;
 			} catch (Exception ex) {
-				Zaltefen.Logger.E(TAG, "[UX] [MNWND] ERROR: Unable to minimize main widnow.  Exception: " + ex.Message);
+				Squirrels.Logger.E(TAG, "[UX] [MNWND] ERROR: Unable to minimize main widnow.  Exception: " + ex.Message);
 				return;
 			}
 			IsWindowShowing = false;
@@ -653,11 +653,11 @@ namespace Reflector {
 			string speed = SquirrelsWindowsEnvironment.CpuSpeed.ToString();
 			string cpuType = SquirrelsWindowsEnvironment.CpuType.ToString();
 
-			Zaltefen.Logger.I(TAG, "[UX] [SPECS] CPU Type:    " + (string.IsNullOrEmpty(cpuType) ? "[null]" : cpuType));
-			Zaltefen.Logger.I(TAG, "[UX] [SPECS] CPU Freq:    " + (string.IsNullOrEmpty(speed) ? "[null]" : speed));
-			Zaltefen.Logger.I(TAG, "[UX] [SPECS] CPU Cores:   " + (string.IsNullOrEmpty(cores) ? "[null]" : cores));
-			Zaltefen.Logger.I(TAG, "[UX] [SPECS] Memory:      " + (string.IsNullOrEmpty(memory) ? "[null]" : memory));
-			Zaltefen.Logger.I(TAG, "[UX] [SPECS] Model:       " + (string.IsNullOrEmpty(model) ? "[null]" : model));
+			Squirrels.Logger.I(TAG, "[UX] [SPECS] CPU Type:    " + (string.IsNullOrEmpty(cpuType) ? "[null]" : cpuType));
+			Squirrels.Logger.I(TAG, "[UX] [SPECS] CPU Freq:    " + (string.IsNullOrEmpty(speed) ? "[null]" : speed));
+			Squirrels.Logger.I(TAG, "[UX] [SPECS] CPU Cores:   " + (string.IsNullOrEmpty(cores) ? "[null]" : cores));
+			Squirrels.Logger.I(TAG, "[UX] [SPECS] Memory:      " + (string.IsNullOrEmpty(memory) ? "[null]" : memory));
+			Squirrels.Logger.I(TAG, "[UX] [SPECS] Model:       " + (string.IsNullOrEmpty(model) ? "[null]" : model));
 		}
 
 		private void OpenSquirrelsSite() {
@@ -798,33 +798,33 @@ namespace Reflector {
 						}
 					}
 				} catch (Exception ex) {
-					Zaltefen.Logger.I(TAG, "Exception refreshing renderers: " + ex.Message);
+					Squirrels.Logger.I(TAG, "Exception refreshing renderers: " + ex.Message);
 				}
 			}));
 		}
 
 		#region Other Helpers
 		private void RefreshSleepState(bool shouldDisable) {
-			Zaltefen.Logger.V(TAG, "[UX] Checking sleep state. Intend to disable? " + shouldDisable.ToString());
+			Squirrels.Logger.V(TAG, "[UX] Checking sleep state. Intend to disable? " + shouldDisable.ToString());
 			if (shouldDisable) {
 				// Disable sleep when connected
 				if (SquirrelsWindowsSystemFunctions.SleepDisabled) {
-					Zaltefen.Logger.V(TAG, "[UX] Sleep already disabled.");
+					Squirrels.Logger.V(TAG, "[UX] Sleep already disabled.");
 				} else {
-					Zaltefen.Logger.I(TAG, "[UX] Disabling sleep");
+					Squirrels.Logger.I(TAG, "[UX] Disabling sleep");
 					SquirrelsWindowsSystemFunctions.DisableSleep();
 				}
 			} else {
 				// Re-enable if disabled and there are no connected devices
 				if (SquirrelsWindowsSystemFunctions.SleepDisabled) {
 					if (!IsCapturingScreen && (ConnectedDevices == null || ConnectedDevices.Count == 0) && (ConnectedDevicesWaitingOnPrompt == null || ConnectedDevicesWaitingOnPrompt.Count == 0)) {
-						Zaltefen.Logger.I(TAG, "[UX] Re-enabling sleep");
+						Squirrels.Logger.I(TAG, "[UX] Re-enabling sleep");
 						SquirrelsWindowsSystemFunctions.EnableSleep();
 					} else {
-						Zaltefen.Logger.V(TAG, "[UX] Devices still connected (or screen being captured). Not enabling.");
+						Squirrels.Logger.V(TAG, "[UX] Devices still connected (or screen being captured). Not enabling.");
 					}
 				} else {
-					Zaltefen.Logger.V(TAG, "[UX] Sleep not disabled. No need to enable.");
+					Squirrels.Logger.V(TAG, "[UX] Sleep not disabled. No need to enable.");
 				}
 			}
 		}

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Linq;
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using Microsoft.Win32;
 using System.Windows.Media;
 using System.Windows.Media.Effects;

@@ -15,7 +15,7 @@ using SquirrelsWPFObjects;
 
 using RFServerWrapper;
 
-using Zaltefen;
+using Squirrels;
 
 using System.Windows.Forms;
 

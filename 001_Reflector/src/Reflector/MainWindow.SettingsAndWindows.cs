@@ -1,7 +1,7 @@
 #region Class namespaces
 using RFServerWrapper;
 using SquirrelsWPFObjects;
-using Zaltefen;
+using Squirrels;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

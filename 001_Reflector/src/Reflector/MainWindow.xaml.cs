@@ -17,7 +17,7 @@ using System.Windows.Threading;
 
 using Reflector;
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFObjects;
 using SquirrelsWPFControls;
 
@@ -254,21 +254,21 @@ namespace Reflector
 
             // Log basic startup information
 
-            Zaltefen.Logger.I(TAG, "[UX] [Startup] Reflector 4 startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
+            Logger.I(TAG, "[UX] [Startup] Reflector 4 startup " + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss"));
 
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]  Environment settings");
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    OsVersion:          " + SquirrelsWindowsEnvironment.OsVersion.ToString()
+            Logger.I(TAG, "[UX] [Startup]  Environment settings");
+            Logger.I(TAG, "[UX] [Startup]    OsVersion:          " + SquirrelsWindowsEnvironment.OsVersion.ToString()
                                                     + " (" + SquirrelsWindowsEnvironment.OsVersionDescription + ")");
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Service Pack:       " + SquirrelsWindowsEnvironment.OsVersion.ServicePack);
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit OS:       " + SquirrelsWindowsEnvironment.Is64BitOs.ToString());
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    Is 64-bit Process:  " + SquirrelsWindowsEnvironment.Is64BitProcess.ToString());
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentDirectory:   " + SquirrelsWindowsEnvironment.CurrentDirectory.ToString());
-            Zaltefen.Logger.I(TAG, "[UX] [Startup]    CurrentCulture:     " + CultureInfo.CurrentCulture.ToString());
+            Logger.I(TAG, "[UX] [Startup]    Service Pack:       " + SquirrelsWindowsEnvironment.OsVersion.ServicePack);
+            Logger.I(TAG, "[UX] [Startup]    Is 64-bit OS:       " + SquirrelsWindowsEnvironment.Is64BitOs.ToString());
+            Logger.I(TAG, "[UX] [Startup]    Is 64-bit Process:  " + SquirrelsWindowsEnvironment.Is64BitProcess.ToString());
+            Logger.I(TAG, "[UX] [Startup]    CurrentDirectory:   " + SquirrelsWindowsEnvironment.CurrentDirectory.ToString());
+            Logger.I(TAG, "[UX] [Startup]    CurrentCulture:     " + CultureInfo.CurrentCulture.ToString());
 
             LogMachineSpecs();
 
             if (App.UseClassicRenderer) {
-                Zaltefen.Logger.I(TAG, "[UX] [Startup] [SETTINGS] [Renderer] Using classic renderer");
+                Logger.I(TAG, "[UX] [Startup] [SETTINGS] [Renderer] Using classic renderer");
             }
             else {
                 RendererDumpDirectX();
@@ -306,17 +306,17 @@ namespace Reflector
                 if (!String.IsNullOrEmpty(keyInStore)) {
 
                     keyToStore = keyInStore;
-                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided by previous registration on this machine");
+                    Logger.I(TAG, "[UX] [Startup] [License] Key provided by previous registration on this machine");
                 }
                 else if ((CmdlnArgs != null) && (CmdlnArgs.Count > 0) && CmdlnArgs.ContainsKey("REGISTER")) {
 
                     keyToStore = CmdlnArgs["REGISTER"];
-                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided via command-line");
+                    Logger.I(TAG, "[UX] [Startup] [License] Key provided via command-line");
                 }
                 else if (!String.IsNullOrEmpty(ReflectorRegistrySettings.GetMassDeploymentLicenseKey())) {
 
                     keyToStore = ReflectorRegistrySettings.GetMassDeploymentLicenseKey();
-                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided via registry");
+                    Logger.I(TAG, "[UX] [Startup] [License] Key provided via registry");
                 }
                 else {
                     string keyInInstallFile = SquirrelsProgramData.GetSilentInstallKey();
@@ -324,7 +324,7 @@ namespace Reflector
                     if (!String.IsNullOrEmpty(keyInInstallFile)) {
 
                         keyToStore = keyInInstallFile;
-                        Zaltefen.Logger.I(TAG, "[UX] [Startup] [License] Key provided by silent install");
+                        Logger.I(TAG, "[UX] [Startup] [License] Key provided by silent install");
                     }
                 }
 
@@ -389,7 +389,7 @@ namespace Reflector
 
             if (!ReflectorRegistrySettings.DisableAutoUpdates) {
 
-                Zaltefen.Logger.I(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
+                Logger.I(TAG, "[UX] [Startup] [UPDATES] Checking for updates");
 
                 if (SquirrelsWindowsEnvironment.CheckIsUserAdmin()) {
 
@@ -397,7 +397,7 @@ namespace Reflector
                 }
                 else {
 
-                    Zaltefen.Logger.I(TAG, "[UX] [Startup] [UPDATES] User is not admin, not checking for update automatically");
+                    Logger.I(TAG, "[UX] [Startup] [UPDATES] User is not admin, not checking for update automatically");
                 }
             }
 
@@ -456,19 +456,19 @@ namespace Reflector
 
         private void AboutMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked About menu item");
+            Logger.I(TAG, "[UX] User clicked About menu item");
             ShowAboutWindow();
         }
 
         private void AboutWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "About window closed");
+            Logger.I(TAG, "About window closed");
             AboutWindowInstance = null;
         }
 
         private void AdWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [ADS] [ADWND] [MNWND] Ad window closed.");
+            Logger.I(TAG, "[UX] [ADS] [ADWND] [MNWND] Ad window closed.");
             if (AdWindowInstance != null) {
                 bool ignore = AdWindowInstance.IgnoreAd;
                 string imageURL = AdWindowInstance.ImageURL;
@@ -483,7 +483,7 @@ namespace Reflector
 
         private void AudioMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked audio menu item");
+            Logger.I(TAG, "[UX] User clicked audio menu item");
 
             if (sender != null) {
                 if (sender.GetType() == typeof(MenuItem)) {
@@ -505,7 +505,7 @@ namespace Reflector
 
         private void CheckForUpdatesMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked check for updates menu item");
+            Logger.I(TAG, "[UX] User clicked check for updates menu item");
             if (!App.CheckForUpdates(true)) {
 
                 Window windowErrorPromptMessage =
@@ -523,13 +523,13 @@ namespace Reflector
         {
             // List all running instances of Reflector
 
-            Zaltefen.Logger.V(TAG, "Getting processes with name " + Process.GetCurrentProcess().ProcessName);
+            Logger.V(TAG, "Getting processes with name " + Process.GetCurrentProcess().ProcessName);
             foreach (Process p in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName)) {
-                Zaltefen.Logger.V(TAG, p.ProcessName.ToString());
+                Logger.V(TAG, p.ProcessName.ToString());
             }
 
             if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1) {
-                Zaltefen.Logger.V(TAG, "   another process with same name running: " + Process.GetCurrentProcess().ProcessName);
+                Logger.V(TAG, "   another process with same name running: " + Process.GetCurrentProcess().ProcessName);
             }
         }
 
@@ -540,7 +540,7 @@ namespace Reflector
 
         private void ConnectedDeviceEjectButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked device disconnect button");
+            Logger.I(TAG, "[UX] User clicked device disconnect button");
             if (sender != null) {
                 if (sender.GetType() == typeof(Button)) {
                     if (((Button)sender).Tag != null) {
@@ -552,7 +552,7 @@ namespace Reflector
 
         private void ConnectedDeviceIsDeviceEmphasizedButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked emphasize device button");
+            Logger.I(TAG, "[UX] User clicked emphasize device button");
             if (sender != null) {
                 if (sender.GetType() == typeof(Button)) {
                     if (((Button)sender).Tag != null) {
@@ -565,7 +565,7 @@ namespace Reflector
 
         private void ConnectedDeviceIsDeviceVisibleButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked device visibility button");
+            Logger.I(TAG, "[UX] User clicked device visibility button");
             if (sender != null) {
                 if (sender.GetType() == typeof(Button)) {
                     if (((Button)sender).Tag != null) {
@@ -627,7 +627,7 @@ namespace Reflector
 
         private void DeviceFrameMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked device frame menu item");
+            Logger.I(TAG, "[UX] User clicked device frame menu item");
 
             if ((sender != null) && (sender.GetType() == typeof(MenuItem))) {
                 if ((((MenuItem)sender).Tag != null) && (((MenuItem)sender).Tag.GetType() == typeof(KeyValuePair<Device, DeviceFrame>))) {
@@ -644,7 +644,7 @@ namespace Reflector
 
         private void DeviceFrameIcon_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked device frame button");
+            Logger.I(TAG, "[UX] User clicked device frame button");
 
             if ((sender != null) && (sender.GetType() == typeof(Button))) {
                 Button button = (Button)sender;
@@ -657,13 +657,13 @@ namespace Reflector
 
         private void DevicePromptWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [APRVPRMT] Device prompt window closed");
+            Logger.I(TAG, "[UX] [APRVPRMT] Device prompt window closed");
             DevicePromptWindowInstance = null;
         }
 
         private void DeviceWindow_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [DVCWND] Device window closed");
+            Logger.I(TAG, "[UX] [DVCWND] Device window closed");
             if (sender != null) {
                 if (sender.GetType() == typeof(DeviceWindow)) {
                     DeviceWindow thisWindow = (DeviceWindow)sender;
@@ -685,14 +685,14 @@ namespace Reflector
 
         private void EnterLicenseMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked enter license menu item");
+            Logger.I(TAG, "[UX] User clicked enter license menu item");
             IsWaitingForContinueTrial = true;
             this.ShowTrialWindow(true);
         }
 
         private void ExitMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [CLOSE] User clicked exit menu item");
+            Logger.I(TAG, "[UX] [CLOSE] User clicked exit menu item");
 
             if (sender != null) {
                 if (sender.GetType() == typeof(MenuItem)) {
@@ -709,13 +709,13 @@ namespace Reflector
 
         private void FullScreenButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked fullscreen button");
+            Logger.I(TAG, "[UX] User clicked fullscreen button");
             this.SetFullScreen(!IsFullScreen);
         }
 
         private void FullScreenCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "Fullscreen command executed");
+            Logger.I(TAG, "Fullscreen command executed");
             SetFullScreen(!IsFullScreen);
         }
 
@@ -739,24 +739,24 @@ namespace Reflector
 
         private void HelpMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked help menu item");
+            Logger.I(TAG, "[UX] User clicked help menu item");
             ShowHelp();
         }
 
         private void ClearPairedModerators_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked clear paired moderators menu item");
+            Logger.I(TAG, "[UX] User clicked clear paired moderators menu item");
             ServerWrapper.ClearPairedModerators();
         }
 
         private void MainWindow_Activated(object sender, EventArgs e)
         {
-            Zaltefen.Logger.V(TAG, "[UX] [MNWND] Main window activated");
+            Logger.V(TAG, "[UX] [MNWND] Main window activated");
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.V(TAG, "[UX] [MNWND] Main window loaded");
+            Logger.V(TAG, "[UX] [MNWND] Main window loaded");
             UserSessionChangedHandlerRegistered = SquirrelsWindowsSystemFunctions.RegisterSessionChangeHandler(this, UserSession_Changed);
         }
 
@@ -767,7 +767,7 @@ namespace Reflector
                 return;
             }
 
-            Zaltefen.Logger.I(TAG, "[UX] User clicked microphone button");
+            Logger.I(TAG, "[UX] User clicked microphone button");
             MicrophoneButton.IsEnabled = false;
             SetIsVoiceOverOn(!IsVoiceOverOn);
             MicrophoneButton.IsEnabled = true;
@@ -775,7 +775,7 @@ namespace Reflector
 
         private void MicrophoneSelectionButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked microphone source button");
+            Logger.I(TAG, "[UX] User clicked microphone source button");
             AbsorbMicrophoneButtonClick = true;
             MicrophoneSelectionButton.IsEnabled = false;
             ShowMicrophoneButtonContextMenu();
@@ -785,13 +785,13 @@ namespace Reflector
 
         private void MinimizeButton_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] [MNWND] User clicked minimize button");
+            Logger.I(TAG, "[UX] [MNWND] User clicked minimize button");
             WindowState = WindowState.Minimized;
         }
 
         private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            Zaltefen.Logger.V(TAG, "[NETPROPS] Network address change detected");
+            Logger.V(TAG, "[NETPROPS] Network address change detected");
             if (CheckIfRestartBroadcastRequired()) {
                 RestartBroadcast();
             }
@@ -799,7 +799,7 @@ namespace Reflector
 
         private void NoFrameMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked No Frame menu item");
+            Logger.I(TAG, "[UX] User clicked No Frame menu item");
             if ((sender != null) && (sender.GetType() == typeof(MenuItem)) && ((MenuItem)sender).Tag != null && (((MenuItem)sender).Tag.GetType() == typeof(KeyValuePair<Device, DeviceFrame>))) {
                 KeyValuePair<Device, DeviceFrame> keyValuePair = (KeyValuePair<Device, DeviceFrame>)((MenuItem)sender).Tag;
                 Device device = keyValuePair.Key;
@@ -809,25 +809,25 @@ namespace Reflector
 
         private void OnscreenCodeWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "On screen code window closed");
+            Logger.I(TAG, "On screen code window closed");
             OnscreenCodeWindowInstance = null;
         }
 
         private void PreferencesWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "Preferences window closed");
+            Logger.I(TAG, "Preferences window closed");
             PreferencesWindowInstance = null;
         }
 
         private void QuickConnectGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "[UX] User clicked Quick Connect");
+            Logger.I(TAG, "[UX] User clicked Quick Connect");
             MainWindowInstance.ShowQuickConnectWindow();
         }
 
         private void QuickConnectWindowInstance_Closed(object sender, EventArgs e)
         {
-            Zaltefen.Logger.I(TAG, "Quick Connect window closed");
+            Logger.I(TAG, "Quick Connect window closed");
             QuickConnectWindowInstance = null;
             ServerWrapper.SetShowQuickConnectWindow(false);
         }

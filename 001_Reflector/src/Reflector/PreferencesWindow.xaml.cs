@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using RFServerWrapper;
 using SquirrelsWPFControls;
-using Zaltefen;
+using Squirrels;
 
 namespace Reflector
 {
@@ -281,9 +281,9 @@ namespace Reflector
             AddChoice(this.RecordingFrameRateComboBox, "30 frames per second", ReflectorSettings.RFRecordingFrameRate.RFRecordingThirtyFramesPerSecond);
             AddChoice(this.RecordingFrameRateComboBox, "60 frames per second", ReflectorSettings.RFRecordingFrameRate.RFRecordingSixtyFramesPerSecond);
 
-            AddChoice(this.LoggingLevelComboBox, "Production", Zaltefen.LogLevel.I);
-            AddChoice(this.LoggingLevelComboBox, "Debug", Zaltefen.LogLevel.D);
-            AddChoice(this.LoggingLevelComboBox, "Verbose", Zaltefen.LogLevel.V);
+            AddChoice(this.LoggingLevelComboBox, "Production", LogLevel.I);
+            AddChoice(this.LoggingLevelComboBox, "Debug", LogLevel.D);
+            AddChoice(this.LoggingLevelComboBox, "Verbose", LogLevel.V);
         }
 
         /// <summary>
@@ -701,7 +701,7 @@ namespace Reflector
                 LogChange("CustomBaseAudioPort", customBaseAudioPort);
             }
 
-            Zaltefen.LogLevel loggingLevel;
+            LogLevel loggingLevel;
             if (TryGetChoice(this.LoggingLevelComboBox, out loggingLevel) && loggingLevel != ReflectorSettings.LoggingLevel)
             {
                 ReflectorSettings.LoggingLevel = loggingLevel;

@@ -20,7 +20,7 @@ namespace Reflector
 
         public void SetQuickConnectCode(string quickConnectCode)
         {
-            Zaltefen.Logger.V(TAG, "[UX] Showing Quick Connect code");
+            Squirrels.Logger.V(TAG, "[UX] Showing Quick Connect code");
             this.QuickConnectCodeText.Text = quickConnectCode ?? string.Empty;
         }
 

@@ -45,11 +45,11 @@ namespace Reflector
 
         public void ForceClose()
         {
-            Zaltefen.Logger.V(TAG, "Tearing down recording progress window");
+            Squirrels.Logger.V(TAG, "Tearing down recording progress window");
 
             if (SaveFileDialogInstance != null)
             {
-                Zaltefen.Logger.V(TAG, "  waiting on save file dialog before closing");
+                Squirrels.Logger.V(TAG, "  waiting on save file dialog before closing");
                 WaitingOnSaveToClose = true;
             }
             else
@@ -65,7 +65,7 @@ namespace Reflector
 
         public void SaveFile(string path, string extension)
         {
-            Zaltefen.Logger.V(TAG, "Prepare save-file dialog");
+            Squirrels.Logger.V(TAG, "Prepare save-file dialog");
             SaveFileDialogInstance = new System.Windows.Forms.SaveFileDialog();
             SaveFileDialogInstance.AddExtension = true;
             SaveFileDialogInstance.DefaultExt = "." + extension;
@@ -80,11 +80,11 @@ namespace Reflector
                 SaveFileDialogInstance.Filter = "MP4 File (.mp4)|*.mp4";
             }
 
-            Zaltefen.Logger.V(TAG, "Show save-file dialog");
+            Squirrels.Logger.V(TAG, "Show save-file dialog");
             this.Show();
             this.Activate();
             System.Windows.Forms.DialogResult result = SaveFileDialogInstance.ShowDialog();
-            Zaltefen.Logger.V(TAG, $"Save file dialog closed. Result: {result.ToString()}");
+            Squirrels.Logger.V(TAG, $"Save file dialog closed. Result: {result.ToString()}");
             bool success = true;
             if (result == System.Windows.Forms.DialogResult.OK)
             {

@@ -28,13 +28,13 @@ public class ReflectorCommonLogger : SquirrelsCommonLogger
         switch (level)
         {
             case SquirrelsCommonLoggingLevel.Debug:
-                Zaltefen.Logger.D(LOGTAG, logline);
+                Squirrels.Logger.D(LOGTAG, logline);
                 break;
             case SquirrelsCommonLoggingLevel.Verbose:
-                Zaltefen.Logger.V(LOGTAG, logline);
+                Squirrels.Logger.V(LOGTAG, logline);
                 break;
             default:
-                Zaltefen.Logger.I(LOGTAG, logline);
+                Squirrels.Logger.I(LOGTAG, logline);
                 break;
         }
     }

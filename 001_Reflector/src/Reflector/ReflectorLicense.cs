@@ -12,7 +12,7 @@ namespace Reflector
 
         static DateTime _TrialStartDate;
 
-        internal void PhoneHome(string licenseWitHyphens, Zaltefen.ISQLicenseValidationCallback callback)
+        internal void PhoneHome(string licenseWitHyphens, Squirrels.ISQLicenseValidationCallback callback)
         {
             if (string.IsNullOrEmpty(licenseWitHyphens))
                 return;
@@ -20,14 +20,14 @@ namespace Reflector
             Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             if (!ReflectorRegistrySettings.PhonedHome)
             {
-                Zaltefen.SQLicenseValidation validate = new Zaltefen.SQLicenseValidation(callback);
+                Squirrels.SQLicenseValidation validate = new Squirrels.SQLicenseValidation(callback);
                 if (ReflectorConfigSettings.UseQAEndpoints == true)
                     validate.SetUseQAEndpoints(true);
                 validate.PhoneHome(licenseWitHyphens, v.Major.ToString() + "." + v.Minor.ToString() + "." + v.Build.ToString());
             }
         }
 
-        internal void ValidateBL(string licenseWitHyphens, Zaltefen.ISQLicenseValidationCallback callback)
+        internal void ValidateBL(string licenseWitHyphens, Squirrels.ISQLicenseValidationCallback callback)
         {
             if (string.IsNullOrEmpty(licenseWitHyphens))
                 return;
@@ -35,7 +35,7 @@ namespace Reflector
             Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             if (ReflectorRegistrySettings.BLWasValidated)
             {
-                Zaltefen.SQLicenseValidation validate = new Zaltefen.SQLicenseValidation(callback);
+                Squirrels.SQLicenseValidation validate = new Squirrels.SQLicenseValidation(callback);
                 if (ReflectorConfigSettings.UseQAEndpoints == true)
                     validate.SetUseQAEndpoints(true);
                 validate.ValidateBL(licenseWitHyphens, v.Major.ToString() + "." + v.Minor.ToString() + "." + v.Build.ToString());
@@ -64,7 +64,7 @@ namespace Reflector
             string trialstart = GetTrialStart();
             if (string.IsNullOrEmpty(trialstart))
             {
-                Zaltefen.Logger.I(TAG, "[UX] [License] Trial not yet started");
+                Squirrels.Logger.I(TAG, "[UX] [License] Trial not yet started");
                 TrialStartDate = DateTime.Now;
                 StoreTrialStart(SquirrelsConversion.ConvertDateTimeToString(TrialStartDate));
                 return false;
@@ -75,7 +75,7 @@ namespace Reflector
                 DateTime? trialStart;
                 if (!SquirrelsWPFExtendedFunctionality.TryParseDateTime(trialstart, out trialStart) || !trialStart.HasValue || trialStart < new DateTime(2015, 2, 1) || trialStart > DateTime.Now.AddDays(1))
                 {
-                    Zaltefen.Logger.I(TAG, "[UX] [License] Invalid trial date");
+                    Squirrels.Logger.I(TAG, "[UX] [License] Invalid trial date");
                     ReflectorRegistrySettings.ForceExpireLicense();
                     ExpireTrial();
                     return true;
@@ -85,12 +85,12 @@ namespace Reflector
 
                 if (DateTime.Now <= trialStart.Value.AddDays(7))
                 {
-                    Zaltefen.Logger.I(TAG, "[UX] [License] Trial valid");
+                    Squirrels.Logger.I(TAG, "[UX] [License] Trial valid");
                     return false;
                 }
                 else
                 {
-                    Zaltefen.Logger.I(TAG, "[UX] [License] Trial expired");
+                    Squirrels.Logger.I(TAG, "[UX] [License] Trial expired");
                     ReflectorRegistrySettings.ForceExpireLicense();
                     ExpireTrial();
                     return true;

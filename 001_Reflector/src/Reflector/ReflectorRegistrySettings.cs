@@ -51,7 +51,7 @@ namespace Reflector
             get
             {
                 var valueString = Read(RegistryRootKeys.CURRENT_USER, @"Software\Squirrels\Reflector 4", "blv");
-                Zaltefen.Logger.I(TAG, "[UX] blv value string was [" + valueString + "]");
+                Squirrels.Logger.I(TAG, "[UX] blv value string was [" + valueString + "]");
 
                 if (String.IsNullOrEmpty(valueString))
                     return true;
@@ -354,13 +354,13 @@ namespace Reflector
                 _LastKeyCheckTime = null;
                 if (!SquirrelsWPFExtendedFunctionality.TryParseDateTime(kh[1], out _LastKeyCheckTime) || !_LastKeyCheckTime.HasValue)
                 {
-                    Zaltefen.Logger.V(TAG, "[UX] [License] Bad license data stored. (Failed previous check)");
+                    Squirrels.Logger.V(TAG, "[UX] [License] Bad license data stored. (Failed previous check)");
                     return null; // this was flagged as invalid last check
                 }
             }
             catch (Exception ex)
             {
-                Zaltefen.Logger.V(TAG, "[UX] [License] Bad license data stored. Exception: " + ex.Message);
+                Squirrels.Logger.V(TAG, "[UX] [License] Bad license data stored. Exception: " + ex.Message);
                 return null;
             }
 
@@ -448,21 +448,21 @@ namespace Reflector
 
         static internal string GetMassDeploymentLicenseKey()
         {
-            Zaltefen.Logger.D(TAG, "[UX] [License] Check if key was provided via registry entry");
+            Squirrels.Logger.D(TAG, "[UX] [License] Check if key was provided via registry entry");
             return Read(RegistryRootKeys.ALL, @"Software\Squirrels\Reflector 4", "Key");
         }
 
         static internal void LogSettings()
         {
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] DisableAutoUpdates                    " + DisableAutoUpdates.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] LaunchAtLogin                         " + LaunchAtLogin.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] LaunchAtLoginSetInLocalMachine        " + LaunchAtLoginSetInLocalMachine.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] OpenMenuAtStartup                     " + OpenMenuAtStartup.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] ShowQuickConnectAtStartup             " + ShowQuickConnectAtStartup.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseClassicRenderer                    " + UseClassicRenderer.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseClassicRendererSetInLocalMachine   " + UseClassicRendererSetInLocalMachine.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseRoamingFolder                      " + UseRoamingFolder.ToString());
-            Zaltefen.Logger.V(TAG, "[UX] [SETTINGS] [REG] WebViewBrowserVersion                 " + WebViewBrowserVersion.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] DisableAutoUpdates                    " + DisableAutoUpdates.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] LaunchAtLogin                         " + LaunchAtLogin.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] LaunchAtLoginSetInLocalMachine        " + LaunchAtLoginSetInLocalMachine.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] OpenMenuAtStartup                     " + OpenMenuAtStartup.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] ShowQuickConnectAtStartup             " + ShowQuickConnectAtStartup.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseClassicRenderer                    " + UseClassicRenderer.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseClassicRendererSetInLocalMachine   " + UseClassicRendererSetInLocalMachine.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] UseRoamingFolder                      " + UseRoamingFolder.ToString());
+            Squirrels.Logger.V(TAG, "[UX] [SETTINGS] [REG] WebViewBrowserVersion                 " + WebViewBrowserVersion.ToString());
         }
 
         #endregion

@@ -1,5 +1,5 @@
 using RFServerWrapper;
-using Zaltefen;
+using Squirrels;
 using SquirrelsWPFObjects;
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,7 @@ namespace Reflector
         private static bool _IncludeControlWindowInAutoLayout = false;
         private static string _LastRecordingInputDevice = null;
         private static string _LastWebcamDevice = null;
-        private static Zaltefen.LogLevel _LoggingLevel = Zaltefen.LogLevel.I;
+        private static LogLevel _LoggingLevel = LogLevel.I;
         public static bool LoggingLevelValueChanged = false;
         private static RFServerWrapperDeviceStartupVisibility _OnConnection = RFServerWrapperDeviceStartupVisibility.RFServerWrapperDeviceStartupVisibilityConnectAndShow;
         public static bool OnConnectionValueChanged = false;
@@ -224,7 +224,7 @@ namespace Reflector
             get { if (!SquirrelsSettings.SettingsLoaded) { LoadSettings(); } return _LastWebcamDevice; }
             set { _LastWebcamDevice = value; }
         }
-        public static Zaltefen.LogLevel LoggingLevel
+        public static LogLevel LoggingLevel
         {
             get { if (!SquirrelsSettings.SettingsLoaded) { LoadSettings(); } return _LoggingLevel; }
             set { _LoggingLevel = value; }

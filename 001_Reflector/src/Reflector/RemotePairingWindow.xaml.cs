@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Zaltefen;
+using Squirrels;
 
 namespace Reflector
 {

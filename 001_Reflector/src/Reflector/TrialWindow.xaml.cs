@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Zaltefen;
+using Squirrels;
 
 namespace Reflector
 {

@@ -76,11 +76,11 @@ namespace RFServerWrapper
 			this.useQAEndpoint = useQAEndpoints;
 			Module1.APRFSetUseQAEndpoints(useQAEndpoints);
 			this.dataFolder = Path.Combine(Environment.GetFolderPath(useRoamingFolder ? Environment.SpecialFolder.ApplicationData : Environment.SpecialFolder.LocalApplicationData), "Squirrels", "Reflector 4");
-			Zaltefen.CLRLogger.SetLogFolder(this.dataFolder);
+			Squirrels.CLRLogger.SetLogFolder(this.dataFolder);
 		}
 		public unsafe void RegisterInstance()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Register instance");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Register instance");
 			if (this.voidContextHandle.IsAllocated)
 			{
 				return;
@@ -105,7 +105,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void NativeRun(string broadcastName, string airPlayPassword, RFServerWrapperOptimizeMode optimizeMode)
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native run");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native run");
 			this.broadcastName = broadcastName;
 			this.broadcastPassword = airPlayPassword;
 			Module1.RFServerRun(this.server, Module1.exd(broadcastName), Module1.exd(airPlayPassword), (int)optimizeMode);
@@ -113,7 +113,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void NativeDestroy()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native destroy");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native destroy");
 			if (this.server == null)
 			{
 				return;
@@ -383,7 +383,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void NativeStartAgain()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native start again");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native start again");
 			bool flag = this.server != null;
 			if (flag)
 			{
@@ -393,7 +393,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void NativeStop()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native stop");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native stop");
 			bool flag = this.server != null && Module1.RFServerIsRunning(this.server);
 			if (flag)
 			{
@@ -408,7 +408,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void NativeTrip()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Native trip");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native trip");
 			Module1.RFServerTrip(this.server);
 			GC.KeepAlive(this);
 		}
@@ -444,7 +444,7 @@ namespace RFServerWrapper
 		}
 		public void RestartBroadcast()
 		{
-			Zaltefen.Logger.I("MANAGED", "Restart broadcast");
+			Squirrels.Logger.I("MANAGED", "Restart broadcast");
 			this.SetBroadcastName(this.broadcastName);
 		}
 		public unsafe string RFServerWrapperGetMacAddress()
@@ -1569,7 +1569,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void MigrateFromRF3()
 		{
-			Zaltefen.Logger.I("MANAGED", "[WRAPPER] Importing settings of an older Reflector");
+			Squirrels.Logger.I("MANAGED", "[WRAPPER] Importing settings of an older Reflector");
 			Module1.RFServerMigrateFromFolder(this.server, Module1.exd(this.RF3DataFolder()));
 			GC.KeepAlive(this);
 		}

@@ -759,7 +759,7 @@ namespace RFServerWrapper {
     }
 }
 
-namespace Zaltefen {
+namespace Squirrels {
     
     public interface ISQLicenseValidationCallback {
         
@@ -772,7 +772,7 @@ namespace Zaltefen {
         void SQLicenseValidateDidFailCallback();
     }
 }
-namespace Zaltefen {
+namespace Squirrels {
     
     public enum LogLevel {
 
@@ -790,7 +790,7 @@ namespace Zaltefen {
     }
 }
 
-namespace Zaltefen {
+namespace Squirrels {
     
     public class RFRemoteDevice {
         
@@ -957,7 +957,7 @@ namespace extensions.core_api.cast_channel {
     }
 } // namespace extensions.core_api.cast_channel
 
-namespace Zaltefen.Native {
+namespace Squirrels.Native {
 
 
     [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=136)]
@@ -969,7 +969,7 @@ namespace Zaltefen.Native {
     }
 } // namespace Squirrels.Native
 
-namespace Zaltefen.Native {
+namespace Squirrels.Native {
 
 
     [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=64)]
@@ -981,7 +981,7 @@ namespace Zaltefen.Native {
     }
 } // namespace Squirrels.Native
 
-namespace Zaltefen.Native {
+namespace Squirrels.Native {
 
 
     [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=16)]
@@ -991,7 +991,7 @@ namespace Zaltefen.Native {
         private int _position_0_4; // 4 bytes at position 0x0
     }
 } // namespace Squirrels.Native
-namespace Zaltefen.Capture {
+namespace Squirrels.Capture {
 
     [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=552)]
     [System.Runtime.CompilerServices.UnsafeValueTypeAttribute()]
@@ -1002,7 +1002,7 @@ namespace Zaltefen.Capture {
     }
 } // namespace Squirrels.Capture
 
-namespace Zaltefen.Capture {
+namespace Squirrels.Capture {
 
     [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=72)]
     [System.Runtime.CompilerServices.NativeCppClassAttribute()]

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace Zaltefen
+namespace Squirrels
 {
     /// <summary>
     /// The log of the CLR wrapper: each line at or above the logging level goes to "Reflector 4.log" in the

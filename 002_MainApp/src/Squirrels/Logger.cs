@@ -1,4 +1,4 @@
-namespace Zaltefen
+namespace Squirrels
 {
     public static class Logger
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Zaltefen
+namespace Squirrels
 {
     /// <summary>
     /// One request to the licence server (register a key, or check it against the blacklist); the answer
