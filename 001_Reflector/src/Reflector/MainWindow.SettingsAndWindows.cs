@@ -25,7 +25,7 @@ namespace Reflector
 		public partial class MainWindow : Window, IRFServerWrapperCallback, ISQLicenseValidationCallback
 		{
 			#region Taskbar management
-			bool RefreshTasbkarState(bool show)
+			bool RefreshTaskbarState(bool show)
 			{
 				if (show == false && SquirrelsWindowsEnvironment.GetIsTaskbarHidden() == true) 
 				{
@@ -44,7 +44,7 @@ namespace Reflector
 					return;
 				}
 			
-				int numPossibleStates = 3;
+				int cCountNeededForMatch = 3;
 				string[] deviceIDs = {null, null, null};
 				device.GetPossibleIds(out deviceIDs[0], out deviceIDs[1], out deviceIDs[2]);
 				if (string.IsNullOrWhiteSpace(deviceIDs[0]) && string.IsNullOrWhiteSpace(deviceIDs[1]) && string.IsNullOrWhiteSpace(deviceIDs[2]))
@@ -57,26 +57,26 @@ namespace Reflector
 				string idForMatch = null;
 				foreach (KeyValuePair<String[], Device.PromptResults> keyValuePair in DevicesPromptedAndApproved)
 				{
-					string[] deviceIds = keyValuePair.Key;
+					string[] possibleMatch = keyValuePair.Key;
 					Device.PromptResults promptResults = keyValuePair.Value;
-					if (deviceIds.Count() == numPossibleStates)
+					if (possibleMatch.Count() == cCountNeededForMatch)
 					{
-						if ((!string.IsNullOrWhiteSpace(deviceIDs[0]) && deviceIds[0] == deviceIDs[0]) || (!string.IsNullOrWhiteSpace(deviceIDs[1]) && deviceIds[1] == deviceIDs[1]) || (!string.IsNullOrWhiteSpace(deviceIDs[2]) && deviceIds[2] == deviceIDs[2]))
+						if ((!string.IsNullOrWhiteSpace(deviceIDs[0]) && possibleMatch[0] == deviceIDs[0]) || (!string.IsNullOrWhiteSpace(deviceIDs[1]) && possibleMatch[1] == deviceIDs[1]) || (!string.IsNullOrWhiteSpace(deviceIDs[2]) && possibleMatch[2] == deviceIDs[2]))
 						{
 							foundMatch = true;
-							keyForMatch = deviceIds;
+							keyForMatch = possibleMatch;
 						
-							if (!string.IsNullOrWhiteSpace(deviceIDs[0]) && deviceIds[0] == deviceIDs[0])
+							if (!string.IsNullOrWhiteSpace(deviceIDs[0]) && possibleMatch[0] == deviceIDs[0])
 							{
 								idForMatch = deviceIDs[0];
 								break; // Break out since we've found an actual match rather than an exact name match
 							}
-							else if (!string.IsNullOrWhiteSpace(deviceIDs[1]) && deviceIds[1] == deviceIDs[1])
+							else if (!string.IsNullOrWhiteSpace(deviceIDs[1]) && possibleMatch[1] == deviceIDs[1])
 							{
 								idForMatch = deviceIDs[1];
 								break; // Break out since we've found an actual match rather than an exact name match
 							}
-							else if (!string.IsNullOrWhiteSpace(deviceIDs[2]) && deviceIds[2] == deviceIDs[2])
+							else if (!string.IsNullOrWhiteSpace(deviceIDs[2]) && possibleMatch[2] == deviceIDs[2])
 							{
 								idForMatch = deviceIDs[2];
 								break; // Break out since we've found an actual match rather than an exact name match
@@ -247,16 +247,16 @@ namespace Reflector
 				
 				if (device.ClientCurrentlyStreaming != RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingAudio && this.IsVisible == false)
 				{
-					bool openAhead = true;
+					bool noOtherDeviceVisible = true;
 					foreach (Device deviceInList in ConnectedDevices.Values)
 					{
 						if (deviceInList != device && deviceInList.ClientIsVisible == true)
 						{
-							openAhead = false;
+							noOtherDeviceVisible = false;
 						}
 					}
 					
-					if (openAhead)
+					if (noOtherDeviceVisible)
 					{
 						ShowMenu();
 					}
@@ -319,8 +319,7 @@ namespace Reflector
 
 				if (this.Top != top || this.Left != left)
 				{
-					string msg = "Main Window moved. Top: " + this.Top.ToString() + ", Left: " + this.Left.ToString();
-					Logger.V(TAG, msg);
+					Logger.V(TAG, "Main Window moved. Top: " + this.Top.ToString() + ", Left: " + this.Left.ToString());
 				}
 			}
 			
@@ -373,7 +372,7 @@ namespace Reflector
 			private void SetFullScreenIsOpen(bool openFullScreen)
 			{
 				IsFullScreenOpen = openFullScreen;
-				SquirrelsWindowsEnvironment.ShowTaskbar((openFullScreen == true) ? false : true);
+				SquirrelsWindowsEnvironment.ShowTaskbar(!openFullScreen);
 				if (openFullScreen == true)
 				{
 					if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.Count > 0)
@@ -405,7 +404,7 @@ namespace Reflector
 					}
 				}
 				
-				RefreshTasbkarState(!openFullScreen);
+				RefreshTaskbarState(!openFullScreen);
 				RedisplayDeviceWindows();
 				UpdateDeviceWindowLayout(true);
 			}
@@ -883,7 +882,7 @@ namespace Reflector
 				if (PreferencesWindowInstance == null)
 				{
 					PreferencesWindowInstance = new PreferencesWindow();
-					PreferencesWindowInstance.Closed += PreferencesWindowInstance_Closed; ;
+					PreferencesWindowInstance.Closed += PreferencesWindowInstance_Closed;
 				}
 				
 				if (this.IsVisible == true)
@@ -961,16 +960,16 @@ namespace Reflector
 			#endregion
 
 			#region Showing Remote Pairing windows
-			private void ShowRemotePairingWindow(string device, int deviceId)
+			private void ShowRemotePairingWindow(string deviceName, int deviceId)
 			{
-				if (device == null)
+				if (deviceName == null)
 				{
 					return;
 				}
 
 				CloseRemotePairingWindow();
 				
-				RemotePairingWindowInstance = new RemotePairingWindow(SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(device), deviceId);
+				RemotePairingWindowInstance = new RemotePairingWindow(SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(deviceName), deviceId);
 				RemotePairingWindowInstance.Closed += (sender, e) => { RemotePairingWindowInstance = null; };
 				if (this.IsVisible == true)
 				{
