@@ -185,14 +185,14 @@ namespace Reflector
             }
             var senderMenuItem = (MenuItem)sender;
 
-            var tag = (int)senderMenuItem.Tag;
+            var connectionId = (int)senderMenuItem.Tag;
 
-            if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1 || !DeviceWindow.OpenDeviceWindows.ContainsKey(tag))
+            if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1 || !DeviceWindow.OpenDeviceWindows.ContainsKey(connectionId))
             {
                 return;
             }
 
-            DeviceWindow.OpenDeviceWindows[tag].OutputUiSizes();
+            DeviceWindow.OpenDeviceWindows[connectionId].OutputUiSizes();
         }
 
         private void ShowPreferencesMenuItem_Click(object sender, RoutedEventArgs e)
@@ -540,7 +540,7 @@ namespace Reflector
             RefreshRenderersTimer.Stop();
             RefreshRenderers();
 
-            if (RefreshRenderersCount < 3)
+            if (RefreshRenderersCount < REFRESHRENDERERSMAXATTEMPTS)
             {
                 RefreshRenderersCount++;
                 RefreshRenderersTimer.Start();
@@ -557,11 +557,11 @@ namespace Reflector
         {
             UpdateDeviceWindowLayoutTimer.Stop();
 
-            var doForceRert= UpdateDeviceWindowLayoutForceArrange;
+            var forceArrange = UpdateDeviceWindowLayoutForceArrange;
             UpdateDeviceWindowLayoutForceArrange = false;
 
             var updateDeviceWindowLayoutAsyncDelegate = new UpdateDeviceWindowLayoutAsyncDelegate(UpdateDeviceWindowLayoutDoLayout);
-            updateDeviceWindowLayoutAsyncDelegate.BeginInvoke(doForceRert, new AsyncCallback(AsyncDelegateDidCallback), updateDeviceWindowLayoutAsyncDelegate);
+            updateDeviceWindowLayoutAsyncDelegate.BeginInvoke(forceArrange, new AsyncCallback(AsyncDelegateDidCallback), updateDeviceWindowLayoutAsyncDelegate);
         }
 
         private void UpdateRenderersTimer_Tick(object sender, EventArgs e)
@@ -611,11 +611,11 @@ namespace Reflector
                 return;
             }
 
-            var foundWeakMatchingArray = new string[cCountNeededForMatch] { cell, ip, mac};
+            var possibleIds = new string[cCountNeededForMatch] { cell, ip, mac};
 
             ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Adding prompted and approved device " + device.ToString());
 
-            DevicesPromptedAndApproved.Add(foundWeakMatchingArray, device.PromptResult);
+            DevicesPromptedAndApproved.Add(possibleIds, device.PromptResult);
         }
 
         private bool AttemptToConnectDevice(RFWinClientConnection clientConnection)
@@ -883,7 +883,7 @@ namespace Reflector
                     // remembered result through
                     var safeLastDisconnectTime = lastDisconnectTime.Value;
                     ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Device last connected " + lastDisconnectTime.ToString());
-                    if (safeLastDisconnectTime.AddMilliseconds(5000) < DateTime.Now)
+                    if (safeLastDisconnectTime.AddMilliseconds(DEVICERECONNECTGRACEPERIOD) < DateTime.Now)
                     {
                         ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Found prompted and approved device, but it last disconnected too long ago: " + device.ToString());
 
