@@ -85,11 +85,11 @@ namespace Reflector {
 		private void CheckWebViewBrowserCompatibility() {
 			SquirrelsWebBrowserUtility.WebViewBrowserVersions setting = ReflectorRegistrySettings.WebViewBrowserVersion;
 			bool shouldStore = false;
-			if (setting != SquirrelsWebBrowserUtility.WebViewBrowserVersions.IE11) { //Internet Explorer 11 (IE11)) {
+			if (setting != SquirrelsWebBrowserUtility.WebViewBrowserVersions.IE11) {
 				shouldStore = true;
 			}
 			if (shouldStore) {
-				ReflectorRegistrySettings.StoreWebViewBrowserVersion(SquirrelsWebBrowserUtility.WebViewBrowserVersions.IE11); //Internet Explorer 11 (IE11));
+				ReflectorRegistrySettings.StoreWebViewBrowserVersion(SquirrelsWebBrowserUtility.WebViewBrowserVersions.IE11);
 			}
 		}
 
@@ -727,11 +727,11 @@ namespace Reflector {
 			}
 
 			IsCurrentlyRefreshingConnectedDevicesList = true;
-			System.Collections.ObjectModel.ObservableCollection<Device> renameDevices = new System.Collections.ObjectModel.ObservableCollection<Device>();
+			System.Collections.ObjectModel.ObservableCollection<Device> listedDevices = new System.Collections.ObjectModel.ObservableCollection<Device>();
 			foreach (Device device in ConnectedDevices.Values) {
-				renameDevices.Add(device);
+				listedDevices.Add(device);
 			}
-			ConnectedDeviceListBox.ItemsSource = renameDevices;
+			ConnectedDeviceListBox.ItemsSource = listedDevices;
 			IsCurrentlyRefreshingConnectedDevicesList = false;
 		}
 		#endregion Connected Device List
@@ -752,28 +752,26 @@ namespace Reflector {
 			} else {
 				ReflectorDirectorConnectedButton.Visibility = Visibility.Collapsed;
 			}
-			string tooltipText = "Reflector Director: " + name;
-			ReflectorDirectorConnectedButton.ToolTip = tooltipText;
+			ReflectorDirectorConnectedButton.ToolTip = "Reflector Director: " + name;
 		}
 
 		private void RefreshStudentConnectedIndicator() {
-			int nConnected = ServerWrapper.NumberOfStudentsConnected();
+			int studentsConnected = ServerWrapper.NumberOfStudentsConnected();
 
-			if (nConnected > 0) {
+			if (studentsConnected > 0) {
 				ReflectorStudentConnectedButton.Visibility = Visibility.Visible;
 			} else {
 				ReflectorStudentConnectedButton.Visibility = Visibility.Collapsed;
 			}
-			string notConnectedText = "No devices connected";
-			if (nConnected > 0) {
-				if (nConnected == 1) {
-					notConnectedText = "1 Device Connected";
+			string connectedText = "No devices connected";
+			if (studentsConnected > 0) {
+				if (studentsConnected == 1) {
+					connectedText = "1 Device Connected";
 				} else {
-					notConnectedText = nConnected.ToString() + " Devices Connected";
+					connectedText = studentsConnected.ToString() + " Devices Connected";
 				}
 			}
-			string tooltipText = "Reflector Student: " + notConnectedText;
-			ReflectorStudentConnectedButton.ToolTip = tooltipText;
+			ReflectorStudentConnectedButton.ToolTip = "Reflector Student: " + connectedText;
 		}
 		#endregion Connected Indicator
 
