@@ -362,10 +362,10 @@ namespace Reflector
                 string appName = assembly.GetName().Name;
                 RegistryRootKeys rootKey = RegistryRootKeys.HKEY_CLASSES_ROOT;
                 string regPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-                string sTemp = SquirrelsWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, out rootKey);
+                string runEntryPath = SquirrelsWindowsRegistry.Read(RegistryRootKeys.HKEY_LOCAL_MACHINE, regPath, appName, out rootKey);
                 bool launchAtLogin = false;
 
-                if (!String.IsNullOrEmpty(sTemp) && (sTemp.ToUpper() == assembly.Location.ToUpper())) {
+                if (!String.IsNullOrEmpty(runEntryPath) && (runEntryPath.ToUpper() == assembly.Location.ToUpper())) {
                     launchAtLogin = true;
                 }
 
@@ -508,14 +508,14 @@ namespace Reflector
             Logger.I(TAG, "[UX] User clicked check for updates menu item");
             if (!App.CheckForUpdates(true)) {
 
-                Window windowErrorPromptMessage =
+                Window noUpdatesMessageWindow =
                     new MessageWindow("No updates available at this time.");
                 if (this.IsVisible) {
-                    windowErrorPromptMessage.Owner = this;
+                    noUpdatesMessageWindow.Owner = this;
                 }
-                windowErrorPromptMessage.WindowStartupLocation =
+                noUpdatesMessageWindow.WindowStartupLocation =
                     WindowStartupLocation.CenterScreen;
-                windowErrorPromptMessage.ShowDialog();
+                noUpdatesMessageWindow.ShowDialog();
             }
         }
 
