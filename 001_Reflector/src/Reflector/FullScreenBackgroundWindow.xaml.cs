@@ -211,10 +211,10 @@ namespace Reflector
                 System.Windows.Point convertedTopLeft = new System.Windows.Point(0, 0);
                 convertedTopLeft = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenBounds.X, screenBounds.Y));
                 hwndSource.Dispose();
-                var screenTop = convertedTopLeft.X;
-                var screenLeft = convertedTopLeft.Y;
+                var screenLeft = convertedTopLeft.X;
+                var screenTop = convertedTopLeft.Y;
 
-                var fullScreenBackgroundWindow = new FullScreenBackgroundWindow(screen, screenLeft, screenTop);
+                var fullScreenBackgroundWindow = new FullScreenBackgroundWindow(screen, screenTop, screenLeft);
                 Windows.Add(screen, fullScreenBackgroundWindow);
 
                 if (ReflectorConfigSettings.DisableAlwaysOnTop)
