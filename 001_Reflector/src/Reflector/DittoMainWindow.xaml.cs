@@ -109,7 +109,7 @@ namespace Reflector
 
         private ImageSource LogoImageSource;
 
-        private string OrgaizationName;
+        private string OrganizationName;
 
         private string ReceiverName;
 
@@ -161,7 +161,7 @@ namespace Reflector
         // move events that are thrown by
         // containing controls that didn't actually
         // move, just to get the effect I need.
-        private List<object> SignageContentControlMouseMoveIngoreList;
+        private List<object> SignageContentControlMouseMoveIgnoreList;
 
         private DispatcherTimer SignageConnectionInfoCustomUrlTextWrappingTimer;
 
@@ -174,7 +174,7 @@ namespace Reflector
         private DateTime lastMouseMove = DateTime.Now;
         private Point lastCursorPoint;
 
-        private DispatcherTimer MirroringMouseCursorVisibiltyTimer;
+        private DispatcherTimer MirroringMouseCursorVisibilityTimer;
 
         private DispatcherTimer NoConnectionInfoHelpButtonVisibilityTimer;
 
@@ -217,7 +217,7 @@ namespace Reflector
         internal bool WasAutoClosed;
         #endregion
 
-        #region Private Backign Variables
+        #region Private Backing Variables
         private Screen _CurrentScreen;
 
         private bool _IsFullscreen;
@@ -245,7 +245,7 @@ namespace Reflector
 
             UpdateDateTime();
 
-            SignageContentControlMouseMoveIngoreList = new List<object>();
+            SignageContentControlMouseMoveIgnoreList = new List<object>();
 
             DateTimeTimer = new DispatcherTimer();
             DateTimeTimer.Interval = TimeSpan.FromMilliseconds(500);
@@ -267,10 +267,10 @@ namespace Reflector
             SignageMouseCursorVisibilityTimer.Interval = TimeSpan.FromSeconds(5);
             SignageMouseCursorVisibilityTimer.Tick += SignageMouseCursorVisibilityTimer_Tick;
 
-            MirroringMouseCursorVisibiltyTimer = new DispatcherTimer();
-            MirroringMouseCursorVisibiltyTimer.Interval = TimeSpan.FromSeconds(1);
-            MirroringMouseCursorVisibiltyTimer.Tick += MirroringMouseCursorVisibiltyTimer_Tick;
-            MirroringMouseCursorVisibiltyTimer.Start();
+            MirroringMouseCursorVisibilityTimer = new DispatcherTimer();
+            MirroringMouseCursorVisibilityTimer.Interval = TimeSpan.FromSeconds(1);
+            MirroringMouseCursorVisibilityTimer.Tick += MirroringMouseCursorVisibilityTimer_Tick;
+            MirroringMouseCursorVisibilityTimer.Start();
 
             NoConnectionInfoHelpButtonVisibilityTimer = new DispatcherTimer();
             NoConnectionInfoHelpButtonVisibilityTimer.Interval = TimeSpan.FromSeconds(5);
@@ -322,7 +322,7 @@ namespace Reflector
           });
         }
 
-        private void MirroringMouseCursorVisibiltyTimer_Tick(object sender, EventArgs e)
+        private void MirroringMouseCursorVisibilityTimer_Tick(object sender, EventArgs e)
         {
             var currentMouseCursorPoint = new Point((double)System.Windows.Forms.Control.MousePosition.X, (double)System.Windows.Forms.Control.MousePosition.Y);
             var ts = DateTime.Now - lastMouseMove;
@@ -1066,7 +1066,7 @@ namespace Reflector
         {
             string header = "";
 
-            header += String.IsNullOrEmpty(OrgaizationName) ? "" : OrgaizationName;
+            header += String.IsNullOrEmpty(OrganizationName) ? "" : OrganizationName;
             header += String.IsNullOrEmpty(RoomName) ? "" : " - ";
             header += String.IsNullOrEmpty(RoomName) ? "" : RoomName;
             if (!String.IsNullOrEmpty(ReceiverName))
@@ -1136,10 +1136,10 @@ namespace Reflector
         internal async void RefreshSignageAsync()
         {
             IsSwappingSignageContent = true;
-            SignageContentControlMouseMoveIngoreList.Clear();
-            SignageContentControlMouseMoveIngoreList.Add(SignageGrid);
-            SignageContentControlMouseMoveIngoreList.Add(SignageImageGrid);
-            SignageContentControlMouseMoveIngoreList.Add(SignageVideoGrid);
+            SignageContentControlMouseMoveIgnoreList.Clear();
+            SignageContentControlMouseMoveIgnoreList.Add(SignageGrid);
+            SignageContentControlMouseMoveIgnoreList.Add(SignageImageGrid);
+            SignageContentControlMouseMoveIgnoreList.Add(SignageVideoGrid);
 
             // If devices are connected to mirror, then don't show ditto signage.
             if (MainWindow.HasConnectedDevices || MainWindow.MainWindowInstance.DittoSignageEnabled == false)
@@ -1340,9 +1340,9 @@ namespace Reflector
                 return;
             }
 
-            if (SignageContentControlMouseMoveIngoreList.Contains(sender))
+            if (SignageContentControlMouseMoveIgnoreList.Contains(sender))
             {
-                SignageContentControlMouseMoveIngoreList.Remove(sender);
+                SignageContentControlMouseMoveIgnoreList.Remove(sender);
                 return;
             }
 
@@ -1494,7 +1494,7 @@ namespace Reflector
             RefreshWindowedBackgroundImageVisibility();
         }
 
-        internal void SetBottomLeftLogoVisiblity(bool isVisible)
+        internal void SetBottomLeftLogoVisibility(bool isVisible)
         {
             Logger.I(TAG, "[UX] [DT] [DTMNWND] Setting Bottom left logo isVisible = " + isVisible.ToString());
 
@@ -1615,7 +1615,7 @@ namespace Reflector
         {
             Logger.I(TAG, "[UX] [DT] [DTMNWND] Setting Organization Name to: " + orgName);
 
-            OrgaizationName = orgName;
+            OrganizationName = orgName;
 
             RefreshHeader();
         }
