@@ -26,7 +26,7 @@ namespace Reflector {
       set {
         _RoomCode = value;
         RoomCodeText.Text = _RoomCode;
-        UpdatedRoomCodeWindowSizing();
+        UpdateRoomCodeWindowSizing();
       }
 
       get {
@@ -45,7 +45,7 @@ namespace Reflector {
       SquirrelsWPFWindowPositionTracker.BeginTrackingWindowPosition(this, SaveWindowPosition).TrackSize = false;
     }
 
-    private void UpdatedRoomCodeWindowSizing() {
+    private void UpdateRoomCodeWindowSizing() {
       Size size = new Size();
       size.Width = 1920;
       size.Height = 400;

@@ -371,7 +371,7 @@ namespace Reflector
         {
             Logger.V(TAG, "[UX] [DT] [PAIRWND] Setting room name: " + roomName);
 
-            SuccesssRoomNameText.Text = SquirrelsConversion.ConvertSpecialChars(roomName);
+            SuccessRoomNameText.Text = SquirrelsConversion.ConvertSpecialChars(roomName);
         }
 
         internal void SetWindowState(DittoPairingWindowState state)
@@ -496,7 +496,7 @@ namespace Reflector
         {
             Logger.V(TAG, "[UX] [DT] [PAIRWND] [PAIR] Showing success: " + (String.IsNullOrWhiteSpace(roomName) ? "[null]" : roomName));
 
-            SuccesssRoomNameText.Text = roomName;
+            SuccessRoomNameText.Text = roomName;
 
             SetWindowState(DittoPairingWindowState.Success);
         }
