@@ -566,7 +566,7 @@ namespace Reflector
             element.MediaEnded += SignageVideoPlayer_MediaEnded;
             element.PositionChanged += SignageVideoPlayer_PositionChanged;
             element.MessageLogged += SignageVideoPlayer_MessageLogged;
-            element.MediaStateChanged += SignageVideoPlayer1_MediaStateChanged;
+            element.MediaStateChanged += SignageVideoPlayer_MediaStateChanged;
 
             element.IsVisibleChanged += SignageVideoPlayer_IsVisibleChanged;
             element.Visibility = Visibility.Collapsed;
@@ -715,7 +715,7 @@ namespace Reflector
             return;
         }
 
-        private void SignageVideoPlayer1_MediaStateChanged(object sender, MediaStateChangedEventArgs e)
+        private void SignageVideoPlayer_MediaStateChanged(object sender, MediaStateChangedEventArgs e)
         {
             var me = (Unosquare.FFME.MediaElement)sender;
             this.Dispatcher.Invoke(() =>

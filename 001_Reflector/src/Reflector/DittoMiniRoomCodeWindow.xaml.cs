@@ -192,7 +192,7 @@ namespace Reflector {
         SetDefaultWindowPosition();
     }
 
-    private void Window_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
+    private void MainGrid_MouseDown(object sender, MouseButtonEventArgs e) {
       if (e.LeftButton == MouseButtonState.Pressed) {
         if (e.OriginalSource is System.Windows.Controls.Button)
           return; 
