@@ -204,17 +204,17 @@ namespace Reflector
                 }
                 else
                 {
-                    System.Drawing.Rectangle WorkingArea = screen.Bounds;
+                    System.Drawing.Rectangle screenBounds = screen.Bounds;
 
                     var hwndSourceParams = new System.Windows.Interop.HwndSourceParameters();
-                    hwndSourceParams.SetPosition(WorkingArea.X + 1, WorkingArea.Y + 1);
+                    hwndSourceParams.SetPosition(screenBounds.X + 1, screenBounds.Y + 1);
 
                     var hwndSource = new System.Windows.Interop.HwndSource(hwndSourceParams);
                     var LogicalScreenTopLeft = new System.Windows.Point(0, 0);
                     var LogicalScreenBottomRight = new System.Windows.Point(0, 0);
 
-                    LogicalScreenTopLeft = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(WorkingArea.X, WorkingArea.Y));
-                    LogicalScreenBottomRight = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(WorkingArea.Width, WorkingArea.Height));
+                    LogicalScreenTopLeft = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenBounds.X, screenBounds.Y));
+                    LogicalScreenBottomRight = hwndSource.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenBounds.Width, screenBounds.Height));
                     hwndSource.Dispose();
 
                     var left = LogicalScreenTopLeft.X;

@@ -182,15 +182,15 @@ namespace Reflector
             PopupLinkText.Text = displayLink;
 
             ContextMenu popupButtonContextMenu = new ContextMenu();
-            MenuItem item0 = new MenuItem();
-            item0.Header = "Copy";
+            MenuItem copyMenuItem = new MenuItem();
+            copyMenuItem.Header = "Copy";
 
-            item0.Click += (object s, RoutedEventArgs e) =>
+            copyMenuItem.Click += (object s, RoutedEventArgs e) =>
             {
                 Clipboard.SetText(displayLink);
             };
 
-            popupButtonContextMenu.Items.Add(item0);
+            popupButtonContextMenu.Items.Add(copyMenuItem);
 
             PopupLinkButton.ContextMenu = popupButtonContextMenu;
 

@@ -898,23 +898,23 @@ namespace Reflector
                     Logger.D(TAG, "[SIGNAGE] [MEDIA] Swapping media element on SignageVideoPlayer" + whichVideoElement.ToString());
 
                     //swap out the media element
-                    Unosquare.FFME.MediaElement originalSignageVideoPlayer = CreateMediaElement();
+                    Unosquare.FFME.MediaElement replacementSignageVideoPlayer = CreateMediaElement();
                     if (whichVideoElement == 1)
                     {
-                        originalSignageVideoPlayer.Name = "SignageVideoPlayer1";
+                        replacementSignageVideoPlayer.Name = "SignageVideoPlayer1";
                         SignageVideoPlayer1.Stop();
                         SignageVideoPlayer1.Close();
                         SignageVideoViewboxGrid.Children.Remove(SignageVideoPlayer1);
-                        SignageVideoPlayer1 = originalSignageVideoPlayer;
+                        SignageVideoPlayer1 = replacementSignageVideoPlayer;
                         SignageVideoViewboxGrid.Children.Add(SignageVideoPlayer1);
                     }
                     else
                     {
-                        originalSignageVideoPlayer.Name = "SignageVideoPlayer2";
+                        replacementSignageVideoPlayer.Name = "SignageVideoPlayer2";
                         SignageVideoPlayer2.Stop();
                         SignageVideoPlayer2.Close();
                         SignageVideoViewboxGrid.Children.Remove(SignageVideoPlayer2);
-                        SignageVideoPlayer2 = originalSignageVideoPlayer;
+                        SignageVideoPlayer2 = replacementSignageVideoPlayer;
                         SignageVideoViewboxGrid.Children.Add(SignageVideoPlayer2);
                     }
                 }
@@ -2338,8 +2338,8 @@ namespace Reflector
             Resources["RoomCodeHeaderTextFontSize"] = RoomCodeHeaderTextFontSize * widthUIScalingFactor * fullscreenSizingFactor;
             Resources["RoomCodeTextFontSize"] = RoomCodeTextFontSize * widthUIScalingFactor * fullscreenSizingFactor;
             Resources["TitleTextFontSize"] = TitleTextFontSize * widthUIScalingFactor * fullscreenSizingFactor;
-            Thickness MirroringGridMargin1 = SquirrelsWPFExtendedFunctionality.ScaleThickness(MirroringGridMargin, widthUIScalingFactor * fullscreenSizingFactor);
-            Resources["MirroringGridMargin"] = MirroringGridMargin1;
+            Thickness scaledMirroringGridMargin = SquirrelsWPFExtendedFunctionality.ScaleThickness(MirroringGridMargin, widthUIScalingFactor * fullscreenSizingFactor);
+            Resources["MirroringGridMargin"] = scaledMirroringGridMargin;
 
             Resources["ConnectMessageTextMargin"] = SquirrelsWPFExtendedFunctionality.ScaleThickness(ConnectMessageTextMargin, widthUIScalingFactor * fullscreenSizingFactor);
             Resources["DateTimeTextMargin"] = SquirrelsWPFExtendedFunctionality.ScaleThickness(DateTimeTextMargin, widthUIScalingFactor * fullscreenSizingFactor);
@@ -2353,9 +2353,9 @@ namespace Reflector
             Resources["SettingsButtonMargin"] = SquirrelsWPFExtendedFunctionality.ScaleThickness(SettingsButtonMargin, widthUIScalingFactor * fullscreenSizingFactor);
             Resources["ShareYourScreenStackPanelMargin"] = SquirrelsWPFExtendedFunctionality.ScaleThickness(ShareYourScreenStackPanelMargin, widthUIScalingFactor * fullscreenSizingFactor);
 
-            Thickness RoomCodeStackPanelMargin1 = SquirrelsWPFExtendedFunctionality.ScaleThickness(RoomCodeStackPanelMargin, widthUIScalingFactor * fullscreenSizingFactor);
-            RoomCodeStackPanelMargin1.Right += MirroringGridMargin1.Left + MirroringGridColumn0.ActualWidth;
-            Resources["RoomCodeStackPanelMargin"] = RoomCodeStackPanelMargin1;
+            Thickness scaledRoomCodeStackPanelMargin = SquirrelsWPFExtendedFunctionality.ScaleThickness(RoomCodeStackPanelMargin, widthUIScalingFactor * fullscreenSizingFactor);
+            scaledRoomCodeStackPanelMargin.Right += scaledMirroringGridMargin.Left + MirroringGridColumn0.ActualWidth;
+            Resources["RoomCodeStackPanelMargin"] = scaledRoomCodeStackPanelMargin;
 
             Resources["RoomCodeFullScreenMaxHeight"] = RoomCodeFullScreenMaxHeight * widthUIScalingFactor;
 

@@ -128,9 +128,9 @@ namespace Reflector {
 
 
     private Point GetClosestVisibleWindowPosition(Point pt) {
-      Point tpt = new Point(0, 0);
+      Point closestPosition = new Point(0, 0);
       if (_CurrentScreen == null) {
-        return tpt;
+        return closestPosition;
       }
 
       System.Drawing.Rectangle workingArea = _CurrentScreen.WorkingArea;
@@ -142,17 +142,17 @@ namespace Reflector {
       workingAreaPosition = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.X, workingArea.Y));
       workingAreaSize = src.CompositionTarget.TransformFromDevice.Transform(new Point(workingArea.Width, workingArea.Height));
       src.Dispose();
-      tpt = new Point(Left, Top);
+      closestPosition = new Point(Left, Top);
       if (pt.X < workingAreaPosition.X)
-        tpt.X = workingAreaPosition.X;
+        closestPosition.X = workingAreaPosition.X;
       if (pt.Y < workingAreaPosition.Y)
-        tpt.Y = workingAreaPosition.Y;
+        closestPosition.Y = workingAreaPosition.Y;
       if (pt.X + Width > workingAreaPosition.X + workingAreaSize.X)
-        tpt.X = workingAreaPosition.X + workingAreaSize.X - Width;
+        closestPosition.X = workingAreaPosition.X + workingAreaSize.X - Width;
       if (pt.Y + Height > workingAreaPosition.Y + workingAreaSize.Y)
-        tpt.Y = workingAreaPosition.Y + workingAreaSize.Y - Height;
+        closestPosition.Y = workingAreaPosition.Y + workingAreaSize.Y - Height;
 
-      return tpt;
+      return closestPosition;
     }
 
     private void SaveWindowPosition(Window window, WindowPosition windowPosition) {
