@@ -324,7 +324,7 @@ namespace Reflector
 
         private void MirroringMouseCursorVisibilityTimer_Tick(object sender, EventArgs e)
         {
-            var currentMouseCursorPoint = new Point((double)System.Windows.Forms.Control.MousePosition.X, (double)System.Windows.Forms.Control.MousePosition.Y);
+            var currentMouseCursorPoint = new Point(System.Windows.Forms.Control.MousePosition.X, System.Windows.Forms.Control.MousePosition.Y);
             var ts = DateTime.Now - lastMouseMove;
 
             if (ts.TotalSeconds >= 10 && MainWindow.HasConnectedDevices == true)

@@ -198,9 +198,9 @@ namespace Reflector
 
         private void UpdateSizingAndScaling()
         {
-            double screenWidth = (double)(1920);
-            double screenHeight = (double)(1080);
-            double scaleFactor = (double)(1.0);
+            double screenWidth = 1920;
+            double screenHeight = 1080;
+            double scaleFactor = 1.0;
 
             scaleFactor = SquirrelsWindowsEnvironment.GetScreenSizingScaleFactor(Screen, out screenWidth, out screenHeight);
             Logger.V(TAG, "[UX] [DT] [OSC] Scaling factor: " + scaleFactor.ToString());
