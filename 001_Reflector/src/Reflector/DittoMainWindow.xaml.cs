@@ -264,7 +264,7 @@ namespace Reflector
             DimmerTimer.Tick += DimmerTimer_Tick;
 
             SignageMouseCursorVisibilityTimer = new DispatcherTimer();
-            SignageMouseCursorVisibilityTimer.Interval = TimeSpan.FromSeconds(5);
+            SignageMouseCursorVisibilityTimer.Interval = TimeSpan.FromSeconds(SIGNAGEHIDDENUXTIMESPAN);
             SignageMouseCursorVisibilityTimer.Tick += SignageMouseCursorVisibilityTimer_Tick;
 
             MirroringMouseCursorVisibilityTimer = new DispatcherTimer();
