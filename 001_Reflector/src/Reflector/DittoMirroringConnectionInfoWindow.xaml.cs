@@ -141,9 +141,9 @@ namespace Reflector
             sourceParameters.SetPosition(screenRect.X + 1, screenRect.Y + 1);
             HwndSource hwndTarget = new HwndSource(sourceParameters);
             System.Windows.Point topLeftPixelsTransformedTopLeft = new System.Windows.Point(0, 0);
-            System.Windows.Point bottomRightPixelsTransformedTopLeft = new System.Windows.Point(0, 0);
+            System.Windows.Point screenSizeTransformed = new System.Windows.Point(0, 0);
             topLeftPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.X, screenRect.Y));
-            bottomRightPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.Width, screenRect.Height));
+            screenSizeTransformed = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.Width, screenRect.Height));
             hwndTarget.Dispose();
 
             double targetLeft = topLeftPixelsTransformedTopLeft.X;
@@ -156,18 +156,18 @@ namespace Reflector
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
                 case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionTopRight:
-                    targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.GridAll.Width);
+                    targetLeft = (topLeftPixelsTransformedTopLeft.X + screenSizeTransformed.X - this.GridAll.Width);
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
                 case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomRight:
-                    targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.GridAll.Width);
-                    targetTop = (topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.GridAll.Height);
+                    targetLeft = (topLeftPixelsTransformedTopLeft.X + screenSizeTransformed.X - this.GridAll.Width);
+                    targetTop = (topLeftPixelsTransformedTopLeft.Y + screenSizeTransformed.Y - this.GridAll.Height);
                     break;
                 case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionUnknown:
                 case WinDTReceiverConnectionInfoPosition.WinDTReceiverConnectionInfoPositionBottomLeft:
                 default:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
-                    targetTop = topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.GridAll.Height;
+                    targetTop = topLeftPixelsTransformedTopLeft.Y + screenSizeTransformed.Y - this.GridAll.Height;
                     break;
             }
 

@@ -153,9 +153,9 @@ namespace Reflector
             sourceParameters.SetPosition(screenRect.X + 1, screenRect.Y + 1);
             HwndSource hwndTarget = new HwndSource(sourceParameters);
             System.Windows.Point topLeftPixelsTransformedTopLeft = new System.Windows.Point(0, 0);
-            System.Windows.Point bottomRightPixelsTransformedTopLeft = new System.Windows.Point(0, 0);
+            System.Windows.Point screenSizeTransformed = new System.Windows.Point(0, 0);
             topLeftPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.X, screenRect.Y));
-            bottomRightPixelsTransformedTopLeft = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.Width, screenRect.Height));
+            screenSizeTransformed = hwndTarget.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(screenRect.Width, screenRect.Height));
             hwndTarget.Dispose();
 
             double targetLeft = topLeftPixelsTransformedTopLeft.X;
@@ -168,16 +168,16 @@ namespace Reflector
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
                 case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionTopRight:
-                    targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.Width);
+                    targetLeft = (topLeftPixelsTransformedTopLeft.X + screenSizeTransformed.X - this.Width);
                     targetTop = topLeftPixelsTransformedTopLeft.Y;
                     break;
                 case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionBottomRight:
-                    targetLeft = (topLeftPixelsTransformedTopLeft.X + bottomRightPixelsTransformedTopLeft.X - this.Width);
-                    targetTop = (topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.Height);
+                    targetLeft = (topLeftPixelsTransformedTopLeft.X + screenSizeTransformed.X - this.Width);
+                    targetTop = (topLeftPixelsTransformedTopLeft.Y + screenSizeTransformed.Y - this.Height);
                     break;
                 case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionBottomLeft:
                     targetLeft = topLeftPixelsTransformedTopLeft.X;
-                    targetTop = topLeftPixelsTransformedTopLeft.Y + bottomRightPixelsTransformedTopLeft.Y - this.Height;
+                    targetTop = topLeftPixelsTransformedTopLeft.Y + screenSizeTransformed.Y - this.Height;
                     break;
                 case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionCenter:
                 case WinDTReceiverOnscreenCodePosition.WinDTReceiverOnscreenCodePositionUnknown:
