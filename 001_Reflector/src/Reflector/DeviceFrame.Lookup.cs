@@ -163,15 +163,15 @@ namespace Reflector
 
 			if (!string.IsNullOrEmpty(deviceFrameAndColor) && !deviceFrameAndColor.Equals("No Frame"))
 			{
-				var strArr = deviceFrameAndColor.Split(':');
-				var item = strArr[0];
+				var parts = deviceFrameAndColor.Split(':');
+				var deviceName = parts[0];
 
-				if (strArr.Count() > 2)
+				if (parts.Count() > 2)
 				{
-					item += ":" + strArr[1];
+					deviceName += ":" + parts[1];
 				}
 
-				switch (item.TrimEnd().ToLowerInvariant())
+				switch (deviceName.TrimEnd().ToLowerInvariant())
 				{
 					case "iphone 4s":
 						deviceType = Device.DeviceTypes.iPhone4s;
