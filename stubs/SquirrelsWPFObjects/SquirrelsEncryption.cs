@@ -1,6 +1,6 @@
 // Stand-in for the maker's SquirrelsWPFObjects library (not served by any registry): SquirrelsEncryption, the
 // base64 encoding ReflectorRegistrySettings and ReflectorSettings apply to stored values. It only obscures the
-// values (as the issue asks); it is not encryption.
+// values; it is not encryption.
 using System;
 using System.Text;
 
