@@ -469,15 +469,15 @@ internal partial class Module1 {
     RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
     if (target1.useClassicRenderer)
       RFD3DRenderManagerDestroyMirroringRenderer(target1.classicRenderManager, clientIndex);
-    RFServerWrapper.RFWinClientConnection clientWithIndex1 = target1.GetClientWithIndex(clientIndex);
-    if (clientWithIndex1 == null)
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    if (clientWithIndex == null)
     {
-      clientWithIndex1 = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex1);
+      clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
+      target1.clients.Add(clientWithIndex);
       target1.UpdateDTRemote();
     }
-    clientWithIndex1.IsMirroringSetup = false;
-    if (clientWithIndex1.IsAudioSetup)
+    clientWithIndex.IsMirroringSetup = false;
+    if (clientWithIndex.IsAudioSetup)
     {
       RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
       if (target2 != null && target2.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
@@ -486,7 +486,7 @@ internal partial class Module1 {
         target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
       }
     }
-    if (clientWithIndex1.connectionType != RFServerWrapper.RFWinClientConnectionType.SquirrelsStreamingProtocol)
+    if (clientWithIndex.connectionType != RFServerWrapper.RFWinClientConnectionType.SquirrelsStreamingProtocol)
       return;
     Module1.OnClientDidDisconnect(server, clientIndex, context);
   }
@@ -525,15 +525,15 @@ internal partial class Module1 {
       nativeCallback.RFServerWrapperVideoDidStop(clientIndex);
     if (target1.useClassicRenderer)
       RFD3DRenderManagerDestroyVideoRenderer(target1.classicRenderManager, clientIndex);
-    RFServerWrapper.RFWinClientConnection clientWithIndex1 = target1.GetClientWithIndex(clientIndex);
-    if (clientWithIndex1 == null)
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    if (clientWithIndex == null)
     {
-      clientWithIndex1 = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex1);
+      clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
+      target1.clients.Add(clientWithIndex);
       target1.UpdateDTRemote();
     }
-    clientWithIndex1.IsVideoSetup = false;
-    if (clientWithIndex1.IsMirroringSetup)
+    clientWithIndex.IsVideoSetup = false;
+    if (clientWithIndex.IsMirroringSetup)
     {
       RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
       if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
@@ -543,7 +543,7 @@ internal partial class Module1 {
     }
     else
     {
-      if (!clientWithIndex1.IsAudioSetup)
+      if (!clientWithIndex.IsAudioSetup)
         return;
       RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
       if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
@@ -565,20 +565,20 @@ internal partial class Module1 {
     IntPtr intPtr = new IntPtr(context);
     RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
     RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
-    int num1 = width;
-    int num2 = height;
-    RFServerWrapper.RFServerWrapperDeviceOrientation DeviceOrientation;
+    int orientedWidth = width;
+    int orientedHeight = height;
+    RFServerWrapper.RFServerWrapperDeviceOrientation orientation;
     if (rotation == -90 || rotation == 90 || rotation == 270)
     {
       Debug.WriteLine("\tSetting orientation to portrait bottom");
-      DeviceOrientation = RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom;
-      num1 = height;
-      num2 = width;
+      orientation = RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom;
+      orientedWidth = height;
+      orientedHeight = width;
     }
     else
     {
       Debug.WriteLine("\tSetting orientation to landscape left");
-      DeviceOrientation = RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft;
+      orientation = RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft;
     }
     RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
@@ -601,11 +601,11 @@ internal partial class Module1 {
     }
     clientWithIndex.InitialWidth = width;
     clientWithIndex.InitialHeight = height;
-    clientWithIndex.Width = num1;
-    clientWithIndex.Height = num2;
+    clientWithIndex.Width = orientedWidth;
+    clientWithIndex.Height = orientedHeight;
     clientWithIndex.Rotation = rotation;
     clientWithIndex.InitialOrientation = 0;
-    clientWithIndex.Orientation = (int)DeviceOrientation;
+    clientWithIndex.Orientation = (int)orientation;
     if (clientWithIndex.ForcedOrientation == 0)
     {
       if (target1.useClassicRenderer)
