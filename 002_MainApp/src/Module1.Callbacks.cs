@@ -817,7 +817,7 @@ internal unsafe partial class Module1
         connection.Rotation = rotation;
         connection.Orientation = (int)(isPortrait ? RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom : RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft);
         connection.IsMirroringSetup = true;
-        if (connection.ForcedOrientation == 0)
+        if (connection.ForcedOrientation == (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown)
         {
             RFRenderManagerSetDimensions(wrapper.useClassicRenderer ? (void*)wrapper.classicRenderManager : wrapper.renderManager, clientIndex, false, width, height, rotation);
         }

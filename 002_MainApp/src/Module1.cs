@@ -606,7 +606,7 @@ internal partial class Module1 {
     clientWithIndex.Rotation = rotation;
     clientWithIndex.InitialOrientation = 0;
     clientWithIndex.Orientation = (int)orientation;
-    if (clientWithIndex.ForcedOrientation == 0)
+    if (clientWithIndex.ForcedOrientation == (int)RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown)
     {
       if (target1.useClassicRenderer)
       {

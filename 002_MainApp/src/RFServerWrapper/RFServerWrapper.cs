@@ -221,13 +221,13 @@ namespace RFServerWrapper
 			if (flag)
 			{
 				int orientation = clientConnection.Orientation;
-				if (orientation != 1)
+				if (orientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft)
 				{
-					if (orientation != 2)
+					if (orientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeRight)
 					{
-						if (orientation != 3)
+						if (orientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom)
 						{
-							if (orientation == 4)
+							if (orientation == (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitTop)
 							{
 								Debug.WriteLine("\tcurrent orientation: top");
 								switch ((RFServerWrapperDeviceOrientation)clientConnection.ForcedOrientation)
@@ -449,7 +449,7 @@ namespace RFServerWrapper
 		}
 		public unsafe string RFServerWrapperGetMacAddress()
 		{
-			string result = Module1.exb(Module1.GetMacAddress((SQMacAddressFormat)1));
+			string result = Module1.exb(Module1.GetMacAddress(SQMacAddressFormat.SQMacAddressFormatColons));
 			GC.KeepAlive(this);
 			return result;
 		}
