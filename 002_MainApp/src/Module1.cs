@@ -209,11 +209,11 @@ internal partial class Module1 {
     if ((A_0 & 1U) != 0U)
     {
       if ((A_0 & 4U) != 0U)
-        delete((void*)c);
+        delete(c);
       else
-        GdipFree((void*)c);
+        GdipFree(c);
     }
-    return (void*)c;
+    return c;
   }
 
   internal static unsafe void* @new(ulong __unnamed000, void* _Where, ak.__clr_placement_new_t __unnamed002) {
@@ -227,13 +227,13 @@ internal partial class Module1 {
   internal static unsafe string StringFromCString(sbyte* charArray) {
     string result = null;
     if ((long)charArray != 0L)
-      result = new string((sbyte*)charArray);
+      result = new string(charArray);
     return result;
   }
 
   internal static unsafe string StringFromSQString(_SQString* sqString) {
     string result = null;
-    if ((long)sqString != 0L && Module1.SQStringGetLength(sqString) > 0UL && Module1.SQObjectGetType((void*)sqString) == _SQObjectType.OT_STRING)
+    if ((long)sqString != 0L && Module1.SQStringGetLength(sqString) > 0UL && Module1.SQObjectGetType(sqString) == _SQObjectType.OT_STRING)
       result = new string(Module1.SQStringCString(sqString));
     return result;
   }
@@ -319,7 +319,7 @@ internal partial class Module1 {
     finally
     {
       if (!flag)
-        Module1.delete((void*)directX11RendererWrapper);
+        Module1.delete(directX11RendererWrapper);
     }
     *wrapper = result;
     return 0;
@@ -595,7 +595,7 @@ internal partial class Module1 {
         char* chPtr = (char*)Module1.malloc((uint)(nameCapacity * 2));
         Module1.SQStringToWChar(name, chPtr, nameCapacity);
         clientWithIndex.Name = new string(chPtr);
-        Module1.free((void*)chPtr);
+        Module1.free(chPtr);
       }
       clientWithIndex.DeviceType = (RFServerWrapper.RFWinClientDeviceType)Module1.RFServerGetDeviceType(server, clientIndex);
     }

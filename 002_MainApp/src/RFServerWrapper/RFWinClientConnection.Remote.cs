@@ -9,7 +9,7 @@ namespace RFServerWrapper {
         public unsafe void UpdateClientId() {
             _SQString* str = Module1.RFServerGetDeviceId(this.server, this.index);
             this.id = Module1.exb(str);
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace RFServerWrapper {
                     this.UpdateClientName();
                     break;
             }
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace RFServerWrapper {
             this.xInset = 0;
             this.yInset = 0;
             this.clientDeviceStartupVisibility = (int)Module1.RFServerGetClientStartupVisibility(server, idx);
-            System.GC.KeepAlive((object)this);
+            System.GC.KeepAlive(this);
         }
 
         public RFWinClientConnection() {
@@ -436,7 +436,7 @@ namespace RFServerWrapper {
                 this.oldDeviceType = this.deviceType;
                 this.deviceType = serverDeviceType;
             }
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         public unsafe void UpdateClientName() {
@@ -451,15 +451,15 @@ namespace RFServerWrapper {
                     Module1.SQStringToWChar(str, ptr, maxNameChars);
                     ptr[maxNameChars - 1] = '\0';
                     this.name = new string(ptr);
-                    Module1.free((void*)ptr);
+                    Module1.free(ptr);
                 }
             }
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         public unsafe void UpdateConnectionType() {
             this.clientConnectionType = (RFWinClientConnectionType)Module1.RFServerGetDeviceConnectionTypes(this.server, this.index);
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
     }
 
