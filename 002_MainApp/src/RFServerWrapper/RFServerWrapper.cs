@@ -217,8 +217,7 @@ namespace RFServerWrapper
 		{
 			Debug.WriteLine("GetCompensationWithClientAndForcedOrientation");
 			int result = 0;
-			bool flag = clientConnection.ForcedOrientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown;
-			if (flag)
+			if (clientConnection.ForcedOrientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown)
 			{
 				int orientation = clientConnection.Orientation;
 				if (orientation != (int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft)
@@ -384,8 +383,7 @@ namespace RFServerWrapper
 		public unsafe void NativeStartAgain()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native start again");
-			bool flag = this.server != null;
-			if (flag)
+			if (this.server != null)
 			{
 				Module1.RFServerStartAgain(this.server);
 			}
@@ -394,8 +392,7 @@ namespace RFServerWrapper
 		public unsafe void NativeStop()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native stop");
-			bool flag = this.server != null && Module1.RFServerIsRunning(this.server);
-			if (flag)
+			if (this.server != null && Module1.RFServerIsRunning(this.server))
 			{
 				Module1.RFServerStop(this.server);
 			}
@@ -471,8 +468,7 @@ namespace RFServerWrapper
 			Module1.SQObjectRelease(code);
 			Marshal.FreeHGlobal(intPtr);
 			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
-			bool flag = clientWithIndex != null;
-			if (flag)
+			if (clientWithIndex != null)
 			{
 				clientWithIndex.DeviceFrameString = clientFrame;
 			}
@@ -509,8 +505,7 @@ namespace RFServerWrapper
 		{
 			this.broadcastName = name;
 			System.SByte* code = Module1.exc(name);
-			bool flag = this.usingSystemName;
-			Module1.RFServerSetUsingSystemName(this.server, flag);
+			Module1.RFServerSetUsingSystemName(this.server, this.usingSystemName);
 			Module1.RFServerSetName(this.server, Module1.SQStringWithCString(code, 0u));
 			GC.KeepAlive(this);
 		}
@@ -678,8 +673,7 @@ namespace RFServerWrapper
 		}
 		public bool GetHasHEVCVideoExtension()
 		{
-			bool flag = !this.checkedCodecs;
-			if (flag)
+			if (!this.checkedCodecs)
 			{
 				this.hasHEVCExtension = Module1.SQWMCodecInfoHasHEVCExtension();
 				this.checkedCodecs = true;
@@ -689,18 +683,17 @@ namespace RFServerWrapper
 		}
 		public static unsafe bool IsMediaFileHEVC(string file)
 		{
-			bool flag = file == null;
 			bool result;
-			if (flag)
+			if (file == null)
 			{
 				result = false;
 			}
 			else
 			{
 				_SQString* ptr = Module1.exd(file);
-				bool flag2 = Module1.SQFFmpegMediaFileIsHEVC(ptr);
+				bool isHEVC = Module1.SQFFmpegMediaFileIsHEVC(ptr);
 				Module1.SQObjectRelease(ptr);
-				result = flag2;
+				result = isHEVC;
 			}
 			return result;
 		}
@@ -712,8 +705,7 @@ namespace RFServerWrapper
 		}
 		public void AddFrameToFrameDictionary(int clientIndex, string frame)
 		{
-			bool flag = !this.clientFrameDicitonary.ContainsKey(clientIndex);
-			if (flag)
+			if (!this.clientFrameDicitonary.ContainsKey(clientIndex))
 			{
 				this.clientFrameDicitonary.Add(clientIndex, frame);
 			}
@@ -725,8 +717,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererDestroy(int clientIndex)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerDestroyMirroringRenderer(this.classicRenderManager, clientIndex);
 				Module1.RFD3DRenderManagerDestroyVideoRenderer(this.classicRenderManager, clientIndex);
@@ -739,8 +730,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererDumpDirectX()
 		{
-			bool flag = !this.useClassicRenderer;
-			if (flag)
+			if (!this.useClassicRenderer)
 			{
 				Module1.fjq(this.renderManager);
 			}
@@ -748,8 +738,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererLock(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerLockRenderer(this.classicRenderManager, clientConnection.Index);
 			}
@@ -757,8 +746,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererMirroringForceRebuild(int clientIndex)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
@@ -770,13 +758,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererMirroringGetBackBufferDirty(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
-				bool flag2 = Module1.RFD3DRenderManagerGetMirroringBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
+				bool isDirty = Module1.RFD3DRenderManagerGetMirroringBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = isDirty;
 			}
 			else
 			{
@@ -787,13 +774,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererMirroringRender(int clientIndex)
 		{
-			bool flag = !this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (!this.useClassicRenderer)
 			{
-				bool flag2 = Module1.fjz(this.renderManager, clientIndex) >= 0;
+				bool rendered = Module1.fjz(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = rendered;
 			}
 			else
 			{
@@ -804,8 +790,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererMirroringRequestRender(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerRequestMirroringRender(this.classicRenderManager, clientConnection.Index);
 			}
@@ -813,13 +798,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererMirroringSetWindowSize(int clientIndex, int width, int height)
 		{
-			bool flag = !this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (!this.useClassicRenderer)
 			{
-				bool flag2 = Module1.fjy(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = Module1.fjy(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = resized;
 			}
 			else
 			{
@@ -830,8 +814,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererUnlock(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerUnlockRenderer(this.classicRenderManager, clientConnection.Index);
 			}
@@ -839,8 +822,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererUpdate(int clientIndex)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
@@ -848,8 +830,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererVideoForceRebuild(int clientIndex)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
@@ -861,13 +842,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererVideoGetBackBufferDirty(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
-				bool flag2 = Module1.RFD3DRenderManagerGetVideoBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
+				bool isDirty = Module1.RFD3DRenderManagerGetVideoBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = isDirty;
 			}
 			else
 			{
@@ -878,13 +858,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererVideoRender(int clientIndex)
 		{
-			bool flag = !this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (!this.useClassicRenderer)
 			{
-				bool flag2 = Module1.fkg(this.renderManager, clientIndex) >= 0;
+				bool rendered = Module1.fkg(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = rendered;
 			}
 			else
 			{
@@ -895,8 +874,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void RendererVideoRequestRender(RFWinClientConnection clientConnection)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerRequestVideoRender(this.classicRenderManager, clientConnection.Index);
 			}
@@ -904,15 +882,13 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererVideoSetDimensions(int clientIndex, int width, int height, int xInset, int yInset, int rotation)
 		{
-			bool flag = this.useClassicRenderer;
-			if (flag)
+			if (this.useClassicRenderer)
 			{
 				Module1.RFD3DRenderManagerCreateVideoRenderer(this.classicRenderManager, width, height, rotation, clientIndex);
 			}
 			else
 			{
-				bool flag2 = Module1.fke(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0;
-				if (flag2)
+				if (Module1.fke(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0)
 				{
 					GC.KeepAlive(this);
 					return false;
@@ -923,13 +899,12 @@ namespace RFServerWrapper
 		}
 		public unsafe bool RendererVideoSetWindowSize(int clientIndex, int width, int height)
 		{
-			bool flag = !this.useClassicRenderer;
 			bool result;
-			if (flag)
+			if (!this.useClassicRenderer)
 			{
-				bool flag2 = Module1.fkf(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = Module1.fkf(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
-				result = flag2;
+				result = resized;
 			}
 			else
 			{
@@ -1129,8 +1104,7 @@ namespace RFServerWrapper
                 {
                     RFWinClientConnection rFWinClientConnection = this.clients[i];
                     _RFClient* client = Module1.RFServerGetClientByIndex(this.server, rFWinClientConnection.Index);
-                    bool flag2 = client != null;
-                    if (flag2)
+                    if (client != null)
                     {
                         _SQDictionary* remoteServerClientCapabilities = Module1.RFClientCreateDictionary(client);
                         Module1.SQArrayAddObject(remoteServerList, remoteServerClientCapabilities);
