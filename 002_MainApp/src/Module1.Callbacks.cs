@@ -508,9 +508,9 @@ internal unsafe partial class Module1
 
         RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-        String imageStr = new string(SQStringCString(pin));
+        String onScreenCode = new string(SQStringCString(pin));
 
-        callback.RFServerWrapperShowOnScreenCode(imageStr, true);
+        callback.RFServerWrapperShowOnScreenCode(onScreenCode, true);
     }
 
     /// <summary>

@@ -463,9 +463,9 @@ namespace RFServerWrapper
 		public unsafe void SendClientFrameSelected(string clientFrame, int clientIndex)
 		{
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(clientFrame);
-			_SQString* code = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
-			Module1.RFServerSetClientDeviceFrame(this.server, clientIndex, code);
-			Module1.SQObjectRelease(code);
+			_SQString* frame = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
+			Module1.RFServerSetClientDeviceFrame(this.server, clientIndex, frame);
+			Module1.SQObjectRelease(frame);
 			Marshal.FreeHGlobal(intPtr);
 			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
 			if (clientWithIndex != null)
