@@ -350,7 +350,7 @@ namespace Reflector.Tests
             {
                 int client = StandInSender.Connect(running.Wrapper, "Kitchen iPhone", RFWinClientDeviceType.RFWinClientDeviceiPhone, RFWinClientConnectionType.AirPlayAudio);
                 StandInSender.StartAudio(running.Wrapper, client);
-                Assert.Equal(new object[] { client, 1 }, running.Recorder.WaitFor("ClientDidChangeStreamingState"));
+                Assert.Equal(new object[] { client, RFWinClientStreaming.RFWinClientStreamingAudio }, running.Recorder.WaitFor("ClientDidChangeStreamingState"));
 
                 StandInSender.SendSongInfo(running.Wrapper, client, "Artist", "Album", "Track", new byte[] { 1, 2, 3 });
                 Assert.Equal(new object[] { client, "Artist", "Album", "Track" }, running.Recorder.WaitFor("AudioHasSongInfo"));

@@ -44,7 +44,7 @@ namespace Reflector.Tests
                 RFWinClientConnection framed = (RFWinClientConnection)running.Recorder.WaitFor("VideoDidSetClientFrame")[0];
                 Assert.Equal(new[] { 1080, 1920 }, new[] { framed.Width, framed.Height });
                 Assert.Equal((int)RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationPortraitBottom, framed.Orientation);
-                Assert.Equal(new object[] { phone, 3 }, running.Recorder.WaitFor("ClientDidChangeStreamingState"));
+                Assert.Equal(new object[] { phone, RFWinClientStreaming.RFWinClientStreamingVideo }, running.Recorder.WaitFor("ClientDidChangeStreamingState"));
 
                 StandInSender.SendFrame(running.Wrapper, phone, RunningWrapper.Frame(16, 9, 0xFF0000FF), 16, 9, true);
                 StandInSender.SendFrame(running.Wrapper, phone, RunningWrapper.Frame(16, 9, 0xFF0000FF), 16, 9, true);
