@@ -1,5 +1,5 @@
 // Stand-in for the native Reflector server library: the renderers (classic Direct3D 9 manager RFD3D*,
-// DirectX 11 manager behind the obfuscated fj*/fk* names). No GPU is used: each client's last frame is
+// DirectX 11 manager behind the fj*/fk* names). No GPU is used: each client's last frame is
 // scaled and rotated on the CPU into a BGRA back buffer of the window size, whose pointer the app reads.
 using System;
 using System.Collections.Generic;
