@@ -29,7 +29,7 @@ namespace Reflector
         public static bool AlwaysOnTopValueChanged = false;
         private static string _BroadcastName = Environment.MachineName;
         public static bool BroadcastNameValueChanged = false;
-        private static int _CustomeBaseAudioPort = 0;
+        private static int _CustomBaseAudioPort = 0;
         public static bool CustomBaseAudioPortValueChanged = false;
         private static RFServerWrapperOptimizeMode _DefaultResolution = RFServerWrapperOptimizeMode.RFServerWrapperOptimizeHiRes;
         public static bool DefaultResolutionValueChanged = false;
@@ -156,8 +156,8 @@ namespace Reflector
         }
         public static int CustomBaseAudioPort
         {
-            get { if (!SquirrelsSettings.SettingsLoaded) { LoadSettings(); } return _CustomeBaseAudioPort; }
-            set { _CustomeBaseAudioPort = value; }
+            get { if (!SquirrelsSettings.SettingsLoaded) { LoadSettings(); } return _CustomBaseAudioPort; }
+            set { _CustomBaseAudioPort = value; }
         }
         public static RFServerWrapperOptimizeMode DefaultResolution
         {
@@ -426,29 +426,29 @@ namespace Reflector
                 currentDevice.GetPossibleIds(out clientId, out typeAndNameId);
                 LogRememberedDevicesWriteLine("Getting remembered device with ids " + (clientId == null ? "[null]" : clientId) + ", " + (typeAndNameId == null ? "[null]" : typeAndNameId));
 
-                Device noClientIds = null;
+                Device rememberedDevice = null;
                 if (!string.IsNullOrWhiteSpace(clientId))
                 {
-                    noClientIds = GetRememberedDeviceWithDeviceId(clientId);
-                    if (noClientIds != null)
+                    rememberedDevice = GetRememberedDeviceWithDeviceId(clientId);
+                    if (rememberedDevice != null)
                     {
                         LogRememberedDevicesWriteLine("Found remembered device with clientId: " + clientId);
-                        LogRememberedDevicesWriteLine("Remembered device: " + noClientIds.ToString("PROMPT, FRAME"));
+                        LogRememberedDevicesWriteLine("Remembered device: " + rememberedDevice.ToString("PROMPT, FRAME"));
                         foundWithClientId = true;
-                        return noClientIds;
+                        return rememberedDevice;
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(typeAndNameId))
                 {
-                    noClientIds = GetRememberedDeviceWithDeviceId(typeAndNameId);
-                    if (noClientIds != null)
+                    rememberedDevice = GetRememberedDeviceWithDeviceId(typeAndNameId);
+                    if (rememberedDevice != null)
                     {
                         LogRememberedDevicesWriteLine("Found remembered device with typeAndNameId: " + typeAndNameId);
-                        LogRememberedDevicesWriteLine("Remembered device: " + noClientIds.ToString("PROMPT, FRAME"));
-                        return noClientIds;
+                        LogRememberedDevicesWriteLine("Remembered device: " + rememberedDevice.ToString("PROMPT, FRAME"));
+                        return rememberedDevice;
                     }
                 }
-                return noClientIds;
+                return rememberedDevice;
             }
         }
         private static Device GetRememberedDeviceWithDeviceId(string id)
@@ -548,9 +548,9 @@ namespace Reflector
                     _BroadcastName = (keyval == null ? _BroadcastName : keyval);
 
                     keyval = MainWindow.GetKVStoreValue("CustomBaseAudioPort", false);
-                    if (SquirrelsWPFExtendedFunctionality.TryParseInt(keyval, _CustomeBaseAudioPort, out i))
+                    if (SquirrelsWPFExtendedFunctionality.TryParseInt(keyval, _CustomBaseAudioPort, out i))
                     {
-                        _CustomeBaseAudioPort = i;
+                        _CustomBaseAudioPort = i;
                     }
 
                     keyval = MainWindow.GetKVStoreValue("DefaultResolution", false);
@@ -920,9 +920,9 @@ namespace Reflector
                         }
                         if (newDevice.IsPromptResultRemembered)
                         {
-                            var t1 = MainWindow.GetKVStoreValue(keybase + "_PromptResult", true);
-                            t1 = string.IsNullOrEmpty(t1) ? t1 : t1.ToUpper();
-                            switch (t1)
+                            var promptResultValue = MainWindow.GetKVStoreValue(keybase + "_PromptResult", true);
+                            promptResultValue = string.IsNullOrEmpty(promptResultValue) ? promptResultValue : promptResultValue.ToUpper();
+                            switch (promptResultValue)
                             {
                                 case "APPROVEDANDSHOWN":
                                     newDevice.PromptResult = Device.PromptResults.ApprovedAndShown;
@@ -940,11 +940,11 @@ namespace Reflector
                             }
                         }
                         var t2 = Device.DeviceTypes.Unknown;
-                        var t3 = DeviceFrame.FrameColors.Unknown;
-                        var t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
-                        var t8 = MainWindow.GetKVStoreValue(keybase + "_FrameDeviceType", true);
-                        t8 = string.IsNullOrEmpty(t8) ? t8 : t8.ToUpper();
-                        switch (t8)
+                        var frameColor = DeviceFrame.FrameColors.Unknown;
+                        var castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
+                        var frameDeviceTypeValue = MainWindow.GetKVStoreValue(keybase + "_FrameDeviceType", true);
+                        frameDeviceTypeValue = string.IsNullOrEmpty(frameDeviceTypeValue) ? frameDeviceTypeValue : frameDeviceTypeValue.ToUpper();
+                        switch (frameDeviceTypeValue)
                         {
                             case "IPHONE4S":
                                 t2 = Device.DeviceTypes.iPhone4s;
@@ -1131,131 +1131,131 @@ namespace Reflector
                                 break;
                         }
 
-                        var t9 = MainWindow.GetKVStoreValue(keybase + "_FrameFrameColor", true);
-                        t9 = string.IsNullOrEmpty(t9) ? t9 : t9.ToUpper();
-                        switch (t9)
+                        var frameColorValue = MainWindow.GetKVStoreValue(keybase + "_FrameFrameColor", true);
+                        frameColorValue = string.IsNullOrEmpty(frameColorValue) ? frameColorValue : frameColorValue.ToUpper();
+                        switch (frameColorValue)
                         {
                             case "BLACK":
-                                t3 = DeviceFrame.FrameColors.Black;
+                                frameColor = DeviceFrame.FrameColors.Black;
                                 break;
                             case "BLUE":
-                                t3 = DeviceFrame.FrameColors.Blue;
+                                frameColor = DeviceFrame.FrameColors.Blue;
                                 break;
                             case "CORAL":
-                                t3 = DeviceFrame.FrameColors.Coral;
+                                frameColor = DeviceFrame.FrameColors.Coral;
                                 break;
                             case "GOLD":
-                                t3 = DeviceFrame.FrameColors.Gold;
+                                frameColor = DeviceFrame.FrameColors.Gold;
                                 break;
                             case "GRAPHITE":
-                                t3 = DeviceFrame.FrameColors.Graphite;
+                                frameColor = DeviceFrame.FrameColors.Graphite;
                                 break;
                             case "GREEN":
-                                t3 = DeviceFrame.FrameColors.Green;
+                                frameColor = DeviceFrame.FrameColors.Green;
                                 break;
                             case "JETBLACK":
                             case "JET_BLACK":
-                                t3 = DeviceFrame.FrameColors.Jet_Black;
+                                frameColor = DeviceFrame.FrameColors.Jet_Black;
                                 break;
                             case "MIDNIGHT":
-                                t3 = DeviceFrame.FrameColors.Midnight;
+                                frameColor = DeviceFrame.FrameColors.Midnight;
                                 break;
                             case "MIDNIGHT_GREEN":
-                                t3 = DeviceFrame.FrameColors.Midnight_Green;
+                                frameColor = DeviceFrame.FrameColors.Midnight_Green;
                                 break;
                             case "NATURAL":
-                                t3 = DeviceFrame.FrameColors.Natural;
+                                frameColor = DeviceFrame.FrameColors.Natural;
                                 break;
                             case "PACIFIC_BLUE":
-                                t3 = DeviceFrame.FrameColors.Pacific_Blue;
+                                frameColor = DeviceFrame.FrameColors.Pacific_Blue;
                                 break;
                             case "PINK":
-                                t3 = DeviceFrame.FrameColors.Pink;
+                                frameColor = DeviceFrame.FrameColors.Pink;
                                 break;
                             case "PURPLE":
-                                t3 = DeviceFrame.FrameColors.Purple;
+                                frameColor = DeviceFrame.FrameColors.Purple;
                                 break;
                             case "RED":
-                                t3 = DeviceFrame.FrameColors.Red;
+                                frameColor = DeviceFrame.FrameColors.Red;
                                 break;
                             case "ROSEGOLD":
                             case "ROSE_GOLD":
-                                t3 = DeviceFrame.FrameColors.Rose_Gold;
+                                frameColor = DeviceFrame.FrameColors.Rose_Gold;
                                 break;
                             case "SIERRA_BLUE":
-                                t3 = DeviceFrame.FrameColors.Sierra_Blue;
+                                frameColor = DeviceFrame.FrameColors.Sierra_Blue;
                                 break;
                             case "SILVER":
-                                t3 = DeviceFrame.FrameColors.Silver;
+                                frameColor = DeviceFrame.FrameColors.Silver;
                                 break;
                             case "SKY_BLUE":
-                                t3 = DeviceFrame.FrameColors.Sky_Blue;
+                                frameColor = DeviceFrame.FrameColors.Sky_Blue;
                                 break;
                             case "SPACEGRAY":
                             case "SPACE_GRAY":
-                                t3 = DeviceFrame.FrameColors.Space_Gray;
+                                frameColor = DeviceFrame.FrameColors.Space_Gray;
                                 break;
                             case "SPACEBLACK":
                             case "SPACE_BLACK":
-                                t3 = DeviceFrame.FrameColors.Space_Black;
+                                frameColor = DeviceFrame.FrameColors.Space_Black;
                                 break;
                             case "STARLIGHT":
-                                t3 = DeviceFrame.FrameColors.Starlight;
+                                frameColor = DeviceFrame.FrameColors.Starlight;
                                 break;
                             case "WHITE":
-                                t3 = DeviceFrame.FrameColors.White;
+                                frameColor = DeviceFrame.FrameColors.White;
                                 break;
                             case "YELLOW":
-                                t3 = DeviceFrame.FrameColors.Yellow;
+                                frameColor = DeviceFrame.FrameColors.Yellow;
                                 break;
                         }
-                        var t10 = MainWindow.GetKVStoreValue(keybase + "_FrameCastDeviceRatio", true);
-                        t10 = string.IsNullOrEmpty(t10) ? t10 : t10.ToUpper();
-                        switch (t10)
+                        var frameCastDeviceRatioValue = MainWindow.GetKVStoreValue(keybase + "_FrameCastDeviceRatio", true);
+                        frameCastDeviceRatioValue = string.IsNullOrEmpty(frameCastDeviceRatioValue) ? frameCastDeviceRatioValue : frameCastDeviceRatioValue.ToUpper();
+                        switch (frameCastDeviceRatioValue)
                         {
                             case "RFCASTDEVICERATIO18_5_9":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
                                 break;
                             case "RFCASTDEVICERATIO18_9":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
                                 break;
                             case "RFCASTDEVICERATIO64_45":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio18_5_9;
                                 break;
                             case "RFCASTDEVICERATIO16_9":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio16_9;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio16_9;
                                 break;
                             case "RFCASTDEVICERATIO16_10":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio16_10;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio16_10;
                                 break;
                             case "RFCASTDEVICERATIO5_3":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio5_3;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio5_3;
                                 break;
                             case "RFCASTDEVICERATIO4_3":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio4_3;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio4_3;
                                 break;
                             case "RFCASTDEVICERATIO3_2":
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatio3_2;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatio3_2;
                                 break;
                             default:
-                                t4 = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
+                                castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
                                 break;
                         }
                         if (t2 != Device.DeviceTypes.Unknown)
                         {
-                            if (t3 == DeviceFrame.FrameColors.Unknown)
+                            if (frameColor == DeviceFrame.FrameColors.Unknown)
                             {
-                                newDevice.Frame = DeviceFrame.GetDefaultDeviceFrame(t2, t4);
+                                newDevice.Frame = DeviceFrame.GetDefaultDeviceFrame(t2, castDeviceRatio);
                             }
                             else
                             {
-                                newDevice.Frame = DeviceFrame.GetDeviceFrame(t2, t3, t4);
+                                newDevice.Frame = DeviceFrame.GetDeviceFrame(t2, frameColor, castDeviceRatio);
                             }
                         }
 
-                        var t11 = MainWindow.GetKVStoreValue(keybase + "_Scaling", true);
-                        t11 = string.IsNullOrEmpty(t11) ? t11 : t11.ToUpper();
-                        switch (t11)
+                        var scalingValue = MainWindow.GetKVStoreValue(keybase + "_Scaling", true);
+                        scalingValue = string.IsNullOrEmpty(scalingValue) ? scalingValue : scalingValue.ToUpper();
+                        switch (scalingValue)
                         {
                             case "ACTUALSIZE":
                             case "ACTUAL":
@@ -1271,15 +1271,15 @@ namespace Reflector
                                 break;
                         }
 
-                        double l = double.NaN;
-                        if (SquirrelsWPFExtendedFunctionality.TryParseDouble(MainWindow.GetKVStoreValue(keybase + "_DeviceWindowLeft", true), out l))
+                        double left = double.NaN;
+                        if (SquirrelsWPFExtendedFunctionality.TryParseDouble(MainWindow.GetKVStoreValue(keybase + "_DeviceWindowLeft", true), out left))
                         {
-                            newDevice.RememberedDeviceWindowLeft = l;
+                            newDevice.RememberedDeviceWindowLeft = left;
                         }
-                        double h = double.NaN;
-                        if (SquirrelsWPFExtendedFunctionality.TryParseDouble(MainWindow.GetKVStoreValue(keybase + "_DeviceWindowTop", true), out h))
+                        double top = double.NaN;
+                        if (SquirrelsWPFExtendedFunctionality.TryParseDouble(MainWindow.GetKVStoreValue(keybase + "_DeviceWindowTop", true), out top))
                         {
-                            newDevice.RememberedDeviceWindowTop = h;
+                            newDevice.RememberedDeviceWindowTop = top;
                         }
 
                         if (_RememberedDevices.ContainsKey(deviceId))
