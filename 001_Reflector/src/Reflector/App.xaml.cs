@@ -199,7 +199,7 @@ namespace Reflector
             return " " + versionInfo.FileMajorPart.ToString() + "." + versionInfo.FileMinorPart.ToString() + "." + versionInfo.FileBuildPart.ToString() + " (" + versionInfo.FileVersion + ")";
         }
 
-        internal static string GetBackupPurcahseURL()
+        internal static string GetBackupPurchaseURL()
         {
             return App.BACKUPPURCHASEURL;
         }

@@ -139,7 +139,7 @@ namespace Reflector
 
             try
             {
-                Process.Start(App.GetBackupPurcahseURL());
+                Process.Start(App.GetBackupPurchaseURL());
             }
             catch (Exception ex)
             {
