@@ -91,8 +91,7 @@ namespace Reflector
 
         private void SetVersionNumber()
         {
-            string appVersion = App.GetAppVersion();
-            this.VersionText.Text = appVersion;
+            this.VersionText.Text = App.GetAppVersion();
         }
     }
 }

@@ -68,11 +68,9 @@ namespace Reflector
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            object ex = e.ExceptionObject;
-            Exception exception = ex as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
+            Exception exception = e.ExceptionObject as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
             GracefullyHandleException(exception);
-            App appInstance = (App)App.Current;
-            appInstance.Shutdown();
+            App.Current.Shutdown();
         }
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
@@ -82,8 +80,7 @@ namespace Reflector
                 exception = new Exception("UNHANDLED EXCEPTION FROM DISPATCHER");
             GracefullyHandleException(exception);
             e.Handled = true;
-            App appInstance = (App)App.Current;
-            appInstance.Shutdown();
+            App.Current.Shutdown();
         }
 
         private void GracefullyHandleException(Exception exception)

@@ -509,9 +509,7 @@ namespace Reflector
 
         private static void StoreUseClassicRenderer(bool useClassicRenderer)
         {
-            var value = useClassicRenderer.ToString();
-
-            Write(RegistryRootKeys.CURRENT_USER, @"Software\Squirrels\Reflector 4", "UseClassicRenderer", value);
+            Write(RegistryRootKeys.CURRENT_USER, @"Software\Squirrels\Reflector 4", "UseClassicRenderer", useClassicRenderer.ToString());
 
             UseClassicRendererLoaded = false;
         }
