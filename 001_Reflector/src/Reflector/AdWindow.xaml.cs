@@ -30,10 +30,10 @@ namespace Reflector
                 SquirrelsWPFObjects.SquirrelsCommonLogger.WriteLine("[UX] [ADS] [ADWND] Width and height set automatically");
 
                 System.Drawing.Rectangle mainScreen = MainWindow.PrimaryScreenWorkingArea;
-                HwndSourceParameters m_ParaSource = new HwndSourceParameters();
-                m_ParaSource.SetPosition(mainScreen.X + 1, mainScreen.Y + 1);
+                HwndSourceParameters sourceParameters = new HwndSourceParameters();
+                sourceParameters.SetPosition(mainScreen.X + 1, mainScreen.Y + 1);
 
-                HwndSource source = new HwndSource(m_ParaSource);
+                HwndSource source = new HwndSource(sourceParameters);
 
                 System.Windows.Point size = new System.Windows.Point(0, 0);
                 size = source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(mainScreen.Width, mainScreen.Height));

@@ -109,9 +109,9 @@ namespace Reflector
                     {
                         System.IO.File.Copy(path, newPath);
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        SquirrelsWPFControls.MessageWindow m = new SquirrelsWPFControls.MessageWindow("Could not save the recording file: " + ex2.Message);
+                        SquirrelsWPFControls.MessageWindow m = new SquirrelsWPFControls.MessageWindow("Could not save the recording file: " + ex.Message);
                         m.Owner = this;
                         m.ShowDialog();
                         success = false;
