@@ -184,7 +184,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoAlertStarted(exb(id), exb(language), exb(identifier), (WinDTAlertStatus)status, (WinDTAlertMessageType)messageType, exb(scope), exb(note), exb(@event), exb(title), exb(responseType), exb(affectedArea), (WinDTAlertCategory)category, (WinDTAlertUrgency)urgency, (WinDTAlertSeverity)severity, exb(description), exb(instruction), exb(updatedAtString), exb(expirationTimeString));
+            callback.RFServerWrapperDittoAlertStarted(StringFromSQString(id), StringFromSQString(language), StringFromSQString(identifier), (WinDTAlertStatus)status, (WinDTAlertMessageType)messageType, StringFromSQString(scope), StringFromSQString(note), StringFromSQString(@event), StringFromSQString(title), StringFromSQString(responseType), StringFromSQString(affectedArea), (WinDTAlertCategory)category, (WinDTAlertUrgency)urgency, (WinDTAlertSeverity)severity, StringFromSQString(description), StringFromSQString(instruction), StringFromSQString(updatedAtString), StringFromSQString(expirationTimeString));
         }
     }
 
@@ -227,7 +227,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoAPIDeviceIDChanged(exb(apiDeviceID));
+            callback.RFServerWrapperDittoAPIDeviceIDChanged(StringFromSQString(apiDeviceID));
         }
     }
 
@@ -250,7 +250,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoAPITokenPrivateChanged(exb(apiTokenPrivate));
+            callback.RFServerWrapperDittoAPITokenPrivateChanged(StringFromSQString(apiTokenPrivate));
         }
     }
 
@@ -273,7 +273,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoAPITokenPublicChanged(exb(apiTokenPublic));
+            callback.RFServerWrapperDittoAPITokenPublicChanged(StringFromSQString(apiTokenPublic));
         }
     }
 
@@ -342,7 +342,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoPairingCodeChanged(exb(pairingCode));
+            callback.RFServerWrapperDittoPairingCodeChanged(StringFromSQString(pairingCode));
         }
     }
     /// <summary>
@@ -445,7 +445,7 @@ internal unsafe partial class Module1
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
         RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
-        callback.RFServerWrapperDisplayAd(exb(imageURL), imageWidth, imageHeight, exb(actionURL), exb(title));
+        callback.RFServerWrapperDisplayAd(StringFromSQString(imageURL), imageWidth, imageHeight, StringFromSQString(actionURL), StringFromSQString(title));
     }
 
     /// <summary>
@@ -804,9 +804,9 @@ internal unsafe partial class Module1
             wrapper.clients.Add(connection);
             wrapper.UpdateDTRemote();
         }
-        else if (exb(name) != null)
+        else if (StringFromSQString(name) != null)
         {
-            connection.Name = exb(name);
+            connection.Name = StringFromSQString(name);
         }
 
         bool isPortrait = rotation == -90 || rotation == 90 || rotation == 270;
@@ -1026,7 +1026,7 @@ internal unsafe partial class Module1
 
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
-        wrapper.GetNativeCallback().RFServerWrapperRecorderHasFile(exb(path), exb(extension));
+        wrapper.GetNativeCallback().RFServerWrapperRecorderHasFile(StringFromSQString(path), StringFromSQString(extension));
     }
 
     /// <summary>
@@ -1043,7 +1043,7 @@ internal unsafe partial class Module1
 
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
-        wrapper.GetNativeCallback().RFServerWrapperRemoteAuthorization(exb(remoteName), remoteId);
+        wrapper.GetNativeCallback().RFServerWrapperRemoteAuthorization(StringFromSQString(remoteName), remoteId);
     }
 
     /// <summary>
@@ -1060,7 +1060,7 @@ internal unsafe partial class Module1
 
         RFServerWrapper.RFServerWrapper wrapper = (RFServerWrapper.RFServerWrapper)gch.Target;
 
-        wrapper.GetNativeCallback().RFServerWrapperRemoteDidConnect(exb(remoteName), remoteId);
+        wrapper.GetNativeCallback().RFServerWrapperRemoteDidConnect(StringFromSQString(remoteName), remoteId);
     }
 
     /// <summary>
@@ -1171,7 +1171,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoRoomCodeChanged(exb(roomCode));
+            callback.RFServerWrapperDittoRoomCodeChanged(StringFromSQString(roomCode));
         }
     }
 
@@ -1192,7 +1192,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoRoomNameChanged(exb(roomName));
+            callback.RFServerWrapperDittoRoomNameChanged(StringFromSQString(roomName));
         }
     }
 
@@ -1213,7 +1213,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoOrganizationNameChanged(exb(organizationName));
+            callback.RFServerWrapperDittoOrganizationNameChanged(StringFromSQString(organizationName));
         }
     }
 
@@ -1234,7 +1234,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoReceiverNameChanged(exb(receiverName));
+            callback.RFServerWrapperDittoReceiverNameChanged(StringFromSQString(receiverName));
         }
     }
 
@@ -1434,7 +1434,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoSignageChangedWithFile(signageEnabled, (WinDTReceiverConnectionInfoPosition)position, exb(id), exb(path), (WinDTSignageContentType)type, playSound, loopCount, playUntilEnd);
+            callback.RFServerWrapperDittoSignageChangedWithFile(signageEnabled, (WinDTReceiverConnectionInfoPosition)position, StringFromSQString(id), StringFromSQString(path), (WinDTSignageContentType)type, playSound, loopCount, playUntilEnd);
         }
     }
 
@@ -1457,7 +1457,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoSignagePrecacheFile(exb(id), exb(path), (WinDTSignageContentType)type);
+            callback.RFServerWrapperDittoSignagePrecacheFile(StringFromSQString(id), StringFromSQString(path), (WinDTSignageContentType)type);
         }
     }
 
@@ -1478,7 +1478,7 @@ internal unsafe partial class Module1
         {
             RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-            callback.RFServerWrapperDittoSignageCacheMiss(exb(id));
+            callback.RFServerWrapperDittoSignageCacheMiss(StringFromSQString(id));
         }
     }
 }

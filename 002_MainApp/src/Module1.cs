@@ -85,7 +85,7 @@ internal partial class Module1 {
   }
 
   internal static unsafe std.dx* CreateOnArena(google.protobuf.Arena* c, [MarshalAs(UnmanagedType.U1)] bool skip_explicit_ownership) {
-    return eel((std.dx*)evi(c, skip_explicit_ownership));
+    return ArenaConstructItem((std.dx*)ArenaAllocate(c, skip_explicit_ownership));
   }
 
   internal static unsafe google.protobuf.@internal.RepeatedPtrFieldBase.Rep** ForwardRepPointer(google.protobuf.@internal.RepeatedPtrFieldBase.Rep** _Arg) {
@@ -118,7 +118,7 @@ internal partial class Module1 {
 
   internal static unsafe void DeleteUnknownFieldSet(void* @object) {
     if (*(long*)@object != 0L) {
-      fig((google.protobuf.UnknownFieldSet*)@object);
+      DeleteUnknownFieldSetContents((google.protobuf.UnknownFieldSet*)@object);
     }
   }
 
@@ -311,7 +311,7 @@ internal partial class Module1 {
     try
     {
       if (directX11RendererWrapper != null)
-        result = exv(directX11RendererWrapper);
+        result = DirectX11RendererWrapperConstruct(directX11RendererWrapper);
       else
         result = null;
       flag = true;
@@ -326,11 +326,11 @@ internal partial class Module1 {
   }
 
   internal static unsafe void DestroyRendererWrapper(DirectX11RendererWrapper* c) {
-    eyb(c);
+    DirectX11RendererWrapperDelete(c);
   }
 
   internal static unsafe void ReinitRendererWrapper(DirectX11RendererWrapper* c, uint width, uint height, uint xInset, uint yInset, uint rotation) {
-    eyn(c, width, height, xInset, yInset, rotation, true);
+    DirectX11RendererWrapperReinit(c, width, height, xInset, yInset, rotation, true);
   }
 
   internal static unsafe void* @new(ulong __unnamed000, void* _Where, m.__clr_placement_new_t __unnamed002) {
@@ -460,7 +460,7 @@ internal partial class Module1 {
     if (target.useClassicRenderer)
       RFD3DRenderManagerSetMirroringShowBlankScreen(target.classicRenderManager, clientIndex, true);
     else
-      fjs(target.renderManager, clientIndex);
+      RFDX11RenderManagerSetMirroringShowBlankScreen(target.renderManager, clientIndex);
   }
 
   internal static unsafe void OnMirroringDidDisableClient(_RFServer* server, int clientIndex, void* context) {
@@ -507,7 +507,7 @@ internal partial class Module1 {
     if (target.useClassicRenderer)
       RFD3DRenderManagerSetMirroringPixelBuffer(target.classicRenderManager, pixelBuffer, clientIndex);
     else
-      fka(target.renderManager, clientIndex, pixelBuffer);
+      RFDX11RenderManagerSetMirroringPixelBuffer(target.renderManager, clientIndex, pixelBuffer);
   }
 
   internal static unsafe void OnVideoDidChangeState(_RFServer* server, int state, int clientIndex, void* context) {
@@ -614,7 +614,7 @@ internal partial class Module1 {
         clientWithIndex.VideoHwnd = hwnd;
       }
       else
-        fke(target1.renderManager, clientWithIndex.Index, (uint)clientWithIndex.InitialWidth, (uint)clientWithIndex.InitialHeight, 0U, 0U, (uint)clientWithIndex.Rotation);
+        RFDX11RenderManagerVideoSetDimensions(target1.renderManager, clientWithIndex.Index, (uint)clientWithIndex.InitialWidth, (uint)clientWithIndex.InitialHeight, 0U, 0U, (uint)clientWithIndex.Rotation);
     }
     else
     {
@@ -644,7 +644,7 @@ internal partial class Module1 {
     if (target.useClassicRenderer)
       RFD3DRenderManagerSetVideoPixelBuffer(target.classicRenderManager, pixelBuffer, clientIndex);
     else
-      fkh(target.renderManager, clientIndex, pixelBuffer);
+      RFDX11RenderManagerSetVideoPixelBuffer(target.renderManager, clientIndex, pixelBuffer);
   }
 
   internal static unsafe void OnVideoHasJPEG(_RFServer* server, byte* data, ulong dataSize, int clientIndex, void* context) {

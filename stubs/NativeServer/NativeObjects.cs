@@ -1,6 +1,6 @@
 // Stand-in for the native Reflector server library: the SQ object model (reference-counted strings,
 // arrays, dictionaries and pixel buffers), native memory and the helpers the wrapper's C++/CLI code
-// called (exb / exc / exd). Strings handed to a native are copied; arrays retain what is added.
+// called (StringFromSQString / CStringFromString / SQStringFromString). Strings handed to a native are copied; arrays retain what is added.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -273,7 +273,7 @@ internal unsafe partial class Module1
     internal static SQStringObject SQStringCreate(string value)
     {
         string copy = value ?? "";
-        return new SQStringObject { Value = copy, Length = (ulong)Encoding.Default.GetByteCount(copy), CString = (byte*)exc(copy) };
+        return new SQStringObject { Value = copy, Length = (ulong)Encoding.Default.GetByteCount(copy), CString = (byte*)CStringFromString(copy) };
     }
 
     internal static string SQStringValue(_SQString* sqString)
@@ -325,17 +325,9 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// SQString to managed string: null for null, empty or non-string input.
-    /// </summary>
-    internal static string exb(_SQString* sqString)
-    {
-        return StringFromSQString(sqString);
-    }
-
-    /// <summary>
     /// C string (malloc'd) of a managed string.
     /// </summary>
-    internal static sbyte* exc(string value)
+    internal static sbyte* CStringFromString(string value)
     {
         return (sbyte*)Marshal.StringToHGlobalAnsi(value ?? "");
     }
@@ -343,7 +335,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Managed string to a new (+1) SQString; null stays null.
     /// </summary>
-    internal static _SQString* exd(string value)
+    internal static _SQString* SQStringFromString(string value)
     {
         return value == null ? null : (_SQString*)NativeOf(SQStringCreate(value));
     }
@@ -484,33 +476,33 @@ internal unsafe partial class Module1
 
     // Protobuf arena and DirectX renderer-wrapper primitives behind helpers in Module1.cs that no code
     // calls; they allocate, construct and free plain memory.
-    internal static void* evi(google.protobuf.Arena* arena, bool skipExplicitOwnership)
+    internal static void* ArenaAllocate(google.protobuf.Arena* arena, bool skipExplicitOwnership)
     {
         return @new(8);
     }
 
-    internal static std.dx* eel(std.dx* item)
+    internal static std.dx* ArenaConstructItem(std.dx* item)
     {
         return item;
     }
 
-    internal static void fig(google.protobuf.UnknownFieldSet* fieldSet)
+    internal static void DeleteUnknownFieldSetContents(google.protobuf.UnknownFieldSet* fieldSet)
     {
         free(*(void**)fieldSet);
         *(void**)fieldSet = null;
     }
 
-    internal static DirectX11RendererWrapper* exv(DirectX11RendererWrapper* wrapper)
+    internal static DirectX11RendererWrapper* DirectX11RendererWrapperConstruct(DirectX11RendererWrapper* wrapper)
     {
         return wrapper;
     }
 
-    internal static void eyb(DirectX11RendererWrapper* wrapper)
+    internal static void DirectX11RendererWrapperDelete(DirectX11RendererWrapper* wrapper)
     {
         delete(wrapper);
     }
 
-    internal static void eyn(DirectX11RendererWrapper* wrapper, uint width, uint height, uint xInset, uint yInset, uint rotation, bool rebuild)
+    internal static void DirectX11RendererWrapperReinit(DirectX11RendererWrapper* wrapper, uint width, uint height, uint xInset, uint yInset, uint rotation, bool rebuild)
     {
         uint* fields = (uint*)wrapper;
         fields[0] = width;

@@ -352,7 +352,7 @@ namespace RFServerWrapper.StandIn
 
             Run(wrapper, manager =>
             {
-                _SQString* pin = Module1.exd(code);
+                _SQString* pin = Module1.SQStringFromString(code);
                 Module1.OnShowOnScreenCode(manager.Self, pin, manager.Context);
                 Module1.SQObjectRelease(pin);
             });

@@ -374,7 +374,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Destroy both streams of a client.
     /// </summary>
-    internal static void fjp(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static void RFDX11RenderManagerDestroy(RFDX11RenderManager* renderManager, int clientIndex)
     {
         Renderer(renderManager).Destroy(clientIndex, false);
         Renderer(renderManager).Destroy(clientIndex, true);
@@ -383,7 +383,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Dump the renderer's state to the log.
     /// </summary>
-    internal static void fjq(RFDX11RenderManager* renderManager)
+    internal static void RFDX11RenderManagerDumpDirectX(RFDX11RenderManager* renderManager)
     {
         NativeRenderer renderer = Renderer(renderManager);
         Squirrels.Logger.I("NATIVE", "Software renderer, watermark: " + renderer.ShowWatermark + ", clients: " + string.Join(", ", renderer.ClientIndexes()));
@@ -392,7 +392,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Show or hide the watermark.
     /// </summary>
-    internal static void fjr(RFDX11RenderManager* renderManager, bool showWatermark)
+    internal static void RFDX11RenderManagerSetShowWatermark(RFDX11RenderManager* renderManager, bool showWatermark)
     {
         Renderer(renderManager).ShowWatermark = showWatermark;
     }
@@ -400,7 +400,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Mirroring: show a blank screen until the next frame.
     /// </summary>
-    internal static void fjs(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static void RFDX11RenderManagerSetMirroringShowBlankScreen(RFDX11RenderManager* renderManager, int clientIndex)
     {
         RFD3DRenderManagerSetMirroringShowBlankScreen((_RFD3DRenderManager*)renderManager, clientIndex, true);
     }
@@ -408,7 +408,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Mirroring: force a rebuild of the back buffer.
     /// </summary>
-    internal static void fjt(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static void RFDX11RenderManagerMirroringForceRebuild(RFDX11RenderManager* renderManager, int clientIndex)
     {
         ForceRebuild(Renderer(renderManager).Surface(clientIndex, false, false));
     }
@@ -416,7 +416,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Mirroring: set the window size.
     /// </summary>
-    internal static int fjy(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height)
+    internal static int RFDX11RenderManagerMirroringSetWindowSize(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height)
     {
         return SetWindowSize(Renderer(renderManager).Surface(clientIndex, false, true), width, height);
     }
@@ -424,7 +424,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Mirroring: render.
     /// </summary>
-    internal static int fjz(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static int RFDX11RenderManagerMirroringRender(RFDX11RenderManager* renderManager, int clientIndex)
     {
         return Renderer(renderManager).Render(clientIndex, false);
     }
@@ -432,7 +432,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Mirroring: set the pixel buffer.
     /// </summary>
-    internal static void fka(RFDX11RenderManager* renderManager, int clientIndex, _SQPixelBuffer* pixelBuffer)
+    internal static void RFDX11RenderManagerSetMirroringPixelBuffer(RFDX11RenderManager* renderManager, int clientIndex, _SQPixelBuffer* pixelBuffer)
     {
         Renderer(renderManager).SetPixelBuffer(clientIndex, false, pixelBuffer);
     }
@@ -440,7 +440,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Video: force a rebuild of the back buffer.
     /// </summary>
-    internal static void fkb(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static void RFDX11RenderManagerVideoForceRebuild(RFDX11RenderManager* renderManager, int clientIndex)
     {
         ForceRebuild(Renderer(renderManager).Surface(clientIndex, true, false));
     }
@@ -448,7 +448,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Video: set the dimensions, insets and rotation of the content.
     /// </summary>
-    internal static int fke(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height, uint xInset, uint yInset, uint rotation)
+    internal static int RFDX11RenderManagerVideoSetDimensions(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height, uint xInset, uint yInset, uint rotation)
     {
         NativeSurface surface = Renderer(renderManager).Surface(clientIndex, true, true);
         lock (surface)
@@ -467,7 +467,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Video: set the window size.
     /// </summary>
-    internal static int fkf(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height)
+    internal static int RFDX11RenderManagerVideoSetWindowSize(RFDX11RenderManager* renderManager, int clientIndex, uint width, uint height)
     {
         return SetWindowSize(Renderer(renderManager).Surface(clientIndex, true, true), width, height);
     }
@@ -475,7 +475,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Video: render.
     /// </summary>
-    internal static int fkg(RFDX11RenderManager* renderManager, int clientIndex)
+    internal static int RFDX11RenderManagerVideoRender(RFDX11RenderManager* renderManager, int clientIndex)
     {
         return Renderer(renderManager).Render(clientIndex, true);
     }
@@ -483,7 +483,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Video: set the pixel buffer.
     /// </summary>
-    internal static void fkh(RFDX11RenderManager* renderManager, int clientIndex, _SQPixelBuffer* pixelBuffer)
+    internal static void RFDX11RenderManagerSetVideoPixelBuffer(RFDX11RenderManager* renderManager, int clientIndex, _SQPixelBuffer* pixelBuffer)
     {
         Renderer(renderManager).SetPixelBuffer(clientIndex, true, pixelBuffer);
     }

@@ -854,7 +854,7 @@ internal unsafe partial class Module1
         }
         while (value > 0);
 
-        return exc(code.ToString());
+        return CStringFromString(code.ToString());
     }
 
     #endregion RFServer
@@ -933,7 +933,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int RFServerIsClientVisibile(_RFServer* server, int clientIndex)
+    internal static int RFServerIsClientVisible(_RFServer* server, int clientIndex)
     {
         NativeClient client = Server(server).Client(clientIndex);
         return client != null && client.IsVisible ? 1 : 0;

@@ -68,7 +68,7 @@ internal unsafe partial class Module1
                 return;
             }
 
-            _SQString* imageURL = exd(ad[0]), actionURL = exd(ad[3]), title = exd(ad[4]);
+            _SQString* imageURL = SQStringFromString(ad[0]), actionURL = SQStringFromString(ad[3]), title = SQStringFromString(ad[4]);
             OnDisplayAd(target.Self, imageURL, int.Parse(ad[1]), int.Parse(ad[2]), actionURL, title, target.Context);
             SQObjectRelease(imageURL);
             SQObjectRelease(actionURL);

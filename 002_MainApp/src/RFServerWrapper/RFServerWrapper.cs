@@ -13,9 +13,9 @@ namespace RFServerWrapper
 	{
 		public unsafe _RFD3DRenderManager* classicRenderManager;
 
-		public unsafe _RFWindowsCameraCapture* cameraCaptureMethod;
+		public unsafe _RFWindowsCameraCapture* cameraCapture;
 
-		public readonly Dictionary<int, string> clientFrameDicitonary = new Dictionary<int, string>();
+		public readonly Dictionary<int, string> clientFrameDictionary = new Dictionary<int, string>();
 
 		public List<RFWinClientConnection> clients = null;
 
@@ -87,7 +87,7 @@ namespace RFServerWrapper
 			}
 			this.voidContextHandle = GCHandle.Alloc(this);
 			void* context = (void*)GCHandle.ToIntPtr(this.voidContextHandle);
-			this.server = Module1.RFServerCreate(Module1.exd(this.dataFolder), context);
+			this.server = Module1.RFServerCreate(Module1.SQStringFromString(this.dataFolder), context);
 			if (this.useClassicRenderer)
 			{
 				this.classicRenderManager = Module1.RFD3DRenderManagerCreate(context);
@@ -96,7 +96,7 @@ namespace RFServerWrapper
 			{
 				this.renderManager = Module1.RFDX11RenderManagerCreate(context);
 			}
-			this.cameraCaptureMethod = Module1.RFWindowsCameraCaptureCreate(this.server);
+			this.cameraCapture = Module1.RFWindowsCameraCaptureCreate(this.server);
 			this.microphoneRecorder = Module1.RFWindowsMicrophoneCaptureCreate(this.server);
 			this.dittoAPI = Module1.DTReceiverAPICreate(this.server, context);
 			this.adController = Module1.SQInAppAdControllerCreate(this.server, context);
@@ -108,7 +108,7 @@ namespace RFServerWrapper
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native run");
 			this.broadcastName = broadcastName;
 			this.broadcastPassword = airPlayPassword;
-			Module1.RFServerRun(this.server, Module1.exd(broadcastName), Module1.exd(airPlayPassword), (int)optimizeMode);
+			Module1.RFServerRun(this.server, Module1.SQStringFromString(broadcastName), Module1.SQStringFromString(airPlayPassword), (int)optimizeMode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeDestroy()
@@ -118,14 +118,14 @@ namespace RFServerWrapper
 			{
 				return;
 			}
-			Module1.RFWindowsCameraCaptureDestroy(this.cameraCaptureMethod);
+			Module1.RFWindowsCameraCaptureDestroy(this.cameraCapture);
 			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
 			Module1.RFWindowsMicrophoneCaptureDestroy(this.microphoneRecorder);
 			Module1.DTReceiverAPIDestroy(this.dittoAPI);
 			Module1.SQInAppAdControllerDestroy(this.adController);
 			Module1.DTRemoteManagerDestroy(this.dtRemoteManager);
 			Module1.RFServerDestroy(this.server);
-			this.cameraCaptureMethod = null;
+			this.cameraCapture = null;
 			this.microphoneRecorder = null;
 			this.dittoAPI = null;
 			this.adController = null;
@@ -140,7 +140,7 @@ namespace RFServerWrapper
 		}
 		public unsafe bool ValidateLicenseKey(string key)
 		{
-			_SQString* key2 = Module1.exd(key);
+			_SQString* key2 = Module1.SQStringFromString(key);
 			bool result = Module1.APRFValidateLicenseKey(key2);
 			Module1.SQObjectRelease(key2);
 			GC.KeepAlive(this);
@@ -168,7 +168,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void ClearValueInKVStore(string key, bool useSecure)
 		{
-			_SQString* key2 = Module1.exd(key);
+			_SQString* key2 = Module1.SQStringFromString(key);
 			Module1.RFServerClearValueInKVStore(this.server, key2, useSecure);
 			Module1.SQObjectRelease(key2);
 			GC.KeepAlive(this);
@@ -369,15 +369,15 @@ namespace RFServerWrapper
 		}
 		public unsafe string GetValueFromSQKVStore(string key, bool useSecure)
 		{
-			_SQString* key2 = Module1.exd(key);
-			string result = Module1.exb(Module1.RFServerGetValueFromKVStoreAsString(this.server, key2, useSecure));
+			_SQString* key2 = Module1.SQStringFromString(key);
+			string result = Module1.StringFromSQString(Module1.RFServerGetValueFromKVStoreAsString(this.server, key2, useSecure));
 			Module1.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void IgnoreAd(string imageURL)
 		{
-			Module1.SQInAppAdControllerIgnoreAd(this.adController, Module1.exd(imageURL));
+			Module1.SQInAppAdControllerIgnoreAd(this.adController, Module1.SQStringFromString(imageURL));
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeStartAgain()
@@ -446,7 +446,7 @@ namespace RFServerWrapper
 		}
 		public unsafe string RFServerWrapperGetMacAddress()
 		{
-			string result = Module1.exb(Module1.GetMacAddress(SQMacAddressFormat.SQMacAddressFormatColons));
+			string result = Module1.StringFromSQString(Module1.GetMacAddress(SQMacAddressFormat.SQMacAddressFormatColons));
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -504,7 +504,7 @@ namespace RFServerWrapper
 		public unsafe void SetBroadcastName(string name)
 		{
 			this.broadcastName = name;
-			System.SByte* code = Module1.exc(name);
+			System.SByte* code = Module1.CStringFromString(name);
 			Module1.RFServerSetUsingSystemName(this.server, this.usingSystemName);
 			Module1.RFServerSetName(this.server, Module1.SQStringWithCString(code, 0u));
 			GC.KeepAlive(this);
@@ -515,7 +515,7 @@ namespace RFServerWrapper
 			System.SByte* ptr = (System.SByte*)(void*)intPtr;
 			IntPtr intPtr2 = device == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(device.Name);
 			System.SByte* ptr2 = (System.SByte*)(void*)intPtr2;
-			Module1.RFWindowsCameraCaptureSetDevice(this.cameraCaptureMethod, ptr, ptr2);
+			Module1.RFWindowsCameraCaptureSetDevice(this.cameraCapture, ptr, ptr2);
 			Marshal.FreeHGlobal(intPtr);
 			Marshal.FreeHGlobal(intPtr2);
 			GC.KeepAlive(this);
@@ -611,7 +611,7 @@ namespace RFServerWrapper
 			if (clientWithIndex != null)
 			{
 				clientWithIndex.ClientDeviceStartupVisibility = (int)visibility;
-				clientWithIndex.IsVisible = Module1.RFServerIsClientVisibile(this.server, clientIndex) == 1;
+				clientWithIndex.IsVisible = Module1.RFServerIsClientVisible(this.server, clientIndex) == 1;
 			}
 			GC.KeepAlive(this);
 		}
@@ -643,7 +643,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				Module1.fjr(this.renderManager, false);
+				Module1.RFDX11RenderManagerSetShowWatermark(this.renderManager, false);
 			}
 			GC.KeepAlive(this);
 		}
@@ -659,8 +659,8 @@ namespace RFServerWrapper
 		}
 		public unsafe void SetValueInKVStore(string key, string value, bool useSecure, bool deferPersist)
 		{
-			_SQString* key2 = Module1.exd(key);
-			_SQString* value2 = Module1.exd(value);
+			_SQString* key2 = Module1.SQStringFromString(key);
+			_SQString* value2 = Module1.SQStringFromString(value);
 			Module1.RFServerStoreValueInKVStore(this.server, key2, value2, useSecure, deferPersist);
 			Module1.SQObjectRelease(key2);
 			Module1.SQObjectRelease(value2);
@@ -690,7 +690,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				_SQString* ptr = Module1.exd(file);
+				_SQString* ptr = Module1.SQStringFromString(file);
 				bool isHEVC = Module1.SQFFmpegMediaFileIsHEVC(ptr);
 				Module1.SQObjectRelease(ptr);
 				result = isHEVC;
@@ -705,14 +705,14 @@ namespace RFServerWrapper
 		}
 		public void AddFrameToFrameDictionary(int clientIndex, string frame)
 		{
-			if (!this.clientFrameDicitonary.ContainsKey(clientIndex))
+			if (!this.clientFrameDictionary.ContainsKey(clientIndex))
 			{
-				this.clientFrameDicitonary.Add(clientIndex, frame);
+				this.clientFrameDictionary.Add(clientIndex, frame);
 			}
 			else
 			{
-				this.clientFrameDicitonary.Remove(clientIndex);
-				this.clientFrameDicitonary.Add(clientIndex, frame);
+				this.clientFrameDictionary.Remove(clientIndex);
+				this.clientFrameDictionary.Add(clientIndex, frame);
 			}
 		}
 		public unsafe void RendererDestroy(int clientIndex)
@@ -724,7 +724,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				Module1.fjp(this.renderManager, clientIndex);
+				Module1.RFDX11RenderManagerDestroy(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -732,7 +732,7 @@ namespace RFServerWrapper
 		{
 			if (!this.useClassicRenderer)
 			{
-				Module1.fjq(this.renderManager);
+				Module1.RFDX11RenderManagerDumpDirectX(this.renderManager);
 			}
 			GC.KeepAlive(this);
 		}
@@ -752,7 +752,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				Module1.fjt(this.renderManager, clientIndex);
+				Module1.RFDX11RenderManagerMirroringForceRebuild(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -777,7 +777,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool rendered = Module1.fjz(this.renderManager, clientIndex) >= 0;
+				bool rendered = Module1.RFDX11RenderManagerMirroringRender(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
 				result = rendered;
 			}
@@ -801,7 +801,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool resized = Module1.fjy(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = Module1.RFDX11RenderManagerMirroringSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
 				result = resized;
 			}
@@ -836,7 +836,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				Module1.fkb(this.renderManager, clientIndex);
+				Module1.RFDX11RenderManagerVideoForceRebuild(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -861,7 +861,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool rendered = Module1.fkg(this.renderManager, clientIndex) >= 0;
+				bool rendered = Module1.RFDX11RenderManagerVideoRender(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
 				result = rendered;
 			}
@@ -888,7 +888,7 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				if (Module1.fke(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0)
+				if (Module1.RFDX11RenderManagerVideoSetDimensions(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0)
 				{
 					GC.KeepAlive(this);
 					return false;
@@ -902,7 +902,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool resized = Module1.fkf(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = Module1.RFDX11RenderManagerVideoSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
 				result = resized;
 			}
@@ -921,73 +921,73 @@ namespace RFServerWrapper
 		}
 		public unsafe string GetDittoBrandingBackgroundColor()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingBackgroundColor(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundColor(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingBackgroundImageType()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingBackgroundImageType(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundImageType(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingBackgroundImageUrl()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingBackgroundImageUrl(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundImageUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingCustomDomainUrl()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingCustomDomainUrl(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingCustomDomainUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingLogoImageType()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingLogoImageType(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingLogoImageType(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingLogoImageUrl()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingLogoImageUrl(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingLogoImageUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingTextColor()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetBrandingTextColor(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingTextColor(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskEmail()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetHelpDeskEmail(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskEmail(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskPhone()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetHelpDeskPhone(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskPhone(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskURL()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetHelpDeskURL(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskURL(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpText()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetHelpText(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpText(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoLastErrorMessage()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetLastErrorMessage(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetLastErrorMessage(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -1011,31 +1011,31 @@ namespace RFServerWrapper
 		}
 		public unsafe string GetDittoOrganizationName()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetOrganizationName(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetOrganizationName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoPairingCode()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetPairingCode(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetPairingCode(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoRoomCode()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetRoomCode(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetRoomCode(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoRoomName()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetRoomName(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetRoomName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoReceiverName()
 		{
-			string result = Module1.exb(Module1.DTReceiverAPIGetReceiverDisplayName(this.dittoAPI));
+			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetReceiverDisplayName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -1052,13 +1052,13 @@ namespace RFServerWrapper
 		}
 		public unsafe bool PairWithCodeAndToken(string code, string token)
 		{
-			bool result = Module1.DTReceiverAPIPairWithPreGeneratedCode(this.dittoAPI, Module1.exd(code), Module1.exd(token));
+			bool result = Module1.DTReceiverAPIPairWithPreGeneratedCode(this.dittoAPI, Module1.SQStringFromString(code), Module1.SQStringFromString(token));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool PairWithOrganizationDeploymentCode(string orgId, string deploymentCode, string room, string deviceName)
 		{
-			bool result = Module1.DTReceiverAPIPairWithPreConfiguredSettings(this.dittoAPI, Module1.exd(orgId), Module1.exd(deploymentCode), 0L, Module1.exd(room), Module1.exd(deviceName));
+			bool result = Module1.DTReceiverAPIPairWithPreConfiguredSettings(this.dittoAPI, Module1.SQStringFromString(orgId), Module1.SQStringFromString(deploymentCode), 0L, Module1.SQStringFromString(room), Module1.SQStringFromString(deviceName));
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -1076,7 +1076,7 @@ namespace RFServerWrapper
         }
 		public unsafe bool ReportAlertDisplayStatus(string alertId, bool didAlertGetDisplayed, string intendedShowTimeInGMTEpoch, WinDTAlertDisplayScreenState screenState, string notes)
         {
-            bool result = Module1.DTReceiverAPIReportAlertDisplayStatus(this.dittoAPI, Module1.exd(alertId), didAlertGetDisplayed, Module1.exd(intendedShowTimeInGMTEpoch), (DTAlertDisplayScreenState)screenState, Module1.exd(notes));
+            bool result = Module1.DTReceiverAPIReportAlertDisplayStatus(this.dittoAPI, Module1.SQStringFromString(alertId), didAlertGetDisplayed, Module1.SQStringFromString(intendedShowTimeInGMTEpoch), (DTAlertDisplayScreenState)screenState, Module1.SQStringFromString(notes));
             GC.KeepAlive(this);
             return result;
         }
@@ -1237,7 +1237,7 @@ namespace RFServerWrapper
 		public unsafe List<RFWinWebcamDevice> GetWebcamDevices()
 		{
 			List<RFWinWebcamDevice> result = new List<RFWinWebcamDevice>();
-			foreach (KeyValuePair<string, string> device in Module1.RFWindowsCameraCaptureGetDevices(this.cameraCaptureMethod))
+			foreach (KeyValuePair<string, string> device in Module1.RFWindowsCameraCaptureGetDevices(this.cameraCapture))
 			{
 				result.Add(new RFWinWebcamDevice { Id = device.Key, Name = device.Value, Bus = "", LastUpdated = DateTime.Now });
 			}
@@ -1246,7 +1246,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void ToggleCameraRecording(bool isOn)
 		{
-			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsCameraCaptureGetLocalConnection(this.cameraCaptureMethod), isOn);
+			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsCameraCaptureGetLocalConnection(this.cameraCapture), isOn);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetRecordingProperties(int recordingMode, int recordingQuality, int width, int height, float framesPerSecond, int recordingResolution, int mode, int quality)
@@ -1271,7 +1271,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void StartRecordingVoiceOver(string audioDeviceId)
 		{
-			Module1.RFWindowsMicrophoneCaptureSetDevice(this.microphoneRecorder, Module1.exd(audioDeviceId));
+			Module1.RFWindowsMicrophoneCaptureSetDevice(this.microphoneRecorder, Module1.SQStringFromString(audioDeviceId));
 			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), true);
 			GC.KeepAlive(this);
 		}
@@ -1462,7 +1462,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void UpdateRemoteDisplayQuickConnectCode(string quickConnectCode)
 		{
-			Module1.RFServerSetRemoteDisplayQuickConnectCode(this.server, Module1.exd(quickConnectCode));
+			Module1.RFServerSetRemoteDisplayQuickConnectCode(this.server, Module1.SQStringFromString(quickConnectCode));
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetShowQuickConnectWindow(bool isShown)
@@ -1478,7 +1478,7 @@ namespace RFServerWrapper
 		}
 		public unsafe string GetConnectedDirectorName()
 		{
-			string result = Module1.exb(Module1.RFServerGetConnectedDirectorName(this.server));
+			string result = Module1.StringFromSQString(Module1.RFServerGetConnectedDirectorName(this.server));
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -1537,14 +1537,14 @@ namespace RFServerWrapper
 		}
 		public unsafe bool CanMigrateFromRF3()
 		{
-			bool result = this.server != null && Module1.RFServerCanMigrateFromFolder(this.server, Module1.exd(this.RF3DataFolder()));
+			bool result = this.server != null && Module1.RFServerCanMigrateFromFolder(this.server, Module1.SQStringFromString(this.RF3DataFolder()));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void MigrateFromRF3()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Importing settings of an older Reflector");
-			Module1.RFServerMigrateFromFolder(this.server, Module1.exd(this.RF3DataFolder()));
+			Module1.RFServerMigrateFromFolder(this.server, Module1.SQStringFromString(this.RF3DataFolder()));
 			GC.KeepAlive(this);
 		}
 		private string RF3DataFolder()

@@ -8,7 +8,7 @@ namespace RFServerWrapper {
         /// </summary>
         public unsafe void UpdateClientId() {
             _SQString* str = Module1.RFServerGetDeviceId(this.server, this.index);
-            this.id = Module1.exb(str);
+            this.id = Module1.StringFromSQString(str);
             GC.KeepAlive(this);
         }
 
@@ -18,13 +18,13 @@ namespace RFServerWrapper {
         internal unsafe void UpdateFromRemote(_RFRemoteUpdate update) {
             switch (update) {
                 case _RFRemoteUpdate.RFRemoteUpdateVisibility:
-                    this.isVisible = (Module1.RFServerIsClientVisibile(this.server, this.index) == 1);
+                    this.isVisible = (Module1.RFServerIsClientVisible(this.server, this.index) == 1);
                     break;
                 case _RFRemoteUpdate.RFRemoteUpdateEmphasize:
                     this.isEmphasized = (Module1.RFServerIsClientEmphasized(this.server, this.index) == 1);
                     break;
                 case _RFRemoteUpdate.RFRemoteUpdateFrame:
-                    this.deviceFrameString = Module1.exb(Module1.RFServerGetClientDeviceFrame(this.server, this.index));
+                    this.deviceFrameString = Module1.StringFromSQString(Module1.RFServerGetClientDeviceFrame(this.server, this.index));
                     break;
                 case _RFRemoteUpdate.RFRemoteUpdateOrientation:
                     this.forcedOrientation = Module1.RFServerGetClientForcedOrientation(this.server, this.index);

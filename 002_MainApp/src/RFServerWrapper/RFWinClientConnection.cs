@@ -97,7 +97,7 @@ namespace RFServerWrapper {
             this.UpdateConnectionType();
             this.UpdateClientName();
             this.UpdateClientId();
-            this.isVisible = (Module1.RFServerIsClientVisibile(server, idx) == 1);
+            this.isVisible = (Module1.RFServerIsClientVisible(server, idx) == 1);
             this.UpdateClientDeviceType();
             this.orientation = 0;
             this.initialOrientation = 0;
