@@ -419,9 +419,9 @@ namespace Reflector
 
 				if (device != null) // check if the device exists
 				{
-					if (device.Client.CurrentlyStreaming == 1)
+					if (device.Client.CurrentlyStreaming == RFWinClientStreaming.RFWinClientStreamingAudio)
 					{
-						device.Client.CurrentlyStreaming = 2; // set the device as mirroring
+						device.Client.CurrentlyStreaming = RFWinClientStreaming.RFWinClientStreamingMirroring; // set the device as mirroring
 					}
 
 					CreateOrUpdateDeviceWindow(device); // create or update the device window connected to this video stream
@@ -430,9 +430,9 @@ namespace Reflector
 				{
 					// set the current streaming state of the device so the queue can continue to the next prompting device
 					Device deviceWaitingOnPrompt = ConnectedDevicesWaitingOnPrompt[clientConnection.Index];
-					if (deviceWaitingOnPrompt.Client.CurrentlyStreaming == 1)
+					if (deviceWaitingOnPrompt.Client.CurrentlyStreaming == RFWinClientStreaming.RFWinClientStreamingAudio)
 					{
-						deviceWaitingOnPrompt.Client.CurrentlyStreaming = 2; // set the device as mirroring
+						deviceWaitingOnPrompt.Client.CurrentlyStreaming = RFWinClientStreaming.RFWinClientStreamingMirroring; // set the device as mirroring
 					}
 				}
 			}));
@@ -606,7 +606,7 @@ namespace Reflector
 				}
 
 				data	= newData;
-				size	= (Int32)newData.Length;
+				size	= newData.Length;
 				width	= (Int32)imageSource.Width;
 				height	= (Int32)imageSource.Height;
 			}
@@ -854,7 +854,7 @@ namespace Reflector
 
 				// the remote changed whether it wants to be visible at startup
 				// set preferred visibility by remote
-				Device device = new Device();
+				Device device = null;
 				ConnectedDevicesWaitingOnPrompt.TryGetValue(clientConnection.Index, out device);
 				if (device == null)
 				{
