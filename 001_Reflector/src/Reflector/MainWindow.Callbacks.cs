@@ -1153,10 +1153,10 @@ namespace Reflector
 				RefreshDittoMirroringConnectionInfo();
 			}));
 		}
-		public void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] backgroundImage, string imageType)
+		public void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] logoImage, string imageType)
 		{
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
-				DittoLogoImage = backgroundImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(backgroundImage);
+				DittoLogoImage = logoImage == null ? null : SquirrelsConversion.ConvertByteArrayToImageSource(logoImage);
 				DittoMainWindowInstance?.SetLogoImage(DittoLogoImage);
 				DittoMainWindowInstance?.SetSignageLogoImage(DittoLogoImage);
 			}));
