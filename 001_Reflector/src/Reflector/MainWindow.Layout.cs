@@ -338,16 +338,16 @@ namespace Reflector
                     layoutWin.scaleMode = window.SelectedDeviceScaling.Scaling;
                     layoutWin.fixedScale = 1;
 
-                    System.Windows.Forms.Screen dScreen = null;
+                    System.Windows.Forms.Screen windowScreen = null;
                     UiThreadDispatcher.Invoke(() =>
                     {
-                        dScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
+                        windowScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
                     });
 
                     layoutWin.screen = null;
                     for (int j = 0; j < screens.Count; j++)
                     {
-                        if (allScreens[j].Equals(dScreen))
+                        if (allScreens[j].Equals(windowScreen))
                         {
                             layoutWin.screen = screens[j];
                             break;
@@ -395,10 +395,10 @@ namespace Reflector
                         Logger.V(TAG, "[UX] [DVCLAYOUT]      window.Width                        = " + width.ToString());
                         Logger.V(TAG, "[UX] [DVCLAYOUT]      window.Height                       = " + height.ToString());
                     }
-                    catch (Exception temp)
+                    catch (Exception ex)
                     {
                         window.InProcessOfManuallySettingValue = false;
-                        Logger.E(TAG, "[UX] [DVCLAYOUT] Exception while updating device window " + index.ToString() + " with layout engine: " + temp.Message);
+                        Logger.E(TAG, "[UX] [DVCLAYOUT] Exception while updating device window " + index.ToString() + " with layout engine: " + ex.Message);
                     }
 
                     if (window.IsHiddenForUiUpdate)
@@ -425,163 +425,163 @@ namespace Reflector
 
         internal static void UpdateServerWithSelectedFrame(Device device, int clientIndex)
         {
-            var orderedFrameText = "No Frame";
+            var selectedFrameText = "No Frame";
             if (device.IsFrameShown)
             {
-                var frameColorValue = (DeviceFrame.FrameColors)(device.Frame != null ? (int)device.Frame.FrameColor : 0);
+                var frameColorValue = device.Frame != null ? device.Frame.FrameColor : DeviceFrame.FrameColors.Unknown;
                 var deviceType = Device.GetDeviceTypeWithClientDeviceType(device.ClientConnectionDeviceType);
-                var cast2Txt = "";
+                var castRatioText = "";
                 if (Device.IsCastDeviceType(deviceType))
                 {
-                    var cast2Format = Device.GetCastRatioString(Device.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType));
-                    if (cast2Format != null && cast2Format.Length > 0)
+                    var castRatioString = Device.GetCastRatioString(Device.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType));
+                    if (castRatioString != null && castRatioString.Length > 0)
                     {
-                        cast2Txt = " " + cast2Format;
+                        castRatioText = " " + castRatioString;
                     }
                 }
 
-                orderedFrameText = deviceType != Device.DeviceTypes.DeviceTypeNone ? Device.GetDeviceTypeName(deviceType, false) + cast2Txt + ": " + DeviceFrame.GetFrameColorName(frameColorValue) : "No Frame";
+                selectedFrameText = deviceType != Device.DeviceTypes.DeviceTypeNone ? Device.GetDeviceTypeName(deviceType, false) + castRatioText + ": " + DeviceFrame.GetFrameColorName(frameColorValue) : "No Frame";
             }
 
-            ServerWrapper.SendClientFrameSelected(orderedFrameText, clientIndex);
-            ServerWrapper.AddFrameToFrameDictionary(clientIndex, orderedFrameText);
+            ServerWrapper.SendClientFrameSelected(selectedFrameText, clientIndex);
+            ServerWrapper.AddFrameToFrameDictionary(clientIndex, selectedFrameText);
         }
 
-        internal static void UpdateServerWithRecordingSettings(Object wo, Object ho)
+        internal static void UpdateServerWithRecordingSettings(Object widthValue, Object heightValue)
         {
             //  Don't pass arbitrary size to server in Automatic mode
             var width = 0;
             var height = 0;
             var recordingFrameRate = (float)0;
 
-            bool customResolution = false;
-            if (wo != null && ho != null)
+            bool usePresetResolution = false;
+            if (widthValue != null && heightValue != null)
             {
-                width = Convert.ToInt32(wo);
-                height = Convert.ToInt32(ho);
-                customResolution = false;
+                width = Convert.ToInt32(widthValue);
+                height = Convert.ToInt32(heightValue);
+                usePresetResolution = false;
             }
             else
             {
-                customResolution = true;
+                usePresetResolution = true;
             }
 
             switch (ReflectorSettings.RecordingResolution)
             {
                 case ReflectorSettings.RFRecordingResolution.RFRecordingFourEightyP:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 640;
                         height = 480;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingSevenTwentyP:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1280;
                         height = 720;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingTenEightyP:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1920;
                         height = 1080;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingFourK:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 3840;
                         height = 2160;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone4s:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 640;
                         height = 960;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone5:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 640;
                         height = 1136;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone6:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 750;
                         height = 1334;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone6Plus:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1080;
                         height = 1920;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone11:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 828;
                         height = 1792;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone11Pro:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1125;
                         height = 2436;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone11ProMax:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1242;
                         height = 2688;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone12Pro:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1170;
                         height = 2532;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPhone12ProMax:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 1284;
                         height = 2778;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPad:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 900;
                         height = 1200;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPadAir:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 2360;
                         height = 1640;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingiPadPro:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 2732;
                         height = 2048;
                     }
                     break;
                 case ReflectorSettings.RFRecordingResolution.RFRecordingAutomatic:
-                    if (customResolution == true)
+                    if (usePresetResolution == true)
                     {
                         width = 0;
                         height = 0;
@@ -731,9 +731,9 @@ namespace Reflector
                     miracastPlayToEnabled = (Int32)regValue == 1;
                 }
             }
-            catch (Exception temp)
+            catch (Exception ex)
             {
-                Logger.E(TAG, "Failed to read Miracast Project To settings: " + temp);
+                Logger.E(TAG, "Failed to read Miracast Project To settings: " + ex);
             }
 
             return miracastPlayToEnabled;
@@ -749,26 +749,26 @@ namespace Reflector
             if (rootKey.Equals(@"HKEY_LOCAL_MACHINE"))
             {
                 //  All of this is done to maintain compatibility with Native code consumption
-                Dictionary<String, Object> temp = SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_LOCAL_MACHINE, keyPath);
-                if (temp != null)
+                Dictionary<String, Object> registryValues = SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_LOCAL_MACHINE, keyPath);
+                if (registryValues != null)
                 {
-                    foreach (String eachTempKey in temp.Keys)
+                    foreach (String eachValueName in registryValues.Keys)
                     {
-                        Object eachTempValue = temp[eachTempKey];
-                        result.Add(eachTempKey, eachTempValue.ToString());
+                        Object eachValue = registryValues[eachValueName];
+                        result.Add(eachValueName, eachValue.ToString());
                     }
                 }
             }
             if (rootKey.Equals(@"HKEY_CURRENT_USER"))
             {
                 //  All of this is done to maintain compatibility with Native code consumption
-                Dictionary<String, Object> temp = SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_CURRENT_USER, keyPath);
-                if (temp != null)
+                Dictionary<String, Object> registryValues = SquirrelsWindowsRegistry.GetAllValues(RegistryRootKeys.HKEY_CURRENT_USER, keyPath);
+                if (registryValues != null)
                 {
-                    foreach (String eachTempKey in temp.Keys)
+                    foreach (String eachValueName in registryValues.Keys)
                     {
-                        Object eachTempValue = temp[eachTempKey];
-                        result.Add(eachTempKey, eachTempValue.ToString());
+                        Object eachValue = registryValues[eachValueName];
+                        result.Add(eachValueName, eachValue.ToString());
                     }
                 }
             }
