@@ -184,20 +184,20 @@ namespace Reflector
 			{
 				SetIsVoiceOverOn(false);
 
-				foreach (RFWinAudioInputDevice mDevice in AudioInputDevices.Values)
+				foreach (RFWinAudioInputDevice eachDevice in AudioInputDevices.Values)
 				{
-					mDevice.IsSelected = false;
+					eachDevice.IsSelected = false;
 				}
 			}
 			else
 			{
 				audioSource.IsSelected = true;
 
-				foreach (RFWinAudioInputDevice mDevice in AudioInputDevices.Values)
+				foreach (RFWinAudioInputDevice eachDevice in AudioInputDevices.Values)
 				{
-					if (mDevice.Id != audioSource.Id)
+					if (eachDevice.Id != audioSource.Id)
 					{
-						mDevice.IsSelected = false;
+						eachDevice.IsSelected = false;
 					}
 				}
 
@@ -232,20 +232,20 @@ namespace Reflector
 			{
 				SetIsWebcamOn(false);
 
-				foreach (RFWinWebcamDevice mDevice in WebcamDevices.Values)
+				foreach (RFWinWebcamDevice eachDevice in WebcamDevices.Values)
 				{
-					mDevice.IsSelected = false;
+					eachDevice.IsSelected = false;
 				}
 			}
 			else
 			{
 				webcamSource.IsSelected = true;
 
-				foreach (RFWinWebcamDevice mDevice in WebcamDevices.Values)
+				foreach (RFWinWebcamDevice eachDevice in WebcamDevices.Values)
 				{
-					if (mDevice.Id != webcamSource.Id)
+					if (eachDevice.Id != webcamSource.Id)
 					{
-						mDevice.IsSelected = false;
+						eachDevice.IsSelected = false;
 					}
 				}
 
@@ -318,18 +318,18 @@ namespace Reflector
 			DeviceWindowThatStoppedRecording = deviceWindow;
 			ServerWrapper.StopRecordingClient(clientIndex);
 
-			// Check to see if any other windows revcord audio (other than the one that stopped recording)
-			bool showModalPrompt = false;
+			// Check to see if any other windows record audio (other than the one that stopped recording)
+			bool isAnotherWindowRecording = false;
 			foreach (DeviceWindow deviceWindowCheck in DeviceWindow.OpenDeviceWindows.Values)
 			{
 				if (deviceWindowCheck != deviceWindow && deviceWindowCheck.Device != null && deviceWindowCheck.Device.IsRecording == true)
 				{
-					showModalPrompt = true;
+					isAnotherWindowRecording = true;
 					break;
 				}
 			}
 
-			if (showModalPrompt == false)
+			if (isAnotherWindowRecording == false)
 			{
 				ServerWrapper.StopRecordingVoiceOver();
 			}
@@ -453,11 +453,11 @@ namespace Reflector
 
 				// Remove devices that are no longer connected
 				List<RFWinAudioInputDevice> audioInputDevicesToRemove = new List<RFWinAudioInputDevice>();
-				foreach (RFWinAudioInputDevice mAudioInputDevice in AudioInputDevices.Values)
+				foreach (RFWinAudioInputDevice trackedAudioInputDevice in AudioInputDevices.Values)
 				{
-					if (mAudioInputDevice.LastUpdated != lastUpdated)
+					if (trackedAudioInputDevice.LastUpdated != lastUpdated)
 					{
-						audioInputDevicesToRemove.Add(mAudioInputDevice);
+						audioInputDevicesToRemove.Add(trackedAudioInputDevice);
 					}
 				}
 
