@@ -373,7 +373,7 @@ namespace Reflector
                         );
         }
 
-        internal bool VerifyRemoteDevicePairing(string device, string code, int deviceId)
+        internal bool VerifyRemoteDevicePairing(string deviceName, string code, int deviceId)
         {
             if (string.IsNullOrEmpty(code) == true)
             {
@@ -647,11 +647,11 @@ namespace Reflector
 
             List<Device.DeviceTypes> deviceTypesInList = new List<Device.DeviceTypes>();
             IOrderedEnumerable<DeviceFrame> sortedAlternateFramesForDevice = rootDeviceFrame.AlternateDeviceFrames.OrderBy(f => f.DeviceTypeOrderingIndex);
-            foreach (var dvcFrm in sortedAlternateFramesForDevice)
+            foreach (var alternateFrame in sortedAlternateFramesForDevice)
             {
-                if (deviceTypesInList.Contains(dvcFrm.DeviceType) == false)
+                if (deviceTypesInList.Contains(alternateFrame.DeviceType) == false)
                 {
-                    deviceTypesInList.Add(dvcFrm.DeviceType);
+                    deviceTypesInList.Add(alternateFrame.DeviceType);
                 }
             }
 
@@ -697,7 +697,7 @@ namespace Reflector
                     List<System.Windows.Controls.MenuItem> frameItems = new List<System.Windows.Controls.MenuItem>();
 
                     // Get frames for device type, ordered
-                    IEnumerable<DeviceFrame> frames = rootDeviceFrame.AlternateDeviceFrames.Where((dvcFrm) => { return (dvcFrm.DeviceType == deviceType); });
+                    IEnumerable<DeviceFrame> frames = rootDeviceFrame.AlternateDeviceFrames.Where((alternateFrame) => { return (alternateFrame.DeviceType == deviceType); });
                     if ((frames != null) &&
                         (frames.Any() == true))
                     {
@@ -755,7 +755,7 @@ namespace Reflector
             else
             {
                 Device.DeviceTypes deviceType = deviceTypesInList[0];
-                IEnumerable<DeviceFrame> frames = rootDeviceFrame.AlternateDeviceFrames.Where((dvcFrm) => { return (dvcFrm.DeviceType == deviceType); });
+                IEnumerable<DeviceFrame> frames = rootDeviceFrame.AlternateDeviceFrames.Where((alternateFrame) => { return (alternateFrame.DeviceType == deviceType); });
                 if ((frames != null) &&
                     (frames.Any() == true))
                 {
@@ -996,23 +996,23 @@ namespace Reflector
 
         internal static void RefreshNetworkInterfaces()
         {
-            List<RFWinNetworkInterface> netwkInterfaces = ServerWrapper.GetNetworkInterfaces();
-            if ((netwkInterfaces == null) || (netwkInterfaces.Count < 1))
+            List<RFWinNetworkInterface> nativeInterfaces = ServerWrapper.GetNetworkInterfaces();
+            if ((nativeInterfaces == null) || (nativeInterfaces.Count < 1))
             {
                 NetworkInterfaces = null;
                 return;
             }
 
             NetworkInterfaces = new Dictionary<string, RFNetworkInterface>();
-            foreach (RFWinNetworkInterface netwkInterface in netwkInterfaces.OrderBy(f => f.Name))
+            foreach (RFWinNetworkInterface nativeInterface in nativeInterfaces.OrderBy(f => f.Name))
             {
-                RFNetworkInterface contextInterface = new RFNetworkInterface(netwkInterface);
+                RFNetworkInterface networkInterface = new RFNetworkInterface(nativeInterface);
                 if (ReflectorSettings.UseSpecificNetworkInterfaces == false)
                 {
-                    contextInterface.IsEnabled = true;
+                    networkInterface.IsEnabled = true;
                 }
 
-                NetworkInterfaces.Add(contextInterface.Id, contextInterface);
+                NetworkInterfaces.Add(networkInterface.Id, networkInterface);
             }
         }
 
