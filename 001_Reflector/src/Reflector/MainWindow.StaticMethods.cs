@@ -352,7 +352,7 @@ namespace Reflector
                 return;
             }
 
-            var dispatcherOp = Application.Current.Dispatcher.BeginInvoke(
+            Application.Current.Dispatcher.BeginInvoke(
 
                             DispatcherPriority.Background,
 
@@ -1018,7 +1018,7 @@ namespace Reflector
 
         internal static void RefreshPairedRemotes()
         {
-            var dispatcherOp = Application.Current.Dispatcher.BeginInvoke(
+            Application.Current.Dispatcher.BeginInvoke(
 
                             DispatcherPriority.Background,
 
@@ -1227,8 +1227,7 @@ namespace Reflector
                 return false;
             }
 
-            bool isDirty = ServerWrapper.RendererMirroringGetBackBufferDirty(client);
-            return isDirty;
+            return ServerWrapper.RendererMirroringGetBackBufferDirty(client);
         }
 
         internal static bool RendererMirroringRender(int clientIndex)
