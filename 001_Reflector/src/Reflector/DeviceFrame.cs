@@ -22,19 +22,19 @@ namespace Reflector
             InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, false, CastDeviceRatio.r1x1, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, CastDeviceRatio.r1x1, false, false);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, CastDeviceRatio.r1x1, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips, CastDeviceRatio castRatio)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, false, false);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, castRatio, false, false);
         }
 
-        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool hasTouchID, CastDeviceRatio maxPixelsInCast, bool adaptiveStatusBar, bool TopBarNotch)
+        private DeviceFrame(Device.DeviceTypes deviceType, FrameColors frameColor, string imageFileName, Thickness insetMargins, double nativeResolutionWidth, double nativeResolutionHeight, CornerRadius cornerRadius, Thickness outsetMargins, bool useLargerResizeGrips, CastDeviceRatio castRatio, bool roundAllHeaderCorners, bool ignoreTopResizeRegions)
         {
-            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, hasTouchID, maxPixelsInCast, adaptiveStatusBar, TopBarNotch);
+            InitializeDeviceFrame(deviceType, frameColor, imageFileName, insetMargins, nativeResolutionWidth, nativeResolutionHeight, cornerRadius, outsetMargins, useLargerResizeGrips, castRatio, roundAllHeaderCorners, ignoreTopResizeRegions);
         }
 
         #endregion
