@@ -406,7 +406,7 @@ internal unsafe partial class Module1
 
         RFServerWrapper.IRFServerWrapperCallback callback = wrapper.GetNativeCallback();
 
-        callback.RFServerWrapperDittoSiginageDownloadProgress(percent);
+        callback.RFServerWrapperDittoSignageDownloadProgress(percent);
     }
 
     /// <summary>

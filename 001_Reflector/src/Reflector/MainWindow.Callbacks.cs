@@ -1546,7 +1546,7 @@ namespace Reflector
 				DittoMainWindowInstance?.PrecacheSignage(id, path, type);
 			}));
 		}
-		public void RFServerWrapperDittoSiginageDownloadProgress(float percent)
+		public void RFServerWrapperDittoSignageDownloadProgress(float percent)
 		{
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => {
 				DittoMainWindowInstance?.SetSignageIsDownloading(true, percent);

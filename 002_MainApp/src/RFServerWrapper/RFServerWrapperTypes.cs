@@ -78,7 +78,7 @@ namespace RFServerWrapper {
 
         void RFServerWrapperDittoBrandingCustomURLChanged(string customURL);
 
-        void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] backgroundImage, string imageType);
+        void RFServerWrapperDittoBrandingLogoImageChanged(string imageUrl, byte[] logoImage, string imageType);
 
         void RFServerWrapperDittoMirroringEnabledChanged([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool isMirroringEnabled);
 
@@ -155,7 +155,7 @@ namespace RFServerWrapper {
         
         void RFServerWrapperDittoSignagePrecacheFile(string id, string path, WinDTSignageContentType type);
         
-        void RFServerWrapperDittoSiginageDownloadProgress(float percent);
+        void RFServerWrapperDittoSignageDownloadProgress(float percent);
 
         void RFServerWrapperDittoRemoteUpdateVisibility(RFWinClientConnection clientConnection);
 
