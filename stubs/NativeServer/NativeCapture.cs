@@ -78,7 +78,7 @@ internal sealed unsafe class NativeCameraCapture
             if (client != null)
             {
                 this.ClientIndex = client.Index;
-                Module1.OnClientDidConnect(this.Server.Self, client.Index, this.Server.Context);
+                NativeMethods.OnClientDidConnect(this.Server.Self, client.Index, this.Server.Context);
                 NativeSender.StartMirroring(this.Server, client, 640, 480, 0);
             }
         }, true);
@@ -173,18 +173,18 @@ internal sealed unsafe class NativeMicrophoneCapture
             for (int i = 0; i < samples; i++, position++)
             {
                 float sample = (float)(0.1 * this.Volume * Math.Sin(2 * Math.PI * 440 * position / sampleRate));
-                energy += Module1.MagnitudeSquared(sample, 0);
+                energy += NativeMethods.MagnitudeSquared(sample, 0);
             }
 
-            float decibels = 10f * Module1.Log2f(Math.Max(energy / samples, 1e-10f)) / Module1.Log2f(10f);
+            float decibels = 10f * NativeMethods.Log2f(Math.Max(energy / samples, 1e-10f)) / NativeMethods.Log2f(10f);
             int rating = Math.Max(0, Math.Min(15, (int)((decibels + 60f) / 4f)));
-            this.Server.Dispatch(() => Module1.OnHasVoiceRating(this.Server.Self, rating, this.Server.Context), false);
+            this.Server.Dispatch(() => NativeMethods.OnHasVoiceRating(this.Server.Self, rating, this.Server.Context), false);
             Thread.Sleep(50);
         }
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     internal static _RFWinAudioInputController* _globalAudioDeviceController;
 

@@ -157,7 +157,7 @@ internal sealed unsafe class NativeDittoReceiver
     {
         this.Server = server;
         this.Context = context;
-        this.Self = (_DTReceiverAPI*)Module1.NativeCreate(this);
+        this.Self = (_DTReceiverAPI*)NativeMethods.NativeCreate(this);
         int status;
         int.TryParse(this.Load("Status"), out status);
         this.Status = (WinDTReceiverStatus)status;
@@ -209,7 +209,7 @@ internal sealed unsafe class NativeDittoReceiver
 
     internal _SQString* String(string slot, string value)
     {
-        return Module1.CachedString(this, slot, value);
+        return NativeMethods.CachedString(this, slot, value);
     }
 
     #region Record
@@ -234,7 +234,7 @@ internal sealed unsafe class NativeDittoReceiver
     {
         this.Status = status;
         this.Save();
-        Module1.OnStatusChanged(this.Self, (DTReceiverStatus)status, this.Context);
+        NativeMethods.OnStatusChanged(this.Self, (DTReceiverStatus)status, this.Context);
     }
 
     internal void Fail(WinDTReceiverStatus status, string message)
@@ -257,7 +257,7 @@ internal sealed unsafe class NativeDittoReceiver
         }
 
         this.Save();
-        Module1.OnPairingCodeChanged(this.Self, this.String("PairingCode", this.PairingCode), this.Context);
+        NativeMethods.OnPairingCodeChanged(this.Self, this.String("PairingCode", this.PairingCode), this.Context);
         this.SetStatus(WinDTReceiverStatus.WinDTReceiverStatusHasCodeNeedsPaired);
     }
 
@@ -317,9 +317,9 @@ internal sealed unsafe class NativeDittoReceiver
         this.applied.Clear();
 
         // the portal issues the receiver its API credentials; the app keeps them in its secure settings
-        Module1.OnApiDeviceIdChanged(this.Self, this.String("ApiDeviceId", Guid.NewGuid().ToString("N")), this.Context);
-        Module1.OnApiTokenPrivateChanged(this.Self, this.String("ApiTokenPrivate", Guid.NewGuid().ToString("N")), this.Context);
-        Module1.OnApiTokenPublicChanged(this.Self, this.String("ApiTokenPublic", Guid.NewGuid().ToString("N")), this.Context);
+        NativeMethods.OnApiDeviceIdChanged(this.Self, this.String("ApiDeviceId", Guid.NewGuid().ToString("N")), this.Context);
+        NativeMethods.OnApiTokenPrivateChanged(this.Self, this.String("ApiTokenPrivate", Guid.NewGuid().ToString("N")), this.Context);
+        NativeMethods.OnApiTokenPublicChanged(this.Self, this.String("ApiTokenPublic", Guid.NewGuid().ToString("N")), this.Context);
         this.ApplyRoom(room, true);
         this.SetStatus(WinDTReceiverStatus.WinDTReceiverStatusPairedAndLinkedToRoom);
     }
@@ -355,7 +355,7 @@ internal sealed unsafe class NativeDittoReceiver
             this.ApplyRoom(linkedRoom, false);
         }
 
-        Module1.OnStatusChanged(this.Self, (DTReceiverStatus)this.Status, this.Context);
+        NativeMethods.OnStatusChanged(this.Self, (DTReceiverStatus)this.Status, this.Context);
     }
 
     internal void ClearPairing()
@@ -399,47 +399,47 @@ internal sealed unsafe class NativeDittoReceiver
         this.Save();
         if (this.Changed("RoomCode", room.RoomCode))
         {
-            Module1.OnRoomCodeChanged(this.Self, this.String("RoomCode", room.RoomCode), this.Context);
+            NativeMethods.OnRoomCodeChanged(this.Self, this.String("RoomCode", room.RoomCode), this.Context);
         }
 
         if (this.Changed("RoomName", room.RoomName))
         {
-            Module1.OnRoomNameChanged(this.Self, this.String("RoomName", room.RoomName), this.Context);
+            NativeMethods.OnRoomNameChanged(this.Self, this.String("RoomName", room.RoomName), this.Context);
         }
 
         if (this.Changed("OrganizationName", room.OrganizationName))
         {
-            Module1.OnOrganizationNameChanged(this.Self, this.String("OrganizationName", room.OrganizationName), this.Context);
+            NativeMethods.OnOrganizationNameChanged(this.Self, this.String("OrganizationName", room.OrganizationName), this.Context);
         }
 
         if (this.Changed("ReceiverName", this.ReceiverName))
         {
-            Module1.OnReceiverNameChanged(this.Self, this.String("ReceiverName", this.ReceiverName), this.Context);
+            NativeMethods.OnReceiverNameChanged(this.Self, this.String("ReceiverName", this.ReceiverName), this.Context);
         }
 
         if (this.Changed("MirroringEnabled", room.MirroringEnabled.ToString()))
         {
-            Module1.OnMirroringEnabledChanged(this.Self, room.MirroringEnabled, this.Context);
+            NativeMethods.OnMirroringEnabledChanged(this.Self, room.MirroringEnabled, this.Context);
         }
 
         if (this.Changed("AlertsEnabled", room.AlertsEnabled.ToString()))
         {
-            Module1.OnAlertsEnabledChanged(this.Self, room.AlertsEnabled, this.Context);
+            NativeMethods.OnAlertsEnabledChanged(this.Self, room.AlertsEnabled, this.Context);
         }
 
         if (this.Changed("LowProfileMode", room.LowProfileMode.ToString()))
         {
-            Module1.OnLowProfileModeChanged(this.Self, (DTReceiverLowProfileMode)room.LowProfileMode, this.Context);
+            NativeMethods.OnLowProfileModeChanged(this.Self, (DTReceiverLowProfileMode)room.LowProfileMode, this.Context);
         }
 
         if (this.Changed("OnscreenCodePosition", room.OnscreenCodePosition.ToString()))
         {
-            Module1.OnOnscreenCodePositionChanged(this.Self, (DTReceiverOnscreenCodePosition)room.OnscreenCodePosition, this.Context);
+            NativeMethods.OnOnscreenCodePositionChanged(this.Self, (DTReceiverOnscreenCodePosition)room.OnscreenCodePosition, this.Context);
         }
 
         if (this.Changed("ConnectionInfo", room.ShowConnectionInfo + "/" + room.ConnectionInfoPosition))
         {
-            Module1.OnShowConnectionInfoChanged(this.Self, room.ShowConnectionInfo, (DTReceiverSignageConnectionInfoPosition)room.ConnectionInfoPosition, this.Context);
+            NativeMethods.OnShowConnectionInfoChanged(this.Self, room.ShowConnectionInfo, (DTReceiverSignageConnectionInfoPosition)room.ConnectionInfoPosition, this.Context);
         }
 
         this.ApplyDictionary("Branding", room.Branding);
@@ -458,7 +458,7 @@ internal sealed unsafe class NativeDittoReceiver
             }
             else if (room.Alert == null)
             {
-                Module1.OnAlertStopped(this.Self, this.Context);
+                NativeMethods.OnAlertStopped(this.Self, this.Context);
             }
         }
     }
@@ -486,15 +486,15 @@ internal sealed unsafe class NativeDittoReceiver
         {
             if (name == "Branding")
             {
-                Module1.OnBrandingChanged(this.Self, (_SQDictionary*)Module1.NativeOf(changes), this.Context);
+                NativeMethods.OnBrandingChanged(this.Self, (_SQDictionary*)NativeMethods.NativeOf(changes), this.Context);
             }
             else
             {
-                Module1.OnSettingsChanged(this.Self, (_SQDictionary*)Module1.NativeOf(changes), this.Context);
+                NativeMethods.OnSettingsChanged(this.Self, (_SQDictionary*)NativeMethods.NativeOf(changes), this.Context);
             }
         }
 
-        Module1.SQObjectRelease(changes);
+        NativeMethods.SQObjectRelease(changes);
     }
 
     /// <summary>
@@ -525,7 +525,7 @@ internal sealed unsafe class NativeDittoReceiver
             fields[i] = this.String("Alert" + i, alert[textIndexes[i]]);
         }
 
-        Module1.OnAlertStarted(this.Self, fields[0], fields[1], fields[2], (DTAlertStatus)int.Parse(alert[3]), (DTAlertMessageType)int.Parse(alert[4]), fields[3], fields[4], fields[5], fields[6], fields[7], fields[8], (DTAlertCategory)int.Parse(alert[11]), (DTAlertUrgency)int.Parse(alert[12]), (DTAlertSeverity)int.Parse(alert[13]), fields[9], fields[10], fields[11], fields[12], this.Context);
+        NativeMethods.OnAlertStarted(this.Self, fields[0], fields[1], fields[2], (DTAlertStatus)int.Parse(alert[3]), (DTAlertMessageType)int.Parse(alert[4]), fields[3], fields[4], fields[5], fields[6], fields[7], fields[8], (DTAlertCategory)int.Parse(alert[11]), (DTAlertUrgency)int.Parse(alert[12]), (DTAlertSeverity)int.Parse(alert[13]), fields[9], fields[10], fields[11], fields[12], this.Context);
     }
 
     /// <summary>
@@ -540,32 +540,32 @@ internal sealed unsafe class NativeDittoReceiver
         string path = Path.Combine(cacheFolder, id + Path.GetExtension(url.Split('?')[0]));
         if (File.Exists(path) == false)
         {
-            Module1.OnSignageDownloadProgress(this.Self, 0f, this.Context);
+            NativeMethods.OnSignageDownloadProgress(this.Self, 0f, this.Context);
             byte[] content = Fetch(url);
             if (content == null)
             {
-                Module1.OnSignageCacheMiss(this.Self, this.String("SignageId", id), this.Context);
+                NativeMethods.OnSignageCacheMiss(this.Self, this.String("SignageId", id), this.Context);
                 return;
             }
 
             Directory.CreateDirectory(cacheFolder);
             File.WriteAllBytes(path, content);
-            Module1.OnSignageDownloadProgress(this.Self, 1f, this.Context);
+            NativeMethods.OnSignageDownloadProgress(this.Self, 1f, this.Context);
             lock (this.CachedSignage)
             {
                 this.CachedSignage.Add(id);
             }
 
-            Module1.OnSignagePrecacheFile(this.Self, this.String("SignageId", id), this.String("SignagePath", path), (DTSignageContentType)int.Parse(signage[4]), this.Context);
+            NativeMethods.OnSignagePrecacheFile(this.Self, this.String("SignageId", id), this.String("SignagePath", path), (DTSignageContentType)int.Parse(signage[4]), this.Context);
         }
 
-        Module1.OnSignageChangedWithFile(this.Self, bool.Parse(signage[0]), (DTReceiverSignageConnectionInfoPosition)int.Parse(signage[1]), this.String("SignageId", id), this.String("SignagePath", path), (DTSignageContentType)int.Parse(signage[4]), bool.Parse(signage[5]), int.Parse(signage[6]), bool.Parse(signage[7]), this.Context);
+        NativeMethods.OnSignageChangedWithFile(this.Self, bool.Parse(signage[0]), (DTReceiverSignageConnectionInfoPosition)int.Parse(signage[1]), this.String("SignageId", id), this.String("SignagePath", path), (DTSignageContentType)int.Parse(signage[4]), bool.Parse(signage[5]), int.Parse(signage[6]), bool.Parse(signage[7]), this.Context);
     }
 
     #endregion Room state
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     internal static NativeDittoReceiver Ditto(_DTReceiverAPI* dittoAPI)
     {

@@ -34,7 +34,7 @@ internal sealed unsafe class SQStringObject : SQObject
 
     internal override void Dispose()
     {
-        Module1.free(this.CString);
+        NativeMethods.free(this.CString);
         this.CString = null;
     }
 }
@@ -49,7 +49,7 @@ internal sealed class SQArrayObject : SQObject
     {
         foreach (SQObject item in this.Items)
         {
-            Module1.SQObjectRelease(item);
+            NativeMethods.SQObjectRelease(item);
         }
 
         this.Items.Clear();
@@ -105,13 +105,13 @@ internal sealed unsafe class SQPixelBufferObject : SQObject
 
         for (int i = 0; i < this.Planes.Length; i++)
         {
-            Module1.free(this.Planes[i]);
+            NativeMethods.free(this.Planes[i]);
             this.Planes[i] = null;
         }
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     #region Native objects
 
@@ -474,7 +474,7 @@ internal unsafe partial class Module1
 
     #region Native code of helpers nothing calls
 
-    // Protobuf arena and DirectX renderer-wrapper primitives behind helpers in Module1.cs that no code
+    // Protobuf arena and DirectX renderer-wrapper primitives behind helpers in NativeMethods.cs that no code
     // calls; they allocate, construct and free plain memory.
     internal static void* ArenaAllocate(google.protobuf.Arena* arena, bool skipExplicitOwnership)
     {

@@ -86,9 +86,9 @@ internal sealed unsafe class NativeRecorder
         this.WriteIndexAndHeaders();
         this.file.Dispose();
         this.file = null;
-        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
+        NativeMethods.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateDone);
-        Module1.OnRecorderHasFile(this.server.Self, Module1.CachedString(this, "Path", this.filePath), Module1.CachedString(this, "Extension", "avi"), this.server.Context);
+        NativeMethods.OnRecorderHasFile(this.server.Self, NativeMethods.CachedString(this, "Path", this.filePath), NativeMethods.CachedString(this, "Extension", "avi"), this.server.Context);
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateFinished);
         this.SetState(RFServerWrapperRecorderState.RFServerWrapperRecorderStateInitial);
     }
@@ -116,14 +116,14 @@ internal sealed unsafe class NativeRecorder
 
         this.frameOffsets.Add(this.file.Position);
         this.WriteFrame(frame);
-        Module1.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
+        NativeMethods.OnRecorderProgress(this.server.Self, (ulong)this.frameOffsets.Count, (ulong)this.frameOffsets.Count, this.server.Context);
     }
 
     private void SetState(RFServerWrapperRecorderState state)
     {
         RFServerWrapperRecorderState previous = this.State;
         this.State = state;
-        Module1.OnRecorderChangedState(this.server.Self, (int)previous, (int)state, this.server.Context);
+        NativeMethods.OnRecorderChangedState(this.server.Self, (int)previous, (int)state, this.server.Context);
     }
 
     // A '00db' chunk: the frame scaled to the recording size over the background colour, rows bottom-up.
@@ -243,7 +243,7 @@ internal sealed unsafe class NativeRecorder
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     /// <summary>
     /// The uncompressed stand-in recording has no mode, quality or resolution to apply: size and rate only.

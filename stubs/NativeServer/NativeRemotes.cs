@@ -54,7 +54,7 @@ internal sealed unsafe class NativeRemoteManager
     internal List<Dictionary<string, object>> DeviceList = new List<Dictionary<string, object>>();
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     #region Reflector remotes
 
@@ -74,11 +74,11 @@ internal unsafe partial class Module1
                 return;
             }
 
-            Module1.OnRemoteAuthorization(server, CachedString(target, "RemoteName", remote.Name), -1, target.Context);
+            NativeMethods.OnRemoteAuthorization(server, CachedString(target, "RemoteName", remote.Name), -1, target.Context);
             if (remote.Code == codeValue)
             {
                 remote.IsPaired = true;
-                Module1.OnRemoteDidConnect(server, CachedString(target, "RemoteName", remote.Name), remote.Id, target.Context);
+                NativeMethods.OnRemoteDidConnect(server, CachedString(target, "RemoteName", remote.Name), remote.Id, target.Context);
             }
             else
             {
@@ -96,7 +96,7 @@ internal unsafe partial class Module1
             if (remote != null && remote.IsPaired == false)
             {
                 target.RemoveRemote(remoteId);
-                Module1.OnRemoteAuthorization(server, CachedString(target, "RemoteName", remote.Name), -1, target.Context);
+                NativeMethods.OnRemoteAuthorization(server, CachedString(target, "RemoteName", remote.Name), -1, target.Context);
             }
         }, false);
     }
@@ -204,7 +204,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static int RequestPairing(RFServerWrapper wrapper, string name, string code, bool isDirector)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             int id = -1;
             if ((isDirector ? server.EnableDirectorBroadcast : server.EnableStudentBroadcast) == false)
             {
@@ -215,25 +215,25 @@ namespace RFServerWrapper.StandIn
             {
                 NativeRemote remote = server.AddRemote(name, code, isDirector);
                 id = remote.Id;
-                Module1.OnRemoteAuthorization(server.Self, Module1.CachedString(server, "RemoteName", name), remote.Id, server.Context);
+                NativeMethods.OnRemoteAuthorization(server.Self, NativeMethods.CachedString(server, "RemoteName", name), remote.Id, server.Context);
             }, true);
             return id;
         }
 
         public static bool IsPaired(RFServerWrapper wrapper, int remoteId)
         {
-            NativeRemote remote = Module1.Server(wrapper.server).Remote(remoteId);
+            NativeRemote remote = NativeMethods.Server(wrapper.server).Remote(remoteId);
             return remote != null && remote.IsPaired;
         }
 
         public static void Disconnect(RFServerWrapper wrapper, int remoteId)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             server.Dispatch(() =>
             {
                 if (server.RemoveRemote(remoteId) != null)
                 {
-                    Module1.OnRemoteDidDisconnect(server.Self, remoteId, server.Context);
+                    NativeMethods.OnRemoteDidDisconnect(server.Self, remoteId, server.Context);
                 }
             }, true);
         }
@@ -245,7 +245,7 @@ namespace RFServerWrapper.StandIn
 
         public static bool SetEmphasized(RFServerWrapper wrapper, int remoteId, int clientIndex, bool isEmphasized)
         {
-            return Update(wrapper, remoteId, clientIndex, _RFRemoteUpdate.RFRemoteUpdateEmphasize, c => Module1.RFServerSetClientEmphasized(Module1.Server(wrapper.server).Self, c.Index, isEmphasized ? 1 : 0));
+            return Update(wrapper, remoteId, clientIndex, _RFRemoteUpdate.RFRemoteUpdateEmphasize, c => NativeMethods.RFServerSetClientEmphasized(NativeMethods.Server(wrapper.server).Self, c.Index, isEmphasized ? 1 : 0));
         }
 
         public static bool SetFrame(RFServerWrapper wrapper, int remoteId, int clientIndex, string deviceFrame)
@@ -283,7 +283,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static bool Request(RFServerWrapper wrapper, int remoteId, bool showQuickConnect, bool? fullscreen)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             bool result = false;
             server.Dispatch(() =>
             {
@@ -295,12 +295,12 @@ namespace RFServerWrapper.StandIn
 
                 if (showQuickConnect != server.IsQuickConnectWindowShown)
                 {
-                    Module1.OnShowQuickConnect(server.Self, showQuickConnect, server.Context);
+                    NativeMethods.OnShowQuickConnect(server.Self, showQuickConnect, server.Context);
                 }
 
                 if (fullscreen.HasValue)
                 {
-                    Module1.OnFullscreen(server.Self, fullscreen.Value, server.Context);
+                    NativeMethods.OnFullscreen(server.Self, fullscreen.Value, server.Context);
                 }
 
                 result = true;
@@ -310,7 +310,7 @@ namespace RFServerWrapper.StandIn
 
         private static bool Update(RFServerWrapper wrapper, int remoteId, int clientIndex, _RFRemoteUpdate update, Action<NativeClient> change)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             bool result = false;
             server.Dispatch(() =>
             {
@@ -322,7 +322,7 @@ namespace RFServerWrapper.StandIn
                 }
 
                 change(client);
-                Module1.OnRemoteUpdatedClient(server.Self, clientIndex, update, server.Context);
+                NativeMethods.OnRemoteUpdatedClient(server.Self, clientIndex, update, server.Context);
                 result = true;
             }, true);
             return result;
@@ -352,9 +352,9 @@ namespace RFServerWrapper.StandIn
 
             Run(wrapper, manager =>
             {
-                _SQString* pin = Module1.SQStringFromString(code);
-                Module1.OnShowOnScreenCode(manager.Self, pin, manager.Context);
-                Module1.SQObjectRelease(pin);
+                _SQString* pin = NativeMethods.SQStringFromString(code);
+                NativeMethods.OnShowOnScreenCode(manager.Self, pin, manager.Context);
+                NativeMethods.SQObjectRelease(pin);
             });
             return true;
         }
@@ -365,11 +365,11 @@ namespace RFServerWrapper.StandIn
             {
                 if (resetVisibility)
                 {
-                    Module1.OnHideCodeAndResetVisibility(manager.Self, manager.Context);
+                    NativeMethods.OnHideCodeAndResetVisibility(manager.Self, manager.Context);
                 }
                 else
                 {
-                    Module1.OnHideOnScreenCodeFromManager(manager.Self, manager.Context);
+                    NativeMethods.OnHideOnScreenCodeFromManager(manager.Self, manager.Context);
                 }
             });
         }
@@ -379,18 +379,18 @@ namespace RFServerWrapper.StandIn
             Run(wrapper, manager =>
             {
                 manager.EnableApproveDenyConnections = enable;
-                Module1.OnApproveDenyModeChanged(manager.Self, manager.Context);
+                NativeMethods.OnApproveDenyModeChanged(manager.Self, manager.Context);
             });
         }
 
         public static void Approve(RFServerWrapper wrapper, int clientIndex, bool approve)
         {
-            Run(wrapper, manager => Module1.OnApproveConnection(manager.Self, clientIndex, approve, manager.Context));
+            Run(wrapper, manager => NativeMethods.OnApproveConnection(manager.Self, clientIndex, approve, manager.Context));
         }
 
         public static void Disconnect(RFServerWrapper wrapper, int clientIndex)
         {
-            Run(wrapper, manager => Module1.OnRemoveAllConnectionsForClient(manager.Self, clientIndex, manager.Context));
+            Run(wrapper, manager => NativeMethods.OnRemoveAllConnectionsForClient(manager.Self, clientIndex, manager.Context));
         }
 
         /// <summary>
@@ -398,12 +398,12 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static List<string> DeviceNames(RFServerWrapper wrapper)
         {
-            return Module1.Server(wrapper.server).RemoteManager.DeviceList.Select(d => d["name"] as string).ToList();
+            return NativeMethods.Server(wrapper.server).RemoteManager.DeviceList.Select(d => d["name"] as string).ToList();
         }
 
         private static void Run(RFServerWrapper wrapper, Action<NativeRemoteManager> action)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             server.Dispatch(() => action(server.RemoteManager), true);
         }
     }

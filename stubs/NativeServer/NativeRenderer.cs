@@ -58,7 +58,7 @@ internal sealed unsafe class NativeRenderer
     {
         this.IsClassic = isClassic;
         this.Context = context;
-        this.Self = Module1.NativeCreate(this);
+        this.Self = NativeMethods.NativeCreate(this);
     }
 
     internal NativeSurface Surface(int clientIndex, bool isVideo, bool create)
@@ -87,11 +87,11 @@ internal sealed unsafe class NativeRenderer
 
         lock (surface)
         {
-            Module1.SQObjectRelease(surface.Frame);
+            NativeMethods.SQObjectRelease(surface.Frame);
             surface.Frame = null;
             Marshal.FreeHGlobal(surface.BackBuffer);
             surface.BackBuffer = IntPtr.Zero;
-            Module1.NativeDestroy(surface.Native);
+            NativeMethods.NativeDestroy(surface.Native);
             surface.Native = null;
         }
 
@@ -107,10 +107,10 @@ internal sealed unsafe class NativeRenderer
     internal void SetPixelBuffer(int clientIndex, bool isVideo, _SQPixelBuffer* pixelBuffer)
     {
         NativeSurface surface = this.Surface(clientIndex, isVideo, true);
-        SQPixelBufferObject frame = Module1.Retain(Module1.NativeTarget<SQPixelBufferObject>(pixelBuffer));
+        SQPixelBufferObject frame = NativeMethods.Retain(NativeMethods.NativeTarget<SQPixelBufferObject>(pixelBuffer));
         lock (surface)
         {
-            Module1.SQObjectRelease(surface.Frame);
+            NativeMethods.SQObjectRelease(surface.Frame);
             surface.Frame = frame;
             surface.ShowBlankScreen = false;
             surface.IsDirty = true;
@@ -123,7 +123,7 @@ internal sealed unsafe class NativeRenderer
 
         if (this.IsClassic)
         {
-            Module1.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, isVideo, this.Context);
+            NativeMethods.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, isVideo, this.Context);
         }
     }
 
@@ -186,7 +186,7 @@ internal sealed unsafe class NativeRenderer
 
         if (this.IsClassic)
         {
-            Module1.OnRendererHasRendered((_RFD3DRenderManager*)this.Self, clientIndex, this.Context);
+            NativeMethods.OnRendererHasRendered((_RFD3DRenderManager*)this.Self, clientIndex, this.Context);
         }
 
         return 0;
@@ -223,12 +223,12 @@ internal sealed unsafe class NativeRenderer
 
         if (this.Surface(clientIndex, false, false) != null)
         {
-            Module1.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, false, this.Context);
+            NativeMethods.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, false, this.Context);
         }
 
         if (this.Surface(clientIndex, true, false) != null)
         {
-            Module1.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, true, this.Context);
+            NativeMethods.OnBackBufferRefresh((_RFD3DRenderManager*)this.Self, clientIndex, true, this.Context);
         }
     }
 
@@ -247,7 +247,7 @@ internal sealed unsafe class NativeRenderer
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     internal static NativeRenderer Renderer(void* renderManager)
     {

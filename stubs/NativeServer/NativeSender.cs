@@ -86,7 +86,7 @@ internal static unsafe class NativeSender
         }
 
         server.PendingSender = null;
-        Module1.OnHideOnscreenCode(server.Self, server.Context);
+        NativeMethods.OnHideOnscreenCode(server.Self, server.Context);
         return Accept(server, pending.Name, pending.Id, pending.DeviceType, pending.ConnectionTypes);
     }
 
@@ -99,10 +99,10 @@ internal static unsafe class NativeSender
         }
 
         server.RememberSender(id);
-        Module1.OnClientDidConnect(server.Self, client.Index, server.Context);
+        NativeMethods.OnClientDidConnect(server.Self, client.Index, server.Context);
         if (client.StartupVisibility == _RFDeviceStartupVisibility.RFDeviceStartupVisibilityPrompt)
         {
-            Module1.OnClientWantsVisibilityPermission(server.Self, client.Index, server.Context);
+            NativeMethods.OnClientWantsVisibilityPermission(server.Self, client.Index, server.Context);
         }
 
         return client;
@@ -116,7 +116,7 @@ internal static unsafe class NativeSender
         fixed (byte* ipPointer = ipBytes)
         {
             sbyte* ip = (sbyte*)ipPointer;
-            Module1.OnShowOnscreenCode(server.Self, &ip, 1, (sbyte*)codePointer, server.Context);
+            NativeMethods.OnShowOnscreenCode(server.Self, &ip, 1, (sbyte*)codePointer, server.Context);
         }
     }
 
@@ -128,7 +128,7 @@ internal static unsafe class NativeSender
         }
 
         client.HasAudio = true;
-        Module1.OnAudioSetupClient(server.Self, _AirplayAudioMode.AirplayAudioModeALAC, 44100, 2, 352, 11025, client.Index, server.Context);
+        NativeMethods.OnAudioSetupClient(server.Self, _AirplayAudioMode.AirplayAudioModeALAC, 44100, 2, 352, 11025, client.Index, server.Context);
         return true;
     }
 
@@ -139,18 +139,18 @@ internal static unsafe class NativeSender
             return false;
         }
 
-        SQStringObject artistString = Module1.SQStringCreate(artist);
-        SQStringObject albumString = Module1.SQStringCreate(album);
-        SQStringObject trackString = Module1.SQStringCreate(trackName);
-        Module1.OnAudioHasSongInfo(server.Self, client.Index, (_SQString*)Module1.NativeOf(artistString), (_SQString*)Module1.NativeOf(albumString), (_SQString*)Module1.NativeOf(trackString), server.Context);
-        Module1.SQObjectRelease(artistString);
-        Module1.SQObjectRelease(albumString);
-        Module1.SQObjectRelease(trackString);
+        SQStringObject artistString = NativeMethods.SQStringCreate(artist);
+        SQStringObject albumString = NativeMethods.SQStringCreate(album);
+        SQStringObject trackString = NativeMethods.SQStringCreate(trackName);
+        NativeMethods.OnAudioHasSongInfo(server.Self, client.Index, (_SQString*)NativeMethods.NativeOf(artistString), (_SQString*)NativeMethods.NativeOf(albumString), (_SQString*)NativeMethods.NativeOf(trackString), server.Context);
+        NativeMethods.SQObjectRelease(artistString);
+        NativeMethods.SQObjectRelease(albumString);
+        NativeMethods.SQObjectRelease(trackString);
         if (artwork != null)
         {
             fixed (byte* bytes = artwork)
             {
-                Module1.OnAudioHasAlbumArtwork(server.Self, client.Index, bytes, (ulong)artwork.Length, server.Context);
+                NativeMethods.OnAudioHasAlbumArtwork(server.Self, client.Index, bytes, (ulong)artwork.Length, server.Context);
             }
         }
 
@@ -166,9 +166,9 @@ internal static unsafe class NativeSender
 
         client.HasMirroring = true;
         client.DefaultOrientation = DefaultOrientation(rotation);
-        SQStringObject name = Module1.SQStringCreate(client.Name);
-        Module1.OnMirroringSetClientFrame(server.Self, width, height, rotation, (_SQString*)Module1.NativeOf(name), client.Index, server.Context);
-        Module1.SQObjectRelease(name);
+        SQStringObject name = NativeMethods.SQStringCreate(client.Name);
+        NativeMethods.OnMirroringSetClientFrame(server.Self, width, height, rotation, (_SQString*)NativeMethods.NativeOf(name), client.Index, server.Context);
+        NativeMethods.SQObjectRelease(name);
         return true;
     }
 
@@ -183,9 +183,9 @@ internal static unsafe class NativeSender
         client.DefaultOrientation = DefaultOrientation(rotation);
         client.VideoDuration = duration;
         client.VideoPosition = 0;
-        SQStringObject name = Module1.SQStringCreate(client.Name);
-        Module1.OnVideoSetClientFrame(server.Self, width, height, rotation, (_SQString*)Module1.NativeOf(name), client.Index, server.Context);
-        Module1.SQObjectRelease(name);
+        SQStringObject name = NativeMethods.SQStringCreate(client.Name);
+        NativeMethods.OnVideoSetClientFrame(server.Self, width, height, rotation, (_SQString*)NativeMethods.NativeOf(name), client.Index, server.Context);
+        NativeMethods.SQObjectRelease(name);
         server.SetVideoState(client, (int)RFServerWrapperAirPlayHTTPVideoClientState.RFServerWrapperAirPlayHTTPVideoClientStatePlaying);
         return true;
     }
@@ -200,19 +200,19 @@ internal static unsafe class NativeSender
             return false;
         }
 
-        SQPixelBufferObject buffer = Module1.SQPixelBufferCreateBGRA(pixels, width, height);
-        _SQPixelBuffer* pixelBuffer = (_SQPixelBuffer*)Module1.NativeOf(buffer);
+        SQPixelBufferObject buffer = NativeMethods.SQPixelBufferCreateBGRA(pixels, width, height);
+        _SQPixelBuffer* pixelBuffer = (_SQPixelBuffer*)NativeMethods.NativeOf(buffer);
         server.Recorder.AddFrame(client.Index, buffer);
         if (isVideo)
         {
-            Module1.OnVideoHasPixelBuffer(server.Self, pixelBuffer, client.Index, server.Context);
+            NativeMethods.OnVideoHasPixelBuffer(server.Self, pixelBuffer, client.Index, server.Context);
         }
         else
         {
-            Module1.OnMirroringHasPixelBuffer(server.Self, pixelBuffer, client.Index, server.Context);
+            NativeMethods.OnMirroringHasPixelBuffer(server.Self, pixelBuffer, client.Index, server.Context);
         }
 
-        Module1.SQObjectRelease(buffer);
+        NativeMethods.SQObjectRelease(buffer);
         return true;
     }
 
@@ -224,7 +224,7 @@ internal static unsafe class NativeSender
         }
 
         client.HasMirroring = false;
-        Module1.OnMirroringDidDisableClient(server.Self, client.Index, server.Context);
+        NativeMethods.OnMirroringDidDisableClient(server.Self, client.Index, server.Context);
         return true;
     }
 
@@ -237,7 +237,7 @@ internal static unsafe class NativeSender
 
         client.HasVideo = false;
         client.VideoState = (int)RFServerWrapperAirPlayHTTPVideoClientState.RFServerWrapperAirPlayHTTPVideoClientStateDone;
-        Module1.OnVideoDidDisableClient(server.Self, client.Index, server.Context);
+        NativeMethods.OnVideoDidDisableClient(server.Self, client.Index, server.Context);
         return true;
     }
 
@@ -249,7 +249,7 @@ internal static unsafe class NativeSender
         }
 
         client.Name = name;
-        Module1.OnClientNameChanged(server.Self, client.Index, server.Context);
+        NativeMethods.OnClientNameChanged(server.Self, client.Index, server.Context);
         return true;
     }
 
@@ -262,7 +262,7 @@ internal static unsafe class NativeSender
 
         fixed (byte* bytes = imageData)
         {
-            Module1.OnHasThumbnailPreview(server.Self, client.Index, bytes, (ulong)imageData.Length, server.Context);
+            NativeMethods.OnHasThumbnailPreview(server.Self, client.Index, bytes, (ulong)imageData.Length, server.Context);
         }
 
         return true;
@@ -302,7 +302,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static int Connect(RFServerWrapper wrapper, string name, RFWinClientDeviceType deviceType, RFWinClientConnectionType connectionTypes, string id = null, string password = null)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             int result = -1;
             server.Dispatch(() =>
             {
@@ -317,7 +317,7 @@ namespace RFServerWrapper.StandIn
         /// </summary>
         public static int EnterOnScreenCode(RFServerWrapper wrapper, string code)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             int result = -1;
             server.Dispatch(() =>
             {
@@ -386,7 +386,7 @@ namespace RFServerWrapper.StandIn
 
         private static bool Run(RFServerWrapper wrapper, int clientIndex, Func<NativeServer, NativeClient, bool> action)
         {
-            NativeServer server = Module1.Server(wrapper.server);
+            NativeServer server = NativeMethods.Server(wrapper.server);
             bool result = false;
             server.Dispatch(() =>
             {

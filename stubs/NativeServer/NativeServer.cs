@@ -1,6 +1,6 @@
 // Stand-in for the native Reflector server library: the receiver (RFServer*). It keeps the client table,
 // the settings the app pushes and the key-value store, runs its own event loop on the thread that calls
-// RFServerRun, and raises the native callbacks (Module1.On*) there with the context the wrapper gave it.
+// RFServerRun, and raises the native callbacks (NativeMethods.On*) there with the context the wrapper gave it.
 // No network protocol is spoken: senders are played through StandInSender, which posts their events here.
 using System;
 using System.Collections.Concurrent;
@@ -161,7 +161,7 @@ internal sealed unsafe class NativeServer
         this.KVStore = new NativeKVStore(dataFolder);
         this.IncludedInterfaces = this.KVStore.GetLines("IncludedNetworkInterfaces");
         this.PrioritizedInterfaces = this.KVStore.GetLines("PrioritizedNetworkInterfaces");
-        this.Self = (_RFServer*)Module1.NativeCreate(this);
+        this.Self = (_RFServer*)NativeMethods.NativeCreate(this);
         this.Recorder = new NativeRecorder(this);
     }
 
@@ -184,9 +184,9 @@ internal sealed unsafe class NativeServer
             this.events = new BlockingCollection<Action>();
         }
 
-        Module1.OnServerWillStart(this.Self, this.Context);
+        NativeMethods.OnServerWillStart(this.Self, this.Context);
         this.Announce();
-        Module1.OnServerDidStart(this.Self, this.Context);
+        NativeMethods.OnServerDidStart(this.Self, this.Context);
 
         using (new Timer(_ => this.Dispatch(this.ReportVideoProgress, false), null, 1000, 1000))
         {
@@ -196,8 +196,8 @@ internal sealed unsafe class NativeServer
             }
         }
 
-        Module1.OnServerWillStop(this.Self, this.Context);
-        Module1.OnServerDidStop(this.Self, this.Context);
+        NativeMethods.OnServerWillStop(this.Self, this.Context);
+        NativeMethods.OnServerDidStop(this.Self, this.Context);
         lock (this.sync)
         {
             this.loopThread = null;
@@ -341,9 +341,9 @@ internal sealed unsafe class NativeServer
     {
         lock (this.sync)
         {
-            Module1.SQObjectRelease(this.broadcastIP);
-            this.broadcastIP = Module1.SQStringCreate(this.BroadcastIP());
-            return (_SQString*)Module1.NativeOf(this.broadcastIP);
+            NativeMethods.SQObjectRelease(this.broadcastIP);
+            this.broadcastIP = NativeMethods.SQStringCreate(this.BroadcastIP());
+            return (_SQString*)NativeMethods.NativeOf(this.broadcastIP);
         }
     }
 
@@ -420,20 +420,20 @@ internal sealed unsafe class NativeServer
         if (client.HasMirroring)
         {
             client.HasMirroring = false;
-            Module1.OnMirroringDidDisableClient(this.Self, clientIndex, this.Context);
+            NativeMethods.OnMirroringDidDisableClient(this.Self, clientIndex, this.Context);
             disconnectedByWrapper = client.ConnectionTypes == (ulong)RFWinClientConnectionType.SquirrelsStreamingProtocol;
         }
 
         if (client.HasVideo)
         {
             client.HasVideo = false;
-            Module1.OnVideoDidDisableClient(this.Self, clientIndex, this.Context);
+            NativeMethods.OnVideoDidDisableClient(this.Self, clientIndex, this.Context);
         }
 
         if (client.HasAudio)
         {
             client.HasAudio = false;
-            Module1.OnAudioTeardownClient(this.Self, clientIndex, this.Context);
+            NativeMethods.OnAudioTeardownClient(this.Self, clientIndex, this.Context);
         }
 
         this.Recorder.Stop(clientIndex);
@@ -444,11 +444,11 @@ internal sealed unsafe class NativeServer
 
         if (disconnectedByWrapper == false)
         {
-            Module1.OnClientDidDisconnect(this.Self, clientIndex, this.Context);
+            NativeMethods.OnClientDidDisconnect(this.Self, clientIndex, this.Context);
         }
 
-        Module1.ReleaseCachedStrings(client);
-        Module1.SQObjectRelease(client);
+        NativeMethods.ReleaseCachedStrings(client);
+        NativeMethods.SQObjectRelease(client);
     }
 
     internal void SetVideoState(NativeClient client, int state)
@@ -459,7 +459,7 @@ internal sealed unsafe class NativeServer
         }
 
         client.VideoState = state;
-        Module1.OnVideoDidChangeState(this.Self, state, client.Index, this.Context);
+        NativeMethods.OnVideoDidChangeState(this.Self, state, client.Index, this.Context);
     }
 
     internal void SeekVideo(NativeClient client, double position)
@@ -470,8 +470,8 @@ internal sealed unsafe class NativeServer
         }
 
         client.VideoPosition = Math.Max(0, client.VideoDuration > 0 ? Math.Min(position, client.VideoDuration) : position);
-        Module1.OnVideoDidSeek(this.Self, client.VideoPosition, client.Index, this.Context);
-        Module1.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
+        NativeMethods.OnVideoDidSeek(this.Self, client.VideoPosition, client.Index, this.Context);
+        NativeMethods.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
     }
 
     /// <summary>
@@ -482,7 +482,7 @@ internal sealed unsafe class NativeServer
         foreach (NativeClient client in this.VideoClients().Where(c => c.VideoState == (int)RFServerWrapperAirPlayHTTPVideoClientState.RFServerWrapperAirPlayHTTPVideoClientStatePlaying))
         {
             client.VideoPosition = client.VideoDuration > 0 ? Math.Min(client.VideoPosition + 1, client.VideoDuration) : client.VideoPosition + 1;
-            Module1.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
+            NativeMethods.OnVideoProgress(this.Self, client.VideoDuration, client.VideoPosition, client.VideoDuration, client.VideoDuration, client.Index, this.Context);
         }
     }
 
@@ -592,15 +592,15 @@ internal sealed unsafe class NativeServer
     internal void Destroy()
     {
         this.KVStore.Persist();
-        Module1.SQObjectRelease(this.broadcastIP);
+        NativeMethods.SQObjectRelease(this.broadcastIP);
         this.broadcastIP = null;
-        Module1.ReleaseCachedStrings(this);
-        Module1.NativeDestroy(this.Self);
+        NativeMethods.ReleaseCachedStrings(this);
+        NativeMethods.NativeDestroy(this.Self);
         this.Self = null;
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     #region RFServer
 

@@ -31,7 +31,7 @@ internal sealed unsafe class NativeAdController
     }
 }
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     #region Ads
 

@@ -74,7 +74,7 @@ namespace RFServerWrapper
 			this.useClassicRenderer = useClassicRenderer;
 			this.enableStatsTrackingLogging = enableStatsLogging;
 			this.useQAEndpoint = useQAEndpoints;
-			Module1.APRFSetUseQAEndpoints(useQAEndpoints);
+			NativeMethods.APRFSetUseQAEndpoints(useQAEndpoints);
 			this.dataFolder = Path.Combine(Environment.GetFolderPath(useRoamingFolder ? Environment.SpecialFolder.ApplicationData : Environment.SpecialFolder.LocalApplicationData), "Squirrels", "Reflector 4");
 			Squirrels.CLRLogger.SetLogFolder(this.dataFolder);
 		}
@@ -87,20 +87,20 @@ namespace RFServerWrapper
 			}
 			this.voidContextHandle = GCHandle.Alloc(this);
 			void* context = (void*)GCHandle.ToIntPtr(this.voidContextHandle);
-			this.server = Module1.RFServerCreate(Module1.SQStringFromString(this.dataFolder), context);
+			this.server = NativeMethods.RFServerCreate(NativeMethods.SQStringFromString(this.dataFolder), context);
 			if (this.useClassicRenderer)
 			{
-				this.classicRenderManager = Module1.RFD3DRenderManagerCreate(context);
+				this.classicRenderManager = NativeMethods.RFD3DRenderManagerCreate(context);
 			}
 			else
 			{
-				this.renderManager = Module1.RFDX11RenderManagerCreate(context);
+				this.renderManager = NativeMethods.RFDX11RenderManagerCreate(context);
 			}
-			this.cameraCapture = Module1.RFWindowsCameraCaptureCreate(this.server);
-			this.microphoneRecorder = Module1.RFWindowsMicrophoneCaptureCreate(this.server);
-			this.dittoAPI = Module1.DTReceiverAPICreate(this.server, context);
-			this.adController = Module1.SQInAppAdControllerCreate(this.server, context);
-			this.dtRemoteManager = Module1.DTRemoteManagerCreate(this.server, context);
+			this.cameraCapture = NativeMethods.RFWindowsCameraCaptureCreate(this.server);
+			this.microphoneRecorder = NativeMethods.RFWindowsMicrophoneCaptureCreate(this.server);
+			this.dittoAPI = NativeMethods.DTReceiverAPICreate(this.server, context);
+			this.adController = NativeMethods.SQInAppAdControllerCreate(this.server, context);
+			this.dtRemoteManager = NativeMethods.DTRemoteManagerCreate(this.server, context);
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeRun(string broadcastName, string airPlayPassword, RFServerWrapperOptimizeMode optimizeMode)
@@ -108,7 +108,7 @@ namespace RFServerWrapper
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native run");
 			this.broadcastName = broadcastName;
 			this.broadcastPassword = airPlayPassword;
-			Module1.RFServerRun(this.server, Module1.SQStringFromString(broadcastName), Module1.SQStringFromString(airPlayPassword), (int)optimizeMode);
+			NativeMethods.RFServerRun(this.server, NativeMethods.SQStringFromString(broadcastName), NativeMethods.SQStringFromString(airPlayPassword), (int)optimizeMode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeDestroy()
@@ -118,20 +118,20 @@ namespace RFServerWrapper
 			{
 				return;
 			}
-			Module1.RFWindowsCameraCaptureDestroy(this.cameraCapture);
-			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
-			Module1.RFWindowsMicrophoneCaptureDestroy(this.microphoneRecorder);
-			Module1.DTReceiverAPIDestroy(this.dittoAPI);
-			Module1.SQInAppAdControllerDestroy(this.adController);
-			Module1.DTRemoteManagerDestroy(this.dtRemoteManager);
-			Module1.RFServerDestroy(this.server);
+			NativeMethods.RFWindowsCameraCaptureDestroy(this.cameraCapture);
+			NativeMethods.RFLocalConnectionSetEnabled(NativeMethods.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
+			NativeMethods.RFWindowsMicrophoneCaptureDestroy(this.microphoneRecorder);
+			NativeMethods.DTReceiverAPIDestroy(this.dittoAPI);
+			NativeMethods.SQInAppAdControllerDestroy(this.adController);
+			NativeMethods.DTRemoteManagerDestroy(this.dtRemoteManager);
+			NativeMethods.RFServerDestroy(this.server);
 			this.cameraCapture = null;
 			this.microphoneRecorder = null;
 			this.dittoAPI = null;
 			this.adController = null;
 			this.dtRemoteManager = null;
 			this.server = null;
-			Module1.RFRenderManagerDestroy(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager);
+			NativeMethods.RFRenderManagerDestroy(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager);
 			this.classicRenderManager = null;
 			this.renderManager = null;
 			this.clients.Clear();
@@ -140,59 +140,59 @@ namespace RFServerWrapper
 		}
 		public unsafe bool ValidateLicenseKey(string key)
 		{
-			_SQString* key2 = Module1.SQStringFromString(key);
-			bool result = Module1.APRFValidateLicenseKey(key2);
-			Module1.SQObjectRelease(key2);
+			_SQString* key2 = NativeMethods.SQStringFromString(key);
+			bool result = NativeMethods.APRFValidateLicenseKey(key2);
+			NativeMethods.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 			return result;
 		}
         public unsafe void BeginTransaction()
         {
-            Module1.RFServerBeginTransaction(this.server);
+            NativeMethods.RFServerBeginTransaction(this.server);
             GC.KeepAlive(this);
         }
 		public unsafe void BringToFront()
 		{
-			Module1.RFServerBringToFront(this.server);
+			NativeMethods.RFServerBringToFront(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void CheckForAds()
 		{
-			Module1.SQInAppAdControllerCheckAds(this.adController);
+			NativeMethods.SQInAppAdControllerCheckAds(this.adController);
 			GC.KeepAlive(this);
 		}
 		public unsafe void ClearIgnoredAds()
 		{
-			Module1.SQInAppAdControllerClearIgnoredAds(this.adController);
+			NativeMethods.SQInAppAdControllerClearIgnoredAds(this.adController);
 			GC.KeepAlive(this);
 		}
 		public unsafe void ClearValueInKVStore(string key, bool useSecure)
 		{
-			_SQString* key2 = Module1.SQStringFromString(key);
-			Module1.RFServerClearValueInKVStore(this.server, key2, useSecure);
-			Module1.SQObjectRelease(key2);
+			_SQString* key2 = NativeMethods.SQStringFromString(key);
+			NativeMethods.RFServerClearValueInKVStore(this.server, key2, useSecure);
+			NativeMethods.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool DoesClientHaveMirroringConnection(int clientIndex)
 		{
-			bool result = Module1.RFServerDoesClientHaveMirroringConnection(this.server, clientIndex);
+			bool result = NativeMethods.RFServerDoesClientHaveMirroringConnection(this.server, clientIndex);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void EndTransaction()
 		{
-			Module1.RFServerEndTransaction(this.server);
+			NativeMethods.RFServerEndTransaction(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe int GetActiveConnections()
 		{
-			int result = Module1.RFServerGetActiveConnections(this.server);
+			int result = NativeMethods.RFServerGetActiveConnections(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetClientEmphasized(int clientIndex)
 		{
-			bool result = Module1.RFServerIsClientEmphasized(this.server, clientIndex) == 1;
+			bool result = NativeMethods.RFServerIsClientEmphasized(this.server, clientIndex) == 1;
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -298,50 +298,50 @@ namespace RFServerWrapper
 		}
 		public unsafe RFServerWrapperDeviceOrientation GetDefaultDeviceOrientation(int clientIndex)
 		{
-			RFServerWrapperDeviceOrientation result = (RFServerWrapperDeviceOrientation)Module1.RFServerGetClientDefaultOrientation(this.server, clientIndex);
+			RFServerWrapperDeviceOrientation result = (RFServerWrapperDeviceOrientation)NativeMethods.RFServerGetClientDefaultOrientation(this.server, clientIndex);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe List<RFWinClientConnection> GetDevices()
 		{
 			List<RFWinClientConnection> result = new List<RFWinClientConnection>();
-			Module1.RFServerGetDevices(this.server);
+			NativeMethods.RFServerGetDevices(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetIsActive()
 		{
-			bool result = Module1.RFServerIsActive(this.server);
+			bool result = NativeMethods.RFServerIsActive(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetIsMiracastSupported()
 		{
-			bool result = Module1.RFServerIsMiracastSupported(this.server);
+			bool result = NativeMethods.RFServerIsMiracastSupported(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetIsRunning()
 		{
-			bool result = Module1.RFServerIsRunning(this.server);
+			bool result = NativeMethods.RFServerIsRunning(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetIsPlayingVideo()
 		{
-			bool result = Module1.RFServerIsPlayingVideo(this.server);
+			bool result = NativeMethods.RFServerIsPlayingVideo(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetIsPlayingVideoForClient(int clientIndex)
 		{
-			bool result = Module1.RFServerIsPlayingVideoForClient(this.server, clientIndex);
+			bool result = NativeMethods.RFServerIsPlayingVideoForClient(this.server, clientIndex);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe int GetMaxConnections()
 		{
-			int result = Module1.RFServerGetMaxConnections(this.server);
+			int result = NativeMethods.RFServerGetMaxConnections(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -351,7 +351,7 @@ namespace RFServerWrapper
 		}
 		public unsafe RFServerWrapperOptimizeMode GetOptimizeMode()
 		{
-			RFServerWrapperOptimizeMode result = (RFServerWrapperOptimizeMode)Module1.RFServerGetOptimizeMode(this.server);
+			RFServerWrapperOptimizeMode result = (RFServerWrapperOptimizeMode)NativeMethods.RFServerGetOptimizeMode(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -361,23 +361,23 @@ namespace RFServerWrapper
 			{
 				return "";
 			}
-			System.SByte* v = Module1.APRFBase30EncodeIP(Module1.SQStringCString(Module1.RFServerGetBroadcastIP(this.server)));
+			System.SByte* v = NativeMethods.APRFBase30EncodeIP(NativeMethods.SQStringCString(NativeMethods.RFServerGetBroadcastIP(this.server)));
 			string result = new string(v);
-			Module1.free(v);
+			NativeMethods.free(v);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetValueFromSQKVStore(string key, bool useSecure)
 		{
-			_SQString* key2 = Module1.SQStringFromString(key);
-			string result = Module1.StringFromSQString(Module1.RFServerGetValueFromKVStoreAsString(this.server, key2, useSecure));
-			Module1.SQObjectRelease(key2);
+			_SQString* key2 = NativeMethods.SQStringFromString(key);
+			string result = NativeMethods.StringFromSQString(NativeMethods.RFServerGetValueFromKVStoreAsString(this.server, key2, useSecure));
+			NativeMethods.SQObjectRelease(key2);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void IgnoreAd(string imageURL)
 		{
-			Module1.SQInAppAdControllerIgnoreAd(this.adController, Module1.SQStringFromString(imageURL));
+			NativeMethods.SQInAppAdControllerIgnoreAd(this.adController, NativeMethods.SQStringFromString(imageURL));
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeStartAgain()
@@ -385,58 +385,58 @@ namespace RFServerWrapper
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native start again");
 			if (this.server != null)
 			{
-				Module1.RFServerStartAgain(this.server);
+				NativeMethods.RFServerStartAgain(this.server);
 			}
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeStop()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native stop");
-			if (this.server != null && Module1.RFServerIsRunning(this.server))
+			if (this.server != null && NativeMethods.RFServerIsRunning(this.server))
 			{
-				Module1.RFServerStop(this.server);
+				NativeMethods.RFServerStop(this.server);
 			}
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeSetPrd(bool prd, ulong value)
 		{
-			Module1.RFServerSetPRD(this.server, (byte)(prd ? 1 : 0), value);
+			NativeMethods.RFServerSetPRD(this.server, (byte)(prd ? 1 : 0), value);
 			GC.KeepAlive(this);
 		}
 		public unsafe void NativeTrip()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Native trip");
-			Module1.RFServerTrip(this.server);
+			NativeMethods.RFServerTrip(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void PauseVideo()
 		{
-			Module1.RFServerPauseVideo(this.server);
+			NativeMethods.RFServerPauseVideo(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void PauseVideoForClient(int clientIndex)
 		{
-			Module1.RFServerPauseVideoForClient(this.server, clientIndex);
+			NativeMethods.RFServerPauseVideoForClient(this.server, clientIndex);
 			GC.KeepAlive(this);
 		}
 		public unsafe void PlayVideo()
 		{
-			Module1.RFServerPlayVideo(this.server);
+			NativeMethods.RFServerPlayVideo(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void PlayVideoForClient(int clientIndex)
 		{
-			Module1.RFServerPlayVideoForClient(this.server, clientIndex);
+			NativeMethods.RFServerPlayVideoForClient(this.server, clientIndex);
 			GC.KeepAlive(this);
 		}
 		public unsafe void RemoveAllConnections()
 		{
-			Module1.RFServerRemoveAllConnections(this.server);
+			NativeMethods.RFServerRemoveAllConnections(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void RemoveAllConnectionsForClient(int clientIndex)
 		{
-			Module1.RFServerRemoveAllConnectionsForClient(this.server, clientIndex);
+			NativeMethods.RFServerRemoveAllConnectionsForClient(this.server, clientIndex);
 			GC.KeepAlive(this);
 		}
 		public void RestartBroadcast()
@@ -446,26 +446,26 @@ namespace RFServerWrapper
 		}
 		public unsafe string RFServerWrapperGetMacAddress()
 		{
-			string result = Module1.StringFromSQString(Module1.GetMacAddress(SQMacAddressFormat.SQMacAddressFormatColons));
+			string result = NativeMethods.StringFromSQString(NativeMethods.GetMacAddress(SQMacAddressFormat.SQMacAddressFormatColons));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void SeekVideo(double time)
 		{
-			Module1.RFServerSeekVideo(this.server, time);
+			NativeMethods.RFServerSeekVideo(this.server, time);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SeekVideoForClient(double time, int clientIndex)
 		{
-			Module1.RFServerSeekVideoForClient(this.server, time, clientIndex);
+			NativeMethods.RFServerSeekVideoForClient(this.server, time, clientIndex);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SendClientFrameSelected(string clientFrame, int clientIndex)
 		{
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(clientFrame);
-			_SQString* frame = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
-			Module1.RFServerSetClientDeviceFrame(this.server, clientIndex, frame);
-			Module1.SQObjectRelease(frame);
+			_SQString* frame = NativeMethods.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
+			NativeMethods.RFServerSetClientDeviceFrame(this.server, clientIndex, frame);
+			NativeMethods.SQObjectRelease(frame);
 			Marshal.FreeHGlobal(intPtr);
 			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
 			if (clientWithIndex != null)
@@ -477,15 +477,15 @@ namespace RFServerWrapper
 		public unsafe void SendRemotePairCode(string remoteCode, int remoteId)
 		{
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(remoteCode);
-			_SQString* code = Module1.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
-			Module1.RFServerSendRemotePairCode(this.server, remoteId, code);
-			Module1.SQObjectRelease(code);
+			_SQString* code = NativeMethods.SQStringWithCString((System.SByte*)(void*)intPtr, 0u);
+			NativeMethods.RFServerSendRemotePairCode(this.server, remoteId, code);
+			NativeMethods.SQObjectRelease(code);
 			Marshal.FreeHGlobal(intPtr);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SendToBack()
 		{
-			Module1.RFServerSendToBack(this.server);
+			NativeMethods.RFServerSendToBack(this.server);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetAirPlayPassword(string password)
@@ -493,20 +493,20 @@ namespace RFServerWrapper
 			this.broadcastPassword = password;
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(password);
 			System.SByte* ptr = (System.SByte*)(void*)intPtr;
-			Module1.RFServerSetAirPlayPassword(this.server, Module1.SQStringWithCString(ptr, 0u));
+			NativeMethods.RFServerSetAirPlayPassword(this.server, NativeMethods.SQStringWithCString(ptr, 0u));
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetBaseAudioPort(int port)
 		{
-			Module1.RFServerSetBaseAudioPort(this.server, port);
+			NativeMethods.RFServerSetBaseAudioPort(this.server, port);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetBroadcastName(string name)
 		{
 			this.broadcastName = name;
-			System.SByte* code = Module1.CStringFromString(name);
-			Module1.RFServerSetUsingSystemName(this.server, this.usingSystemName);
-			Module1.RFServerSetName(this.server, Module1.SQStringWithCString(code, 0u));
+			System.SByte* code = NativeMethods.CStringFromString(name);
+			NativeMethods.RFServerSetUsingSystemName(this.server, this.usingSystemName);
+			NativeMethods.RFServerSetName(this.server, NativeMethods.SQStringWithCString(code, 0u));
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetCameraCaptureDevice(RFWinWebcamDevice device)
@@ -515,7 +515,7 @@ namespace RFServerWrapper
 			System.SByte* ptr = (System.SByte*)(void*)intPtr;
 			IntPtr intPtr2 = device == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(device.Name);
 			System.SByte* ptr2 = (System.SByte*)(void*)intPtr2;
-			Module1.RFWindowsCameraCaptureSetDevice(this.cameraCapture, ptr, ptr2);
+			NativeMethods.RFWindowsCameraCaptureSetDevice(this.cameraCapture, ptr, ptr2);
 			Marshal.FreeHGlobal(intPtr);
 			Marshal.FreeHGlobal(intPtr2);
 			GC.KeepAlive(this);
@@ -523,13 +523,13 @@ namespace RFServerWrapper
 		public unsafe void SetClientVisibility(int clientIndex, bool isVisible)
 		{
 			int v = isVisible ? 1 : 0;
-			Module1.RFServerSetClientVisibility(this.server, clientIndex, (byte)v != 0);
+			NativeMethods.RFServerSetClientVisibility(this.server, clientIndex, (byte)v != 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetClientEmphasized(int clientIndex, bool emphasize)
 		{
 			int v = emphasize ? 1 : 0;
-			Module1.RFServerSetClientEmphasized(this.server, clientIndex, v);
+			NativeMethods.RFServerSetClientEmphasized(this.server, clientIndex, v);
 			GC.KeepAlive(this);
 		}
 		public bool SetClientCurrentlyStreaming(int clientIndex, int currentlyStreaming)
@@ -606,12 +606,12 @@ namespace RFServerWrapper
 		}
 		public unsafe void SetDeviceStartupVisibility(int clientIndex, RFServerWrapperDeviceStartupVisibility visibility)
 		{
-			Module1.RFServerSetClientStartupVisibility(this.server, clientIndex, (_RFDeviceStartupVisibility)visibility);
+			NativeMethods.RFServerSetClientStartupVisibility(this.server, clientIndex, (_RFDeviceStartupVisibility)visibility);
 			RFWinClientConnection clientWithIndex = this.GetClientWithIndex(clientIndex);
 			if (clientWithIndex != null)
 			{
 				clientWithIndex.ClientDeviceStartupVisibility = (int)visibility;
-				clientWithIndex.IsVisible = Module1.RFServerIsClientVisible(this.server, clientIndex) == 1;
+				clientWithIndex.IsVisible = NativeMethods.RFServerIsClientVisible(this.server, clientIndex) == 1;
 			}
 			GC.KeepAlive(this);
 		}
@@ -626,7 +626,7 @@ namespace RFServerWrapper
 		}
 		public unsafe void SetMaxClients(int maxClients)
 		{
-			Module1.RFServerSetMaxClients(this.server, maxClients);
+			NativeMethods.RFServerSetMaxClients(this.server, maxClients);
 			GC.KeepAlive(this);
 		}
 		public void SetNativeCallback(IRFServerWrapperCallback callback)
@@ -639,43 +639,43 @@ namespace RFServerWrapper
 			bool flag = this.useClassicRenderer;
 			if (flag)
 			{
-				Module1.RFD3DRenderManagerSetShowWatermark(this.classicRenderManager, false);
+				NativeMethods.RFD3DRenderManagerSetShowWatermark(this.classicRenderManager, false);
 			}
 			else
 			{
-				Module1.RFDX11RenderManagerSetShowWatermark(this.renderManager, false);
+				NativeMethods.RFDX11RenderManagerSetShowWatermark(this.renderManager, false);
 			}
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetRoundRobin(bool enable)
 		{
-			Module1.RFServerSetRoundRobin(this.server, enable);
+			NativeMethods.RFServerSetRoundRobin(this.server, enable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetUseExternalVideoPlayer(bool enable)
 		{
-			Module1.RFServerSetUseExternalVideoPlayer(this.server, enable);
+			NativeMethods.RFServerSetUseExternalVideoPlayer(this.server, enable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetValueInKVStore(string key, string value, bool useSecure, bool deferPersist)
 		{
-			_SQString* key2 = Module1.SQStringFromString(key);
-			_SQString* value2 = Module1.SQStringFromString(value);
-			Module1.RFServerStoreValueInKVStore(this.server, key2, value2, useSecure, deferPersist);
-			Module1.SQObjectRelease(key2);
-			Module1.SQObjectRelease(value2);
+			_SQString* key2 = NativeMethods.SQStringFromString(key);
+			_SQString* value2 = NativeMethods.SQStringFromString(value);
+			NativeMethods.RFServerStoreValueInKVStore(this.server, key2, value2, useSecure, deferPersist);
+			NativeMethods.SQObjectRelease(key2);
+			NativeMethods.SQObjectRelease(value2);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetVideoPlaybackMode(RFServerWrapperVideoPlaybackMode mode)
 		{
-			Module1.RFServerSetVideoPlaybackMode(this.server, (_RFServerVideoPlaybackMode)mode);
+			NativeMethods.RFServerSetVideoPlaybackMode(this.server, (_RFServerVideoPlaybackMode)mode);
 			GC.KeepAlive(this);
 		}
 		public bool GetHasHEVCVideoExtension()
 		{
 			if (!this.checkedCodecs)
 			{
-				this.hasHEVCExtension = Module1.SQWMCodecInfoHasHEVCExtension();
+				this.hasHEVCExtension = NativeMethods.SQWMCodecInfoHasHEVCExtension();
 				this.checkedCodecs = true;
 			}
 			GC.KeepAlive(this);
@@ -690,16 +690,16 @@ namespace RFServerWrapper
 			}
 			else
 			{
-				_SQString* ptr = Module1.SQStringFromString(file);
-				bool isHEVC = Module1.SQFFmpegMediaFileIsHEVC(ptr);
-				Module1.SQObjectRelease(ptr);
+				_SQString* ptr = NativeMethods.SQStringFromString(file);
+				bool isHEVC = NativeMethods.SQFFmpegMediaFileIsHEVC(ptr);
+				NativeMethods.SQObjectRelease(ptr);
 				result = isHEVC;
 			}
 			return result;
 		}
 		public unsafe uint validDeviceTypesForClient(int clientIndex)
 		{
-			uint result = (uint)Module1.RFServerGetValidDeviceTypes(this.server, clientIndex);
+			uint result = (uint)NativeMethods.RFServerGetValidDeviceTypes(this.server, clientIndex);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -719,12 +719,12 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerDestroyMirroringRenderer(this.classicRenderManager, clientIndex);
-				Module1.RFD3DRenderManagerDestroyVideoRenderer(this.classicRenderManager, clientIndex);
+				NativeMethods.RFD3DRenderManagerDestroyMirroringRenderer(this.classicRenderManager, clientIndex);
+				NativeMethods.RFD3DRenderManagerDestroyVideoRenderer(this.classicRenderManager, clientIndex);
 			}
 			else
 			{
-				Module1.RFDX11RenderManagerDestroy(this.renderManager, clientIndex);
+				NativeMethods.RFDX11RenderManagerDestroy(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -732,7 +732,7 @@ namespace RFServerWrapper
 		{
 			if (!this.useClassicRenderer)
 			{
-				Module1.RFDX11RenderManagerDumpDirectX(this.renderManager);
+				NativeMethods.RFDX11RenderManagerDumpDirectX(this.renderManager);
 			}
 			GC.KeepAlive(this);
 		}
@@ -740,7 +740,7 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerLockRenderer(this.classicRenderManager, clientConnection.Index);
+				NativeMethods.RFD3DRenderManagerLockRenderer(this.classicRenderManager, clientConnection.Index);
 			}
 			GC.KeepAlive(this);
 		}
@@ -748,11 +748,11 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
+				NativeMethods.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
 			else
 			{
-				Module1.RFDX11RenderManagerMirroringForceRebuild(this.renderManager, clientIndex);
+				NativeMethods.RFDX11RenderManagerMirroringForceRebuild(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -761,7 +761,7 @@ namespace RFServerWrapper
 			bool result;
 			if (this.useClassicRenderer)
 			{
-				bool isDirty = Module1.RFD3DRenderManagerGetMirroringBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
+				bool isDirty = NativeMethods.RFD3DRenderManagerGetMirroringBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
 				GC.KeepAlive(this);
 				result = isDirty;
 			}
@@ -777,7 +777,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool rendered = Module1.RFDX11RenderManagerMirroringRender(this.renderManager, clientIndex) >= 0;
+				bool rendered = NativeMethods.RFDX11RenderManagerMirroringRender(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
 				result = rendered;
 			}
@@ -792,7 +792,7 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerRequestMirroringRender(this.classicRenderManager, clientConnection.Index);
+				NativeMethods.RFD3DRenderManagerRequestMirroringRender(this.classicRenderManager, clientConnection.Index);
 			}
 			GC.KeepAlive(this);
 		}
@@ -801,7 +801,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool resized = Module1.RFDX11RenderManagerMirroringSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = NativeMethods.RFDX11RenderManagerMirroringSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
 				result = resized;
 			}
@@ -816,7 +816,7 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerUnlockRenderer(this.classicRenderManager, clientConnection.Index);
+				NativeMethods.RFD3DRenderManagerUnlockRenderer(this.classicRenderManager, clientConnection.Index);
 			}
 			GC.KeepAlive(this);
 		}
@@ -824,7 +824,7 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
+				NativeMethods.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -832,11 +832,11 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
+				NativeMethods.RFD3DRenderManagerUpdateRenderer(this.classicRenderManager, clientIndex);
 			}
 			else
 			{
-				Module1.RFDX11RenderManagerVideoForceRebuild(this.renderManager, clientIndex);
+				NativeMethods.RFDX11RenderManagerVideoForceRebuild(this.renderManager, clientIndex);
 			}
 			GC.KeepAlive(this);
 		}
@@ -845,7 +845,7 @@ namespace RFServerWrapper
 			bool result;
 			if (this.useClassicRenderer)
 			{
-				bool isDirty = Module1.RFD3DRenderManagerGetVideoBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
+				bool isDirty = NativeMethods.RFD3DRenderManagerGetVideoBackBufferDirty(this.classicRenderManager, clientConnection.Index) == 1;
 				GC.KeepAlive(this);
 				result = isDirty;
 			}
@@ -861,7 +861,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool rendered = Module1.RFDX11RenderManagerVideoRender(this.renderManager, clientIndex) >= 0;
+				bool rendered = NativeMethods.RFDX11RenderManagerVideoRender(this.renderManager, clientIndex) >= 0;
 				GC.KeepAlive(this);
 				result = rendered;
 			}
@@ -876,7 +876,7 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerRequestVideoRender(this.classicRenderManager, clientConnection.Index);
+				NativeMethods.RFD3DRenderManagerRequestVideoRender(this.classicRenderManager, clientConnection.Index);
 			}
 			GC.KeepAlive(this);
 		}
@@ -884,11 +884,11 @@ namespace RFServerWrapper
 		{
 			if (this.useClassicRenderer)
 			{
-				Module1.RFD3DRenderManagerCreateVideoRenderer(this.classicRenderManager, width, height, rotation, clientIndex);
+				NativeMethods.RFD3DRenderManagerCreateVideoRenderer(this.classicRenderManager, width, height, rotation, clientIndex);
 			}
 			else
 			{
-				if (Module1.RFDX11RenderManagerVideoSetDimensions(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0)
+				if (NativeMethods.RFDX11RenderManagerVideoSetDimensions(this.renderManager, clientIndex, (uint)width, (uint)height, (uint)xInset, (uint)yInset, (uint)rotation) < 0)
 				{
 					GC.KeepAlive(this);
 					return false;
@@ -902,7 +902,7 @@ namespace RFServerWrapper
 			bool result;
 			if (!this.useClassicRenderer)
 			{
-				bool resized = Module1.RFDX11RenderManagerVideoSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
+				bool resized = NativeMethods.RFDX11RenderManagerVideoSetWindowSize(this.renderManager, clientIndex, (uint)width, (uint)height) >= 0;
 				GC.KeepAlive(this);
 				result = resized;
 			}
@@ -915,179 +915,179 @@ namespace RFServerWrapper
 		}
 		public unsafe bool ClearDittoPairing()
 		{
-			bool result = Module1.DTReceiverAPIClearPairing(this.dittoAPI);
+			bool result = NativeMethods.DTReceiverAPIClearPairing(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingBackgroundColor()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundColor(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingBackgroundColor(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingBackgroundImageType()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundImageType(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingBackgroundImageType(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingBackgroundImageUrl()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingBackgroundImageUrl(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingBackgroundImageUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingCustomDomainUrl()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingCustomDomainUrl(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingCustomDomainUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingLogoImageType()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingLogoImageType(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingLogoImageType(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingLogoImageUrl()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingLogoImageUrl(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingLogoImageUrl(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoBrandingTextColor()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetBrandingTextColor(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetBrandingTextColor(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskEmail()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskEmail(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetHelpDeskEmail(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskPhone()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskPhone(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetHelpDeskPhone(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpDeskURL()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpDeskURL(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetHelpDeskURL(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoHelpText()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetHelpText(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetHelpText(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoLastErrorMessage()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetLastErrorMessage(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetLastErrorMessage(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool GetDittoMirroringEnabled()
 		{
-			bool result = Module1.DTReceiverAPIGetMirroringEnabled(this.dittoAPI);
+			bool result = NativeMethods.DTReceiverAPIGetMirroringEnabled(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe WinDTReceiverLowProfileMode GetDittoLowProfileMode()
 		{
-			WinDTReceiverLowProfileMode result = (WinDTReceiverLowProfileMode)Module1.DTReceiverAPIGetLowProfileMode(this.dittoAPI);
+			WinDTReceiverLowProfileMode result = (WinDTReceiverLowProfileMode)NativeMethods.DTReceiverAPIGetLowProfileMode(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe WinDTReceiverOnscreenCodePosition GetDittoOnscreenCodePosition()
 		{
-			WinDTReceiverOnscreenCodePosition result = (WinDTReceiverOnscreenCodePosition)Module1.DTReceiverAPIGetOnscreenCodePosition(this.dittoAPI);
+			WinDTReceiverOnscreenCodePosition result = (WinDTReceiverOnscreenCodePosition)NativeMethods.DTReceiverAPIGetOnscreenCodePosition(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoOrganizationName()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetOrganizationName(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetOrganizationName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoPairingCode()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetPairingCode(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetPairingCode(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoRoomCode()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetRoomCode(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetRoomCode(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoRoomName()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetRoomName(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetRoomName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetDittoReceiverName()
 		{
-			string result = Module1.StringFromSQString(Module1.DTReceiverAPIGetReceiverDisplayName(this.dittoAPI));
+			string result = NativeMethods.StringFromSQString(NativeMethods.DTReceiverAPIGetReceiverDisplayName(this.dittoAPI));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe int GetDittoSettingsGeneralScreenDimPercent()
 		{
-			int result = Module1.DTReceiverAPIGetSettingsGeneralScreenDimPercent(this.dittoAPI);
+			int result = NativeMethods.DTReceiverAPIGetSettingsGeneralScreenDimPercent(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void EnableFullDittoAPILogging()
 		{
-			Module1.DTReceiverAPIEnableFullAPILogging(this.dittoAPI);
+			NativeMethods.DTReceiverAPIEnableFullAPILogging(this.dittoAPI);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool PairWithCodeAndToken(string code, string token)
 		{
-			bool result = Module1.DTReceiverAPIPairWithPreGeneratedCode(this.dittoAPI, Module1.SQStringFromString(code), Module1.SQStringFromString(token));
+			bool result = NativeMethods.DTReceiverAPIPairWithPreGeneratedCode(this.dittoAPI, NativeMethods.SQStringFromString(code), NativeMethods.SQStringFromString(token));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool PairWithOrganizationDeploymentCode(string orgId, string deploymentCode, string room, string deviceName)
 		{
-			bool result = Module1.DTReceiverAPIPairWithPreConfiguredSettings(this.dittoAPI, Module1.SQStringFromString(orgId), Module1.SQStringFromString(deploymentCode), 0L, Module1.SQStringFromString(room), Module1.SQStringFromString(deviceName));
+			bool result = NativeMethods.DTReceiverAPIPairWithPreConfiguredSettings(this.dittoAPI, NativeMethods.SQStringFromString(orgId), NativeMethods.SQStringFromString(deploymentCode), 0L, NativeMethods.SQStringFromString(room), NativeMethods.SQStringFromString(deviceName));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool RequestDittoGeneratePairingCode()
 		{
-			bool result = Module1.DTReceiverAPIGeneratePairingCode(this.dittoAPI);
+			bool result = NativeMethods.DTReceiverAPIGeneratePairingCode(this.dittoAPI);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool RequestDittoStatus()
         {
-            bool result = Module1.DTReceiverAPICheckStatus(this.dittoAPI);
+            bool result = NativeMethods.DTReceiverAPICheckStatus(this.dittoAPI);
             GC.KeepAlive(this);
             return result;
         }
 		public unsafe bool ReportAlertDisplayStatus(string alertId, bool didAlertGetDisplayed, string intendedShowTimeInGMTEpoch, WinDTAlertDisplayScreenState screenState, string notes)
         {
-            bool result = Module1.DTReceiverAPIReportAlertDisplayStatus(this.dittoAPI, Module1.SQStringFromString(alertId), didAlertGetDisplayed, Module1.SQStringFromString(intendedShowTimeInGMTEpoch), (DTAlertDisplayScreenState)screenState, Module1.SQStringFromString(notes));
+            bool result = NativeMethods.DTReceiverAPIReportAlertDisplayStatus(this.dittoAPI, NativeMethods.SQStringFromString(alertId), didAlertGetDisplayed, NativeMethods.SQStringFromString(intendedShowTimeInGMTEpoch), (DTAlertDisplayScreenState)screenState, NativeMethods.SQStringFromString(notes));
             GC.KeepAlive(this);
             return result;
         }
 		public unsafe void ShutdownDittoCore()
         {
-            Module1.DTReceiverAPIShutdown(this.dittoAPI);
+            NativeMethods.DTReceiverAPIShutdown(this.dittoAPI);
             GC.KeepAlive(this);
         }
 		public void ClearPairedModerators()
         {
-            Module1.DTRemoteManagerClearKnownRemotes();
+            NativeMethods.DTRemoteManagerClearKnownRemotes();
             GC.KeepAlive(this);
         }
 		public unsafe _DTRemoteManager* GetDittoRemoteManager()
@@ -1096,124 +1096,124 @@ namespace RFServerWrapper
         }
         public unsafe void UpdateDTRemote()
         {
-            _SQArray* remoteServerList = Module1.SQArrayWithCapacity(5u);
+            _SQArray* remoteServerList = NativeMethods.SQArrayWithCapacity(5u);
 
             if (this.clients != null)
             {
                 for (int i = 0; i < this.clients.Count; i++)
                 {
                     RFWinClientConnection rFWinClientConnection = this.clients[i];
-                    _RFClient* client = Module1.RFServerGetClientByIndex(this.server, rFWinClientConnection.Index);
+                    _RFClient* client = NativeMethods.RFServerGetClientByIndex(this.server, rFWinClientConnection.Index);
                     if (client != null)
                     {
-                        _SQDictionary* remoteServerClientCapabilities = Module1.RFClientCreateDictionary(client);
-                        Module1.SQArrayAddObject(remoteServerList, remoteServerClientCapabilities);
-                        Module1.SQObjectRelease(remoteServerClientCapabilities);
-                        Module1.RFClientRelease(client);
+                        _SQDictionary* remoteServerClientCapabilities = NativeMethods.RFClientCreateDictionary(client);
+                        NativeMethods.SQArrayAddObject(remoteServerList, remoteServerClientCapabilities);
+                        NativeMethods.SQObjectRelease(remoteServerClientCapabilities);
+                        NativeMethods.RFClientRelease(client);
                     }
                 }
             }
 
-            Module1.DTRemoteManagerUpdateDeviceList(dtRemoteManager, remoteServerList);
-            Module1.SQObjectRelease(remoteServerList);
+            NativeMethods.DTRemoteManagerUpdateDeviceList(dtRemoteManager, remoteServerList);
+            NativeMethods.SQObjectRelease(remoteServerList);
             GC.KeepAlive(this);
 
         }
 
 		public unsafe void SetAirPlaySecurityMode(RFServerWrapperAirPlaySecurityMode mode)
 		{
-			Module1.RFServerSetAirPlaySecurityMode(this.server, (int)mode);
+			NativeMethods.RFServerSetAirPlaySecurityMode(this.server, (int)mode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetSSPSecurityMode(RFServerWrapperSSPSecurityMode mode)
 		{
-			Module1.RFServerSetSSPSecurityMode(this.server, (int)mode);
+			NativeMethods.RFServerSetSSPSecurityMode(this.server, (int)mode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetOptimizeMode(RFServerWrapperOptimizeMode mode)
 		{
-			Module1.RFServerSetOptimizeMode(this.server, (int)mode);
+			NativeMethods.RFServerSetOptimizeMode(this.server, (int)mode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDeviceStartupVisibilityMode(RFServerWrapperDeviceStartupVisibility visibility)
 		{
-			Module1.RFServerSetDeviceStartupVisibilityMode(this.server, (_RFDeviceStartupVisibility)visibility);
+			NativeMethods.RFServerSetDeviceStartupVisibilityMode(this.server, (_RFDeviceStartupVisibility)visibility);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDisableAirPlay(bool disable)
 		{
-			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.AirPlayMirroring, disable);
+			NativeMethods.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.AirPlayMirroring, disable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDisableChromecast(bool disable)
 		{
-			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.CastMirroring, disable);
+			NativeMethods.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.CastMirroring, disable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDisableMiracast(bool disable)
 		{
-			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.MircastSink, disable);
+			NativeMethods.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.MircastSink, disable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDisableSSP(bool disable)
 		{
-			Module1.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.SquirrelsStreamingProtocol, disable);
+			NativeMethods.RFServerSetProtocolDisabled(this.server, RFWinClientConnectionType.SquirrelsStreamingProtocol, disable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetEnableReflectorRemoteBroadcast(bool enable)
 		{
-			Module1.RFServerSetEnableRemoteBroadcast(this.server, true, enable);
+			NativeMethods.RFServerSetEnableRemoteBroadcast(this.server, true, enable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetEnableReflectorStudentBroadcast(bool enable)
 		{
-			Module1.RFServerSetEnableRemoteBroadcast(this.server, false, enable);
+			NativeMethods.RFServerSetEnableRemoteBroadcast(this.server, false, enable);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetAlwaysOnTop(bool alwaysOnTop)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceAlwaysOnTop, alwaysOnTop ? 1 : 0);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceAlwaysOnTop, alwaysOnTop ? 1 : 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDefaultIsFullscreen(bool isFullscreen)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultIsFullscreen, isFullscreen ? 1 : 0);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultIsFullscreen, isFullscreen ? 1 : 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetShowClientName(int showClientName)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowClientName, showClientName);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowClientName, showClientName);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetDefaultScaling(RFWinLayoutScaleMode scaleMode)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultScaling, (int)scaleMode);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceDefaultScaling, (int)scaleMode);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetShowFrame(bool showFrame)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowFrame, showFrame ? 1 : 0);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceShowFrame, showFrame ? 1 : 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetUseDesktopForFullscreenBackground(bool useDesktop)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceUseDesktopForFullscreenBackground, useDesktop ? 1 : 0);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceUseDesktopForFullscreenBackground, useDesktop ? 1 : 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetLaunchAtLogin(bool launchAtLogin)
 		{
-			Module1.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceLaunchAtLogin, launchAtLogin ? 1 : 0);
+			NativeMethods.RFServerSetDisplayPreference(this.server, _RFDisplayPreference.RFDisplayPreferenceLaunchAtLogin, launchAtLogin ? 1 : 0);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetVoiceOverVolume(double volume)
 		{
-			Module1.RFWindowsMicrophoneCaptureSetVolume(this.microphoneRecorder, volume);
+			NativeMethods.RFWindowsMicrophoneCaptureSetVolume(this.microphoneRecorder, volume);
 			GC.KeepAlive(this);
 		}
 		public unsafe List<RFWinNetworkInterface> GetNetworkInterfaces()
 		{
 			List<RFWinNetworkInterface> result = new List<RFWinNetworkInterface>();
-			foreach (object[] networkInterface in Module1.RFServerGetNetworkInterfaces(this.server))
+			foreach (object[] networkInterface in NativeMethods.RFServerGetNetworkInterfaces(this.server))
 			{
 				result.Add(new RFWinNetworkInterface { Id = (string)networkInterface[0], Name = (string)networkInterface[1], IsIncluded = (bool)networkInterface[2], IsPriority = (bool)networkInterface[3] });
 			}
@@ -1222,13 +1222,13 @@ namespace RFServerWrapper
 		}
 		public unsafe void SetNetworkInterfaces(List<RFWinNetworkInterface> includedInterfaces, List<RFWinNetworkInterface> prioritizedInterfaces)
 		{
-			Module1.RFServerSetNetworkInterfaces(this.server, includedInterfaces?.ConvertAll(i => i.Id), prioritizedInterfaces?.ConvertAll(i => i.Id));
+			NativeMethods.RFServerSetNetworkInterfaces(this.server, includedInterfaces?.ConvertAll(i => i.Id), prioritizedInterfaces?.ConvertAll(i => i.Id));
 			GC.KeepAlive(this);
 		}
 		public List<RFWinAudioInputDevice> GetAudioInputDevices()
 		{
 			List<RFWinAudioInputDevice> result = new List<RFWinAudioInputDevice>();
-			foreach (KeyValuePair<string, string> device in Module1.RFWinAudioInputControllerGetDevices())
+			foreach (KeyValuePair<string, string> device in NativeMethods.RFWinAudioInputControllerGetDevices())
 			{
 				result.Add(new RFWinAudioInputDevice { Id = device.Key, Name = device.Value, Bus = "", LastUpdated = DateTime.Now });
 			}
@@ -1237,7 +1237,7 @@ namespace RFServerWrapper
 		public unsafe List<RFWinWebcamDevice> GetWebcamDevices()
 		{
 			List<RFWinWebcamDevice> result = new List<RFWinWebcamDevice>();
-			foreach (KeyValuePair<string, string> device in Module1.RFWindowsCameraCaptureGetDevices(this.cameraCapture))
+			foreach (KeyValuePair<string, string> device in NativeMethods.RFWindowsCameraCaptureGetDevices(this.cameraCapture))
 			{
 				result.Add(new RFWinWebcamDevice { Id = device.Key, Name = device.Value, Bus = "", LastUpdated = DateTime.Now });
 			}
@@ -1246,52 +1246,52 @@ namespace RFServerWrapper
 		}
 		public unsafe void ToggleCameraRecording(bool isOn)
 		{
-			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsCameraCaptureGetLocalConnection(this.cameraCapture), isOn);
+			NativeMethods.RFLocalConnectionSetEnabled(NativeMethods.RFWindowsCameraCaptureGetLocalConnection(this.cameraCapture), isOn);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetRecordingProperties(int recordingMode, int recordingQuality, int width, int height, float framesPerSecond, int recordingResolution, int mode, int quality)
 		{
-			Module1.RFServerSetRecordingProperties(this.server, mode, quality, width, height, framesPerSecond, recordingResolution);
+			NativeMethods.RFServerSetRecordingProperties(this.server, mode, quality, width, height, framesPerSecond, recordingResolution);
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetRecordingBackgroundColor(byte red, byte green, byte blue)
 		{
-			Module1.RFServerSetRecordingBackgroundColor(this.server, red, green, blue);
+			NativeMethods.RFServerSetRecordingBackgroundColor(this.server, red, green, blue);
 			GC.KeepAlive(this);
 		}
 		public unsafe void StartRecordingClient(int clientIndex, bool notBestForAppStore)
 		{
-			Module1.RFServerStartRecordingClient(this.server, clientIndex, notBestForAppStore);
+			NativeMethods.RFServerStartRecordingClient(this.server, clientIndex, notBestForAppStore);
 			GC.KeepAlive(this);
 		}
 		public unsafe void StopRecordingClient(int clientIndex)
 		{
-			Module1.RFServerStopRecordingClient(this.server, clientIndex);
+			NativeMethods.RFServerStopRecordingClient(this.server, clientIndex);
 			GC.KeepAlive(this);
 		}
 		public unsafe void StartRecordingVoiceOver(string audioDeviceId)
 		{
-			Module1.RFWindowsMicrophoneCaptureSetDevice(this.microphoneRecorder, Module1.SQStringFromString(audioDeviceId));
-			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), true);
+			NativeMethods.RFWindowsMicrophoneCaptureSetDevice(this.microphoneRecorder, NativeMethods.SQStringFromString(audioDeviceId));
+			NativeMethods.RFLocalConnectionSetEnabled(NativeMethods.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), true);
 			GC.KeepAlive(this);
 		}
 		public unsafe void StopRecordingVoiceOver()
 		{
-			Module1.RFLocalConnectionSetEnabled(Module1.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
+			NativeMethods.RFLocalConnectionSetEnabled(NativeMethods.RFWindowsMicrophoneCaptureGetLocalConnection(this.microphoneRecorder), false);
 			GC.KeepAlive(this);
 		}
 		public unsafe byte[] TakeScreenshot(int clientIndex)
 		{
 			RFWinClientConnection connection = this.GetClientWithIndex(clientIndex);
 			bool isVideo = connection != null && connection.CurrentlyStreaming == RFWinClientStreaming.RFWinClientStreamingVideo;
-			_SQPixelBuffer* frame = Module1.RFRenderManagerCopyLastFrame(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, isVideo);
+			_SQPixelBuffer* frame = NativeMethods.RFRenderManagerCopyLastFrame(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, isVideo);
 			if (frame == null)
 			{
 				GC.KeepAlive(this);
 				return null;
 			}
-			int width = (int)Module1.SQPixelBufferGetWidth(frame);
-			int height = (int)Module1.SQPixelBufferGetHeight(frame);
+			int width = (int)NativeMethods.SQPixelBufferGetWidth(frame);
+			int height = (int)NativeMethods.SQPixelBufferGetHeight(frame);
 			byte[] bitmap = new byte[54 + width * height * 4];
 			using (BinaryWriter writer = new BinaryWriter(new MemoryStream(bitmap)))
 			{
@@ -1308,8 +1308,8 @@ namespace RFServerWrapper
 				writer.Write(0);
 				writer.Write(width * height * 4);
 			}
-			Marshal.Copy((IntPtr)Module1.SQPixelBufferGetPlane(frame, 0u), bitmap, 54, width * height * 4);
-			Module1.SQObjectRelease(frame);
+			Marshal.Copy((IntPtr)NativeMethods.SQPixelBufferGetPlane(frame, 0u), bitmap, 54, width * height * 4);
+			NativeMethods.SQObjectRelease(frame);
 			GC.KeepAlive(this);
 			return bitmap;
 		}
@@ -1462,56 +1462,56 @@ namespace RFServerWrapper
 		}
 		public unsafe void UpdateRemoteDisplayQuickConnectCode(string quickConnectCode)
 		{
-			Module1.RFServerSetRemoteDisplayQuickConnectCode(this.server, Module1.SQStringFromString(quickConnectCode));
+			NativeMethods.RFServerSetRemoteDisplayQuickConnectCode(this.server, NativeMethods.SQStringFromString(quickConnectCode));
 			GC.KeepAlive(this);
 		}
 		public unsafe void SetShowQuickConnectWindow(bool isShown)
 		{
-			Module1.RFServerSetShowQuickConnectWindow(this.server, isShown);
+			NativeMethods.RFServerSetShowQuickConnectWindow(this.server, isShown);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool IsDirectorConnected()
 		{
-			bool result = this.server != null && Module1.RFServerIsDirectorConnected(this.server);
+			bool result = this.server != null && NativeMethods.RFServerIsDirectorConnected(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe string GetConnectedDirectorName()
 		{
-			string result = Module1.StringFromSQString(Module1.RFServerGetConnectedDirectorName(this.server));
+			string result = NativeMethods.StringFromSQString(NativeMethods.RFServerGetConnectedDirectorName(this.server));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe int NumberOfStudentsConnected()
 		{
-			int result = this.server == null ? 0 : Module1.RFServerNumberOfStudentsConnected(this.server);
+			int result = this.server == null ? 0 : NativeMethods.RFServerNumberOfStudentsConnected(this.server);
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void DenyRemotePairing(int remoteId)
 		{
-			Module1.RFServerDenyRemotePairing(this.server, remoteId);
+			NativeMethods.RFServerDenyRemotePairing(this.server, remoteId);
 			GC.KeepAlive(this);
 		}
 		public unsafe void RendererMirroringGetBackBuffer(int clientIndex, ref IntPtr backBuffer)
 		{
-			backBuffer = Module1.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, null, null);
+			backBuffer = NativeMethods.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, null, null);
 			GC.KeepAlive(this);
 		}
 		public unsafe void RendererVideoGetBackBuffer(int clientIndex, ref IntPtr backBuffer)
 		{
-			backBuffer = Module1.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, null, null);
+			backBuffer = NativeMethods.RFRenderManagerGetBackBuffer(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, null, null);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool RendererMirroringSetAdapterPoint(int clientIndex, int x, int y)
 		{
-			bool result = Module1.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, x, y) >= 0;
+			bool result = NativeMethods.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, false, x, y) >= 0;
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe bool RendererVideoSetAdapterPoint(int clientIndex, int x, int y)
 		{
-			bool result = Module1.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, x, y) >= 0;
+			bool result = NativeMethods.RFRenderManagerSetAdapterPoint(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientIndex, true, x, y) >= 0;
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -1530,21 +1530,21 @@ namespace RFServerWrapper
 				clientConnection.Width = clientConnection.Height;
 				clientConnection.Height = width;
 			}
-			Module1.RFServerSetClientForcedOrientation(this.server, clientConnection.Index, (int)forcedOrientation);
+			NativeMethods.RFServerSetClientForcedOrientation(this.server, clientConnection.Index, (int)forcedOrientation);
 			bool isVideo = currentlyStreaming == RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo;
-			Module1.RFRenderManagerSetRotation(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientConnection.Index, isVideo, clientConnection.Rotation + clientConnection.ForcedRotation);
+			NativeMethods.RFRenderManagerSetRotation(this.useClassicRenderer ? (void*)this.classicRenderManager : this.renderManager, clientConnection.Index, isVideo, clientConnection.Rotation + clientConnection.ForcedRotation);
 			GC.KeepAlive(this);
 		}
 		public unsafe bool CanMigrateFromRF3()
 		{
-			bool result = this.server != null && Module1.RFServerCanMigrateFromFolder(this.server, Module1.SQStringFromString(this.RF3DataFolder()));
+			bool result = this.server != null && NativeMethods.RFServerCanMigrateFromFolder(this.server, NativeMethods.SQStringFromString(this.RF3DataFolder()));
 			GC.KeepAlive(this);
 			return result;
 		}
 		public unsafe void MigrateFromRF3()
 		{
 			Squirrels.Logger.I("MANAGED", "[WRAPPER] Importing settings of an older Reflector");
-			Module1.RFServerMigrateFromFolder(this.server, Module1.SQStringFromString(this.RF3DataFolder()));
+			NativeMethods.RFServerMigrateFromFolder(this.server, NativeMethods.SQStringFromString(this.RF3DataFolder()));
 			GC.KeepAlive(this);
 		}
 		private string RF3DataFolder()
@@ -1554,7 +1554,7 @@ namespace RFServerWrapper
 		public unsafe List<Dictionary<string, int>> GetPreCacheStatus()
 		{
 			List<Dictionary<string, int>> result = new List<Dictionary<string, int>>();
-			foreach (string id in Module1.DTReceiverAPIGetPreCacheStatus(this.dittoAPI))
+			foreach (string id in NativeMethods.DTReceiverAPIGetPreCacheStatus(this.dittoAPI))
 			{
 				int signageId;
 				if (int.TryParse(id, out signageId))

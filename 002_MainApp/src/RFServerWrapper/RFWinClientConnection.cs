@@ -97,17 +97,17 @@ namespace RFServerWrapper {
             this.UpdateConnectionType();
             this.UpdateClientName();
             this.UpdateClientId();
-            this.isVisible = (Module1.RFServerIsClientVisible(server, idx) == 1);
+            this.isVisible = (NativeMethods.RFServerIsClientVisible(server, idx) == 1);
             this.UpdateClientDeviceType();
             this.orientation = 0;
             this.initialOrientation = 0;
             this.forcedOrientation = 0;
             this.rotation = 0;
             this.forcedRotation = 0;
-            this.validFrames = Module1.RFServerGetValidDeviceTypes(server, idx);
+            this.validFrames = NativeMethods.RFServerGetValidDeviceTypes(server, idx);
             this.xInset = 0;
             this.yInset = 0;
-            this.clientDeviceStartupVisibility = (int)Module1.RFServerGetClientStartupVisibility(server, idx);
+            this.clientDeviceStartupVisibility = (int)NativeMethods.RFServerGetClientStartupVisibility(server, idx);
             System.GC.KeepAlive(this);
         }
 
@@ -431,7 +431,7 @@ namespace RFServerWrapper {
         }
 
         public unsafe void UpdateClientDeviceType() {
-            RFWinClientDeviceType serverDeviceType = (RFWinClientDeviceType)Module1.RFServerGetDeviceType(this.server, this.index);
+            RFWinClientDeviceType serverDeviceType = (RFWinClientDeviceType)NativeMethods.RFServerGetDeviceType(this.server, this.index);
             if (this.deviceType != serverDeviceType) {
                 this.oldDeviceType = this.deviceType;
                 this.deviceType = serverDeviceType;
@@ -441,24 +441,24 @@ namespace RFServerWrapper {
 
         public unsafe void UpdateClientName() {
             _SQString* str;
-            str = Module1.RFServerGetDeviceName(this.server, this.index);
+            str = NativeMethods.RFServerGetDeviceName(this.server, this.index);
             if (str != null) {
                 const int maxNameChars = 0x800;
                 char* ptr;
-                ptr = (char*)Module1.malloc((uint)(maxNameChars * sizeof(char)));
+                ptr = (char*)NativeMethods.malloc((uint)(maxNameChars * sizeof(char)));
                 if (ptr != null) {
                     ptr[0] = '\0';
-                    Module1.SQStringToWChar(str, ptr, maxNameChars);
+                    NativeMethods.SQStringToWChar(str, ptr, maxNameChars);
                     ptr[maxNameChars - 1] = '\0';
                     this.name = new string(ptr);
-                    Module1.free(ptr);
+                    NativeMethods.free(ptr);
                 }
             }
             GC.KeepAlive(this);
         }
 
         public unsafe void UpdateConnectionType() {
-            this.clientConnectionType = (RFWinClientConnectionType)Module1.RFServerGetDeviceConnectionTypes(this.server, this.index);
+            this.clientConnectionType = (RFWinClientConnectionType)NativeMethods.RFServerGetDeviceConnectionTypes(this.server, this.index);
             GC.KeepAlive(this);
         }
     }

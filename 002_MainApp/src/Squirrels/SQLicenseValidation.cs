@@ -31,13 +31,13 @@ namespace Squirrels
         public unsafe void PhoneHome(string key, string version)
         {
             void* context = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(this));
-            Module1.SQLicenseServerPhoneHome(Module1.SQStringFromString(key), Module1.SQStringFromString(version), this.useQAEndpoints, context);
+            NativeMethods.SQLicenseServerPhoneHome(NativeMethods.SQStringFromString(key), NativeMethods.SQStringFromString(version), this.useQAEndpoints, context);
         }
 
         public unsafe void ValidateBL(string key, string version)
         {
             void* context = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(this));
-            Module1.SQLicenseServerValidate(Module1.SQStringFromString(key), Module1.SQStringFromString(version), this.useQAEndpoints, context);
+            NativeMethods.SQLicenseServerValidate(NativeMethods.SQStringFromString(key), NativeMethods.SQStringFromString(version), this.useQAEndpoints, context);
         }
     }
 }

@@ -9,7 +9,7 @@ using google.protobuf.@internal;
 using Gdiplus;
 using std;
 
-internal partial class Module1 {
+internal partial class NativeMethods {
   internal static unsafe void Swap(std.mt** _Left, std.mt** _Right) {
     std.mt* num = *_Left;
     *_Left = *_Right;
@@ -233,8 +233,8 @@ internal partial class Module1 {
 
   internal static unsafe string StringFromSQString(_SQString* sqString) {
     string result = null;
-    if ((long)sqString != 0L && Module1.SQStringGetLength(sqString) > 0UL && Module1.SQObjectGetType(sqString) == _SQObjectType.OT_STRING)
-      result = new string(Module1.SQStringCString(sqString));
+    if ((long)sqString != 0L && NativeMethods.SQStringGetLength(sqString) > 0UL && NativeMethods.SQObjectGetType(sqString) == _SQObjectType.OT_STRING)
+      result = new string(NativeMethods.SQStringCString(sqString));
     return result;
   }
 
@@ -268,7 +268,7 @@ internal partial class Module1 {
     IntPtr intPtr = new IntPtr(callbackContext);
     SQLicenseValidation target = (SQLicenseValidation)GCHandle.FromIntPtr(intPtr).Target;
     ISQLicenseValidationCallback nativeCallback = target.GetNativeCallback();
-    string key1 = new string(Module1.SQStringCString(key));
+    string key1 = new string(NativeMethods.SQStringCString(key));
     bool flag = isBlackListed != 0;
     nativeCallback.SQLicenseValidateDidSucceedCallback(key1, flag);
   }
@@ -305,7 +305,7 @@ internal partial class Module1 {
   }
 
   internal static unsafe int CreateRendererWrapper(DirectX11RendererWrapper** wrapper) {
-    DirectX11RendererWrapper* directX11RendererWrapper = (DirectX11RendererWrapper*)Module1.@new(160UL);
+    DirectX11RendererWrapper* directX11RendererWrapper = (DirectX11RendererWrapper*)NativeMethods.@new(160UL);
     bool flag = false;
     DirectX11RendererWrapper* result;
     try
@@ -319,7 +319,7 @@ internal partial class Module1 {
     finally
     {
       if (!flag)
-        Module1.delete(directX11RendererWrapper);
+        NativeMethods.delete(directX11RendererWrapper);
     }
     *wrapper = result;
     return 0;
@@ -386,9 +386,9 @@ internal partial class Module1 {
     IntPtr intPtr = new IntPtr(context);
     RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
     RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
-    string artist1 = new string(Module1.SQStringCString(artist));
-    string album1 = new string(Module1.SQStringCString(album));
-    string trackName1 = new string(Module1.SQStringCString(trackName));
+    string artist1 = new string(NativeMethods.SQStringCString(artist));
+    string album1 = new string(NativeMethods.SQStringCString(album));
+    string trackName1 = new string(NativeMethods.SQStringCString(trackName));
     nativeCallback.RFServerWrapperAudioHasSongInfo(clientIndex, artist1, album1, trackName1);
   }
 
@@ -439,7 +439,7 @@ internal partial class Module1 {
 
   internal static unsafe void OnShowOnscreenCode(_RFServer* server, sbyte** ipAddress, ulong ipAddressCount, sbyte* onscreenCode, void* context) {
     Debug.WriteLine("RFServerShowOnscreenCode");
-    string onScreenCode = new string(Module1.SQStringCString(Module1.SQStringWithCString(onscreenCode, 0U)));
+    string onScreenCode = new string(NativeMethods.SQStringCString(NativeMethods.SQStringWithCString(onscreenCode, 0U)));
     IntPtr intPtr = new IntPtr(context);
     RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
     target.GetNativeCallback().RFServerWrapperShowOnScreenCode(onScreenCode, false);
@@ -488,7 +488,7 @@ internal partial class Module1 {
     }
     if (clientWithIndex.connectionType != RFServerWrapper.RFWinClientConnectionType.SquirrelsStreamingProtocol)
       return;
-    Module1.OnClientDidDisconnect(server, clientIndex, context);
+    NativeMethods.OnClientDidDisconnect(server, clientIndex, context);
   }
 
   internal static unsafe void OnMirroringHasPixelBuffer(_RFServer* server, _SQPixelBuffer* pixelBuffer, int clientIndex, void* context) {
@@ -589,15 +589,15 @@ internal partial class Module1 {
     }
     else
     {
-      if (name != null && Module1.SQStringGetLength(name) > 0UL)
+      if (name != null && NativeMethods.SQStringGetLength(name) > 0UL)
       {
-        int nameCapacity = (int)Math.Min(Module1.SQStringGetLength(name) * 2UL, 2048UL);
-        char* chPtr = (char*)Module1.malloc((uint)(nameCapacity * 2));
-        Module1.SQStringToWChar(name, chPtr, nameCapacity);
+        int nameCapacity = (int)Math.Min(NativeMethods.SQStringGetLength(name) * 2UL, 2048UL);
+        char* chPtr = (char*)NativeMethods.malloc((uint)(nameCapacity * 2));
+        NativeMethods.SQStringToWChar(name, chPtr, nameCapacity);
         clientWithIndex.Name = new string(chPtr);
-        Module1.free(chPtr);
+        NativeMethods.free(chPtr);
       }
-      clientWithIndex.DeviceType = (RFServerWrapper.RFWinClientDeviceType)Module1.RFServerGetDeviceType(server, clientIndex);
+      clientWithIndex.DeviceType = (RFServerWrapper.RFWinClientDeviceType)NativeMethods.RFServerGetDeviceType(server, clientIndex);
     }
     clientWithIndex.InitialWidth = width;
     clientWithIndex.InitialHeight = height;
@@ -610,7 +610,7 @@ internal partial class Module1 {
     {
       if (target1.useClassicRenderer)
       {
-        HWND__* hwnd = Module1.RFD3D9RendererGetHwnd(RFD3DRenderManagerCreateVideoRenderer(target1.classicRenderManager, clientWithIndex.InitialWidth, clientWithIndex.InitialHeight, clientWithIndex.Rotation, clientWithIndex.Index));
+        HWND__* hwnd = NativeMethods.RFD3D9RendererGetHwnd(RFD3DRenderManagerCreateVideoRenderer(target1.classicRenderManager, clientWithIndex.InitialWidth, clientWithIndex.InitialHeight, clientWithIndex.Rotation, clientWithIndex.Index));
         clientWithIndex.VideoHwnd = hwnd;
       }
       else

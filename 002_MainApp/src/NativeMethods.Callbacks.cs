@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using RFServerWrapper;
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeMethods
 {
     /// <summary>
     /// OnVideoPlaybackSetRate
