@@ -939,7 +939,7 @@ namespace Reflector
                                     break;
                             }
                         }
-                        var t2 = Device.DeviceTypes.Unknown;
+                        var frameDeviceType = Device.DeviceTypes.Unknown;
                         var frameColor = DeviceFrame.FrameColors.Unknown;
                         var castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
                         var frameDeviceTypeValue = MainWindow.GetKVStoreValue(keybase + "_FrameDeviceType", true);
@@ -947,187 +947,187 @@ namespace Reflector
                         switch (frameDeviceTypeValue)
                         {
                             case "IPHONE4S":
-                                t2 = Device.DeviceTypes.iPhone4s;
+                                frameDeviceType = Device.DeviceTypes.iPhone4s;
                                 break;
                             case "IPHONE5":
-                                t2 = Device.DeviceTypes.iPhone5;
+                                frameDeviceType = Device.DeviceTypes.iPhone5;
                                 break;
                             case "IPHONE5C":
-                                t2 = Device.DeviceTypes.iPhone5c;
+                                frameDeviceType = Device.DeviceTypes.iPhone5c;
                                 break;
                             case "IPHONE5S":
-                                t2 = Device.DeviceTypes.iPhone5s;
+                                frameDeviceType = Device.DeviceTypes.iPhone5s;
                                 break;
                             case "IPHONE6S":
-                                t2 = Device.DeviceTypes.iPhone6s;
+                                frameDeviceType = Device.DeviceTypes.iPhone6s;
                                 break;
                             case "IPHONE6SPLUS":
-                                t2 = Device.DeviceTypes.iPhone6sPlus;
+                                frameDeviceType = Device.DeviceTypes.iPhone6sPlus;
                                 break;
                             case "IPHONE7":
-                                t2 = Device.DeviceTypes.iPhone7;
+                                frameDeviceType = Device.DeviceTypes.iPhone7;
                                 break;
                             case "IPHONE7PLUS":
-                                t2 = Device.DeviceTypes.iPhone7Plus;
+                                frameDeviceType = Device.DeviceTypes.iPhone7Plus;
                                 break;
                             case "IPHONE8":
-                                t2 = Device.DeviceTypes.iPhone8;
+                                frameDeviceType = Device.DeviceTypes.iPhone8;
                                 break;
                             case "IPHONE8PLUS":
-                                t2 = Device.DeviceTypes.iPhone8Plus;
+                                frameDeviceType = Device.DeviceTypes.iPhone8Plus;
                                 break;
                             case "IPHONESE":
-                                t2 = Device.DeviceTypes.iPhoneSe;
+                                frameDeviceType = Device.DeviceTypes.iPhoneSe;
                                 break;
                             case "IPHONESE_2020":
-                                t2 = Device.DeviceTypes.iPhoneSE_2020;
+                                frameDeviceType = Device.DeviceTypes.iPhoneSE_2020;
                                 break;
                             case "IPHONEX":
-                                t2 = Device.DeviceTypes.iPhoneX;
+                                frameDeviceType = Device.DeviceTypes.iPhoneX;
                                 break;
                             case "IPHONEXR":
-                                t2 = Device.DeviceTypes.iPhoneXR;
+                                frameDeviceType = Device.DeviceTypes.iPhoneXR;
                                 break;
                             case "IPHONEXS":
-                                t2 = Device.DeviceTypes.iPhoneXS;
+                                frameDeviceType = Device.DeviceTypes.iPhoneXS;
                                 break;
                             case "IPHONEXSMAX":
-                                t2 = Device.DeviceTypes.iPhoneXSMax;
+                                frameDeviceType = Device.DeviceTypes.iPhoneXSMax;
                                 break;
                             case "IPHONE11":
-                                t2 = Device.DeviceTypes.iPhone11;
+                                frameDeviceType = Device.DeviceTypes.iPhone11;
                                 break;
                             case "IPHONE11PRO":
-                                t2 = Device.DeviceTypes.iPhone11Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone11Pro;
                                 break;
                             case "IPHONE11PROMAX":
-                                t2 = Device.DeviceTypes.iPhone11ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone11ProMax;
                                 break;
                             case "IPHONE12":
-                                t2 = Device.DeviceTypes.iPhone12;
+                                frameDeviceType = Device.DeviceTypes.iPhone12;
                                 break;
                             case "IPHONE12MINI":
-                                t2 = Device.DeviceTypes.iPhone12mini;
+                                frameDeviceType = Device.DeviceTypes.iPhone12mini;
                                 break;
                             case "IPHONE12PRO":
-                                t2 = Device.DeviceTypes.iPhone12Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone12Pro;
                                 break;
                             case "IPHONE12PROMAX":
-                                t2 = Device.DeviceTypes.iPhone12ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone12ProMax;
                                 break;
                             case "IPHONE13":
-                                t2 = Device.DeviceTypes.iPhone13;
+                                frameDeviceType = Device.DeviceTypes.iPhone13;
                                 break;
                             case "IPHONE13MINI":
-                                t2 = Device.DeviceTypes.iPhone13mini;
+                                frameDeviceType = Device.DeviceTypes.iPhone13mini;
                                 break;
                             case "IPHONE13PRO":
-                                t2 = Device.DeviceTypes.iPhone13Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone13Pro;
                                 break;
                             case "IPHONE13PROMAX":
-                                t2 = Device.DeviceTypes.iPhone13ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone13ProMax;
                                 break;
                             case "IPHONE14":
-                                t2 = Device.DeviceTypes.iPhone14;
+                                frameDeviceType = Device.DeviceTypes.iPhone14;
                                 break;
                             case "IPHONE14PLUS":
-                                t2 = Device.DeviceTypes.iPhone14Plus;
+                                frameDeviceType = Device.DeviceTypes.iPhone14Plus;
                                 break;
                             case "IPHONE14PRO":
-                                t2 = Device.DeviceTypes.iPhone14Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone14Pro;
                                 break;
                             case "IPHONE14PROMAX":
-                                t2 = Device.DeviceTypes.iPhone14ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone14ProMax;
                                 break;
                             case "IPHONE15":
-                                t2 = Device.DeviceTypes.iPhone15;
+                                frameDeviceType = Device.DeviceTypes.iPhone15;
                                 break;
                             case "IPHONE15PLUS":
-                                t2 = Device.DeviceTypes.iPhone15Plus;
+                                frameDeviceType = Device.DeviceTypes.iPhone15Plus;
                                 break;
                             case "IPHONE15PRO":
-                                t2 = Device.DeviceTypes.iPhone15Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone15Pro;
                                 break;
                             case "IPHONE15PROMAX":
-                                t2 = Device.DeviceTypes.iPhone15ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone15ProMax;
                                 break;
                             case "IPHONE16":
-                                t2 = Device.DeviceTypes.iPhone16;
+                                frameDeviceType = Device.DeviceTypes.iPhone16;
                                 break;
                             case "IPHONE16PLUS":
-                                t2 = Device.DeviceTypes.iPhone16Plus;
+                                frameDeviceType = Device.DeviceTypes.iPhone16Plus;
                                 break;
                             case "IPHONE16PRO":
-                                t2 = Device.DeviceTypes.iPhone16Pro;
+                                frameDeviceType = Device.DeviceTypes.iPhone16Pro;
                                 break;
                             case "IPHONE16PROMAX":
-                                t2 = Device.DeviceTypes.iPhone16ProMax;
+                                frameDeviceType = Device.DeviceTypes.iPhone16ProMax;
                                 break;
                             case "IPAD":
-                                t2 = Device.DeviceTypes.iPad;
+                                frameDeviceType = Device.DeviceTypes.iPad;
                                 break;
                             case "IPAD10_2":
-                                t2 = Device.DeviceTypes.iPad10_2;
+                                frameDeviceType = Device.DeviceTypes.iPad10_2;
                                 break;
                             case "IPAD_2021":
-                                t2 = Device.DeviceTypes.iPad_2021;
+                                frameDeviceType = Device.DeviceTypes.iPad_2021;
                                 break;
                             case "IPADAIR":
-                                t2 = Device.DeviceTypes.iPadAir;
+                                frameDeviceType = Device.DeviceTypes.iPadAir;
                                 break;
                             case "IPADAIR_2020":
-                                t2 = Device.DeviceTypes.iPadAir_2020;
+                                frameDeviceType = Device.DeviceTypes.iPadAir_2020;
                                 break;
                             case "IPADMINI":
-                                t2 = Device.DeviceTypes.iPadmini;
+                                frameDeviceType = Device.DeviceTypes.iPadmini;
                                 break;
                             case "IPADMINI_2021":
-                                t2 = Device.DeviceTypes.iPadmini_2021;
+                                frameDeviceType = Device.DeviceTypes.iPadmini_2021;
                                 break;
                             case "IPADPRO":
-                                t2 = Device.DeviceTypes.iPadPro;
+                                frameDeviceType = Device.DeviceTypes.iPadPro;
                                 break;
                             case "IPADPRO9_7":
-                                t2 = Device.DeviceTypes.iPadPro9_7;
+                                frameDeviceType = Device.DeviceTypes.iPadPro9_7;
                                 break;
                             case "IPADPRO10_5":
-                                t2 = Device.DeviceTypes.iPadPro10_5;
+                                frameDeviceType = Device.DeviceTypes.iPadPro10_5;
                                 break;
                             case "IPADPRO11_2018":
-                                t2 = Device.DeviceTypes.iPadPro11_2018;
+                                frameDeviceType = Device.DeviceTypes.iPadPro11_2018;
                                 break;
                             case "IPADPRO12_9_2018":
-                                t2 = Device.DeviceTypes.iPadPro12_9_2018;
+                                frameDeviceType = Device.DeviceTypes.iPadPro12_9_2018;
                                 break;
                             case "MACDESKTOP":
-                                t2 = Device.DeviceTypes.MacDesktop;
+                                frameDeviceType = Device.DeviceTypes.MacDesktop;
                                 break;
                             case "PCDESKTOP":
-                                t2 = Device.DeviceTypes.PCDesktop;
+                                frameDeviceType = Device.DeviceTypes.PCDesktop;
                                 break;
                             case "GALAXYPHONE":
-                                t2 = Device.DeviceTypes.GalaxyPhone;
+                                frameDeviceType = Device.DeviceTypes.GalaxyPhone;
                                 break;
                             case "GALAXYS8":
-                                t2 = Device.DeviceTypes.GalaxyS8;
+                                frameDeviceType = Device.DeviceTypes.GalaxyS8;
                                 break;
                             case "GALAXYTAB":
-                                t2 = Device.DeviceTypes.GalaxyTab;
+                                frameDeviceType = Device.DeviceTypes.GalaxyTab;
                                 break;
                             case "NEXUSPHONE":
-                                t2 = Device.DeviceTypes.NexusPhone;
+                                frameDeviceType = Device.DeviceTypes.NexusPhone;
                                 break;
                             case "PIXEL":
-                                t2 = Device.DeviceTypes.Pixel;
+                                frameDeviceType = Device.DeviceTypes.Pixel;
                                 break;
                             case "PIXEL2":
-                                t2 = Device.DeviceTypes.Pixel2;
+                                frameDeviceType = Device.DeviceTypes.Pixel2;
                                 break;
                             case "PIXEL2XL":
-                                t2 = Device.DeviceTypes.Pixel2XL;
+                                frameDeviceType = Device.DeviceTypes.Pixel2XL;
                                 break;
                             case "PIXELC":
-                                t2 = Device.DeviceTypes.PixelC;
+                                frameDeviceType = Device.DeviceTypes.PixelC;
                                 break;
                         }
 
@@ -1241,15 +1241,15 @@ namespace Reflector
                                 castDeviceRatio = RFServerWrapper.CastDeviceRatio.CastDeviceRatioUnknown;
                                 break;
                         }
-                        if (t2 != Device.DeviceTypes.Unknown)
+                        if (frameDeviceType != Device.DeviceTypes.Unknown)
                         {
                             if (frameColor == DeviceFrame.FrameColors.Unknown)
                             {
-                                newDevice.Frame = DeviceFrame.GetDefaultDeviceFrame(t2, castDeviceRatio);
+                                newDevice.Frame = DeviceFrame.GetDefaultDeviceFrame(frameDeviceType, castDeviceRatio);
                             }
                             else
                             {
-                                newDevice.Frame = DeviceFrame.GetDeviceFrame(t2, frameColor, castDeviceRatio);
+                                newDevice.Frame = DeviceFrame.GetDeviceFrame(frameDeviceType, frameColor, castDeviceRatio);
                             }
                         }
 
