@@ -347,36 +347,36 @@ internal partial class NativeMethods {
   internal static unsafe void OnAudioSetupClient(_RFServer* server, _AirplayAudioMode mode, int sampleRate, int numberOfChannels, int framesPerPacket, int minLatency, int clientIndex, void* context) {
     Logger.D("MANAGED", "Audio client setup");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    target1.GetNativeCallback();
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    target.GetNativeCallback();
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     clientWithIndex.IsAudioSetup = true;
     if (clientWithIndex.IsMirroringSetup || clientWithIndex.IsVideoSetup)
       return;
-    RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
-    if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
+    RFServerWrapper.RFWinClientConnection clientConnection = target.GetClientWithIndex(clientIndex);
+    if (clientConnection == null || clientConnection.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
       return;
-    target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
+    clientConnection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
+    target.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
   }
 
   internal static unsafe void OnAudioTeardownClient(_RFServer* server, int clientIndex, void* context) {
     Debug.WriteLine("RFServerAudioTeardownClient");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    target1.GetNativeCallback();
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    target.GetNativeCallback();
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     clientWithIndex.IsAudioSetup = false;
   }
@@ -384,8 +384,8 @@ internal partial class NativeMethods {
   internal static unsafe void OnAudioHasSongInfo(_RFServer* server, int clientIndex, _SQString* artist, _SQString* album, _SQString* trackName, void* context) {
     Debug.WriteLine("RFServerAudioHasSongInfo");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target.GetNativeCallback();
     string artist1 = new string(NativeMethods.SQStringCString(artist));
     string album1 = new string(NativeMethods.SQStringCString(album));
     string trackName1 = new string(NativeMethods.SQStringCString(trackName));
@@ -395,14 +395,14 @@ internal partial class NativeMethods {
   internal static unsafe void OnClientDidConnect(_RFServer* server, int clientIndex, void* context) {
     Debug.WriteLine("RFServerClientDidConnect");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target.GetNativeCallback();
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     if (clientWithIndex.DeviceType == RFServerWrapper.RFWinClientDeviceType.RFWinClientDeviceLocalAudio)
       return;
@@ -466,24 +466,24 @@ internal partial class NativeMethods {
   internal static unsafe void OnMirroringDidDisableClient(_RFServer* server, int clientIndex, void* context) {
     Debug.WriteLine("RFServerMirroringDidDisableClient");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    if (target1.useClassicRenderer)
-      RFD3DRenderManagerDestroyMirroringRenderer(target1.classicRenderManager, clientIndex);
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    if (target.useClassicRenderer)
+      RFD3DRenderManagerDestroyMirroringRenderer(target.classicRenderManager, clientIndex);
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     clientWithIndex.IsMirroringSetup = false;
     if (clientWithIndex.IsAudioSetup)
     {
-      RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
-      if (target2 != null && target2.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
+      RFServerWrapper.RFWinClientConnection clientConnection = target.GetClientWithIndex(clientIndex);
+      if (clientConnection != null && clientConnection.CurrentlyStreaming != RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
       {
-        target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-        target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
+        clientConnection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
+        target.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
       }
     }
     if (clientWithIndex.connectionType != RFServerWrapper.RFWinClientConnectionType.SquirrelsStreamingProtocol)
@@ -519,37 +519,37 @@ internal partial class NativeMethods {
   internal static unsafe void OnVideoDidDisableClient(_RFServer* server, int clientIndex, void* context) {
     Debug.WriteLine("RFServerVideoDidDisableClient");
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
-    if (!target1.DoesClientHaveMirroringConnection(clientIndex))
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target.GetNativeCallback();
+    if (!target.DoesClientHaveMirroringConnection(clientIndex))
       nativeCallback.RFServerWrapperVideoDidStop(clientIndex);
-    if (target1.useClassicRenderer)
-      RFD3DRenderManagerDestroyVideoRenderer(target1.classicRenderManager, clientIndex);
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    if (target.useClassicRenderer)
+      RFD3DRenderManagerDestroyVideoRenderer(target.classicRenderManager, clientIndex);
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     clientWithIndex.IsVideoSetup = false;
     if (clientWithIndex.IsMirroringSetup)
     {
-      RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
-      if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
+      RFServerWrapper.RFWinClientConnection clientConnection = target.GetClientWithIndex(clientIndex);
+      if (clientConnection == null || clientConnection.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring)
         return;
-      target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring;
-      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring);
+      clientConnection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring;
+      target.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingMirroring);
     }
     else
     {
       if (!clientWithIndex.IsAudioSetup)
         return;
-      RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
-      if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
+      RFServerWrapper.RFWinClientConnection clientConnection = target.GetClientWithIndex(clientIndex);
+      if (clientConnection == null || clientConnection.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio)
         return;
-      target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
-      target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
+      clientConnection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio;
+      target.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingAudio);
     }
   }
 
@@ -563,8 +563,8 @@ internal partial class NativeMethods {
   internal static unsafe void OnVideoSetClientFrame(_RFServer* server, int width, int height, int rotation, _SQString* name, int clientIndex, void* context) {
     Logger.D("MANAGED", string.Concat("Video set frame - width: ", width, ", height: ", height, ", rotation: ", rotation));
     IntPtr intPtr = new IntPtr(context);
-    RFServerWrapper.RFServerWrapper target1 = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
-    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target1.GetNativeCallback();
+    RFServerWrapper.RFServerWrapper target = (RFServerWrapper.RFServerWrapper)GCHandle.FromIntPtr(intPtr).Target;
+    RFServerWrapper.IRFServerWrapperCallback nativeCallback = target.GetNativeCallback();
     int orientedWidth = width;
     int orientedHeight = height;
     RFServerWrapper.RFServerWrapperDeviceOrientation orientation;
@@ -580,12 +580,12 @@ internal partial class NativeMethods {
       Debug.WriteLine("\tSetting orientation to landscape left");
       orientation = RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationLandscapeLeft;
     }
-    RFServerWrapper.RFWinClientConnection clientWithIndex = target1.GetClientWithIndex(clientIndex);
+    RFServerWrapper.RFWinClientConnection clientWithIndex = target.GetClientWithIndex(clientIndex);
     if (clientWithIndex == null)
     {
       clientWithIndex = new RFServerWrapper.RFWinClientConnection(server, clientIndex);
-      target1.clients.Add(clientWithIndex);
-      target1.UpdateDTRemote();
+      target.clients.Add(clientWithIndex);
+      target.UpdateDTRemote();
     }
     else
     {
@@ -608,26 +608,26 @@ internal partial class NativeMethods {
     clientWithIndex.Orientation = (int)orientation;
     if (clientWithIndex.ForcedOrientation == (int)RFServerWrapper.RFServerWrapperDeviceOrientation.RFServerWrapperDeviceOrientationUnknown)
     {
-      if (target1.useClassicRenderer)
+      if (target.useClassicRenderer)
       {
-        HWND__* hwnd = NativeMethods.RFD3D9RendererGetHwnd(RFD3DRenderManagerCreateVideoRenderer(target1.classicRenderManager, clientWithIndex.InitialWidth, clientWithIndex.InitialHeight, clientWithIndex.Rotation, clientWithIndex.Index));
+        HWND__* hwnd = NativeMethods.RFD3D9RendererGetHwnd(RFD3DRenderManagerCreateVideoRenderer(target.classicRenderManager, clientWithIndex.InitialWidth, clientWithIndex.InitialHeight, clientWithIndex.Rotation, clientWithIndex.Index));
         clientWithIndex.VideoHwnd = hwnd;
       }
       else
-        RFDX11RenderManagerVideoSetDimensions(target1.renderManager, clientWithIndex.Index, (uint)clientWithIndex.InitialWidth, (uint)clientWithIndex.InitialHeight, 0U, 0U, (uint)clientWithIndex.Rotation);
+        RFDX11RenderManagerVideoSetDimensions(target.renderManager, clientWithIndex.Index, (uint)clientWithIndex.InitialWidth, (uint)clientWithIndex.InitialHeight, 0U, 0U, (uint)clientWithIndex.Rotation);
     }
     else
     {
       Logger.D("MANAGED", "Applying forced orientation to existing renderer");
-      target1.SetClientForcedOrientation(clientWithIndex, (RFServerWrapper.RFServerWrapperDeviceOrientation)clientWithIndex.ForcedOrientation, RFServerWrapper.RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo);
+      target.SetClientForcedOrientation(clientWithIndex, (RFServerWrapper.RFServerWrapperDeviceOrientation)clientWithIndex.ForcedOrientation, RFServerWrapper.RFServerWrapperCurrentlyStreaming.RFServerWrapperCurrentlyStreamingVideo);
     }
     nativeCallback.RFServerWrapperVideoDidSetClientFrame(clientWithIndex);
     clientWithIndex.IsVideoSetup = true;
-    RFServerWrapper.RFWinClientConnection target2 = target1.GetClientWithIndex(clientIndex);
-    if (target2 == null || target2.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo)
+    RFServerWrapper.RFWinClientConnection clientConnection = target.GetClientWithIndex(clientIndex);
+    if (clientConnection == null || clientConnection.CurrentlyStreaming == RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo)
       return;
-    target2.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo;
-    target1.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo);
+    clientConnection.CurrentlyStreaming = RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo;
+    target.GetNativeCallback().RFServerWrapperClientDidChangeStreamingState(clientIndex, RFServerWrapper.RFWinClientStreaming.RFWinClientStreamingVideo);
   }
 
   internal static unsafe void OnVideoHasPixelBuffer(_RFServer* server, _SQPixelBuffer* pixelBuffer, int clientIndex, void* context) {
